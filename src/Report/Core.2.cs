@@ -1,0 +1,282 @@
+using System;
+using System.Windows.Input;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Primavera.Scheduling.Calendars;
+using UtilFs.Collections;
+using Da.Shared;
+
+namespace Da.Report
+{
+    public static partial class Core
+    {
+        internal sealed partial class avt : FSharpFunc<(int, TimelineAggregation.ActivityProgressStats), ProgressTableEntry>
+        {
+            /// <summary>
+            /// Builds one progress-table row from an activity index and its aggregated progress
+            /// stats for the current period.
+            /// </summary>
+            public override ProgressTableEntry Invoke((int, TimelineAggregation.ActivityProgressStats) _arg1)
+            {
+                var g = _arg1.Item2;
+
+                var i = _arg1.Item1;
+
+                // Activities flagged with improper starts use the start recorded before the period
+                // instead of the one after it.
+                var clfi = actsWithImproperStarts.Contains(i) ?
+                    beforeActualStarts.rawArrayUnsafe[i] : afterActualStarts.rawArrayUnsafe[i];
+
+                // Same rule for finishes: flagged activities use the finish recorded before the
+                // period.
+                var clff = actsWithImproperFinishes.Contains(i) ?
+                    beforeActualFinishes.rawArrayUnsafe[i] : afterActualFinishes.rawArrayUnsafe[i];
+
+                var actId = i;
+
+                var bd_ = baseDate;
+
+                var chartStart = fullPeriodPartition.bkl;
+
+                var chartFinish = fullPeriodPartition.bkm;
+
+                var earlyCalStart = fullPeriodPartition.bkl;
+
+                var earlyCalFinish_ = fullPeriodPartition.bkm;
+
+                // The working intervals, timeline intervals and instants are all clipped to the
+                // same full-period window, so the chart shares one time axis.
+                var workingIntervals_ = TimelineAggregation.windowCalendarWorkingIntervals(
+                    earlyCalStart, earlyCalFinish_,
+                    partitioned.drs.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]]);
+
+                var earlyActTimeStart = fullPeriodPartition.bkl;
+
+                var earlyActTimeFinish = fullPeriodPartition.bkm;
+
+                var timelineIntervals = TimelineAggregation.windowActivityTimelineIntervals(earlyActTimeStart, earlyActTimeFinish,
+                    partitioned.drr.dzk.rawArrayUnsafe[i]);
+
+                var instantsStart = fullPeriodPartition.bkl;
+
+                // The first and last periods get distinct instant windowing, keyed on the diff
+                // index against the last slot of drb.
+                var isFirst_ = diff.eml == 0;
+
+                var instantsFinish = fullPeriodPartition.bkm;
+
+                var isLast = diff.eml == (partitioned.drm.drb.rawArrayUnsafe.Length - 1) * 1;
+
+                var timelineInstants = TimelineAggregation.windowActivityTimelineInstants(instantsStart, isFirst_, instantsFinish, isLast,
+                    partitioned.drr.dzm.rawArrayUnsafe[i]);
+
+                var timelineData = new Da.Shared.ActivityTimelineData(
+                    actId, bd_, chartStart, chartFinish, workingIntervals_, timelineIntervals,
+                    timelineInstants, clfi, clff);
+
+                // The calendar is looked up twice: the version record picks the oldest project
+                // calendar version to compute with and supplies the hour-per-day factors.
+                var cv = calVersions.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]];
+
+                var oldestPrjCalVersion = cv.euc;
+
+                var cal = processedCalendars.rawArrayUnsafe[oldestPrjCalVersion];
+
+                var convFactors = cv.euf;
+
+                int finalDelayMin;
+
+                // An activity that starts at or after the period finish, or finishes at or before
+                // the period start, does not overlap the period and contributes zero minutes.
+                if (clfi >= periodFinish
+                    || clff <= periodStart)
+                {
+                    finalDelayMin = 0;
+                }
+                else
+                {
+                    var clc = cal;
+
+                    // Clamp the period to the activity's own start and finish so only overlapping
+                    // working minutes count; e.g. a period of day 1–10 and an activity of day 4–20
+                    // gives day 4–10.
+                    var periodStart_ = periodStart < clfi ? clfi : periodStart;
+
+                    var periodFinish_ = periodFinish < clff ? periodFinish : clff;
+
+                    finalDelayMin = clc.GetWorkingMinutesBetween(periodStart_, periodFinish_);
+                }
+
+                var cls = finalDelayMin;
+
+                var isTel = false;
+
+                var actId_1 = i;
+
+                var actCode = codes.rawArrayUnsafe[i];
+
+                var nameId = beforeNameIds.rawArrayUnsafe[i];
+
+                var actName = names.rawArrayUnsafe[nameId];
+
+                // Working minutes left after removing recorded delay and gap minutes, converted to
+                // work days; e.g. 960 − 300 − 180 = 480 minutes at 8 hours per day gives 1.0 day.
+                // The result can be negative.
+                var finalDelayWorkDays = (cls
+                    - g.TotalDelayMinutes
+                    - g.TotalGapSizeInMinutes)
+                / (convFactors.HoursPerDay * 60.0);
+
+                return new ProgressTableEntry(isTel, actId_1,
+                    actCode, actName, finalDelayWorkDays, g, timelineData, nearCriticalThreshold, vm);
+            }
+        }
+
+        /// <summary>
+        /// Pairs a previous and a new driving path into one change record, taking dmc from the new
+        /// path and dlx from both.
+        /// </summary>
+        [Serializable]
+        internal sealed class DrivingPathsChangeMapping : FSharpFunc<Tuple<DrivingPathInfo, DrivingPathInfo>, ImpactChartDrivingPathsChange>
+        {
+            public override ImpactChartDrivingPathsChange Invoke(Tuple<DrivingPathInfo, DrivingPathInfo> tupledArg)
+            {
+                var drop = tupledArg.Item1;
+
+                var dnew = tupledArg.Item2;
+
+                return new ImpactChartDrivingPathsChange(dnew.dmc, drop.dlx, dnew.dlx);
+            }
+
+            internal static readonly DrivingPathsChangeMapping Instance = new DrivingPathsChangeMapping();
+        }
+
+        /// <summary>
+        /// Keeps only rows whose delay is zero or positive.
+        /// </summary>
+        [Serializable]
+        internal sealed class NonNegativeDelayFilter : FSharpFunc<ProgressTableEntry, bool>
+        {
+            public override bool Invoke(ProgressTableEntry entry)
+            {
+                return entry.Delay_ >= 0;
+            }
+
+            internal static readonly NonNegativeDelayFilter Instance = new NonNegativeDelayFilter();
+        }
+
+        /// <summary>
+        /// Closure over the report-wide inputs needed to build each period's data from a period
+        /// index and its customized diff.
+        /// </summary>
+        [Serializable]
+        internal sealed class PeriodDataBuilder : OptimizedClosures.FSharpFunc<int, Customization.CustomizedDiff, PeriodData>
+        {
+            public DelayCalculation.ScheduleInputsOutputsCache scheduleCache;
+
+            public DelayCalculation.PartitionedDataset partitioned;
+
+            public DateTime baseDate;
+
+            public FSharpValueOption<string> targetActivityIdString;
+
+            public FSharpValueOption<string> nearCriticalThreshold;
+
+            public TypedIndexArray<Da.Shared.TextFragment[]> periodFragments;
+
+            public TypedIndexArray<string> codes;
+
+            public TypedIndexArray<string> names;
+
+            public TypedIndexArray<ProcessedCalendar> processedCalendars;
+
+            public ReportDataVM vm;
+
+            /// <summary>
+            /// Per-period start offsets into the shared impact chart sample buffer.
+            /// </summary>
+            public TypedIndexArray<int> periodImpactChartSamplesOffset;
+
+            public ReadOnlyMemory<ImpactChartSample> impactChartSamples;
+
+            internal PeriodDataBuilder(DelayCalculation.ScheduleInputsOutputsCache scheduleCache, DelayCalculation.PartitionedDataset partitioned, DateTime baseDate, FSharpValueOption<string> targetActivityIdString, FSharpValueOption<string> nearCriticalThreshold, TypedIndexArray<Da.Shared.TextFragment[]> periodFragments, TypedIndexArray<string> codes, TypedIndexArray<string> names, TypedIndexArray<ProcessedCalendar> processedCalendars, ReportDataVM vm, TypedIndexArray<int> periodImpactChartSamplesOffset, ReadOnlyMemory<ImpactChartSample> impactChartSamples)
+            {
+                this.scheduleCache = scheduleCache;
+                this.partitioned = partitioned;
+                this.baseDate = baseDate;
+                this.targetActivityIdString = targetActivityIdString;
+                this.nearCriticalThreshold = nearCriticalThreshold;
+                this.periodFragments = periodFragments;
+                this.codes = codes;
+                this.names = names;
+                this.processedCalendars = processedCalendars;
+                this.vm = vm;
+                this.periodImpactChartSamplesOffset = periodImpactChartSamplesOffset;
+                this.impactChartSamples = impactChartSamples;
+            }
+        }
+
+        /// <summary>
+        /// Both deserializers read a yes/no setting and yield no value when the text is not
+        /// recognized by the shared bool parser.
+        /// </summary>
+        [Serializable]
+        internal sealed class FirstBoolDeserializer : FSharpFunc<string, FSharpValueOption<bool>>
+        {
+            public override FSharpValueOption<bool> Invoke(string str)
+            {
+                return Serialization.Bool.deserialize(str);
+            }
+
+            internal static readonly FirstBoolDeserializer Instance = new FirstBoolDeserializer();
+        }
+
+        [Serializable]
+        internal sealed class SecondBoolDeserializer : FSharpFunc<string, FSharpValueOption<bool>>
+        {
+            public override FSharpValueOption<bool> Invoke(string str)
+            {
+                return Serialization.Bool.deserialize(str);
+            }
+
+            internal static readonly SecondBoolDeserializer Instance = new SecondBoolDeserializer();
+        }
+
+        [Serializable]
+        public class TextMeasurer : IDisposable
+        {
+            internal System.Drawing.Font font;
+
+            /// <summary>
+            /// Width in pixels of the text drawn on one line with the held font.
+            /// </summary>
+            public int GetSingleLineWidth(string text)
+            {
+                var measurement = System.Windows.Forms.TextRenderer.MeasureText(text, font);
+
+                return measurement.Width;
+            }
+        }
+
+        [Serializable]
+        public class BrowseExportPathCommand : ICommand
+        {
+            internal ExportVM vm;
+
+            internal FSharpEvent<EventHandler, EventArgs> ev;
+        }
+
+        public interface WorkbookPaths
+        {
+            string OverviewPath
+            { get; }
+
+            /// <summary>
+            /// Each period is exported to its own workbook path.
+            /// </summary>
+            string GetPeriodPath(PeriodData p);
+
+            string ProgressTablesLegendPath { get; }
+        }
+    }
+}
