@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using DelayCalculation;
+using static Da.DelayCalculation;
 using Microsoft.FSharp.Core;
 
 namespace Da;

@@ -321,9 +321,9 @@ namespace Da
 
 			public override bool Invoke(WbsNodeNameChangedEvent evt)
 			{
-				// Passes only the events whose biz differs from the schedule's evw.euy.eup value.
-				// Events equal to that value are dropped before they reach the collector.
-				return evt.biz != this.unifiedSchedule.evw.euy.eup;
+				// Passes only the events whose WBS node is not the schedule's root (project) node.
+				// Name changes of the root node are dropped before they reach the collector.
+				return evt.wbsNodeId != this.unifiedSchedule.wbsNodes.rootId;
 			}
 		}
 
@@ -421,11 +421,11 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Returns the snapshot's own ewp array without copying it.
+			/// Returns the snapshot's own wbsNodeExists array without copying it.
 			/// </summary>
 			public override TypedIndexArray<bool> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewp;
+				return snapshot.wbsNodeExists;
 			}
 		}
 
@@ -441,7 +441,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewq;
+				return snapshot.wbsNodeName;
 			}
 		}
 
@@ -457,7 +457,7 @@ namespace Da
 
 			public override TypedIndexArray<Types.UnifiedCalendarVersion> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewr;
+				return snapshot.calendarVersion;
 			}
 		}
 
@@ -473,7 +473,7 @@ namespace Da
 
 			public override TypedIndexArray<bool> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ews;
+				return snapshot.activityExists;
 			}
 		}
 
@@ -489,7 +489,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewt;
+				return snapshot.activityCalendarId;
 			}
 		}
 
@@ -505,7 +505,7 @@ namespace Da
 
 			public override TypedIndexArray<ActivityType> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewu;
+				return snapshot.activityType;
 			}
 		}
 
@@ -521,7 +521,7 @@ namespace Da
 
 			public override TypedIndexArray<ActivityConstraint> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewv;
+				return snapshot.activityConstraint;
 			}
 		}
 
@@ -537,7 +537,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.eww;
+				return snapshot.activityCalculationConstraint;
 			}
 		}
 
@@ -553,7 +553,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.ewz;
+				return snapshot.activityActualStart;
 			}
 		}
 
@@ -569,7 +569,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.exa;
+				return snapshot.activityActualFinish;
 			}
 		}
 
@@ -585,7 +585,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.exb;
+				return snapshot.activityWbsNode;
 			}
 		}
 
@@ -601,7 +601,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.exc;
+				return snapshot.activityName;
 			}
 		}
 
@@ -617,7 +617,7 @@ namespace Da
 
 			public override TypedIndexArray<bool> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.exh;
+				return snapshot.relationshipExists;
 			}
 		}
 
@@ -633,7 +633,7 @@ namespace Da
 
 			public override TypedIndexArray<int> Invoke(Types.ScheduleSnapshot snapshot)
 			{
-				return snapshot.exi;
+				return snapshot.relationshipLag;
 			}
 		}
 
@@ -648,11 +648,11 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Groups or orders improperly changed starts by their bhf value.
+			/// Groups or orders improperly changed starts by activity id.
 			/// </summary>
 			public override int Invoke(ActualStartImproperlyChangedEvent evt)
 			{
-				return evt.bhf;
+				return evt.activityId;
 			}
 		}
 
@@ -673,32 +673,32 @@ namespace Da
 			/// </summary>
 			public override Customization.CustomizedDiff Invoke(Customization.CustomizedDiff diff)
 			{
-				int eml = diff.eml;
-				Types.ScheduleSnapshot emm = diff.emm;
-				Types.ScheduleSnapshot emn = diff.emn;
-				ScheduleStructure.StructuredProject emo = diff.emo;
-				ActivityStartedEvent[] emp = diff.emp;
-				ActivityFinishedEvent[] emq = diff.emq;
+				int eml = diff.periodIdx;
+				Types.ScheduleSnapshot emm = diff.snapshotBefore;
+				Types.ScheduleSnapshot emn = diff.snapshotAfter;
+				ScheduleStructure.StructuredProject emo = diff.structure;
+				ActivityStartedEvent[] emp = diff.actualStarts;
+				ActivityFinishedEvent[] emq = diff.actualFinishes;
 				List<int> list = new List<int>();
 				// The snapshot scanned here comes from the dataset, indexed by the old snapshot's
-				// ewk, not from diff.emm or diff.emn. Changing which source is read changes which
+				// projectId, not from diff.snapshotBefore or diff.snapshotAfter. Changing which source is read changes which
 				// activities are reported.
-				Types.ScheduleSnapshot projectData = this.dataset.dqs.dqk.rawArrayUnsafe[diff.emm.ewk];
+				Types.ScheduleSnapshot projectData = this.dataset.loaded.snapshots.rawArrayUnsafe[diff.snapshotBefore.projectId];
 				ActivityFinishedEvent[] allFinsCS = emq;
 				ActivityStartedEvent[] allStartsCS = emp;
 				ScheduleStructure.StructuredProject project = emo;
 				Types.ScheduleSnapshot projectDataNew = emn;
 				Types.ScheduleSnapshot projectDataOld2 = emm;
 				int projId = eml;
-				// Scans every index of the ewz column and reads exa at the same index, so exa must
-				// be at least as long as ewz.
-				for (int i = 0; i <= projectData.ewz.rawArrayUnsafe.Length - 1; i++)
+				// Scans every index of the actual start column and reads actual finish at the same index, so actual finish must
+				// be at least as long as actual start.
+				for (int i = 0; i <= projectData.activityActualStart.rawArrayUnsafe.Length - 1; i++)
 				{
-					// Keeps index i only when the ewz entry is below int.MaxValue and the exa
+					// Keeps index i only when the actual start entry is below int.MaxValue and the actual finish
 					// entry equals int.MaxValue, so int.MaxValue acts as the "no value" marker in
-					// both columns. For example, ewz = 120 with exa = int.MaxValue is kept, but
-					// ewz = 120 with exa = 140 is not, and neither is ewz = int.MaxValue.
-					if (projectData.ewz.rawArrayUnsafe[i] < 2147483647 && projectData.exa.rawArrayUnsafe[i] == int.MaxValue)
+					// both columns. For example, actual start = 120 with actual finish = int.MaxValue is kept, but
+					// actual start = 120 with actual finish = 140 is not, and neither is actual start = int.MaxValue.
+					if (projectData.activityActualStart.rawArrayUnsafe[i] < 2147483647 && projectData.activityActualFinish.rawArrayUnsafe[i] == int.MaxValue)
 					{
 						list.Add(i);
 					}
@@ -706,7 +706,7 @@ namespace Da
 				// Builds a new diff with the same fields in the same order and replaces only the
 				// collected index array. The indices are in ascending order, and the array is
 				// empty when nothing qualifies.
-				return new Customization.CustomizedDiff(projId, projectDataOld2, projectDataNew, project, allStartsCS, allFinsCS, list.ToArray(), diff.ems, diff.emt);
+				return new Customization.CustomizedDiff(projId, projectDataOld2, projectDataNew, project, allStartsCS, allFinsCS, list.ToArray(), diff.stallSettings, diff.activities);
 			}
 		}
 
@@ -722,12 +722,12 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Maps an id through epd. The id must be a valid index into epd, or the array access
+			/// Maps an id through topoPositions. The id must be a valid index into topoPositions, or the array access
 			/// throws.
 			/// </summary>
 			public override int Invoke(int id)
 			{
-				return this.structure.epd.rawArrayUnsafe[id];
+				return this.structure.topoPositions.rawArrayUnsafe[id];
 			}
 		}
 
@@ -743,12 +743,12 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Performs the same epd lookup, with the same requirement that the id is within epd's
+			/// Performs the same topoPositions lookup, with the same requirement that the id is within topoPositions'
 			/// range.
 			/// </summary>
 			public override int Invoke(int id)
 			{
-				return this.structure.epd.rawArrayUnsafe[id];
+				return this.structure.topoPositions.rawArrayUnsafe[id];
 			}
 		}
 	}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.FSharp.Core;
+using UtilFs.Collections;
+
+namespace Da
+{
+    /// <summary>
+    /// The network structure of the analysis set: the orders in which activities can be
+    /// scheduled, and the activities and relationships added or removed between snapshots.
+    /// </summary>
+    public static class ScheduleStructure
+    {
+        /// <summary>All activity ids in an order where every predecessor comes first; topoPositions[id] is id's place in it.</summary>
+        public sealed record TopologicalOrder(int[] topoSortedActivityIds, TypedIndexArray<int> topoPositions);
+
+        /// <summary>Activities and relationships that appear (true) or disappear (false) together.</summary>
+        public sealed record StructureChangeBatch((int, bool)[] activityExistenceChanges, (int, bool)[] relationshipExistenceChanges);
+
+        /// <summary>The structure a period starts with: its index in the dataset's structures and its positions.</summary>
+        public sealed record StructuredProject(int structureId, TypedIndexArray<int> topoPositions);
+
+        /// <summary>
+        /// Orders all activity ids so that the predecessor of every relationship for which
+        /// relationshipExists holds comes before its successor; ValueNone when those relationships
+        /// form a loop.
+        /// </summary>
+        public static FSharpValueOption<TopologicalOrder> tryTopologicalOrder(Types.UnifiedRelationships relationships, int activityCount, Func<int, bool> relationshipExists)
+        {
+            var predecessorCounts = new int[activityCount];
+            var successors = new List<int>[activityCount];
+            for (var rel = 0; rel < relationships.predecessors.rawArrayUnsafe.Length; rel++)
+            {
+                if (!relationshipExists(rel))
+                    continue;
+                var pred = relationships.predecessors.rawArrayUnsafe[rel];
+                (successors[pred] ??= new List<int>()).Add(relationships.successors.rawArrayUnsafe[rel]);
+                predecessorCounts[relationships.successors.rawArrayUnsafe[rel]]++;
+            }
+            var order = new List<int>(activityCount);
+            for (var act = 0; act < activityCount; act++)
+                if (predecessorCounts[act] == 0)
+                    order.Add(act);
+            for (var i = 0; i < order.Count; i++)
+                foreach (var succ in successors[order[i]] ?? new List<int>())
+                    if (--predecessorCounts[succ] == 0)
+                        order.Add(succ);
+            if (order.Count < activityCount)
+                return FSharpValueOption<TopologicalOrder>.ValueNone;
+            var positions = new int[activityCount];
+            for (var i = 0; i < order.Count; i++)
+                positions[order[i]] = i;
+            return FSharpValueOption<TopologicalOrder>.NewValueSome(new TopologicalOrder(order.ToArray(), new TypedIndexArray<int>(positions)));
+        }
+    }
+}
