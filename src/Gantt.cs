@@ -10,6 +10,7 @@ namespace Da
   using System.Runtime.InteropServices;
   using Microsoft.FSharp.Core;
   using Da.Shared;
+  using UtilFs.Collections;
 
   public static partial class Gantt
   {
@@ -319,7 +320,7 @@ namespace Da
       {
         get
         {
-          if (groupByWbs && sortField.Equals(ActivitySortField.ActivityId) && sortAscending)
+          if (groupByWbs && sortField.Equals(ActivitySortField.Activity_ID) && sortAscending)
           {
             return false;
           }

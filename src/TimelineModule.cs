@@ -3,7 +3,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections.Generic;
-using static Da.Shared;
+using Da.Shared;
 using static Da.TimelineModule;
 using static UtilFs.VTuple2;
 
