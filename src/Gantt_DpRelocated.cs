@@ -275,8 +275,8 @@ namespace Da
       // CriticalDriving needs both ends to be weakly critical. Otherwise the result is Driving,
       // because callers only reach this point for driving links.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -339,8 +339,8 @@ namespace Da
       }
       // Both ends must be weakly critical for CriticalDriving.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -400,8 +400,8 @@ namespace Da
       }
       // The link is CriticalDriving only when both sides are weakly critical.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -461,8 +461,8 @@ namespace Da
       }
       // The link is CriticalDriving only when both ends qualify. Otherwise it is Driving.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -521,9 +521,9 @@ namespace Da
         // non-driving wins over the criticality test. Only links that are both active and driving
         // reach the weak-criticality style.
         if (!relDrivingDateIsActive.rawArrayUnsafe[relId])
-          linkStyle = LinkStyle.Inactive;
+          linkStyle = LinkStyle.None;
         else if (!relIsDriving.rawArrayUnsafe[relId])
-          linkStyle = LinkStyle.NonDriving;
+          linkStyle = LinkStyle.DrivingDateOnly;
         else
           linkStyle = predecessorLinkStyle2(activities, actStartIsWeaklyCritical,
             actFinishIsWeaklyCritical, actId, otherId, rel, null);
@@ -561,9 +561,9 @@ namespace Da
         var rel = (Primavera.RelationshipType)(bits >> 25 & 3);
         LinkStyle linkStyle;
         if (!relDrivingDateIsActive.rawArrayUnsafe[relId])
-          linkStyle = LinkStyle.Inactive;
+          linkStyle = LinkStyle.None;
         else if (!relIsDriving.rawArrayUnsafe[relId])
-          linkStyle = LinkStyle.NonDriving;
+          linkStyle = LinkStyle.DrivingDateOnly;
         else
           linkStyle = successorLinkStyle2(activities, actStartIsWeaklyCritical,
             actFinishIsWeaklyCritical, actId, otherId, rel, null);
@@ -638,8 +638,8 @@ namespace Da
       }
       // Both sides must be weakly critical for CriticalDriving.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -697,8 +697,8 @@ namespace Da
       }
       // Both sides must be weakly critical for CriticalDriving.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
 
     /// <summary>
@@ -756,8 +756,8 @@ namespace Da
       }
       // Both sides must be weakly critical for CriticalDriving.
       return predSideIsWeaklyCritical && otherIsWeaklyCritical
-        ? LinkStyle.CriticalDriving
-        : LinkStyle.Driving;
+        ? LinkStyle.DrivenAndWeaklyCriticalRelations
+        : LinkStyle.DrivenRelations;
     }
   }
 }
