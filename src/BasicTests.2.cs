@@ -29,6 +29,9 @@ namespace Da {
                     ("data date", project.DataDate, back.DataDate),
                     ("planned start", project.PlanStart, back.PlanStart),
                     ("default calendar", project.DefaultCalendarId, back.DefaultCalendarId),
+                    ("start-to-start lag mode", project.StartToStartLagMode, back.StartToStartLagMode),
+                    ("progressed scheduling mode", project.ProgressedSchedulingMode, back.ProgressedSchedulingMode),
+                    ("ignore external relationships", project.IgnoreExternalRelationships, back.IgnoreExternalRelationships),
                 };
                 foreach (var (name, before, after) in pairs) {
                     if (!Equals(before, after)) {

@@ -10,14 +10,24 @@ namespace Primavera
     public static partial class XerOutput
     {
         internal static readonly string[] projectFields =
-            { "proj_id", "proj_short_name", "last_recalc_date", "plan_start_date", "clndr_id" };
+            { "proj_id", "proj_short_name", "last_recalc_date", "plan_start_date", "clndr_id",
+              "sched_lag_early_start_flag", "sched_retained_logic", "sched_progress_override", "sched_outer_depend_type" };
 
         internal static string formatDate(DateTime date) => date.ToString(XerParser.DateFormat, CultureInfo.InvariantCulture);
 
         internal static string formatInt(int value) => value.ToString(CultureInfo.InvariantCulture);
 
+        internal static string formatFlag(bool value) => value ? "Y" : "N";
+
         internal static string[] projectRow(ProjectInfo project) =>
-            new[] { formatInt(project.Id), project.ShortName, formatDate(project.DataDate), formatDate(project.PlanStart), formatInt(project.DefaultCalendarId) };
+            new[]
+            {
+                formatInt(project.Id), project.ShortName, formatDate(project.DataDate), formatDate(project.PlanStart), formatInt(project.DefaultCalendarId),
+                formatFlag(project.StartToStartLagMode == StartToStartLagMode.IgnoreStartToStartRelationshipRetainedLogicDuringAutomaticRescheduling),
+                formatFlag(project.ProgressedSchedulingMode == ProgressedSchedulingMode.RetainedLogic),
+                formatFlag(project.ProgressedSchedulingMode == ProgressedSchedulingMode.ProgressOverride),
+                project.IgnoreExternalRelationships ? "SD_None" : "SD_Both",
+            };
 
         internal static void writeTable(TextWriter writer, string name, string[] fields, IEnumerable<string[]> rows)
         {
