@@ -115,5 +115,50 @@ namespace Da.Tests
             Assert.True(parsed.IsError && parsed.ErrorValue.IsInvalidValue);
             Assert.Contains("TT_Other", parsed.ErrorValue.Item);
         }
+        static string Shifts(WorkShift[] shifts) => string.Join(",", shifts.Select(s => $"{s.StartMinute}-{s.FinishMinute}"));
+
+        /// <summary>Every value the parser reads of a schedule, as text to compare.</summary>
+        internal static string Describe(Schedule s)
+        {
+            var p = s.Project;
+            var lines = new[] { $"{p.Id} {p.ShortName} {p.DataDate} {p.PlanStart} {p.DefaultCalendarId} {p.StartToStartLagMode} {p.ProgressedSchedulingMode} {p.IgnoreExternalRelationships}" }
+                .Concat(s.Calendars.rawArrayUnsafe.OrderBy(c => c.Id).Select(c =>
+                    $"{c.Id} {c.Name} {string.Join("/", c.WorkWeek.Select(Shifts))} {string.Join("/", c.Exceptions.OrderBy(e => e.Key).Select(e => e.Key + "=" + Shifts(e.Value)))} "
+                    + $"{c.ConversionFactors.HoursPerDay} {c.ConversionFactors.HoursPerWeek} {c.ConversionFactors.HoursPerMonth} {c.ConversionFactors.HoursPerYear}"))
+                .Concat(s.WbsNodes.rawArrayUnsafe.Select(w => $"{w.Id} {w.ParentId} {w.Code} {w.Name}"))
+                .Concat(s.Activities.rawArrayUnsafe.Select(a =>
+                    $"{a.Id} {a.Code} {a.Name} {a.ActivityType} {a.CalendarId} {a.WbsId} {a.OriginalDuration} {a.RemainingDuration} {a.ActualStart} {a.ActualFinish} "
+                    + $"{a.Constraint.Tag} {a.Constraint.Item} {a.SuspendDate} {a.ResumeDate} {a.ExternalEarlyStart}"))
+                .Concat(s.Relationships.rawArrayUnsafe.Select(r => $"{r.Id} {r.PredecessorId} {r.SuccessorId} {r.Type} {r.Lag}"));
+            return string.Join("\n", lines);
+        }
+
+        [Fact]
+        public void WrittenSchedulesParseBackToTheSameValues()
+        {
+            using var files = new XerTestFiles();
+            var schedules = Parse(files.Write("two.xer", TwoProjects));
+            var copy = System.IO.Path.Combine(files.Folder, "copy.xer");
+            Assert.True(XerOutput.writeSchedules(copy, Encoding.UTF8, schedules).IsOk);
+            Assert.Equal(schedules.Select(Describe), Parse(copy).Select(Describe));
+
+            var single = System.IO.Path.Combine(files.Folder, "beta.xer");
+            Assert.True(XerOutput.writeSchedules(single, Encoding.UTF8, new[] { schedules[1] }).IsOk);
+            Assert.Equal(Describe(schedules[1]), Describe(Parse(single).Single()));
+        }
+
+        [Fact]
+        public void ANameWithATabIsNotExported()
+        {
+            using var files = new XerTestFiles();
+            var schedules = Parse(files.Write("two.xer", TwoProjects));
+            var a = schedules[1].Activities.rawArrayUnsafe[1];
+            schedules[1].Activities.rawArrayUnsafe[1] = new Activity(a.Id, a.Code, "Super\tvision", a.ActivityType, a.CalendarId, a.WbsId,
+                a.OriginalDuration, a.RemainingDuration, a.ActualStart, a.ActualFinish, a.Constraint, a.SuspendDate, a.ResumeDate, a.ExternalEarlyStart);
+            var path = System.IO.Path.Combine(files.Folder, "out.xer");
+            var result = XerOutput.writeSchedules(path, Encoding.UTF8, schedules);
+            Assert.True(result.IsError && result.ErrorValue.IsInvalidValue);
+            Assert.False(System.IO.File.Exists(path));
+        }
     }
 }

@@ -489,9 +489,11 @@ namespace Primavera
                     var relationship = new Relationship(
                         parseInt(table, row, "task_pred_id"), parseInt(table, row, "pred_task_id"), parseInt(table, row, "task_id"),
                         parseRelationshipType(table, row), parseHoursAsMinutes(table, row, "lag_hr_cnt"));
-                    var successorProject = activityProject.TryGetValue(relationship.SuccessorId, out var s) ? s : parseInt(table, row, "proj_id");
-                    var predecessorProject = activityProject.TryGetValue(relationship.PredecessorId, out var p) ? p
-                        : get(table, row, "pred_proj_id") == "" ? successorProject : parseInt(table, row, "pred_proj_id");
+                    int projectOf(int activityId, string field) =>
+                        activityProject.TryGetValue(activityId, out var projectId) ? projectId
+                            : get(table, row, field) == "" ? -1 : parseInt(table, row, field);
+                    var successorProject = projectOf(relationship.SuccessorId, "proj_id");
+                    var predecessorProject = projectOf(relationship.PredecessorId, "pred_proj_id");
                     if (index.TryGetValue(successorProject, out var i))
                         relationships[i].Add(relationship);
                     if (predecessorProject != successorProject && index.TryGetValue(predecessorProject, out i))
