@@ -17,7 +17,7 @@ namespace Da.Tests
                 .ToArray());
 
         static ScheduleRevisionProps Lag(string code, int before, int after, int afterFloat) =>
-            new ScheduleRevisionProps(new AnnotatedLagChanged(new LagAnnotation(new LagChange(before, after), 0, afterFloat)), null, code);
+            new ScheduleRevisionProps(new AnnotatedLagChanged(new ChangeAnnotation<LagChange>(new LagChange(before, after), 0, afterFloat)), null, code);
 
         static string Codes(ScheduleRevisionProps[] revisions) => string.Join(" ", revisions.Select(r => r.Code));
 
@@ -68,7 +68,7 @@ namespace Da.Tests
         {
             var kind = SyntheticEventKind.ForecastDurationChangedKind;
             ScheduleRevisionProps Duration(string code, int before, int after) =>
-                new ScheduleRevisionProps(new AnnotatedForecastDurationChanged(new ForecastDurationAnnotation(new DurationChange(before, after), 0, 0)), null, code);
+                new ScheduleRevisionProps(new AnnotatedForecastDurationChanged(new ChangeAnnotation<DurationChange>(new DurationChange(before, after), 0, 0)), null, code);
             var revisions = new[] { Duration("D1", 1, 4), Duration("D2", 5, 3), Duration("D3", 2, 2) };
 
             var keys = TimelineModule.updateRevisionKey(kind, 1, RevisionKey.Change, ThreeKeysPerKind());

@@ -47,11 +47,11 @@ namespace Da.Views
         public sealed class AnnotatedConstraintChanged(FloatAnnotation item) : Case<FloatAnnotation>(5, item);
         public sealed class AnnotatedActualStartImproperlyChanged(FloatAnnotation item) : Case<FloatAnnotation>(6, item);
         public sealed class AnnotatedActualFinishImproperlyChanged(FloatAnnotation item) : Case<FloatAnnotation>(7, item);
-        public sealed class AnnotatedForecastDurationChanged(ForecastDurationAnnotation item) : Case<ForecastDurationAnnotation>(8, item);
+        public sealed class AnnotatedForecastDurationChanged(ChangeAnnotation<DurationChange> item) : Case<ChangeAnnotation<DurationChange>>(8, item);
         public sealed class AnnotatedSuspendResumeChanged(FloatAnnotation item) : Case<FloatAnnotation>(9, item);
         public sealed class AnnotatedActivityWbsNodeChanged(FloatAnnotation item) : Case<FloatAnnotation>(10, item);
         public sealed class AnnotatedActivityNameChanged(FloatAnnotation item) : Case<FloatAnnotation>(11, item);
-        public sealed class AnnotatedLagChanged(LagAnnotation item) : Case<LagAnnotation>(14, item);
+        public sealed class AnnotatedLagChanged(ChangeAnnotation<LagChange> item) : Case<ChangeAnnotation<LagChange>>(14, item);
     }
 
     /// <summary>The total float of the changed activity before and after the event, in minutes.</summary>
@@ -61,10 +61,10 @@ namespace Da.Views
         public int afterFloat { get; } = afterFloat;
     }
 
-    /// <summary>A forecast duration change with the floats around it.</summary>
-    public sealed class ForecastDurationAnnotation(DurationChange @event, int beforeFloat, int afterFloat)
+    /// <summary>A change (of a duration or a lag) with the floats around it.</summary>
+    public sealed class ChangeAnnotation<TChange>(TChange @event, int beforeFloat, int afterFloat)
     {
-        public DurationChange @event { get; } = @event;
+        public TChange @event { get; } = @event;
         public int beforeFloat { get; } = beforeFloat;
         public int afterFloat { get; } = afterFloat;
     }
@@ -73,14 +73,6 @@ namespace Da.Views
     {
         public int durationBefore { get; } = durationBefore;
         public int durationAfter { get; } = durationAfter;
-    }
-
-    /// <summary>A lag change with the floats around it.</summary>
-    public sealed class LagAnnotation(LagChange @event, int beforeFloat, int afterFloat)
-    {
-        public LagChange @event { get; } = @event;
-        public int beforeFloat { get; } = beforeFloat;
-        public int afterFloat { get; } = afterFloat;
     }
 
     public sealed class LagChange(int before, int after)
