@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Primavera;
@@ -137,7 +138,7 @@ namespace Da
         /// relationships by their ends and type. Relationships to activities outside a project
         /// are left out. Hidden resource-dependent activities are counted per project.
         /// </summary>
-        public static LoadedDataset createLoadedDataset(Schedule[] schedules)
+        internal static LoadedDataset createLoadedDataset(Schedule[] schedules)
         {
             var xers = schedules.OrderBy(x => x.Project.DataDate).ToArray();
             var baseDate = xers.Min(x => x.Project.PlanStart < x.Project.DataDate ? x.Project.PlanStart : x.Project.DataDate).Date;
@@ -278,8 +279,8 @@ namespace Da
                     tia(wbsNode), tia(name), suspendResume, externalEarlyStarts, explicitExternalEarlyStarts, alap.ToArray(),
                     tia(relExists), tia(lag), new List<(int, int)>(),
                     new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(), new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(),
-                    System.Array.Empty<int>(), false, false, StartToStartLagMode.UseStartToStartRelationshipRetainedLogicDuringAutomaticRescheduling,
-                    ProgressedSchedulingMode.RetainedLogic, System.Array.Empty<int>(),
+                    System.Array.Empty<int>(), xer.Project.IgnoreExternalRelationships, false, xer.Project.StartToStartLagMode,
+                    xer.Project.ProgressedSchedulingMode, System.Array.Empty<int>(),
                     System.Array.Empty<Types.AlignedActivity<int, FSharpValueOption<int>, FSharpValueOption<int>, FSharpValueOption<int>>>(),
                     tia(xerIds), tia(Enumerable.Repeat(int.MaxValue, nAct).ToArray()));
             }
@@ -292,6 +293,25 @@ namespace Da
                 new Types.UnifiedCalendars<ProcessedCalendar>(tia(new ProcessedCalendar[calendarVersions.Length]), tia(calendarVersions)),
                 tia(names.keys.ToArray()));
             return new LoadedDataset(unified, tia(snapshots), tia(projectInfos), tia(xers), hiddenRda.ToArray(), baseDate);
+        }
+
+        /// <summary>
+        /// Reads the projects of the .xer files of an analysis set, each project one snapshot, and
+        /// unifies them; the first file that cannot be read is the failure.
+        /// </summary>
+        public static FSharpResult<LoadedDataset, LoadFailureInfo> loadDataset(FSharpValueOption<Encoding> encoding, string[] files)
+        {
+            var schedules = new List<Schedule>();
+            foreach (var file in files)
+            {
+                var parsed = XerParser.ParseSchedules(encoding, file);
+                if (parsed.IsError)
+                    return FSharpResult<LoadedDataset, LoadFailureInfo>.NewError(new LoadFailureInfo(file, parsed.ErrorValue.ToString()));
+                schedules.AddRange(parsed.ResultValue);
+            }
+            if (schedules.Count == 0)
+                return FSharpResult<LoadedDataset, LoadFailureInfo>.NewError(new LoadFailureInfo(files.FirstOrDefault() ?? "", "the analysis set has no projects"));
+            return FSharpResult<LoadedDataset, LoadFailureInfo>.NewOk(createLoadedDataset(schedules.ToArray()));
         }
 
         /// <summary>The ids that exist in both snapshots and whose column value differs between them.</summary>

@@ -1,10 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Da.Shared;
 using Microsoft.FSharp.Core;
 using Primavera;
-using UtilFs.Collections;
 using Xunit;
 using static Da.DelayCalculation;
 
@@ -12,22 +11,39 @@ namespace Da.Tests
 {
     public class DelayCalculationTests
     {
-        static readonly DateTime Day = new DateTime(2026, 1, 5);
-        static readonly FSharpValueOption<DateTime> None = FSharpValueOption<DateTime>.ValueNone;
+        static string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
 
-        static FSharpValueOption<DateTime> At(int hours) => FSharpValueOption<DateTime>.NewValueSome(Day.AddHours(hours));
+        /// <summary>A TASK row's fields before proj_id: id, code, name, type, remaining hours, actual dates, constraint.</summary>
+        static string T(int id, string code, int remainingHours = 8, string start = "", string finish = "", string cstr = "", string cstrDate = "", string type = "TT_Task") =>
+            $"{id}\t{code}\t{code} name\t{type}\t{remainingHours}\t{start}\t{finish}\t{cstr}\t{cstrDate}";
 
-        static Activity Act(int id, string code, FSharpValueOption<DateTime> start = default, FSharpValueOption<DateTime> finish = default,
-            int remaining = 480, ActivityConstraint constraint = null, ActivityType type = ActivityType.TaskDependent) =>
-            new Activity(id, code, code + " name", type, 1, 2, 480, remaining, start, finish, constraint ?? ActivityConstraint.NoConstraint, None, None, None);
+        /// <summary>A TASKPRED row's fields before proj_id: id, successor, predecessor, finish-to-start, lag hours.</summary>
+        static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
 
-        static Schedule Project(int id, int dataDateHours, Activity[] acts, Relationship[] rels, string rootName = "Project", string wbsName = "Design")
+        /// <summary>Writes a .xer file of one project with a Standard calendar, a project node and one WBS node (id 2) under it.</summary>
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, string rootName = "Project", string wbsName = "Design") =>
+            files.Write($"p{proj}.xer", new[]
+                {
+                    "ERMHDR\t19.12",
+                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
+                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(8)}\t1",
+                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
+                    "%R\t1\tStandard\t8\t40\t172\t2000\t",
+                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
+                    $"%R\t1\t{proj}\tY\t\tP{proj}\t{rootName}", $"%R\t2\t{proj}\tN\t1\tW1\t{wbsName}",
+                    "%T\tTASK",
+                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                }
+                .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t2\t1\t8"))
+                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
+                .Concat(rels.Select(r => $"%R\t{r}\t{proj}\t{proj}"))
+                .Append("%E").ToArray());
+
+        static LoadedDataset Load(params string[] files)
         {
-            var shifts = Enumerable.Range(0, 7).Select(d => d is 0 or 6 ? new WorkShift[0] : new[] { new WorkShift(480, 960) }).ToArray();
-            var calendar = new Calendar(1, "Standard", shifts, new Dictionary<DateTime, WorkShift[]>(), new TimeConversionFactors(8, 40, 172, 2000));
-            return new Schedule(new ProjectInfo(id, "P" + id, Day.AddHours(dataDateHours), Day, 1),
-                new TypedIndexArray<Activity>(acts), new TypedIndexArray<Relationship>(rels), new TypedIndexArray<Calendar>(new[] { calendar }),
-                new TypedIndexArray<WbsNode>(new[] { new WbsNode(1, -1, "P" + id, rootName), new WbsNode(2, 1, "W1", wbsName) }));
+            var loaded = loadDataset(FSharpValueOption<Encoding>.ValueNone, files);
+            Assert.True(loaded.IsOk, loaded.IsError ? loaded.ErrorValue.ToString() : "");
+            return loaded.ResultValue;
         }
 
         static int ActId(LoadedDataset d, string code) => System.Array.IndexOf(d.unifiedSchedule.activities.codes.rawArrayUnsafe, code);
@@ -39,26 +55,24 @@ namespace Da.Tests
         [Fact]
         public void RevisionsBetweenTwoSnapshotsGiveTheirSyntheticEvents()
         {
-            var before = Project(1, 0,
-                new[] { Act(10, "A1"), Act(11, "A2"), Act(12, "A3") },
-                new[] { new Relationship(20, 10, 11, RelationshipType.FinishToStart, 0), new Relationship(21, 11, 12, RelationshipType.FinishToStart, 0) });
-            var constraint = ActivityConstraint.NewStartOnOrAfter(Day.AddDays(3).AddHours(8));
-            var after = Project(2, 24,
-                new[] { Act(30, "A1", remaining: 960), Act(31, "A2", constraint: constraint), Act(33, "A4") },
-                new[] { new Relationship(40, 30, 31, RelationshipType.FinishToStart, 60), new Relationship(41, 31, 33, RelationshipType.FinishToStart, 0) },
-                rootName: "Project, second update", wbsName: "Design phase");
+            using var files = new XerTestFiles();
+            var before = Xer(files, 1, 0, new[] { T(10, "A1"), T(11, "A2"), T(12, "A3") }, new[] { R(20, 10, 11), R(21, 11, 12) });
+            var after = Xer(files, 2, 24, new[] { T(30, "A1", remainingHours: 16), T(31, "A2", cstr: "CS_MSOA", cstrDate: H(80)), T(33, "A4") },
+                new[] { R(40, 30, 31, lagHours: 1), R(41, 31, 33) }, rootName: "Project, second update", wbsName: "Design phase");
 
-            var loaded = createLoadedDataset(new[] { after, before });
+            var loaded = Load(after, before);
             var events = analyzeStructure(loaded).periodRevisions.rawArrayUnsafe.Single();
 
+            // The project node's new name is not a revision.
             Assert.Equal(new[] { 0, 5, 8, 13, 15 }, events.Select(e => e.Tag));
             var batch = ((SyntheticEvent.StructureChanged)events[0]).Item;
             Assert.Equal(1, batch.snapshotId);
             Assert.Equal(new[] { (ActId(loaded, "A3"), false), (ActId(loaded, "A4"), true) }, batch.batch.activityExistenceChanges.OrderBy(c => c.Item1));
             Assert.Equal(new[] { (RelId(loaded, "A2", "A3"), false), (RelId(loaded, "A2", "A4"), true) }, batch.batch.relationshipExistenceChanges.OrderBy(c => c.Item1));
             var constraintChange = ((SyntheticEvent.ConstraintChanged)events[1]).Item;
-            Assert.Equal((ActId(loaded, "A2"), constraint), (constraintChange.activityId, constraintChange.constraint));
-            Assert.Equal(ActivityConstraint.StartOnOrAfterTag, constraintChange.packedConstraint & 7);
+            Assert.Equal(ActId(loaded, "A2"), constraintChange.activityId);
+            Assert.Equal(ActivityConstraint.NewStartOnOrAfter(DateTime.Parse(H(80))), constraintChange.constraint);
+            Assert.Equal(ActivityConstraint.StartOnOrAfterTag | (80 * 60) << 3, constraintChange.packedConstraint);
             Assert.Equal(new ForecastDurationChangedEvent(ActId(loaded, "A1"), 960), ((SyntheticEvent.ForecastDurationChanged)events[2]).Item);
             Assert.Equal(new LagChangedEvent(60, RelId(loaded, "A1", "A2"), ActId(loaded, "A1")), ((SyntheticEvent.LagChanged)events[3]).Item);
             var nameChange = ((SyntheticEvent.WbsNodeNameChanged)events[4]).Item;
@@ -70,12 +84,11 @@ namespace Da.Tests
         {
             // B, D and E are in progress at the first data date, C starts and D finishes inside the
             // period, and E's recorded start is moved back, which is the only revision.
-            var before = Project(1, 24,
-                new[] { Act(1, "A", At(8), At(16)), Act(2, "B", At(8)), Act(3, "C"), Act(4, "D", At(9)), Act(5, "E", At(10)) }, new Relationship[0]);
-            var after = Project(2, 48,
-                new[] { Act(1, "A", At(8), At(16)), Act(2, "B", At(8)), Act(3, "C", At(32)), Act(4, "D", At(9), At(40)), Act(5, "E", At(2)) }, new Relationship[0]);
+            using var files = new XerTestFiles();
+            var before = Xer(files, 1, 24, new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C"), T(4, "D", 8, H(9)), T(5, "E", 8, H(10)) }, new string[0]);
+            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C", 8, H(32)), T(4, "D", 0, H(9), H(40)), T(5, "E", 8, H(2)) }, new string[0]);
 
-            var loaded = createLoadedDataset(new[] { before, after });
+            var loaded = Load(before, after);
             var analyzed = analyzeStructure(loaded);
             var diff = partition(analyzed).diffs.rawArrayUnsafe.Single();
 
@@ -89,10 +102,11 @@ namespace Da.Tests
         [Fact]
         public void AReversedRelationshipInvertsTheStructure()
         {
-            var before = Project(1, 0, new[] { Act(1, "A"), Act(2, "B") }, new[] { new Relationship(1, 1, 2, RelationshipType.FinishToStart, 0) });
-            var after = Project(2, 24, new[] { Act(1, "A"), Act(2, "B") }, new[] { new Relationship(1, 2, 1, RelationshipType.FinishToStart, 0) });
+            using var files = new XerTestFiles();
+            var before = Xer(files, 1, 0, new[] { T(1, "A"), T(2, "B") }, new[] { R(1, 1, 2) });
+            var after = Xer(files, 2, 24, new[] { T(1, "A"), T(2, "B") }, new[] { R(1, 2, 1) });
 
-            var analyzed = analyzeStructure(createLoadedDataset(new[] { before, after }));
+            var analyzed = analyzeStructure(Load(before, after));
 
             var inverted = ((SyntheticEvent.StructureInverted)analyzed.periodRevisions.rawArrayUnsafe.Single().Single()).Item;
             Assert.Equal(1, inverted.structureId);
@@ -102,13 +116,26 @@ namespace Da.Tests
         [Fact]
         public void HiddenResourceDependentActivitiesAreCountedPerProject()
         {
-            var plain = Project(1, 0, new[] { Act(1, "A") }, new Relationship[0]);
-            var withRda = Project(2, 24, new[] { Act(1, "A"), Act(2, "R1", type: ActivityType.HiddenRda), Act(3, "R2", type: ActivityType.HiddenRda) }, new Relationship[0]);
+            using var files = new XerTestFiles();
+            var plain = Xer(files, 1, 0, new[] { T(1, "A") }, new string[0]);
+            var withRda = Xer(files, 2, 24, new[] { T(1, "A"), T(2, "R1", type: "TT_Rsrc"), T(3, "R2", type: "TT_Rsrc") }, new string[0]);
 
-            var loaded = createLoadedDataset(new[] { withRda, plain });
+            var loaded = Load(withRda, plain);
 
             Assert.Equal(new[] { (1, 2) }, loaded.hiddenRdaActivities.Select(h => (h.projectIdx, h.count)));
             Assert.Equal("P2", loaded.projectInfos.rawArrayUnsafe[1].SortedProjectCode);
+        }
+
+        [Fact]
+        public void AnUnreadableFileIsTheLoadFailure()
+        {
+            using var files = new XerTestFiles();
+            var good = Xer(files, 1, 0, new[] { T(1, "A") }, new string[0]);
+            var bad = files.Write("bad.xer", "not an xer file");
+
+            var loaded = loadDataset(FSharpValueOption<Encoding>.ValueNone, new[] { good, bad });
+
+            Assert.Equal(bad, loaded.ErrorValue.file);
         }
     }
 }
