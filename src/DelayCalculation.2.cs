@@ -287,8 +287,7 @@ namespace Da
 
             var unified = new Types.UnifiedSchedule<ProcessedCalendar>(
                 new Types.UnifiedActivities(nAct, tia(actIds.keys.ToArray())),
-                new Types.UnifiedRelationships(tia(relKeys.Select(r => r.pred).ToArray()), tia(relKeys.Select(r => r.succ).ToArray()),
-                    tia(relKeys.Select(r => r.type).ToArray()), tia(successorIndexByPredecessor)),
+                new Types.UnifiedRelationships(tia(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), tia(successorIndexByPredecessor)),
                 new Types.UnifiedWbsNodes(0, tia(wbsIds.keys.ToArray())),
                 new Types.UnifiedCalendars<ProcessedCalendar>(tia(new ProcessedCalendar[calendarVersions.Length]), tia(calendarVersions)),
                 tia(names.keys.ToArray()));
@@ -410,7 +409,7 @@ namespace Da
                         id, hasDate ? FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(dateAfter) : default, !after.ignoreExternalRelationships)));
             }
             foreach (var id in changed(BoolColumn3Selector.Instance, IntColumn8Selector.Instance, before, after))
-                events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.predecessors.rawArrayUnsafe[id])));
+                events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.rels.rawArrayUnsafe[id].predecessor)));
 
             var wbsBefore = BoolColumn1Selector.Instance.Invoke(before).rawArrayUnsafe;
             var wbsAfter = BoolColumn1Selector.Instance.Invoke(after).rawArrayUnsafe;

@@ -29,13 +29,13 @@ namespace Da
         {
             var predecessorCounts = new int[activityCount];
             var successors = new List<int>[activityCount];
-            for (var rel = 0; rel < relationships.predecessors.rawArrayUnsafe.Length; rel++)
+            for (var id = 0; id < relationships.rels.rawArrayUnsafe.Length; id++)
             {
-                if (!relationshipExists(rel))
+                if (!relationshipExists(id))
                     continue;
-                var pred = relationships.predecessors.rawArrayUnsafe[rel];
-                (successors[pred] ??= new List<int>()).Add(relationships.successors.rawArrayUnsafe[rel]);
-                predecessorCounts[relationships.successors.rawArrayUnsafe[rel]]++;
+                var rel = relationships.rels.rawArrayUnsafe[id];
+                (successors[rel.predecessor] ??= new List<int>()).Add(rel.successor);
+                predecessorCounts[rel.successor]++;
             }
             var order = new List<int>(activityCount);
             for (var act = 0; act < activityCount; act++)

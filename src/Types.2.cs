@@ -43,9 +43,10 @@ namespace Da
         /// each activity's predecessors are contiguous; successorIndexByPredecessor gives a
         /// relationship's slot in the order by predecessor then successor.
         /// </summary>
-        public sealed record UnifiedRelationships(
-            TypedIndexArray<int> predecessors, TypedIndexArray<int> successors,
-            TypedIndexArray<Pri.RelationshipType> types, TypedIndexArray<int> successorIndexByPredecessor);
+        public sealed record UnifiedRelationships(TypedIndexArray<UnifiedRel> rels, TypedIndexArray<int> successorIndexByPredecessor);
+
+        /// <summary>A relationship between two unified activity ids.</summary>
+        public sealed record UnifiedRel(int predecessor, int successor, Pri.RelationshipType type);
 
         /// <summary>The WBS nodes of all snapshots; the project node of every snapshot is rootId.</summary>
         public sealed record UnifiedWbsNodes(int rootId, TypedIndexArray<string> codes);

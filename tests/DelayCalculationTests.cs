@@ -49,8 +49,7 @@ namespace Da.Tests
         static int ActId(LoadedDataset d, string code) => System.Array.IndexOf(d.unifiedSchedule.activities.codes.rawArrayUnsafe, code);
 
         static int RelId(LoadedDataset d, string pred, string succ) =>
-            Enumerable.Range(0, d.unifiedSchedule.relationships.predecessors.rawArrayUnsafe.Length).Single(r =>
-                d.unifiedSchedule.relationships.predecessors.rawArrayUnsafe[r] == ActId(d, pred) && d.unifiedSchedule.relationships.successors.rawArrayUnsafe[r] == ActId(d, succ));
+            System.Array.FindIndex(d.unifiedSchedule.relationships.rels.rawArrayUnsafe, r => r.predecessor == ActId(d, pred) && r.successor == ActId(d, succ));
 
         [Fact]
         public void RevisionsBetweenTwoSnapshotsGiveTheirSyntheticEvents()
