@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using Microsoft.FSharp.Core;
-using Primavera.Scheduling.Calendars;
 using UtilFs.Collections;
 using Pri = Primavera;
 

@@ -82,10 +82,12 @@ namespace Da.Tests
         public void ActivitiesInProgressAtThePeriodStartAreStallExempt()
         {
             // B, D and E are in progress at the first data date, C starts and D finishes inside the
-            // period, and E's recorded start is moved back, which is the only revision.
+            // period; E's recorded start is moved back and F's start is recorded before the first
+            // data date, which are revisions, not progress.
             using var files = new XerTestFiles();
-            var before = Xer(files, 1, 24, new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C"), T(4, "D", 8, H(9)), T(5, "E", 8, H(10)) }, new string[0]);
-            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C", 8, H(32)), T(4, "D", 0, H(9), H(40)), T(5, "E", 8, H(2)) }, new string[0]);
+            var before = Xer(files, 1, 24, new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C"), T(4, "D", 8, H(9)), T(5, "E", 8, H(10)), T(6, "F") }, new string[0]);
+            var after = Xer(files, 2, 48,
+                new[] { T(1, "A", 0, H(8), H(16)), T(2, "B", 8, H(8)), T(3, "C", 8, H(32)), T(4, "D", 0, H(9), H(40)), T(5, "E", 8, H(2)), T(6, "F", 8, H(20)) }, new string[0]);
 
             var loaded = Load(before, after);
             var analyzed = analyzeStructure(loaded);
@@ -94,8 +96,8 @@ namespace Da.Tests
             Assert.Equal(new[] { ActId(loaded, "B"), ActId(loaded, "D"), ActId(loaded, "E") }, diff.stallExemptActivities);
             Assert.Equal(new[] { new ActivityStartedEvent(ActId(loaded, "C"), 32 * 60) }, diff.actualStarts);
             Assert.Equal(new[] { new ActivityFinishedEvent(ActId(loaded, "D"), 40 * 60) }, diff.actualFinishes);
-            var revision = (SyntheticEvent.ActualStartImproperlyChanged)analyzed.periodRevisions.rawArrayUnsafe.Single().Single();
-            Assert.Equal(FSharpValueOption<int>.NewValueSome(2 * 60), revision.Item.actualStart);
+            Assert.Equal(new[] { (ActId(loaded, "E"), 2 * 60), (ActId(loaded, "F"), 20 * 60) }, analyzed.periodRevisions.rawArrayUnsafe.Single()
+                .Select(e => ((SyntheticEvent.ActualStartImproperlyChanged)e).Item).Select(e => (e.activityId, e.actualStart.Item)));
         }
 
         [Fact]
