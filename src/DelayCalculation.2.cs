@@ -350,7 +350,7 @@ namespace Da
         /// exist in both. Values that progress explains (new actual dates in the period, the
         /// remaining duration of started activities) are left to the simulation.
         /// </summary>
-        public static List<SyntheticEvent> revisionEvents(Types.UnifiedSchedule<ProcessedCalendar> unified, Types.ScheduleSnapshot before, Types.ScheduleSnapshot after)
+        internal static List<SyntheticEvent> revisionEvents(Types.UnifiedSchedule<ProcessedCalendar> unified, Types.ScheduleSnapshot before, Types.ScheduleSnapshot after)
         {
             var events = new List<SyntheticEvent>();
             var snapshotId = after.projectId;
