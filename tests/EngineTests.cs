@@ -149,6 +149,28 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AsLateAsPossibleExternalEarlyStartAndResumeDate()
+        {
+            // Data date Monday 08:00. 0 (4h, ALAP) and 1 (1 day) precede 2 (1 day) FS; 3 (1 day)
+            // has an external early start Wednesday 10:00; 4 started the Friday before with 4h
+            // left, suspended that Friday 12:00 and resumes Tuesday 13:00.
+            var external = new Activity(3, "A3", "A3", ActivityType.TaskDependent, 1, 1, 480, 480, None, None,
+                ActivityConstraint.NoConstraint, None, None, At(M(2, 10)));
+            var suspended = new Activity(4, "A4", "A4", ActivityType.TaskDependent, 1, 1, 480, 240, At(M(-3, 8)), None,
+                ActivityConstraint.NoConstraint, At(M(-3, 12)), At(M(1, 13)), None);
+            var inputs = Inputs(M(0, 8), new[] { Act(0, 240, ActivityConstraint.AsLateAsPossible), Act(1, 480), Act(2, 480), external, suspended },
+                Rel(1, 0, 2, RelationshipType.FinishToStart), Rel(2, 1, 2, RelationshipType.FinishToStart));
+            var (fwd, _) = Schedule(inputs);
+
+            Assert.Equal(new[] { M(0, 13), M(0, 8), M(1, 8), M(2, 10), M(1, 13) }, fwd.actRemEarlyStarts.rawArrayUnsafe);
+            Assert.Equal(new[] { M(0, 17), M(0, 17), M(1, 17), M(3, 10), M(1, 17) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
+            Assert.Equal(M(3, 10), fwd.projectFinish);
+
+            inputs.areExternalRelationshipsActive = false;
+            Assert.Equal(M(0, 8), Schedule(inputs).fwd.actRemEarlyStarts.rawArrayUnsafe[3]);
+        }
+
+        [Fact]
         public void FinishImpulseShowsTheJumpAndTheHorizons()
         {
             // Data date Monday 16:00. 0 (1h) has not started; 1 (30 min) follows it SS; 2 (1h)

@@ -349,112 +349,157 @@ namespace Primavera.Scheduling
         }
 
         /// <summary>
-        /// Inputs for a parsed project: activities, calendars and WBS nodes get the ids of their
-        /// positions in the schedule's arrays; relationships are renumbered in successor order.
-        /// Names are the activities' and WBS nodes' own ids. Defaults: retained logic, S-S lags
-        /// under retained logic, external relationships active, data date from the project.
+        /// Inputs from per-activity and per-relationship arrays (ids are indexes). Actual dates
+        /// use int.MaxValue for none; packedConstraints are the low 31 bits of
+        /// exists_activityConstraint (see packConstraint); relationships must be numbered in
+        /// successor order (see wireRelationships). Sets the flag byte from the data: suspension,
+        /// external early start (when areExternalRelationshipsActive), constraint, actuals after
+        /// the data date. Options other than external relationships keep their defaults
+        /// (retained logic, S-S retained logic used); set the fields afterwards.
+        /// </summary>
+        public static ScheduleInputs<TCal> create<TCal>(int dataDate,
+            bool[] activityExists, int[] calendarIds, ActivityType[] types, ActivityConstraint[] constraints, int[] packedConstraints,
+            int[] remainingDurations, int[] actualStarts, int[] actualFinishes,
+            Dictionary<int, (int, int)> suspendResumeDates, Dictionary<int, ExternalEarlyStartDate> externalEarlyStarts, bool areExternalRelationshipsActive,
+            int[] relPredecessors, int[] relSuccessors, RelationshipType[] relTypes, bool[] relExists, int[] lags,
+            ProcessedCalendar[] calendars, TCal[] calendarVersions,
+            int[] activityWbsNodes, int[] activityNames, int[] wbsNodeNames, bool[] wbsNodeExists)
+        {
+            var n = activityExists.Length;
+            var activities = new ActivityInputs[n];
+            var alap = new List<int>();
+            for (var i = 0; i < n; i++)
+            {
+                var act = new ActivityInputs
+                {
+                    id = i,
+                    predsOffset_activityType = (int)types[i],
+                    calendarId = calendarIds[i],
+                    exists_activityConstraint = (activityExists[i] ? ExistsBit : 0) | packedConstraints[i],
+                    actualStart = actualStarts[i],
+                    actualFinish = actualFinishes[i],
+                    remainingDuration = actualFinishes[i] < int.MaxValue ? 0 : remainingDurations[i],
+                };
+                var flags = (suspendResumeDates.ContainsKey(i) ? 1 : 0)
+                    | (areExternalRelationshipsActive && externalEarlyStarts.ContainsKey(i) ? 2 : 0)
+                    | ((packedConstraints[i] & 7) != 0 ? 4 : 0)
+                    | (act.actualStart < int.MaxValue && act.actualStart > dataDate ? 8 : 0)
+                    | (act.actualFinish < int.MaxValue && act.actualFinish > dataDate ? 16 : 0);
+                act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)flags;
+                if ((packedConstraints[i] & 7) == (int)ActivityConstraintType.AsLateAsPossible)
+                    alap.Add(i);
+                activities[i] = act;
+            }
+            var (preds, succs, _) = wireRelationships(activities, relPredecessors, relSuccessors, relTypes, relExists, lags);
+            var topo = topologicalOrder(activities, preds);
+            var positions = new int[n];
+            for (var i = 0; i < n; i++)
+                positions[topo[i]] = i;
+            alap.Sort((x, y) => positions[x].CompareTo(positions[y]));
+            return new ScheduleInputs<TCal>
+            {
+                activities = new TypedIndexArray<ActivityInputs>(activities),
+                activityConstraints = new TypedIndexArray<ActivityConstraint>(constraints),
+                topoSortedAlapActivityIds = alap,
+                topoSortedActivityIds = topo,
+                structure = 0,
+                activitySuspendResumeDates = suspendResumeDates,
+                predecessorRelationships = new TypedIndexArray<RelationshipInputs>(preds),
+                successorRelationships = succs,
+                lags = new TypedIndexArray<int>(lags),
+                remLags = new TypedIndexArray<int>((int[])lags.Clone()),
+                activityWbsNodes = new TypedIndexArray<int>(activityWbsNodes),
+                activityNames = new TypedIndexArray<int>(activityNames),
+                wbsNodeNames = new TypedIndexArray<int>(wbsNodeNames),
+                wbsNodeExists = new TypedIndexArray<bool>(wbsNodeExists),
+                calendars = new TypedIndexArray<ProcessedCalendar>(calendars),
+                calendarVersions = new TypedIndexArray<TCal>(calendarVersions),
+                activityExternalEarlyStarts = externalEarlyStarts,
+                areExternalRelationshipsActive = areExternalRelationshipsActive,
+                dataDate = dataDate,
+            };
+        }
+
+        /// <summary>
+        /// Inputs for a parsed project, through create: activities, calendars and WBS nodes get
+        /// the ids of their positions in the schedule's arrays (an unknown calendar is the
+        /// project's default), relationships are renumbered in successor order and those with an
+        /// end outside the project are kept as ignored. Names are the activities' and WBS nodes'
+        /// own ids. The data date is the project's; external relationships are active.
         /// </summary>
         public static ScheduleInputs<Calendar> ofSchedule(Schedule schedule, DateTime baseDate)
         {
             int minutes(DateTime d) => (int)Math.Round((d - baseDate).TotalMinutes);
+            int minutesOr(FSharpValueOption<DateTime> d, int none) => d.IsSome ? minutes(d.Item) : none;
             var acts = schedule.Activities.rawArrayUnsafe;
             var cals = schedule.Calendars.rawArrayUnsafe;
             var wbs = schedule.WbsNodes.rawArrayUnsafe;
-            var actIndex = new Dictionary<int, int>();
-            for (var i = 0; i < acts.Length; i++)
-                actIndex[acts[i].Id] = i;
-            var calIndex = new Dictionary<int, int>();
-            for (var i = 0; i < cals.Length; i++)
-                calIndex[cals[i].Id] = i;
-            var wbsIndex = new Dictionary<int, int>();
-            for (var i = 0; i < wbs.Length; i++)
-                wbsIndex[wbs[i].Id] = i;
+            Dictionary<int, int> indexOf<T>(T[] items, Func<T, int> id)
+            {
+                var index = new Dictionary<int, int>();
+                for (var i = 0; i < items.Length; i++)
+                    index[id(items[i])] = i;
+                return index;
+            }
+            var actIndex = indexOf(acts, a => a.Id);
+            var calIndex = indexOf(cals, c => c.Id);
+            var wbsIndex = indexOf(wbs, w => w.Id);
             int indexOr(Dictionary<int, int> index, int id, int fallback) => index.TryGetValue(id, out var i) ? i : fallback;
-
-            var dataDate = minutes(schedule.Project.DataDate);
             var defaultCalendar = indexOr(calIndex, schedule.Project.DefaultCalendarId, 0);
-            var activities = new ActivityInputs[acts.Length];
+
+            var n = acts.Length;
+            var activityExists = new bool[n];
+            var calendarIds = new int[n];
+            var types = new ActivityType[n];
+            var constraints = new ActivityConstraint[n];
+            var packed = new int[n];
+            var remaining = new int[n];
+            var starts = new int[n];
+            var finishes = new int[n];
+            var wbsOfActivity = new int[n];
+            var names = new int[n];
             var suspensions = new Dictionary<int, (int, int)>();
             var externalStarts = new Dictionary<int, ExternalEarlyStartDate>();
-            var alap = new List<int>();
-            for (var i = 0; i < acts.Length; i++)
+            for (var i = 0; i < n; i++)
             {
                 var a = acts[i];
-                var act = new ActivityInputs
-                {
-                    id = i,
-                    predsOffset_activityType = (int)a.ActivityType,
-                    calendarId = indexOr(calIndex, a.CalendarId, defaultCalendar),
-                    exists_activityConstraint = ExistsBit | packConstraint(a.Constraint, baseDate),
-                    remainingDuration = a.RemainingDuration,
-                };
-                int flags = 0;
-                if (a.ActualStart.IsSome)
-                {
-                    act.actualStart = minutes(a.ActualStart.Item);
-                    flags |= act.actualStart > dataDate ? 8 : 0;
-                }
-                if (a.ActualFinish.IsSome)
-                {
-                    act.actualFinish = minutes(a.ActualFinish.Item);
-                    act.actualStart = Math.Min(act.actualStart, act.actualFinish);
-                    act.remainingDuration = 0;
-                    flags |= act.actualFinish > dataDate ? 16 : 0;
-                }
+                activityExists[i] = true;
+                calendarIds[i] = indexOr(calIndex, a.CalendarId, defaultCalendar);
+                types[i] = a.ActivityType;
+                constraints[i] = a.Constraint ?? ActivityConstraint.NoConstraint;
+                packed[i] = packConstraint(constraints[i], baseDate);
+                remaining[i] = a.RemainingDuration;
+                finishes[i] = minutesOr(a.ActualFinish, int.MaxValue);
+                starts[i] = Math.Min(minutesOr(a.ActualStart, int.MaxValue), finishes[i]);
+                wbsOfActivity[i] = indexOr(wbsIndex, a.WbsId, -1);
+                names[i] = i;
                 if (a.SuspendDate.IsSome || a.ResumeDate.IsSome)
-                {
-                    suspensions[i] = (a.SuspendDate.IsSome ? minutes(a.SuspendDate.Item) : int.MinValue,
-                        a.ResumeDate.IsSome ? minutes(a.ResumeDate.Item) : int.MinValue);
-                    flags |= 1;
-                }
+                    suspensions[i] = (minutesOr(a.SuspendDate, int.MinValue), minutesOr(a.ResumeDate, int.MinValue));
                 if (a.ExternalEarlyStart.IsSome)
-                {
                     externalStarts[i] = new ExternalEarlyStartDate(minutes(a.ExternalEarlyStart.Item));
-                    flags |= 2;
-                }
-                if (a.Constraint != null && !a.Constraint.IsNoConstraint)
-                    flags |= 4;
-                if (a.Constraint != null && a.Constraint.IsAsLateAsPossible)
-                    alap.Add(i);
-                act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)flags;
-                activities[i] = act;
             }
 
-            // Relationship ids in successor order; ends outside the project become -1.
             var rels = (Relationship[])schedule.Relationships.rawArrayUnsafe.Clone();
             int successorKey(Relationship r) => indexOr(actIndex, r.SuccessorId, int.MaxValue);
             System.Array.Sort(rels, (x, y) => successorKey(x) != successorKey(y) ? successorKey(x).CompareTo(successorKey(y)) : x.Id.CompareTo(y.Id));
             var m = rels.Length;
             var predecessors = new int[m];
             var successors = new int[m];
-            var types = new RelationshipType[m];
-            var exists = new bool[m];
+            var relTypes = new RelationshipType[m];
+            var relExists = new bool[m];
             var lags = new int[m];
             for (var r = 0; r < m; r++)
             {
                 predecessors[r] = indexOr(actIndex, rels[r].PredecessorId, -1);
                 successors[r] = indexOr(actIndex, rels[r].SuccessorId, -1);
-                types[r] = rels[r].Type;
-                exists[r] = true;
+                relTypes[r] = rels[r].Type;
+                relExists[r] = true;
                 lags[r] = rels[r].Lag;
             }
-            var (preds, succs, _) = wireRelationships(activities, predecessors, successors, types, exists, lags);
-            var topo = topologicalOrder(activities, preds);
-            var positions = new int[acts.Length];
-            for (var i = 0; i < topo.Length; i++)
-                positions[topo[i]] = i;
-            alap.Sort((x, y) => positions[x].CompareTo(positions[y]));
 
             var processed = new ProcessedCalendar[cals.Length];
             for (var i = 0; i < cals.Length; i++)
                 processed[i] = new ProcessedCalendar(cals[i], baseDate);
-            var names = new int[acts.Length];
-            var wbsOfActivity = new int[acts.Length];
-            for (var i = 0; i < acts.Length; i++)
-            {
-                names[i] = i;
-                wbsOfActivity[i] = indexOr(wbsIndex, acts[i].WbsId, -1);
-            }
             var wbsNames = new int[wbs.Length];
             var wbsExists = new bool[wbs.Length];
             for (var i = 0; i < wbs.Length; i++)
@@ -462,34 +507,9 @@ namespace Primavera.Scheduling
                 wbsNames[i] = i;
                 wbsExists[i] = true;
             }
-            var constraints = new ActivityConstraint[acts.Length];
-            for (var i = 0; i < acts.Length; i++)
-                constraints[i] = acts[i].Constraint ?? ActivityConstraint.NoConstraint;
-
-            return new ScheduleInputs<Calendar>
-            {
-                activities = new TypedIndexArray<ActivityInputs>(activities),
-                activityConstraints = new TypedIndexArray<ActivityConstraint>(constraints),
-                topoSortedAlapActivityIds = alap,
-                topoSortedActivityIds = topo,
-                structure = 0,
-                activitySuspendResumeDates = suspensions,
-                predecessorRelationships = new TypedIndexArray<RelationshipInputs>(preds),
-                successorRelationships = succs,
-                lags = new TypedIndexArray<int>(lags),
-                remLags = new TypedIndexArray<int>((int[])lags.Clone()),
-                activityWbsNodes = new TypedIndexArray<int>(wbsOfActivity),
-                activityNames = new TypedIndexArray<int>(names),
-                wbsNodeNames = new TypedIndexArray<int>(wbsNames),
-                wbsNodeExists = new TypedIndexArray<bool>(wbsExists),
-                calendars = new TypedIndexArray<ProcessedCalendar>(processed),
-                calendarVersions = new TypedIndexArray<Calendar>(cals),
-                activityExternalEarlyStarts = externalStarts,
-                ignoreRetainedLogicForStartToStart = false,
-                areExternalRelationshipsActive = true,
-                useProgressOverride = false,
-                dataDate = dataDate,
-            };
+            return create(minutes(schedule.Project.DataDate), activityExists, calendarIds, types, constraints, packed, remaining, starts, finishes,
+                suspensions, externalStarts, true, predecessors, successors, relTypes, relExists, lags, processed, cals,
+                wbsOfActivity, names, wbsNames, wbsExists);
         }
     }
 }
