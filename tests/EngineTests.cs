@@ -204,6 +204,12 @@ namespace Da.Tests
             Engine.scheduleWithImpulse(Engine.Impulse.StartJump, data, settings, inputs, new ScheduleCalculationBuffers(3, 2), fwd, bwd, bwd.actRemLateFinishes);
             Assert.Equal(M(0, 17), fwd.actRemEarlyStarts.rawArrayUnsafe[0]);
             Assert.Equal(M(1, 8), Schedule(inputs).fwd.actRemEarlyStarts.rawArrayUnsafe[0]);
+
+            // Over lunch nothing moves with the data date, so nothing shifts or jumps.
+            inputs.dataDate = M(1, 12, 30);
+            Engine.scheduleWithImpulse(Engine.Impulse.Finish, data, settings, inputs, new ScheduleCalculationBuffers(3, 2), fwd, bwd, bwd.actRemLateFinishes);
+            Assert.Equal(new[] { 0, 0, 0 }, System.Array.ConvertAll(data.actIsShifting.rawArrayUnsafe, s => s.payload));
+            Assert.Equal(int.MaxValue, data.minUntilNextStartJump);
         }
     }
 }

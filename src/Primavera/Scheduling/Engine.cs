@@ -343,7 +343,10 @@ namespace Primavera.Scheduling
                     var seed = impulseData.actIsShifting.rawArrayUnsafe[s].payload;
                     if (status == ActivityStatus.NotStarted)
                     {
-                        var shifts = (bySt && (a == ddCount || startRelShifts)) || (byFin && finishRelShifts);
+                        // The data date moves the start only from inside working time: the minute
+                        // after it (the minute before it for the instant before).
+                        var ddWorking = (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) == dd;
+                        var shifts = (bySt && ((a == ddCount && ddWorking) || startRelShifts)) || (byFin && finishRelShifts);
                         buf.startShifting[s] = buf.finishShifting[s] = shifts;
                     }
                     else
