@@ -367,7 +367,7 @@ public static partial class Program {
                     // The same layout as the next case, but because the tags 63 and 64 are
                     // different seeds, a sort-key change and a direction change with identical
                     // fields still hash apart.
-                    a = (((-1640531527 + sortKey.item3.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + sortKey.item3.Tag) + (a << 6)) + (a >> 2));
                     // _keyNumber is an int and is added raw, between the two structurally hashed
                     // fields.
                     a = (((-1640531527 + sortKey._keyNumber) + (a << 6)) + (a >> 2));
@@ -379,7 +379,7 @@ public static partial class Program {
                 {
                     var sortKeyDirection = (Msg.ChangeRevisionSortKeyDirection)this;
                     a = 64;
-                    a = (((-1640531527 + sortKeyDirection.item3.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + sortKeyDirection.item3.Tag) + (a << 6)) + (a >> 2));
                     a = (((-1640531527 + sortKeyDirection._keyNumber) + (a << 6)) + (a >> 2));
                     var item3 = sortKeyDirection.item1;
                     a = (((-1640531527 + item3.GetHashCode(comp)) + (a << 6)) + (a >> 2));

@@ -25,7 +25,7 @@ namespace Da
                 [ DG.DynamicDependency(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetColorsMode(Da.Shared.ColorsMode item) : base(40) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 40, 0) ]
+                [ C(SF.Field, 40, 0) ]
                 public Da.Shared.ColorsMode Item => item;
             }
             /// <summary>
@@ -35,7 +35,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.df)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetIsLegendPaneExpanded : Msg
             {
@@ -49,7 +48,7 @@ namespace Da
                 [ DG.DynamicDependency(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetIsLegendPaneExpanded(bool item) : base(41) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 41, 0) ]
+                [ C(SF.Field, 41, 0) ]
                 public bool Item => item;
             }
             /// <summary>
@@ -58,7 +57,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dg)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetPartitionScheme : Msg
             {
@@ -72,12 +70,11 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetPartitionScheme(Da.Shared.TimelinePartitionScheme item) : base(42) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 42, 0) ]
+                [ C(SF.Field, 42, 0) ]
                 public Da.Shared.TimelinePartitionScheme Item => item;
             }
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dh)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetShowDelayAnnotations : Msg
             {
@@ -87,7 +84,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetShowDelayAnnotations(bool item) : base(43) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 43, 0) ]
+                [ C(SF.Field, 43, 0) ]
                 public bool Item => item;
             }
             /// <summary>
@@ -97,7 +94,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.di)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetNodeExpansion : Msg
             {
@@ -116,8 +112,8 @@ namespace Da
                 /// Positional accessors: index 0 and 1 under tag 44 must match the constructor's
                 /// parameter order.
                 /// </summary>
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 44, 0) ] public int Item1 => item1;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 44, 1) ] public bool Item2 => item2;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 44, 0) ] public int Item1 => item1;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 44, 1) ] public bool Item2 => item2;
             }
             /// <summary>
             /// Union case that sets the find mode. The fields keep their parameter names, isActive
@@ -126,7 +122,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dj)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetIsFindActive : Msg
             {
@@ -145,8 +140,8 @@ namespace Da
                 /// Accessor names mirror the constructor parameters; renaming them changes the
                 /// public shape seen from F#.
                 /// </summary>
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 45, 0) ] public bool isActive => _isActive;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 45, 1) ] public bool openSearchAutomatically => _openSearchAutomatically;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 45, 0) ] public bool isActive => _isActive;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 45, 1) ] public bool openSearchAutomatically => _openSearchAutomatically;
             }
             /// <summary>
             /// Union case that picks an activity to find. The handle is a value option, so an
@@ -155,7 +150,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dk)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetActivityToFind : Msg
             {
@@ -174,12 +168,11 @@ namespace Da
                     this.item1 = item1;
                     this._focusOnActivity = _focusOnActivity;
                 }
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 46, 0) ] public Microsoft.FSharp.Core.FSharpValueOption<ElementHandle> Item1 => item1;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 46, 1) ] public bool focusOnActivity => _focusOnActivity;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 46, 0) ] public Microsoft.FSharp.Core.FSharpValueOption<ElementHandle> Item1 => item1;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 46, 1) ] public bool focusOnActivity => _focusOnActivity;
             }
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dl)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetTargetActivityView : Msg
             {
@@ -189,7 +182,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetTargetActivityView(ElementHandle item) : base(47) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 47, 0) ]
+                [ C(SF.Field, 47, 0) ]
                 public ElementHandle Item => item;
             }
             /// <summary>
@@ -199,7 +192,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dm)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class EditNearCritical : Msg
             {
@@ -209,7 +201,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal EditNearCritical(double item) : base(49) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 49, 0) ]
+                [ C(SF.Field, 49, 0) ]
                 public double Item => item;
             }
             /// <summary>
@@ -219,7 +211,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dn)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class UpdatePanes : Msg
             {
@@ -240,9 +231,9 @@ namespace Da
                 /// <summary>
                 /// Indices 0 to 2 must follow the constructor's argument order.
                 /// </summary>
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 53, 0) ] public PaneStates Item1 => item1;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 53, 1) ] public string setting => _setting;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 53, 2) ] public ScreenPaneState state => _state;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 53, 0) ] public PaneStates Item1 => item1;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 53, 1) ] public string setting => _setting;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 53, 2) ] public ScreenPaneState state => _state;
             }
             /// <summary>
             /// Union case carrying the Gantt column array. The array reference is stored as given,
@@ -250,7 +241,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dp)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class UpdateGanttColumns : Msg
             {
@@ -260,7 +250,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal UpdateGanttColumns(Da.Shared.GanttColumn[] item) : base(54) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 54, 0) ]
+                [ C(SF.Field, 54, 0) ]
                 public Da.Shared.GanttColumn[] Item => item;
             }
             /// <summary>
@@ -270,7 +260,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dq)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class ReanalysisCompletedAfterTargetChanged : Msg
             {
@@ -280,7 +269,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal ReanalysisCompletedAfterTargetChanged(DD.PartitionedDataset item) : base(55) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 55, 0) ]
+                [ C(SF.Field, 55, 0) ]
                 public DD.PartitionedDataset Item => item;
             }
             /// <summary>
@@ -289,7 +278,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dr)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class ReanalysisCompletedAfterNearCriticalEdit : Msg
             {
@@ -299,7 +287,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal ReanalysisCompletedAfterNearCriticalEdit(DD.PartitionedDataset item) : base(56) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 56, 0) ]
+                [ C(SF.Field, 56, 0) ]
                 public DD.PartitionedDataset Item => item;
             }
             /// <summary>
@@ -308,7 +296,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.ds)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SelectNetworkNode : Msg
             {
@@ -323,8 +310,8 @@ namespace Da
                     this.item1 = item1;
                     this.item2 = item2;
                 }
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 57, 0) ] public Da.Shared.NodeClickType Item1 => item1;
-                [ D.DebuggerNonUserCode() ] [ C(SF.PositionalFields, 57, 1) ] public int Item2 => item2;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 57, 0) ] public Da.Shared.NodeClickType Item1 => item1;
+                [ D.DebuggerNonUserCode() ] [ C(SF.Field, 57, 1) ] public int Item2 => item2;
             }
             /// <summary>
             /// Union case carrying the annotation pages array, tag 58. As with the column array,
@@ -332,7 +319,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.du)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class SetAnnotationPages : Msg
             {
@@ -342,7 +328,7 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal SetAnnotationPages(Da.Shared.AnnotationPage[] item) : base(58) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 58, 0) ]
+                [ C(SF.Field, 58, 0) ]
                 public Da.Shared.AnnotationPage[] Item => item;
             }
             /// <summary>
@@ -351,7 +337,6 @@ namespace Da
             /// </summary>
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dv)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new class GoToNetworkActivity : Msg
             {
@@ -361,12 +346,11 @@ namespace Da
                 [ DG.DynamicDependencyAttribute(DG.DynamicallyAccessedMemberTypes.PublicFields | DG.DynamicallyAccessedMemberTypes.NonPublicFields | DG.DynamicallyAccessedMemberTypes.PublicProperties | DG.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Msg)) ]
                 internal GoToNetworkActivity(Microsoft.FSharp.Core.FSharpValueOption<int> item) : base(61) => this.item = item;
                 [ D.DebuggerNonUserCode() ]
-                [ C(SF.PositionalFields, 61, 0) ]
+                [ C(SF.Field, 61, 0) ]
                 public Microsoft.FSharp.Core.FSharpValueOption<int> Item => item;
             }
             [ Serializable ]
             [ R.SpecialName ]
-            [ D.DebuggerTypeProxy(typeof(Msg.dw)) ]
             [ D.DebuggerDisplay("{__DebugDisplay(),nq}") ]
             public new partial class GoToGanttActivity : Msg
             {
