@@ -6,8 +6,8 @@ namespace Da
     public static class Customization
     {
         /// <summary>
-        /// Per activity, the working minutes an activity may fall short of its remaining duration
-        /// before it counts as stalled; int.MaxValue (the default) stalls it only when none is left.
+        /// Per activity, the remaining working minutes at which a started activity stops progressing
+        /// (stalls) until its actual finish; 0 (the default) stalls it only when none is left.
         /// </summary>
         public sealed record StallSettings(TypedIndexArray<int> actDaysBeforeStall);
 

@@ -289,7 +289,7 @@ namespace Da
                 new Types.UnifiedActivities(nAct, tia(actIds.keys.ToArray())),
                 new Types.UnifiedRelationships(tia(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), tia(successorIndexByPredecessor)),
                 new Types.UnifiedWbsNodes(0, tia(wbsIds.keys.ToArray())),
-                new Types.UnifiedCalendars<ProcessedCalendar>(tia(new ProcessedCalendar[calendarVersions.Length]), tia(calendarVersions)),
+                new Types.UnifiedCalendars<ProcessedCalendar>(tia(calendarVersions.Select(v => new ProcessedCalendar(v.calendar, baseDate)).ToArray()), tia(calendarVersions)),
                 tia(names.keys.ToArray()));
             return new LoadedDataset(unified, tia(snapshots), tia(projectInfos), tia(xers), hiddenRda.ToArray(), baseDate);
         }
@@ -491,7 +491,7 @@ namespace Da
         {
             var snapshots = analyzed.loaded.snapshots.rawArrayUnsafe;
             var activityCount = analyzed.loaded.unifiedSchedule.activities.count;
-            var stallSettings = new Customization.StallSettings(tia(Enumerable.Repeat(int.MaxValue, activityCount).ToArray()));
+            var stallSettings = new Customization.StallSettings(tia(new int[activityCount]));
             var activities = new Customization.ActivityCustomizations(tia(new int[activityCount]));
             var updateStallExempt = new StartedUnfinishedActivitiesUpdater(analyzed);
             var diffs = new Customization.CustomizedDiff[Math.Max(0, snapshots.Length - 1)];

@@ -326,25 +326,25 @@ public static PostprocessedDrivingPathsInterval[] postprocessPathsSequence(
         hasNewActivities = newActivities.Count > 0;
       }
       else hasNewActivities = false;
-      low = lowerEvent.intervalStart;
+      low = lowerEvent.start;
       // A finish-early event widens the boundary to the whole event interval only when it brought
       // activities onto the driving paths that were not on the previous ones; otherwise the
       // boundary is the event's start.
-      high = hasNewActivities ? lowerEvent.intervalFinish : lowerEvent.intervalStart;
+      high = hasNewActivities ? lowerEvent.finish : lowerEvent.start;
       boundsSpan = spansEvents(lowerId, upperId);
     }
     else if (lowerBound.IsNone && upperBound.IsSome)
     {
       // Without a lower bound the paths hold from the start of the first event, so `events` must
       // not be empty.
-      low = events.rawArrayUnsafe[0].intervalStart;
-      high = events.rawArrayUnsafe[0].intervalStart;
+      low = events.rawArrayUnsafe[0].start;
+      high = events.rawArrayUnsafe[0].start;
       boundsSpan = spansEvents(0, upperBound.Value);
     }
     else if (lowerBound.IsNone && upperBound.IsNone)
     {
-      low = events.rawArrayUnsafe[0].intervalStart;
-      high = events.rawArrayUnsafe[0].intervalStart;
+      low = events.rawArrayUnsafe[0].start;
+      high = events.rawArrayUnsafe[0].start;
       boundsSpan = true;
     }
     else throw new Exception("impossible");
@@ -364,7 +364,7 @@ public static PostprocessedDrivingPathsInterval[] postprocessPathsSequence(
     // interval runs from the previous high to the finish of the last event, so it always closes at
     // the end of the simulation.
     var item = sequence[sequence.Length-0-1];
-    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-0-1].intervalFinish, prevSpan));
+    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-0-1].finish, prevSpan));
   }
   return seq.ToArray();
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.FSharp.Core;
 using Primavera.Scheduling;
 
@@ -31,7 +32,7 @@ public static partial class Simulation
             // has been marked as early.
             // This is because the marking of a start/finish as early is performed using knowledge of contemporaneous floats (which are calculated via DCMA tests)
             // which require the contemporaneous versec for its calculation.
-            updateScheduleInputsOnIntervalFinishWithActuals(scheduleInputs, forwardPassOutput, actDailyOutOfSequenceProgress, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, intervalFinish);
+            assignIntervalActuals(scheduleInputs, forwardPassOutput, actDailyOutOfSequenceProgress, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, intervalFinish, null);
         }
 
         // Cleared on every call, because it is only refilled at an OOS measurement time but is
@@ -41,7 +42,7 @@ public static partial class Simulation
         // With no out-of-sequence progress recorded there is nothing to measure, so the update is
         // skipped even at a designated time.
         if (isDesignatedOosMeasurementTime && actDailyOutOfSequenceProgress.Count > 0)
-            updateScheduleInputsOnOosMeasurementTime(diff, scheduleInputs, actDailyOutOfSequenceProgress, oosConsumptionInstants, actOosProgressRecoveryBuffer, intervalFinish);
+            consumeOutOfSequenceProgress(diff, scheduleInputs, actDailyOutOfSequenceProgress, oosConsumptionInstants, actOosProgressRecoveryBuffer, intervalFinish, null);
 
         if (areActualsToSet || isDesignatedOosMeasurementTime)
         {
@@ -149,9 +150,9 @@ public static partial class Simulation
 
                     // The interval being closed ends at the event before the new one; the new
                     // paths start at the new event's number.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, newSimEv.EndEvtNo - 1));
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, newSimEv.idx - 1));
                     currDrivingPaths.contents = idx;
-                    currDrivingPathsFirstEvtIdx.contents = newSimEv.EndEvtNo;
+                    currDrivingPathsFirstEvtIdx.contents = newSimEv.idx;
                 }
             }
 

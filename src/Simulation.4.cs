@@ -38,7 +38,7 @@ namespace Da
                 Primavera.Scheduling.Engine.scheduleWithImpulse(
                     Primavera.Scheduling.Engine.Impulse.Finish,
                     impulseData,
-                    parameters.eky,
+                    parameters.engineSettings,
                     scheduleInputs,
                     engineBuffers,
                     forwardPassOutput,
@@ -46,7 +46,7 @@ namespace Da
                     backwardPassOutputA.contents.actRemLateFinishes);
                 // Updates maxProjectFinish from the new forward pass before the target finish is
                 // read.
-                ejd(maxProjectFinish, forwardPassOutput);
+                updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
                 // Compared with currTargetFinish below, so a finish jump is only reported when
                 // this value grows.
                 var targetFinish = getTargetFinish.Invoke(forwardPassOutput);
@@ -181,7 +181,7 @@ namespace Da
                 {
                     // A zero-delta event with no jumps still marks the place where the driving
                     // paths changed.
-                    events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(Array.Empty<Simulation.FinishJump>())));
+                    events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(System.Array.Empty<Simulation.FinishJump>())));
                 }
 
                 // 5. Swap the backward pass buffers.
@@ -360,10 +360,10 @@ namespace Da
                         var w2 = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
                         var minimumTotalFloat_1 = (w1 < w2 ? w1 : w2);
                         int totalFloatMinusThreshold;
-                        // Minutes until the float falls to the near-critical threshold ekz. For
-                        // example, float 600 with ekz 480 gives 120. Float at or below ekz is used
+                        // Minutes until the float falls to the near-critical threshold nearCriticalThreshold. For
+                        // example, float 600 with nearCriticalThreshold 480 gives 120. Float at or below nearCriticalThreshold is used
                         // as it is.
-                        if (minimumTotalFloat_1 > parameters.ekz) {totalFloatMinusThreshold = minimumTotalFloat_1 - parameters.ekz;} else {totalFloatMinusThreshold = minimumTotalFloat_1;}
+                        if (minimumTotalFloat_1 > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = minimumTotalFloat_1 - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = minimumTotalFloat_1;}
                         pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
                     }
 
@@ -371,7 +371,7 @@ namespace Da
                     {
                         var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
                         int totalFloatMinusThreshold;
-                        if (totalFloat > parameters.ekz) {totalFloatMinusThreshold = totalFloat - parameters.ekz;} else {totalFloatMinusThreshold = totalFloat;}
+                        if (totalFloat > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = totalFloat - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = totalFloat;}
                         pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
                     }
 
@@ -471,7 +471,7 @@ namespace Da
                     Primavera.Scheduling.Engine.scheduleWithImpulse(
                         Primavera.Scheduling.Engine.Impulse.StartJump,
                         impulseData,
-                        parameters.eky,
+                        parameters.engineSettings,
                         scheduleInputs,
                         engineBuffers,
                         forwardPassOutput,
@@ -481,7 +481,7 @@ namespace Da
                 else
                 {
                     Primavera.Scheduling.Engine.schedule(
-                        parameters.eky,
+                        parameters.engineSettings,
                         scheduleInputs,
                         engineBuffers,
                         forwardPassOutput,
@@ -490,7 +490,7 @@ namespace Da
 
                 // delta is the change in target finish over the interval, from the value saved at
                 // step 5.
-                ejd(maxProjectFinish, forwardPassOutput);
+                updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
                 var nextTargetFinish = getTargetFinish.Invoke(forwardPassOutput);
                 var delta = nextTargetFinish - currTargetFinish.contents;
 
@@ -498,23 +498,23 @@ namespace Da
                 activityIntervals.Clear();
 
                 // Criticality uses the smaller of the start and finish floats. Zero float is
-                // critical, float up to ekz is near-critical, and anything more is non-critical.
+                // critical, float up to nearCriticalThreshold is near-critical, and anything more is non-critical.
                 foreach (int idx_11 in postponingActivities)
                 {
                     var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_11], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_11]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.ekz ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
                 foreach (int idx_13 in stallingActivities)
                 {
                     var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_13];
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.ekz ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
                 foreach (int idx_15 in normallyExecutingActivities)
                 {
                     var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_15], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_15]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.ekz ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
                 foreach (int idx_17 in outOfSequenceExecutingActivities)
                 {
@@ -543,10 +543,10 @@ namespace Da
                     }
 
                     // The driving paths end at the event just before this interval event, and the
-                    // new set starts with it; ejt is read as the event's index.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, event_5.ejt - 1));
+                    // new set starts with it; idx is read as the event's index.
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, event_5.idx - 1));
                     currDrivingPaths.contents = drivingPathsId_2_1;
-                    currDrivingPathsFirstEvtIdx.contents = event_5.ejt;
+                    currDrivingPathsFirstEvtIdx.contents = event_5.idx;
                 }
 
                 // 10. Swap the backward pass buffers.
@@ -649,13 +649,13 @@ namespace Da
                     }
 
                     Primavera.Scheduling.Engine.schedule(
-                        parameters.eky,
+                        parameters.engineSettings,
                         scheduleInputs,
                         engineBuffers,
                         forwardPassOutput,
                         backwardPassOutputB.contents);
 
-                    ejd(maxProjectFinish, forwardPassOutput);
+                    updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
                     var targetFinish_1 = getTargetFinish.Invoke(forwardPassOutput);
                     var drivingPathsChanged = !areDrivingPathsEquivalent(
                         backwardPassOutputA.contents,
@@ -750,7 +750,7 @@ namespace Da
                     }
                     else if (drivingPathsChanged) // no start change but the driving paths did change - record that
                     {
-                        events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(Array.Empty<Simulation.StartJump>())));
+                        events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(System.Array.Empty<Simulation.StartJump>())));
                     }
 
                     // Swap the backward pass buffers.
@@ -759,10 +759,10 @@ namespace Da
                     currTargetFinish.contents = targetFinish_1;
                 }
 
-                // ejg is told whether this boundary closes a day or the period, which matters for
+                // processIntervalFinish is told whether this boundary closes a day or the period, which matters for
                 // daily out-of-sequence totals.
                 var isDayOrPeriodEnd = (nextBoundary == nextDayBoundaryDate) || (nextBoundary == periodFinish);
-                ejg(parameters, diff, events, scheduleInputs, engineBuffers, forwardPassOutput, actMinRemainingBeforeStall, actDailyOutOfSequenceProgress, getTargetFinish, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, earlyActuals, oosProgresses, oosConsumptionInstants, drivingPaths, drivingPathsSequence, actOosProgressRecoveryBuffer, backwardPassOutputA, backwardPassOutputB, maxProjectFinish, currTargetFinish, currDrivingPaths, currDrivingPathsFirstEvtIdx, nextBoundary, isDayOrPeriodEnd);
+                processIntervalFinish(parameters, diff, events, scheduleInputs, engineBuffers, forwardPassOutput, actMinRemainingBeforeStall, actDailyOutOfSequenceProgress, getTargetFinish, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, earlyActuals, oosProgresses, oosConsumptionInstants, drivingPaths, drivingPathsSequence, actOosProgressRecoveryBuffer, backwardPassOutputA, backwardPassOutputB, maxProjectFinish, currTargetFinish, currDrivingPaths, currDrivingPathsFirstEvtIdx, nextBoundary, isDayOrPeriodEnd);
 
                 if (normallyExecutingActivities.Count > 0)
                 {

@@ -276,7 +276,7 @@ public static partial class Simulation
           // snapshot's remaining duration, and finished ones get zero.
           if (retypedActivity.actualFinish >= int.MaxValue)
           {
-            retypedActivity.remainingDuration = snapshots.rawArrayUnsafe[typeChange.snapshotId].remainingDurations.rawArrayUnsafe[retypedActivity.id];
+            retypedActivity.remainingDuration = snapshots.rawArrayUnsafe[typeChange.snapshotId].activityRemainingDuration.rawArrayUnsafe[retypedActivity.id];
             break;
           }
           retypedActivity.remainingDuration = 0;
@@ -296,7 +296,7 @@ public static partial class Simulation
             if (startedActivity.actualFinish < int.MaxValue)
             {
               startedActivity.actualFinish = int.MaxValue;
-              startedActivity.remainingDuration = snapshots.rawArrayUnsafe[startChange.snapshotId].remainingDurations.rawArrayUnsafe[startedActivity.id];
+              startedActivity.remainingDuration = snapshots.rawArrayUnsafe[startChange.snapshotId].activityRemainingDuration.rawArrayUnsafe[startedActivity.id];
               break;
             }
             break;
@@ -320,7 +320,7 @@ public static partial class Simulation
           {
             finishedActivity.actualFinish = int.MaxValue;
             // Clearing the actual finish restores the snapshot's remaining duration.
-            finishedActivity.remainingDuration = snapshots.rawArrayUnsafe[finishChange.snapshotId].remainingDurations.rawArrayUnsafe[finishedActivity.id];
+            finishedActivity.remainingDuration = snapshots.rawArrayUnsafe[finishChange.snapshotId].activityRemainingDuration.rawArrayUnsafe[finishedActivity.id];
             break;
           }
           int newActualFinish = actualFinish.Item;
@@ -388,7 +388,7 @@ public static partial class Simulation
         case SyntheticEvent.WbsNodeAddedOrRemoved nodeAddedOrRemoved:
           WbsNodeAddedOrRemovedEvent wbsNodeChangeOfExistence = nodeAddedOrRemoved.item;
           schedule.wbsNodeExists.rawArrayUnsafe[wbsNodeChangeOfExistence.wbsNodeId] = wbsNodeChangeOfExistence.exists;
-          schedule.wbsNodeNames.rawArrayUnsafe[wbsNodeChangeOfExistence.wbsNodeId] = snapshots.rawArrayUnsafe[wbsNodeChangeOfExistence.snapshotId].wbsNodeNames.rawArrayUnsafe[wbsNodeChangeOfExistence.wbsNodeId];
+          schedule.wbsNodeNames.rawArrayUnsafe[wbsNodeChangeOfExistence.wbsNodeId] = snapshots.rawArrayUnsafe[wbsNodeChangeOfExistence.snapshotId].wbsNodeName.rawArrayUnsafe[wbsNodeChangeOfExistence.wbsNodeId];
           break;
         case SyntheticEvent.WbsNodeNameChanged wbsNodeNameChanged:
           WbsNodeNameChangedEvent wbsNodeNameChange = wbsNodeNameChanged.item;
@@ -452,7 +452,7 @@ public static partial class Simulation
     }
 
     /// <summary>
-    /// Orders intervals by driving path, then start, then finish, then isCritical (false before
+    /// Orders intervals by driving path, then start, then finish, then isFrozen (false before
     /// true).
     /// </summary>
     internal static int compareDrivingPathsIntervals(
@@ -460,7 +460,7 @@ public static partial class Simulation
         PostprocessedDrivingPathsInterval obj,
         Unit unitVar) {
         // we return at the first comparison resolving to not equal
-        var result1 = @this.drivingPathId.CompareTo((object) obj.drivingPathId, LanguagePrimitives.GenericComparer);
+        var result1 = @this.drivingPathId.CompareTo(obj.drivingPathId);
         if (result1 != 0) return result1;
         // Comparisons yield -1, 0 or 1 instead of subtracting, so extreme minute values cannot
         // overflow.
@@ -468,7 +468,7 @@ public static partial class Simulation
         if (result2 != 0) return result2;
         var result3 = (@this.finishMinute > obj.finishMinute ? 1 : 0) - (@this.finishMinute < obj.finishMinute ? 1 : 0);
         if (result3 != 0) return result3;
-        return (@this.isCritical ? 1 : 0) - (obj.isCritical ? 1 : 0);
+        return (@this.isFrozen ? 1 : 0) - (obj.isFrozen ? 1 : 0);
     }
 
     internal static int compareDrivingPathsIntervalsWith(
@@ -479,13 +479,13 @@ public static partial class Simulation
         Unit unitVar) {
         // A positive result carried in from an earlier comparison is returned unchanged.
         if (n > 0) return n;
-        var result1 = @this.drivingPathId.CompareTo((object) objTemp.drivingPathId, comp);
+        var result1 = @this.drivingPathId.CompareTo(objTemp.drivingPathId);
         if (result1 != 0) return result1;
         var result2 = (@this.startMinute > objTemp.startMinute ? 1 : 0) - (@this.startMinute < objTemp.startMinute ? 1 : 0);
         if (result2 != 0) return result2;
         var result3 = (@this.finishMinute > objTemp.finishMinute ? 1 : 0) - (@this.finishMinute < objTemp.finishMinute ? 1 : 0);
         if (result3 != 0) return result3;
-        return (@this.isCritical ? 1 : 0) - (objTemp.isCritical ? 1 : 0);
+        return (@this.isFrozen ? 1 : 0) - (objTemp.isFrozen ? 1 : 0);
     }
 
     /// <summary>

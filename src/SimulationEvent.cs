@@ -15,7 +15,7 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
   }
 
   /// <summary>
-  /// Orders by ejt, then eju, ejv and ejw, and only when all four ints tie, by ejx with the
+  /// Orders by idx, then start, finish and targetFinishDelta, and only when all four ints tie, by detail with the
   /// supplied comparer. Reordering these steps changes how sorted event lists come out. A non-null
   /// argument of another type throws InvalidCastException.
   /// </summary>
@@ -24,8 +24,8 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
     if (this != null) {
       if ((Simulation.SimulationEvent)obj != null) {
         int num1;
-        int num2 = this.ejt;
-        int num3 = o.ejt;
+        int num2 = this.idx;
+        int num3 = o.idx;
         // Yields exactly -1, 0 or 1 without subtracting, so extreme values cannot overflow.
         // Comparing int.MinValue with 1 gives 0 - 1 = -1, while int.MinValue - 1 would wrap to a
         // positive number. 7 against 3 gives 1 - 0 = 1.
@@ -36,8 +36,8 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
         if (num1 > 0) {
           return num1;
         }
-        num3 = this.eju;
-        int num4 = o.eju;
+        num3 = this.start;
+        int num4 = o.start;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
         if (num2 < 0) {
           return num2;
@@ -45,8 +45,8 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
         if (num2 > 0) {
           return num2;
         }
-        num4 = this.ejv;
-        int num5 = o.ejv;
+        num4 = this.finish;
+        int num5 = o.finish;
         num3 = (num4 > num5 ? 1 : 0) - (num4 < num5 ? 1 : 0);
         if (num3 < 0) {
           return num3;
@@ -54,8 +54,8 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
         if (num3 > 0) {
           return num3;
         }
-        num5 = this.ejw;
-        int num6 = o.ejw;
+        num5 = this.targetFinishDelta;
+        int num6 = o.targetFinishDelta;
         num4 = (num5 > num6 ? 1 : 0) - (num5 < num6 ? 1 : 0);
         if (num4 < 0) {
           return num4;
@@ -64,9 +64,9 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
           return num4;
         }
         // comp is passed on, so a caller-supplied comparer also governs the detail comparison.
-        Simulation.SimulationEventDetail ejx = this.ejx;
-        Simulation.SimulationEventDetail obj1 = o.ejx;
-        return ejx.CompareTo((object) obj1, comp);
+        Simulation.SimulationEventDetail detail = this.detail;
+        Simulation.SimulationEventDetail obj1 = o.detail;
+        return detail.CompareTo((object) obj1, comp);
       }
       // Any event sorts after a null argument.
       return 1;
@@ -79,19 +79,19 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
 
   /// <summary>
   /// Hashes the same five fields that Equals compares, so equal events always hash alike; a field
-  /// added to one must be added to the other. Fields fold in reverse: ejx first, ejt last.
+  /// added to one must be added to the other. Fields fold in reverse: detail first, idx last.
   /// </summary>
   public int GetHashCode(System.Collections.IEqualityComparer comp) {
     if (this != null) {
       int num = 0;
       // Starting from 0 the shift terms vanish, so this first step is just the constant plus the
-      // hash of ejx. Each later step adds the running value shifted left 6 and right 2 to the next
+      // hash of detail. Each later step adds the running value shifted left 6 and right 2 to the next
       // field.
-      num = -1640531527 + ((this.ejx).GetHashCode(comp) + ((num << 6) + (num >> 2)));
-      num = -1640531527 + (this.ejw + ((num << 6) + (num >> 2)));
-      num = -1640531527 + (this.ejv + ((num << 6) + (num >> 2)));
-      num = -1640531527 + (this.eju + ((num << 6) + (num >> 2)));
-      num = -1640531527 + (this.ejt + ((num << 6) + (num >> 2)));
+      num = -1640531527 + ((this.detail).GetHashCode(comp) + ((num << 6) + (num >> 2)));
+      num = -1640531527 + (this.targetFinishDelta + ((num << 6) + (num >> 2)));
+      num = -1640531527 + (this.finish + ((num << 6) + (num >> 2)));
+      num = -1640531527 + (this.start + ((num << 6) + (num >> 2)));
+      num = -1640531527 + (this.idx + ((num << 6) + (num >> 2)));
       return num;
     }
     return 0;
@@ -103,19 +103,19 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
 
   /// <summary>
   /// Arguments that are not a SimulationEvent, null included, give false. The ints are tested first
-  /// and ejx last, through comp.
+  /// and detail last, through comp.
   /// </summary>
   public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
     if (this != null) {
       Simulation.SimulationEvent simulationEvent;
       if ((object) (simulationEvent = obj as Simulation.SimulationEvent) != null) {
-        if (this.ejt == simulationEvent.ejt) {
-          if (this.eju == simulationEvent.eju) {
-            if (this.ejv == simulationEvent.ejv) {
-              if (this.ejw == simulationEvent.ejw) {
-                Simulation.SimulationEventDetail ejx = this.ejx;
-                Simulation.SimulationEventDetail obj1 = simulationEvent.ejx;
-                return ejx.Equals((object) obj1, comp);
+        if (this.idx == simulationEvent.idx) {
+          if (this.start == simulationEvent.start) {
+            if (this.finish == simulationEvent.finish) {
+              if (this.targetFinishDelta == simulationEvent.targetFinishDelta) {
+                Simulation.SimulationEventDetail detail = this.detail;
+                Simulation.SimulationEventDetail obj1 = simulationEvent.detail;
+                return detail.Equals((object) obj1, comp);
               }
               return false;
             }
@@ -131,12 +131,12 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
   }
 
   /// <summary>
-  /// Tags 4 and 5 of ejx are not progress related. Every other tag falls to the default, so a newly
+  /// Tags 4 and 5 of detail are not progress related. Every other tag falls to the default, so a newly
   /// added case counts as progress related unless listed here.
   /// </summary>
   public bool IsProgressRelated{
     get {
-      switch (this.ejx.Tag) {
+      switch (this.detail.Tag) {
         case 4:
         case 5: return false;
         default: return true;
@@ -145,17 +145,17 @@ public sealed partial class SimulationEvent : System.IEquatable<SimulationEvent>
   }
 
   /// <summary>
-  /// Same field order as the comparer overload, but ejx uses its own Equals rather than a passed
+  /// Same field order as the comparer overload, but detail uses its own Equals rather than a passed
   /// comparer. A null argument gives false.
   /// </summary>
   public bool Equals(Simulation.SimulationEvent obj) {
     if (this != null) {
       if (obj != null) {
-        if (this.ejt == obj.ejt) {
-          if (this.eju == obj.eju) {
-            if (this.ejv == obj.ejv) {
-              if (this.ejw == obj.ejw) {
-                return this.ejx.Equals(obj.ejx);
+        if (this.idx == obj.idx) {
+          if (this.start == obj.start) {
+            if (this.finish == obj.finish) {
+              if (this.targetFinishDelta == obj.targetFinishDelta) {
+                return this.detail.Equals(obj.detail);
               }
               return false;
             }
@@ -608,7 +608,7 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
     }
     
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-    public int paths{
+    public int pathsId{
       [System.Diagnostics.DebuggerNonUserCode]
       get{
             return this._paths;
@@ -617,7 +617,7 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
     
     
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
-    public Microsoft.FSharp.Core.FSharpValueOption<int> firstEventIdx{
+    public Microsoft.FSharp.Core.FSharpValueOption<int> lowerBoundEventId_dataDate{
       [System.Diagnostics.DebuggerNonUserCode]
       get{
             return this._firstEventIdx;
@@ -626,7 +626,7 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
     
     
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
-    public Microsoft.FSharp.Core.FSharpValueOption<int> lastEventIdx{
+    public Microsoft.FSharp.Core.FSharpValueOption<int> upperBoundEventId_dataDate{
       [System.Diagnostics.DebuggerNonUserCode]
       get{
             return this._lastEventIdx;
@@ -817,7 +817,7 @@ public sealed partial class PostprocessedDrivingPathsInterval : System.IEquatabl
     /// same paths, firstEventIdx and lastEventIdx plus start.
     /// </summary>
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-    public int paths{
+    public int drivingPathId{
       [System.Diagnostics.DebuggerNonUserCode]
       get{
             return this._paths;
@@ -844,7 +844,7 @@ public sealed partial class PostprocessedDrivingPathsInterval : System.IEquatabl
     
     
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
-    public int start{
+    public int startMinute{
       [System.Diagnostics.DebuggerNonUserCode]
       get{
             return this._start;

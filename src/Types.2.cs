@@ -99,12 +99,6 @@ namespace Da
 
         public sealed partial class ScheduleSnapshot
         {
-            /// <summary>Simulation's name for activityRemainingDuration.</summary>
-            public TypedIndexArray<int> remainingDurations => activityRemainingDuration;
-
-            /// <summary>Simulation's name for wbsNodeName.</summary>
-            public TypedIndexArray<int> wbsNodeNames => wbsNodeName;
-
             object[] fields() => new object[]
             {
                 projectId, xerProject, snapshotId, dataDate, xerProjectFinish, wbsNodeExists, wbsNodeName, calendarVersion,
