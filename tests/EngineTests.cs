@@ -43,27 +43,30 @@ namespace Da.Tests
         [Fact]
         public void ChainAcrossAWeekend()
         {
-            // Data date Thursday 08:00. 0 (2 days) -FS-> 1 (1 day) -FS 4h-> 2 (1 day); 3 (1 day) is open.
-            var inputs = Inputs(M(3, 8), new[] { Act(0, 960), Act(1, 480), Act(2, 480), Act(3, 480) },
-                Rel(10, 0, 1, RelationshipType.FinishToStart), Rel(11, 1, 2, RelationshipType.FinishToStart, 240));
+            // Data date Thursday 08:00. 0 (2 days) -FS-> 1 (1 day) -FS 4h-> 2 (1 day); 3 (1 day) is
+            // open; 4 (3 days) -SS-> 3 leaves its finish open.
+            var inputs = Inputs(M(3, 8), new[] { Act(0, 960), Act(1, 480), Act(2, 480), Act(3, 480), Act(4, 1440) },
+                Rel(10, 0, 1, RelationshipType.FinishToStart), Rel(11, 1, 2, RelationshipType.FinishToStart, 240), Rel(12, 4, 3, RelationshipType.StartToStart));
             var (fwd, bwd) = Schedule(inputs);
 
-            Assert.Equal(new[] { M(3, 8), M(7, 8), M(8, 13), M(3, 8) }, fwd.actRemEarlyStarts.rawArrayUnsafe);
-            Assert.Equal(new[] { M(4, 17), M(7, 17), M(9, 12), M(3, 17) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
+            Assert.Equal(new[] { M(3, 8), M(7, 8), M(8, 13), M(3, 8), M(3, 8) }, fwd.actRemEarlyStarts.rawArrayUnsafe);
+            Assert.Equal(new[] { M(4, 17), M(7, 17), M(9, 12), M(3, 17), M(7, 17) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
             Assert.Equal(M(9, 12), fwd.projectFinish);
-            // The open end 3 may slip to Wednesday 12:00: Friday, Monday, Tuesday and half a day.
-            Assert.Equal(new[] { 0, 0, 0, 1680 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
+            // The open end 3 may slip to Wednesday 12:00: Friday, Monday, Tuesday and half a day;
+            // so may the open finish of 4 (Tuesday and half a day), though 3 alone would let it
+            // run to Friday.
+            Assert.Equal(new[] { 0, 0, 0, 1680, 720 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
             Assert.Equal(M(9, 12), bwd.actRemLateFinishes.rawArrayUnsafe[3]);
-            Assert.Equal(new[] { true, true, true, false }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
-            Assert.Equal(new[] { true, true, true, false }, bwd.actStartIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, true, false, false }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, true, false, false }, bwd.actStartIsWeaklyCritical.rawArrayUnsafe);
             // The relationship ids follow the successors: 0->1 is 0, 1->2 is 1.
             Assert.Equal(M(8, 13), fwd.relDrivingDates.rawArrayUnsafe[1]);
             Assert.True(fwd.relIsDriving.rawArrayUnsafe[1]);
 
             // Against activity 1's finish, only 0 and 1 lead there.
             var (_, toActivity) = Schedule(inputs, Engine.BackwardPassTarget.NewActivity(1));
-            Assert.Equal(new[] { 0, 0, int.MaxValue, int.MaxValue }, toActivity.actFinishTotalFloats.rawArrayUnsafe);
-            Assert.Equal(new[] { true, true, false, false }, toActivity.actFinishIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { 0, 0, int.MaxValue, int.MaxValue, int.MaxValue }, toActivity.actFinishTotalFloats.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, false, false, false }, toActivity.actFinishIsWeaklyCritical.rawArrayUnsafe);
         }
 
         [Fact]

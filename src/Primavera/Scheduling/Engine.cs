@@ -177,9 +177,19 @@ namespace Primavera.Scheduling
             || (status == ActivityStatus.InProgress && !inputs.useProgressOverride
                 && !(t == RelationshipType.StartToStart && inputs.ignoreRetainedLogicForStartToStart));
 
-        /// <summary>The latest count on the predecessor's calendar that keeps count y - lag on the successor's.</summary>
-        static long backBound(ProcessedCalendar predCal, ProcessedCalendar succCal, long y, int lag) =>
-            predCal.WorkingCount(succCal.StartAtCount(y - lag));
+        /// <summary>
+        /// The latest finish (FS, FF) or start (SS, SF) count on the predecessor's calendar whose
+        /// date keeps the successor's count at y - lag or below.
+        /// </summary>
+        static long backBound(ActivityInputs pred, int predDuration, ProcessedCalendar predCal, ProcessedCalendar succCal, long y, int lag, RelationshipType t)
+        {
+            var latest = succCal.StartAtCount(y - lag);
+            var c = predCal.WorkingCount(latest);
+            // Starts, and both ends of a zero-duration activity other than a finish milestone,
+            // sit at the beginning of a working minute (see setDates).
+            var atStartForm = predDuration == 0 ? typeOf(pred) != (int)ActivityType.FinishMilestone : !fromFinish(t);
+            return atStartForm && predCal.StartAtCount(c) > latest ? c - 1 : c;
+        }
 
         static int clampToInt(long v) => (int)Math.Clamp(v, int.MinValue + 1L, int.MaxValue - 1L);
 
@@ -435,7 +445,7 @@ namespace Primavera.Scheduling
                 if (onlyShiftingSuccessors != -1 && !(toStart(t) ? buf.startShifting[succ] : buf.finishShifting[succ]))
                     continue;
                 var y = toStart(t) ? buf.startCount[succ] : buf.finishCount[succ];
-                var bound = backBound(cal, inputs.calendars.rawArrayUnsafe[acts[succ].calendarId], y, inputs.lags.rawArrayUnsafe[rid]);
+                var bound = backBound(act, dur, cal, inputs.calendars.rawArrayUnsafe[acts[succ].calendarId], y, inputs.lags.rawArrayUnsafe[rid], t);
                 latest = Math.Min(latest, fromFinish(t) ? bound : bound + dur);
             }
             return any || onlyShiftingSuccessors != -1 ? latest : cal.WorkingCount(fwd.projectFinish);
@@ -491,26 +501,27 @@ namespace Primavera.Scheduling
                 var cal = cals[act.calendarId];
                 var dur = durationOf(act);
                 long u = Inf, v = Inf;
-                var anySuccessor = false;
+                var anyFinishSuccessor = false;
                 foreach (var rel in Helpers.getActivitySuccessorRelationships(inputs, act))
                 {
                     var word = rel.exists_ignored_hasLag_unused_isFinal_relType_id;
                     var rid = relId(word);
                     if (!fwd.relDrivingDateIsActive.rawArrayUnsafe[rid])
                         continue;
-                    anySuccessor = true;
                     var t = relType(word);
+                    anyFinishSuccessor |= fromFinish(t);
                     var succ = rel.relatedId;
                     var y = toStart(t) ? buf.lateStartCount[succ] : buf.lateFinishCount[succ];
                     if (y == Inf)
                         continue;
-                    var bound = backBound(cal, cals[acts[succ].calendarId], y, lags[rid]);
+                    var bound = backBound(act, dur, cal, cals[acts[succ].calendarId], y, lags[rid], t);
                     if (fromFinish(t))
                         u = Math.Min(u, bound);
                     else if (status == ActivityStatus.NotStarted)
                         v = Math.Min(v, bound);
                 }
-                if (targetId < 0 ? !anySuccessor : s == targetId)
+                // An open finish (no FS or FF successor) finishes by the project finish.
+                if (targetId < 0 ? !anyFinishSuccessor : s == targetId)
                     u = Math.Min(u, targetId < 0 ? cal.WorkingCount(fwd.projectFinish) : buf.finishCount[s]);
                 if (targetId < 0 || u != Inf || v != Inf)
                 {

@@ -265,6 +265,8 @@ namespace Primavera.Scheduling
             var succCounts = new int[n + 1];
             for (var r = 0; r < m; r++)
             {
+                if (r > 0 && (successors[r] < 0 ? n : successors[r]) < (successors[r - 1] < 0 ? n : successors[r - 1]))
+                    throw new ArgumentException("relationships must be numbered in successor order");
                 predCounts[successors[r] < 0 ? n : successors[r]]++;
                 succCounts[predecessors[r] < 0 ? n : predecessors[r]]++;
             }
