@@ -16,8 +16,12 @@ namespace Primavera.Scheduling
     /// Constraints: start ones bind not-started activities, finish ones unfinished activities;
     /// Start On acts as on-or-after forwards and on-or-before backwards, Finish On likewise;
     /// as-late-as-possible activities are then moved as late as their successors' early dates
-    /// allow (to the project finish when they have none). Level-of-effort and WBS-summary
-    /// activities are scheduled as task-dependent ones.
+    /// allow (to the project finish when they have none). An external early start (flag 2, while
+    /// external relationships are active) acts as a predecessor of the start; an in-progress
+    /// activity's resume date holds its remaining work. Floats are working minutes of the
+    /// activity's calendar to the backward-pass target; open finishes (no FS/FF successor)
+    /// finish by the project finish. Level-of-effort and WBS-summary activities are scheduled as
+    /// task-dependent ones; flags 8, 16 and 32 are the simulation's and are not read here.
     /// </summary>
     public static class Engine
     {

@@ -148,9 +148,13 @@ namespace Primavera.Scheduling
         public TypedIndexArray<ProcessedCalendar> calendars;
         public TypedIndexArray<TCal> calendarVersions;
         public Dictionary<int, ExternalEarlyStartDate> activityExternalEarlyStarts;
+        /// <summary>Under retained logic, S-S relationships do not hold an in-progress successor.</summary>
         public bool ignoreRetainedLogicForStartToStart;
+        /// <summary>Whether external early starts apply (with flag 2 of the activity).</summary>
         public bool areExternalRelationshipsActive;
+        /// <summary>In-progress activities ignore their predecessors (else retained logic).</summary>
         public bool useProgressOverride;
+        /// <summary>Remaining work starts no earlier than this.</summary>
         public int dataDate;
     }
 
