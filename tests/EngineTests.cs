@@ -18,17 +18,21 @@ namespace Da.Tests
 
         static readonly FSharpValueOption<DateTime> None = FSharpValueOption<DateTime>.ValueNone;
 
-        static Activity Act(int id, int duration, ActivityConstraint constraint = null, int actualStart = -1, int actualFinish = -1) =>
-            new Activity(id, "A" + id, "Activity " + id, ActivityType.TaskDependent, 1, 1, duration, duration,
+        static Activity Act(int id, int duration, ActivityConstraint constraint = null, int actualStart = -1, int actualFinish = -1, int calendar = 1) =>
+            new Activity(id, "A" + id, "Activity " + id, ActivityType.TaskDependent, calendar, 1, duration, duration,
                 actualStart < 0 ? None : At(actualStart), actualFinish < 0 ? None : At(actualFinish),
                 constraint ?? ActivityConstraint.NoConstraint, None, None, None);
+
+        /// <summary>Calendar 2: every minute works.</summary>
+        static readonly Calendar AllDay = new Calendar(2, "24h", System.Array.ConvertAll(new int[7], _ => new[] { new WorkShift(0, 1440) }),
+            new System.Collections.Generic.Dictionary<DateTime, WorkShift[]>(), new TimeConversionFactors(24, 168, 720, 8760));
 
         static Relationship Rel(int id, int pred, int succ, RelationshipType type, int lag = 0) => new Relationship(id, pred, succ, type, lag);
 
         static ScheduleInputs<Calendar> Inputs(int dataDate, Activity[] activities, params Relationship[] relationships) =>
             ScheduleInputs.ofSchedule(new Schedule(new ProjectInfo(1, "P", BaseDate.AddMinutes(dataDate), BaseDate, 1),
                 new TypedIndexArray<Activity>(activities), new TypedIndexArray<Relationship>(relationships),
-                new TypedIndexArray<Calendar>(new[] { FiveDay() }), new TypedIndexArray<WbsNode>(new[] { new WbsNode(1, -1, "W", "W") })), BaseDate);
+                new TypedIndexArray<Calendar>(new[] { FiveDay(), AllDay }), new TypedIndexArray<WbsNode>(new[] { new WbsNode(1, -1, "W", "W") })), BaseDate);
 
         static (ForwardPassOutput fwd, BackwardPassOutput bwd) Schedule<T>(ScheduleInputs<T> inputs, Engine.BackwardPassTarget target = null)
         {
@@ -113,6 +117,20 @@ namespace Da.Tests
             Assert.Equal(M(0, 8), fwd.actLogicalEarlyStarts.rawArrayUnsafe[0]);
             // 0 finishes Monday 17:00, so by logic 1 could start Tuesday 08:00.
             Assert.Equal(M(1, 8), fwd.actLogicalEarlyStarts.rawArrayUnsafe[1]);
+        }
+
+        [Fact]
+        public void LagsCountOnTheSuccessorsCalendar()
+        {
+            // 0 (8h on the 24-hour calendar) finishes Monday 16:00; its FS lag of 480 counts on
+            // the 5-day calendar of 1, so 1 starts Tuesday 16:00, not Tuesday 08:00.
+            var inputs = Inputs(M(0, 8), new[] { Act(0, 480, calendar: 2), Act(1, 480) }, Rel(1, 0, 1, RelationshipType.FinishToStart, 480));
+            var (fwd, bwd) = Schedule(inputs);
+
+            Assert.Equal(new[] { M(0, 16), M(2, 16) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
+            Assert.Equal(M(1, 16), fwd.actRemEarlyStarts.rawArrayUnsafe[1]);
+            Assert.Equal(new[] { 0, 0 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
         }
 
         static ScheduleInputs<Calendar> InProgressNetwork() =>
