@@ -44,11 +44,8 @@ namespace Primavera.Scheduling.Calendars
         readonly int lo, hi;
         readonly long[] prefix;
 
-        public int Id { get; }
-
         public ProcessedCalendar(Calendar calendar, DateTime baseDate)
         {
-            Id = calendar.Id;
             baseDayOfWeek = baseDate.Date.DayOfWeek;
             baseOffset = (int)(baseDate - baseDate.Date).TotalMinutes;
             weekShifts = new WorkShift[7][];
