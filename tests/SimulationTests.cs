@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+using Primavera.Scheduling;
+using Xunit;
+using static Da.Simulation;
+
+namespace Da.Tests
+{
+    public class SimulationTests
+    {
+        static string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
+
+        /// <summary>A TASK row before proj_id: id, code, remaining hours, actual start and finish (hours).</summary>
+        static string T(int id, string code, int remainingHours, int? start = null, int? finish = null) =>
+            $"{id}\t{code}\t{code}\tTT_Task\t{remainingHours}\t{(start is int s ? H(s) : "")}\t{(finish is int f ? H(f) : "")}";
+
+        /// <summary>A finish-to-start TASKPRED row before proj_id.</summary>
+        static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
+
+        /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day.</summary>
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false)
+        {
+            var shift = dayShift ? "08:00|f|16:00" : "00:00|f|00:00";
+            var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|{shift})())))"));
+            return files.Write($"p{proj}.xer", new[]
+                {
+                    "ERMHDR\t19.12",
+                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
+                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1",
+                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
+                    $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
+                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
+                    $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
+                    "%T\tTASK",
+                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                }
+                .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t1\t1\t8"))
+                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
+                .Concat(rels.Select(r => $"%R\t{r}\t{proj}\t{proj}"))
+                .Append("%E").ToArray());
+        }
+
+        /// <summary>Loads, analyses and simulates the files as the program joins them; the single period's simulation.</summary>
+        static (DiffSimulation sim, Func<string, int> actId) Simulate(params string[] files)
+        {
+            var loaded = DelayCalculation.loadDataset(FSharpValueOption<Encoding>.ValueNone, files).ResultValue;
+            var dataset = DelayCalculation.partition(DelayCalculation.analyzeStructure(loaded));
+            var parameters = new SimulationParameters(new Engine.Settings(Engine.BackwardPassTarget.ProjectFinish), 480);
+            var cache = simulateDataset(CancellationToken.None, FuncConvert.FromAction<double>(_ => { }), parameters, dataset);
+            return (cache.simulations.rawArrayUnsafe.Single(), code => System.Array.IndexOf(loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, code));
+        }
+
+        static T[] Details<T>(DiffSimulation sim) where T : SimulationEventDetail => sim.events.rawArrayUnsafe.Select(e => e.detail).OfType<T>().ToArray();
+
+        [Fact]
+        public void AnActivityFinishingLatePushesTheTargetFinish()
+        {
+            // A, working 8:00-16:00, was due on Monday at 16:00 and finishes on Tuesday at 12:00.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 8, new[] { T(1, "A", 8, start: 8) }, new string[0], dayShift: true),
+                Xer(files, 2, 56, new[] { T(1, "A", 0, start: 8, finish: 36) }, new string[0], dayShift: true));
+
+            Assert.Equal((16 * 60, 36 * 60), (sim.initialTargetFinish, sim.targetFinishAfterGo));
+            Assert.Equal(sim.targetFinishAfterGo - sim.initialTargetFinish, sim.events.rawArrayUnsafe.Sum(e => e.targetFinishDelta));
+            var events = sim.events.rawArrayUnsafe;
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical) }, ((SimulationEventDetail.Interval)events[0].detail).Item);
+            // Run out at 16:00, A's finish jumps over the night, then moves on to its actual finish.
+            Assert.Equal(new[] { new StartJump(id("A"), false, false) }, ((SimulationEventDetail.StartJumps)events[1].detail).Item);
+            Assert.Equal((16 * 60, 16 * 60), (events[1].start, events[1].targetFinishDelta));
+            Assert.Equal((16 * 60, 36 * 60, 4 * 60), (events[2].start, events[2].finish, events[2].targetFinishDelta));
+        }
+
+        [Fact]
+        public void AnEarlyFinishIsARecovery()
+        {
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8) }, new[] { R(1, 1, 2) }),
+                Xer(files, 2, 30, new[] { T(1, "A", 0, start: 0, finish: 28), T(2, "B", 8) }, new[] { R(1, 1, 2) }));
+
+            var recovery = sim.events.rawArrayUnsafe.Single(e => e.detail is SimulationEventDetail.Recovery);
+            Assert.Equal((28 * 60, -4 * 60), (recovery.start, recovery.targetFinishDelta));
+            Assert.Equal(new[] { new EarlyActual(id("A"), 32 * 60, 4 * 60, false, false, true) }, ((SimulationEventDetail.Recovery)recovery.detail).Item.earlyActuals);
+            Assert.True(recovery.intervalStatus.IsFinishedEarly);
+            Assert.Equal(38 * 60, sim.finalTargetFinish);
+        }
+
+        [Fact]
+        public void ALagRevisionIsARevisionEvent()
+        {
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8), T(2, "B", 8) }, new[] { R(1, 1, 2) }),
+                Xer(files, 2, 48, new[] { T(1, "A", 8), T(2, "B", 8) }, new[] { R(1, 1, 2, lagHours: 8) }));
+
+            var (idx, batch) = sim.scheduleRevisionEvents.Single();
+            var revision = sim.events.rawArrayUnsafe[idx];
+            Assert.False(revision.IsProgressRelated);
+            Assert.Equal(8 * 60, revision.targetFinishDelta);
+            Assert.Equal(8 * 60, ((SyntheticEvent.LagChanged)batch.revisions.Single()).Item.lag);
+            Assert.Equal((1, 8 * 60, 72 * 60), (sim.totalNumRevisions, sim.revisionImpact, sim.finalTargetFinish));
+            Assert.Equal(sim.firstGoEventIdx + sim.numGoEvents, idx);
+        }
+
+        [Fact]
+        public void TheDrivingPathChangesWhenAParallelPathTakesOver()
+        {
+            // A drives C until B, due at 28h, stalls past A's finish at 32h.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 4, start: 0), T(3, "C", 8) }, new[] { R(1, 1, 3), R(2, 2, 3) }),
+                Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 32), T(2, "B", 0, start: 0, finish: 40), T(3, "C", 8) }, new[] { R(1, 1, 3), R(2, 2, 3) }));
+
+            var intervals = sim.postprocessedDrivingPathsSequence;
+            Assert.Equal(new[] { (24 * 60, 28 * 60), (28 * 60, 48 * 60) }, intervals.Select(i => (i.startMinute, i.finishMinute)));
+            Assert.Equal(new[] { id("A"), id("C") }, sim.drivingPaths.rawArrayUnsafe[intervals[0].drivingPathId]);
+            Assert.Contains(id("B"), sim.drivingPaths.rawArrayUnsafe[intervals[1].drivingPathId]);
+        }
+
+        [Fact]
+        public void TwoEqualRunsCompareEquivalent()
+        {
+            using var files = new XerTestFiles();
+            var before = Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8) }, new[] { R(1, 1, 2) });
+            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 40), T(2, "B", 8, start: 44) }, new[] { R(1, 1, 2) });
+            var first = Simulate(before, after).sim.events.rawArrayUnsafe;
+            var second = Simulate(before, after).sim.events.rawArrayUnsafe;
+
+            Assert.True(areSimEventSequencesEquivalent(first, second));
+            Assert.True(areSimEventSequencesEquivalent(normalizeSimEvents(first), normalizeSimEvents(second)));
+            Assert.False(areSimEventSequencesEquivalent(first, first.Reverse().ToArray()));
+        }
+    }
+}
