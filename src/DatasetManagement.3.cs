@@ -467,6 +467,8 @@ public static partial class DatasetManagement {
                         hash = -1640531527 + (caseMsg.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
                         return hash;
                     }
+                    case 38:
+                        return -1640531527 + (((WorkFailure)this).item.GetHashCode() + ((38 << 6) + (38 >> 2)));
                 }
                 // Cases without fields, such as NoOp or CancelRdaConversion, hash to their bare
                 // tag, for example NoOp gives 37. They are shared single instances, so equal

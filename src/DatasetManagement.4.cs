@@ -292,6 +292,9 @@ public static partial class DatasetManagement
                 return (_).Equals(externalMsg, comp);
               }
 
+              case (38):
+                return ((Msg.WorkFailure)this).item == ((Msg.WorkFailure)obj2).item;
+
             }
             // Reached only by the payload-free cases; matching tags alone make them equal.
             return true;
@@ -568,6 +571,9 @@ public static partial class DatasetManagement
                 ExternalMsg externalMsg = (t2).item;
                 return (_).Equals(externalMsg);
               }
+
+              case (38):
+                return ((Msg.WorkFailure)this).item == ((Msg.WorkFailure)obj).item;
 
             }
             // Cases without a payload are equal whenever their tags match.

@@ -8,10 +8,8 @@ namespace Da {
     public partial class Msg :
       IEquatable<Msg>, IStructuralEquatable {
       /// <summary>Msg informing that an operation has a success result.</summary>
-      public class OperationCompleted :
+      public partial class OperationCompleted :
         Msg {
-        internal readonly OpenProjectModel item1;
-        internal readonly bool _saveDatasetFiles;
         /// <summary>
         /// The value passed to base (34, 35, 36 across these cases) identifies the case. Each case
         /// needs its own distinct number, or equality and matching would mix cases up.

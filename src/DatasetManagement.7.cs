@@ -466,12 +466,10 @@ public static partial class DatasetManagement
             return true;
           }
 
-          // Each root file needs a path; Array.Exists on its snapshot array throws
-          // ArgumentNullException if that array is null, so a null snapshot array is not reported
-          // as missing data but raises instead.
+          // Each root file needs a path and a snapshot array.
           if (this._rootXerFiles is null
             || Array.Exists(this._rootXerFiles,
-                 file => file.Item1 is null || Array.Exists(file.Item2, snapshot => snapshot.IsMissingData)))
+                 file => file.Item1 is null || file.Item2 is null || Array.Exists(file.Item2, snapshot => snapshot.IsMissingData)))
           {
             return true;
           }
@@ -480,7 +478,7 @@ public static partial class DatasetManagement
           // even when the path and snapshots are present.
           if (this._nestedXerFiles is null
             || Array.Exists(this._nestedXerFiles,
-                 file => file.Item1 is null || !file.Item2.HasValue || Array.Exists(file.Item3, snapshot => snapshot.IsMissingData)))
+                 file => file.Item1 is null || !file.Item2.HasValue || file.Item3 is null || Array.Exists(file.Item3, snapshot => snapshot.IsMissingData)))
           {
             return true;
           }

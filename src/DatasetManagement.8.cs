@@ -114,7 +114,7 @@ namespace Da
                                     this.rootFolders.ToArray(),
                                     this.rootXerFiles.ToArray(),
                                     this.nestedXerFiles.ToArray(),
-                                    this.openProjectModel.cpo,
+                                    this.openProjectModel.alignActivities,
                                     this.inactiveNestedFolders.ToArray()
                                 );
                     System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run((System.Action)new Persistence.WriteDatasetFileAction(this.storedDataset, serializedDataset).Invoke);
@@ -135,7 +135,7 @@ namespace Da
 
             /// <summary>
             /// Entry point of the save for one dataset. It builds empty collectors, lets amt visit
-            /// every node in cpl to fill them, and then hands the same list instances to
+            /// every node in nodes to fill them, and then hands the same list instances to
             /// SaveDatasetWriteStep.
             /// </summary>
             [Serializable]
@@ -163,7 +163,7 @@ namespace Da
                     var inactiveNestedFolders = new List<string>();
                     return FSharp.Control.Tasks.TaskBuilder.combine<Microsoft.FSharp.Core.Unit>(
                         FSharp.Control.Tasks.TaskBuilder.forLoop<Da.Shared.IOpenedDatasetNode>(
-                            (System.Collections.Generic.IEnumerable<Da.Shared.IOpenedDatasetNode>)this.openProjectModel.cpl,
+                            (System.Collections.Generic.IEnumerable<Da.Shared.IOpenedDatasetNode>)this.openProjectModel.nodes,
                             (FSharpFunc<Da.Shared.IOpenedDatasetNode, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.amt(this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
                         ),
                         (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.SaveDatasetWriteStep(this.storedDataset, this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
@@ -192,7 +192,7 @@ namespace Da
             }
 
             /// <summary>
-            /// Maps a position in the stored dataset list (cpx) to that entry's cpe value, for use
+            /// Maps a position in the stored dataset list (storedDatasets) to that entry's cpe value, for use
             /// as the order keys passed to ReorderChildren.
             /// </summary>
             [Serializable]
@@ -208,7 +208,7 @@ namespace Da
 
                 public override int Invoke(int orderIdx)
                 {
-                    return this.openProjectModel.cpx[orderIdx].cpe;
+                    return this.openProjectModel.storedDatasets[orderIdx].cpe;
                 }
             }
 
@@ -231,13 +231,13 @@ namespace Da
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>> Invoke(Microsoft.FSharp.Core.Unit unitVar)
                 {
-                    return FSharp.Control.Tasks.TaskBuilder.Step<System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>>.NewReturn(new System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>(this.storedDataset, new OpenProjectModel(this.openProjectModel.cpk, this.openProjectModel.cpl, this.openProjectModel.cpm, this.openProjectModel.cpn, this.openProjectModel.cpo, this.openProjectModel.cpp, this.openProjectModel.cpq, this.openProjectModel.cpr, this.openProjectModel.cps, this.openProjectModel.cpt, this.openProjectModel.cpu, this.openProjectModel.cpv, this.openProjectModel.cpw, this.storedDatasets, this.openProjectModel.cpy, this.openProjectModel.cpz, this.openProjectModel.cqa, this.openProjectModel.cqb, this.openProjectModel.cqc, this.openProjectModel.cqd, this.openProjectModel.cqe, this.openProjectModel.cqf, this.openProjectModel.cqg, this.openProjectModel.cqh)));
+                    return FSharp.Control.Tasks.TaskBuilder.Step<System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>>.NewReturn(new System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>(this.storedDataset, this.openProjectModel with { storedDatasets = this.storedDatasets }));
                 }
             }
 
             /// <summary>
             /// After the index is stored, this puts the saved dataset first in the stored list and
-            /// brings the list control (cpz) into the same order.
+            /// brings the list control (datasetsList) into the same order.
             /// </summary>
             [Serializable]
             internal sealed class UpdateStoredDatasetsStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<System.ValueTuple<Da.DatasetManagement.StoredDataset, Da.DatasetManagement.OpenProjectModel>>>
@@ -257,7 +257,7 @@ namespace Da
                 {
                     int? noParent = null;
                     Da.DatasetManagement.StoredDataset[] storedDatasets;
-                    FSharpOption<int> projectDatasetIdxOpt = this.openProjectModel.cpy;
+                    FSharpOption<int> projectDatasetIdxOpt = this.openProjectModel.openedDatasetIdx;
                     if (projectDatasetIdxOpt != null)
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
@@ -265,26 +265,26 @@ namespace Da
                         // inserted at 0, so the list length stays the same and no duplicate
                         // appears. Example: with [A,B,C] and index 2 saved as C', the result is
                         // [C',A,B].
-                        storedDatasets = DatasetManagement.insertAt<Da.DatasetManagement.StoredDataset>(0, this.storedDataset, DatasetManagement.removeAt<Da.DatasetManagement.StoredDataset>(projectDatasetIdx, this.openProjectModel.cpx));
+                        storedDatasets = DatasetManagement.insertAt<Da.DatasetManagement.StoredDataset>(0, this.storedDataset, DatasetManagement.removeAt<Da.DatasetManagement.StoredDataset>(projectDatasetIdx, this.openProjectModel.storedDatasets));
                     }
                     else
                     {
                         // For a new dataset the list grows by one and the new entry is placed in
                         // front.
-                        storedDatasets = DatasetManagement.insertAt<Da.DatasetManagement.StoredDataset>(0, this.storedDataset, this.openProjectModel.cpx);
+                        storedDatasets = DatasetManagement.insertAt<Da.DatasetManagement.StoredDataset>(0, this.storedDataset, this.openProjectModel.storedDatasets);
                     }
 
-                    this.openProjectModel.cqa.UpdateStoredDatasets(storedDatasets);
+                    this.openProjectModel.datasetsSource.UpdateStoredDatasets(storedDatasets);
 
                     FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> reorderStep;
-                    projectDatasetIdxOpt = this.openProjectModel.cpy;
+                    projectDatasetIdxOpt = this.openProjectModel.openedDatasetIdx;
                     if (projectDatasetIdxOpt != null)
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
-                        // The permutation is sized from the old cpx and is built before the model
+                        // The permutation is sized from the old storedDatasets and is built before the model
                         // is replaced, so it describes the old positions. Each slot is computed by
                         // cwi from the moved index and the position.
-                        int[] idxPermutation = new int[this.openProjectModel.cpx.Length];
+                        int[] idxPermutation = new int[this.openProjectModel.storedDatasets.Length];
                         for (int i = 0; i < idxPermutation.Length; i++)
                         {
                             idxPermutation[i] = Persistence.cwi(projectDatasetIdx, i);
@@ -292,14 +292,14 @@ namespace Da
 
                         // A null parent means the children being reordered are the top-level
                         // items.
-                        this.openProjectModel.cpz.ReorderChildren(noParent, Microsoft.FSharp.Collections.SeqModule.Map<int, int>((FSharpFunc<int, int>)new Persistence.StoredDatasetOrderFunc(this.openProjectModel), (System.Collections.Generic.IEnumerable<int>)idxPermutation));
+                        this.openProjectModel.datasetsList.ReorderChildren(noParent, Microsoft.FSharp.Collections.SeqModule.Map<int, int>((FSharpFunc<int, int>)new Persistence.StoredDatasetOrderFunc(this.openProjectModel), (System.Collections.Generic.IEnumerable<int>)idxPermutation));
                         reorderStep = FSharp.Control.Tasks.V2.ContextSensitive.task.Zero();
                     }
                     else
                     {
                         // A new dataset gets a new top-level list item at position 0 that matches
                         // its place in storedDatasets, keyed by its cpe.
-                        this.openProjectModel.cpz.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.cpe, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
+                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.cpe, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
                         reorderStep = FSharp.Control.Tasks.V2.ContextSensitive.task.Zero();
                     }
 
@@ -356,11 +356,11 @@ namespace Da
                 {
                     System.DateTime now = System.DateTime.Now;
                     Da.DatasetManagement.StoredDataset storedDataset;
-                    FSharpOption<int> projectDatasetIdxOpt = this.openProjectModel.cpy;
+                    FSharpOption<int> projectDatasetIdxOpt = this.openProjectModel.openedDatasetIdx;
                     if (projectDatasetIdxOpt != null)
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
-                        Da.DatasetManagement.StoredDataset oldd = this.openProjectModel.cpx[projectDatasetIdx];
+                        Da.DatasetManagement.StoredDataset oldd = this.openProjectModel.storedDatasets[projectDatasetIdx];
                         // An existing dataset keeps its id, cpe, folder and other fields; only the
                         // last field is replaced with the current time.
                         storedDataset = new Da.DatasetManagement.StoredDataset(oldd.cpd, oldd.cpe, oldd.cpf, oldd.cpg, oldd.cph, oldd.cpi, now);
@@ -371,13 +371,13 @@ namespace Da
                         // A new dataset gets a fresh Guid, a folder named "dataset_" plus that
                         // Guid under the persistence root, and a cpe taken from a counter that is
                         // raised atomically, so concurrent saves never share a value.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.cqg, this.openProjectModel.cps, now, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.filePath, this.openProjectModel.encodingIdx, now, now);
                     }
 
                     FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> newProjectDatasetSaveTask;
                     // Only a new dataset writes its index here; for an existing one this step does
                     // nothing before the stored-entry save.
-                    if (this.openProjectModel.cpy == null)
+                    if (this.openProjectModel.openedDatasetIdx == null)
                     {
                         System.Threading.Tasks.Task<Microsoft.FSharp.Core.Unit> task = Da.DatasetManagement.Persistence.saveDataset(storedDataset, this.openProjectModel);
                         newProjectDatasetSaveTask = FSharp.Control.Tasks.TaskBuilder.BindS.op_GreaterGreaterEquals<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(FSharp.Control.Tasks.TaskBuilder.BindS.Priority1, task).Invoke(Persistence.ReturnUnitStep.Instance);
@@ -464,7 +464,7 @@ namespace Da
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<int> Invoke(Microsoft.FSharp.Core.Unit unitVar)
                 {
-                    Da.DatasetManagement.StoredDataset storedDataset = this.openProjectModel.cpx[this.idx];
+                    Da.DatasetManagement.StoredDataset storedDataset = this.openProjectModel.storedDatasets[this.idx];
                     string archivedPath = System.IO.Path.Combine(this.persistenceRoot, "archive_" + storedDataset.cpd.ToString());
                     System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run((System.Action)new Persistence.ArchiveDatasetAction(storedDataset, archivedPath).Invoke);
                     System.Runtime.CompilerServices.TaskAwaiter awaiter = task.GetAwaiter();

@@ -60,13 +60,13 @@ namespace Da
             return Tuple.Create(
                 new OpenProjectModel(
                     model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                    model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                    model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, true, model.updatedSnapshots,
                     FSharpOption<string>.Some("Saving analysis sets..."), model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
                     model.showManualRemTaskDialog, model.condNavigationModel, model.condItemsSource,
-                    model.condRdaItemsSource, model.condModal, model.autoSaveOptions, model.dataDate,
-                    model.chartControlEvent),
+                    model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
+                    model.showXerCatalogDialog),
                 cmd);
         }
 
@@ -217,7 +217,7 @@ namespace Da
             return Tuple.Create(
                 new OpenProjectModel(
                     model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                    model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                    model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
@@ -225,8 +225,8 @@ namespace Da
                     FSharpValueOption<Tuple<StoredDataset, string, LoadedDataset>>.NewValueSome(
                         Tuple.Create(storedDataset, datasetName, dataset)),
                     FSharpValueOption<SuperListBoxItem[]>.NewValueSome(itemsSource.ToArray()),
-                    model.condRdaItemsSource, model.condModal, model.autoSaveOptions, model.dataDate,
-                    model.chartControlEvent),
+                    model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
+                    model.showXerCatalogDialog),
                 MsgCmd.Empty);
         }
 
@@ -252,14 +252,14 @@ namespace Da
             return Tuple.Create(
                 new OpenProjectModel(
                     model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                    model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                    model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, model.condWorking, model.updatedSnapshots,
                     model.filePathProcessing, model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
                     model.showManualRemTaskDialog, model.condNavigationModel,
                     FSharpValueOption<SuperListBoxItem[]>.ValueNone,
-                    model.condRdaItemsSource, model.condModal, model.autoSaveOptions, model.dataDate,
-                    model.chartControlEvent),
+                    model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
+                    model.showXerCatalogDialog),
                 Elmish.Cmd.OfFunc.result<Msg>(msg));
         }
 
@@ -323,7 +323,7 @@ namespace Da
             return Tuple.Create(
                 new OpenProjectModel(
                     model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                    model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                    model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
@@ -332,8 +332,8 @@ namespace Da
                         Tuple.Create(storedDataset, datasetName, dataset)),
                     model.condItemsSource,
                     FSharpValueOption<SuperListBoxItem[]>.NewValueSome(itemsSource.ToArray()),
-                    model.condModal, model.autoSaveOptions, model.dataDate,
-                    model.chartControlEvent),
+                    model.condModal, model.datasetsList, model.datasetsSource,
+                    model.showXerCatalogDialog),
                 MsgCmd.Empty);
         }
 
@@ -373,13 +373,13 @@ namespace Da
                 result = Tuple.Create(
                     new OpenProjectModel(
                         model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                        model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                        model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                         model.condUpdatedSnapshots, model.condWorking, model.updatedSnapshots,
                         FSharpOption<string>.Some(filePathProcessing), model.clipboardText,
                         model.fileDialogCts, model.storedDatasets, model.editing,
                         model.showManualRemTaskDialog, model.condNavigationModel, model.condItemsSource,
-                        model.condRdaItemsSource, model.condModal, model.autoSaveOptions, model.dataDate,
-                        model.chartControlEvent),
+                        model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
+                        model.showXerCatalogDialog),
                     cmd);
             }
             catch (Exception)
@@ -428,13 +428,13 @@ namespace Da
             return Tuple.Create(
                 new OpenProjectModel(
                     model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
-                    model.selectedButton, model.condLoadedDataset, model.condStoredDataset, model.condDatasetDirty,
+                    model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
                     model.showManualRemTaskDialog, model.condNavigationModel, model.condItemsSource,
-                    model.condRdaItemsSource, model.condModal, model.autoSaveOptions, model.dataDate,
-                    model.chartControlEvent),
+                    model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
+                    model.showXerCatalogDialog),
                 MsgCmd.Empty);
         }
     }

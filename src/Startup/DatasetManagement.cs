@@ -28,17 +28,17 @@ namespace Da.Startup
         internal static char separatorChar = Da.DatasetManagement.eyt;
         internal static readonly char[] directorySeparatorChars;
         /// <summary>
-        /// The two model debouncers are kept separate so that saving and persisting the model
+        /// The two model debouncers are kept separate so that loading and opening a stored set
         /// debounce independently of each other.
         /// </summary>
-        internal static readonly Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel> saveModelDebouncer = new Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel>();
-        internal static readonly Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel> persistModelDebouncer = new Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel>();
+        internal static readonly Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel> loadDatasetsDebouncer = Da.DatasetManagement.loadDatasetsDebouncer;
+        internal static readonly Da.Cs.TaskDebouncer<Da.DatasetManagement.OpenProjectModel> openStoredDatasetDebouncer = Da.DatasetManagement.openStoredDatasetDebouncer;
         /// <summary>
         /// These debouncers are keyed by Guid, so pending snapshot work for one key is debounced
         /// separately from the others.
         /// </summary>
-        internal static readonly Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid> saveSnapshotDebouncer = new Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid>();
-        internal static readonly Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid> persistSnapshotDebouncer = new Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid>();
+        internal static readonly Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid> saveStoredDatasetDebouncer = Da.DatasetManagement.saveStoredDatasetDebouncer;
+        internal static readonly Da.Cs.TaskDebouncerByKey<Microsoft.FSharp.Core.Unit, Guid> saveDatasetDebouncer = Da.DatasetManagement.saveDatasetDebouncer;
         internal static int pendingCounter = 0;
 
         static DatasetManagement()

@@ -1,0 +1,215 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Da.Shared;
+using FSharp.Control.Tasks;
+using Microsoft.FSharp.Core;
+using Newtonsoft.Json;
+
+namespace Da
+{
+    public static partial class DatasetManagement
+    {
+        public static partial class Persistence
+        {
+            /// <summary>
+            /// The `info` file of a stored set: cwj its id, cwk its name, cwl its encoding index
+            /// (optional), cwm when it was created, cwn when it was last saved.
+            /// </summary>
+            public sealed partial class SerializedDatasetInfo
+            {
+                [JsonProperty("id")] public Guid? cwj { get; }
+                [JsonProperty("name")] public string cwk { get; }
+                [JsonProperty("encodingIdx")] public int? cwl { get; }
+                [JsonProperty("created")] public DateTime? cwm { get; }
+                [JsonProperty("modified")] public DateTime? cwn { get; }
+
+                public SerializedDatasetInfo(Guid? id, string name, int? encodingIdx, DateTime? created, DateTime? modified)
+                {
+                    cwj = id;
+                    cwk = name;
+                    cwl = encodingIdx;
+                    cwm = created;
+                    cwn = modified;
+                }
+
+                public int GetHashCode(IEqualityComparer comp) =>
+                    ((IStructuralEquatable)new object[] { cwj, cwk, cwl, cwm, cwn }).GetHashCode(comp);
+
+                public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            /// <summary>
+            /// Adds one top-level node of the set to the index lists: a folder with the files and
+            /// inactive folders below it, or a .xer file.
+            /// </summary>
+            internal sealed class amt : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
+            {
+                readonly OpenProjectModel model;
+                readonly List<string> rootFolders;
+                readonly List<(string, SerializedSnapshot[])> rootXerFiles;
+                readonly List<(string, bool?, SerializedSnapshot[])> nestedXerFiles;
+                readonly List<string> inactiveNestedFolders;
+
+                internal amt(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
+                    List<(string, bool?, SerializedSnapshot[])> nestedXerFiles, List<string> inactiveNestedFolders)
+                {
+                    this.model = model;
+                    this.rootFolders = rootFolders;
+                    this.rootXerFiles = rootXerFiles;
+                    this.nestedXerFiles = nestedXerFiles;
+                    this.inactiveNestedFolders = inactiveNestedFolders;
+                }
+
+                public override TaskBuilder.Step<Unit> Invoke(IOpenedDatasetNode node)
+                {
+                    if (node is OpenedFolder folder)
+                    {
+                        rootFolders.Add(folder.path);
+                        addNested(folder.children);
+                    }
+                    else if (node is OpenedXerFile file)
+                    {
+                        rootXerFiles.Add((file.path, serialized(file)));
+                    }
+                    return TaskBuilder.Step<Unit>.NewReturn(null);
+                }
+
+                void addNested(IOpenedDatasetNode[] children)
+                {
+                    foreach (var child in children)
+                    {
+                        if (child is OpenedFolder folder)
+                        {
+                            if (!folder.isActive)
+                                inactiveNestedFolders.Add(folder.path);
+                            addNested(folder.children);
+                        }
+                        else if (child is OpenedXerFile file)
+                        {
+                            nestedXerFiles.Add((file.path, file.isActive, serialized(file)));
+                        }
+                    }
+                }
+
+                static SerializedSnapshot[] serialized(OpenedXerFile file) =>
+                    file.snapshots.Select(s => new SerializedSnapshot(s.projectId, s.projectName, s.dataDate, s.isActive, s.lastSuccessfulLoadTime, s.rdaConversionTime)).ToArray();
+            }
+
+            /// <summary>Writes the set's `files` index into its folder.</summary>
+            public static Task<Unit> saveDataset(StoredDataset storedDataset, OpenProjectModel model) =>
+                TaskBuilder.run(new SaveDatasetStep(storedDataset, model));
+
+            /// <summary>Writes the set's `info` file (id, name, encoding, dates) into its folder.</summary>
+            public static Task<Unit> saveStoredDataset(StoredDataset storedDataset) =>
+                Task.Run(() =>
+                {
+                    Directory.CreateDirectory(storedDataset.cpf);
+                    var info = new SerializedDatasetInfo(storedDataset.cpd, storedDataset.cpg, storedDataset.cph, storedDataset.cpi, storedDataset.cpj);
+                    File.WriteAllText(Path.Combine(storedDataset.cpf, "info"), JsonConvert.SerializeObject(info));
+                    return (Unit)null;
+                });
+
+            /// <summary>
+            /// Saves the set being edited: a new set gets a folder under persistenceRoot; either way
+            /// the set moves to the top of the stored list.
+            /// </summary>
+            public static Task<ValueTuple<StoredDataset, OpenProjectModel>> createOrPromoteCurrentDataset(string persistenceRoot, OpenProjectModel model) =>
+                TaskBuilder.run(new PersistProjectDatasetStep(persistenceRoot, model));
+
+            /// <summary>Moves the folder of stored set idx to archive_&lt;id&gt; and gives back idx.</summary>
+            public static Task<int> archiveStoredDataset(string persistenceRoot, int idx, OpenProjectModel model) =>
+                TaskBuilder.run(new ArchiveDatasetStep(persistenceRoot, idx, model));
+
+            /// <summary>
+            /// The old index of the set at position in the list after set movedIdx moved to the top:
+            /// movedIdx first, then the others in their old order.
+            /// </summary>
+            public static int cwi(int movedIdx, int position) =>
+                position == 0 ? movedIdx : position <= movedIdx ? position - 1 : position;
+
+            /// <summary>
+            /// The stored sets under persistenceRoot (folders dataset_&lt;id&gt; with a readable `info`
+            /// file), most recently saved first, keyed 1, 2, ... in that order.
+            /// </summary>
+            public static StoredDataset[] listStoredDatasets(string persistenceRoot)
+            {
+                if (!Directory.Exists(persistenceRoot))
+                    return new StoredDataset[0];
+
+                return Directory.GetDirectories(persistenceRoot, "dataset_*")
+                    .Select(folder => (folder, info: readInfo(folder)))
+                    .Where(set => set.info != null && !set.info.IsMissingRequiredData)
+                    .OrderByDescending(set => set.info.cwn.Value)
+                    .Select((set, i) => new StoredDataset(set.info.cwj.Value, i + 1, set.folder, set.info.cwk,
+                        set.info.cwl ?? defaultEncodingIdx, set.info.cwm.Value, set.info.cwn.Value))
+                    .ToArray();
+            }
+
+            static SerializedDatasetInfo readInfo(string folder)
+            {
+                var path = Path.Combine(folder, "info");
+                try
+                {
+                    return File.Exists(path) ? JsonConvert.DeserializeObject<SerializedDatasetInfo>(File.ReadAllText(path)) : null;
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
+            }
+
+            /// <summary>Reads the `files` index of stored set idx and opens the set in the model.</summary>
+            public static async Task<OpenProjectModel> loadStoredDataset(int idx, CancellationToken ct, OpenProjectModel model)
+            {
+                var storedDataset = model.storedDatasets[idx];
+                var path = Path.Combine(storedDataset.cpf, "files");
+                var index = JsonConvert.DeserializeObject<SerializedDataset>(await File.ReadAllTextAsync(path, ct));
+                if (index == null || index.IsMissingData)
+                    throw new InvalidDataException($"The analysis set index \"{path}\" is incomplete.");
+
+                var nested = index.nestedXerFiles;
+                var nodes =
+                    index.rootFolders
+                        .Select(folder => (IOpenedDatasetNode)folderNode(folder, true, nested, index.inactiveNestedFolders))
+                        .Concat(index.rootXerFiles.Select(file => (IOpenedDatasetNode)fileNode(file.Item1, true, file.Item2)))
+                        .ToArray();
+
+                return model with
+                {
+                    filePath = storedDataset.cpg,
+                    nodes = nodes,
+                    alignActivities = index.alignActivities,
+                    openedDatasetIdx = FSharpOption<int>.Some(idx),
+                    encodingIdx = storedDataset.cph,
+                    condUpdatedSnapshots = false,
+                    updatedSnapshots = new HashSet<int>(),
+                };
+            }
+
+            static OpenedXerFile fileNode(string path, bool isActive, SerializedSnapshot[] snapshots) =>
+                new OpenedXerFile(nextNodeId(), path, isActive,
+                    snapshots.Select(s => new OpenedSnapshot(nextNodeId(), s.projectId, s.projectName, s.dataDate.Value, s.isActive.Value, s.lastSuccessfulLoadTime, s.rdaConversionTime)).ToArray());
+
+            /// <summary>A folder node with the indexed files and inactive folders below it.</summary>
+            static OpenedFolder folderNode(string folder, bool isActive, (string, bool?, SerializedSnapshot[])[] nested, string[] inactiveFolders)
+            {
+                string subfolder(string path) => path.Substring(0, path.IndexOf(Path.DirectorySeparatorChar, folder.Length + 1) is var end && end > 0 ? end : path.Length);
+                bool below(string path) => path.StartsWith(folder + Path.DirectorySeparatorChar);
+
+                var subfolders = nested.Select(file => Path.GetDirectoryName(file.Item1)).Concat(inactiveFolders)
+                    .Where(below).Select(subfolder).Distinct();
+                var files = nested.Where(file => Path.GetDirectoryName(file.Item1) == folder);
+
+                return new OpenedFolder(nextNodeId(), folder, isActive,
+                    subfolders.Select(sub => (IOpenedDatasetNode)folderNode(sub, !inactiveFolders.Contains(sub), nested, inactiveFolders))
+                        .Concat(files.Select(file => fileNode(file.Item1, file.Item2.Value, file.Item3)))
+                        .ToArray());
+            }
+        }
+    }
+}

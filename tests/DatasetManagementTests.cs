@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Da.Shared;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Xunit;
+using static Da.DatasetManagement;
+
+namespace Da.Tests
+{
+    using MsgCmd = FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>;
+
+    public class DatasetManagementTests
+    {
+        /// <summary>A .xer file of one project whose activities A1.. have this type and actual start.</summary>
+        static string Xer(XerTestFiles files, string name, int proj, int activities, string type = "TT_Task", string start = "") =>
+            files.Write(name, new[]
+                {
+                    "ERMHDR\t19.12",
+                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
+                    $"%R\t{proj}\tP{proj}\t2026-01-0{proj} 08:00\t2026-01-01 08:00\t1",
+                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
+                    "%R\t1\tStandard\t8\t40\t172\t2000\t",
+                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
+                    $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
+                    "%T\tTASK",
+                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                }
+                .Concat(Enumerable.Range(1, activities).Select(i => $"%R\t{i}\tA{i}\tA{i} name\t{type}\t8\t{start}\t{proj}\t1\t1\t8"))
+                .Append("%E").ToArray());
+
+        /// <summary>Runs a command's subscriptions and gives the first message they dispatch.</summary>
+        static Msg Run(MsgCmd cmd)
+        {
+            var sent = new BlockingCollection<Msg>();
+            foreach (var sub in cmd)
+                sub.Invoke(FSharpFunc<Msg, Unit>.FromConverter(m => { sent.Add(m); return null; }));
+            Assert.True(sent.TryTake(out var msg, TimeSpan.FromSeconds(20)), "no message");
+            return msg;
+        }
+
+        /// <summary>Hands msg and the messages its commands send to update until one is External or none is sent.</summary>
+        static (OpenProjectModel model, Msg last) Drive(Types.ApplicationContext appCtx, OpenProjectModel model, Msg msg)
+        {
+            while (!msg.IsExternal)
+            {
+                var (next, cmd) = update(appCtx, msg, model);
+                model = next;
+                if (cmd.IsEmpty)
+                    break;
+                msg = Run(cmd);
+            }
+            return (model, msg);
+        }
+
+        static string Describe(IEnumerable<IOpenedDatasetNode> nodes) =>
+            string.Join(";", nodes.Select(node => node switch
+            {
+                OpenedFolder f => $"{f.path} {f.isActive} [{Describe(f.children)}]",
+                OpenedXerFile x => $"{x.path} {x.isActive} ({string.Join(",", x.snapshots.Select(s => $"{s.projectName} {s.dataDate} {s.isActive}"))})",
+                _ => "?",
+            }));
+
+        /// <summary>Saves the model's files as a stored set, as a new set is saved.</summary>
+        static StoredDataset Save(string root, OpenProjectModel model, string name, DateTime modified)
+        {
+            var id = Guid.NewGuid();
+            var stored = new StoredDataset(id, 0, Path.Combine(root, "dataset_" + id), name, 1, modified, modified);
+            Persistence.saveDataset(stored, model).Wait();
+            Persistence.saveStoredDataset(stored).Wait();
+            return stored;
+        }
+
+        /// <summary>The model as LoadDialog gives it: the stored sets listed from the persistence root.</summary>
+        static OpenProjectModel Listed(Types.ApplicationContext appCtx)
+        {
+            var model = init(appCtx).Item1 with { storedDatasets = Persistence.listStoredDatasets(appCtx.db) };
+            return update(appCtx, Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<OpenProjectModel>.Some(model)), model).Item1;
+        }
+
+        [Fact]
+        public void AStoredSetIsListedAndReopenedWithItsFilesAndFlagsAndMovesFirstWhenLoaded()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(Path.Combine(files.Folder, "store"));
+            Directory.CreateDirectory(Path.Combine(files.Folder, "sched", "sub"));
+            Xer(files, Path.Combine("sched", "sub", "a.xer"), 1, 2);
+            var b = Xer(files, Path.Combine("sched", "sub", "b.xer"), 2, 2);
+            var two = files.Write("two.xer", XerScheduleTests.TwoProjects);
+
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Path.Combine(files.Folder, "sched"), two }));
+            var all = model.nodes.SelectMany(n => n is OpenedFolder f ? ((OpenedFolder)f.children[0]).children : new[] { n }).Cast<OpenedXerFile>().ToArray();
+            Assert.Equal(4, model.updatedSnapshots.Count);
+            model = update(appCtx, Msg.NewSetNodeIsActive(all.Single(x => x.path == b).id, false), model).Item1;
+            model = update(appCtx, Msg.NewSetSnapshotIsActive(all.Single(x => x.path == two).snapshots[1].id, false), model).Item1;
+            Assert.Equal(Path.Combine(files.Folder, "sched"), model.filePath);
+
+            var older = Save(appCtx.db, model, "older", new DateTime(2026, 1, 1));
+            var newer = Save(appCtx.db, init(appCtx).Item1, "newer", new DateTime(2026, 2, 1));
+            var listed = Listed(appCtx);
+            Assert.Equal(new[] { newer.cpd, older.cpd }, listed.storedDatasets.Select(s => s.cpd));
+
+            var (opened, _) = Drive(appCtx, listed, Msg.NewOpenStoredDataset(listed.storedDatasets[1].cpe));
+            Assert.Equal(Describe(model.nodes), Describe(opened.nodes));
+            Assert.Equal(("older", 1, 1), (opened.filePath, opened.encodingIdx, opened.openedDatasetIdx.Value));
+
+            var (loaded, last) = Drive(appCtx, opened, Msg.LoadDataset);
+            Assert.True(last.IsShowRdaConversionDialog);
+            (loaded, last) = Drive(appCtx, loaded, Msg.SubmitRdaConversion);
+            var datasetLoaded = (ExternalMsg.DatasetLoaded)((Msg.External)last).Item;
+            Assert.Equal(("older", 3), (datasetLoaded.Item2, datasetLoaded.Item3.projectInfos.rawArrayUnsafe.Length));
+            Assert.Equal(new[] { older.cpd, newer.cpd }, loaded.storedDatasets.Select(s => s.cpd));
+            Assert.Equal(listed.storedDatasets.Reverse().Select(s => (object)s.cpe), loaded.datasetsList.Items.Select(r => r.Id));
+            Assert.Equal(new[] { older.cpd, newer.cpd }, Persistence.listStoredDatasets(appCtx.db).Select(s => s.cpd));
+        }
+
+        [Fact]
+        public void RemovingAStoredSetMovesItsFolderToTheArchive()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            var stored = Save(appCtx.db, init(appCtx).Item1, "set", DateTime.Now);
+            var model = Listed(appCtx);
+
+            var (removed, _) = Drive(appCtx, model, Msg.NewRemoveStoredDataset(model.storedDatasets[0].cpe));
+
+            Assert.False(Directory.Exists(stored.cpf));
+            Assert.True(File.Exists(Path.Combine(files.Folder, "archive_" + stored.cpd, "files")));
+            Assert.Empty(removed.storedDatasets);
+            Assert.Empty(removed.datasetsList.Items);
+        }
+
+        [Fact]
+        public void CancelWaitsForAPendingSaveBeforeClosing()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Xer(files, "a.xer", 1, 1) }));
+            var stored = Save(appCtx.db, model, "set", DateTime.Now);
+            (model, _) = Drive(appCtx, Listed(appCtx), Msg.NewOpenStoredDataset(1));
+            var index = Path.Combine(stored.cpf, "files");
+            File.Delete(index);
+
+            model = update(appCtx, Msg.NewSetAllSnapshotsAreActive(false), model).Item1;
+            var (closing, cmd) = update(appCtx, Msg.CancelDialog, model);
+
+            Assert.Equal("Saving analysis sets...", closing.filePathProcessing.Value);
+            Assert.True(((Msg.External)Run(cmd)).Item.IsCloseDialog);
+            Assert.Contains("\"isActive\":false", File.ReadAllText(index));
+        }
+
+        [Fact]
+        public void UnalignedActivitiesAreListedTenAtMostWithTheRestCounted()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            var dataset = DelayCalculation.loadDataset(FSharpValueOption<Encoding>.ValueNone, new[] { Xer(files, "a.xer", 1, 14, start: "2026-01-01 08:30") }).ResultValue;
+            var stored = new StoredDataset(Guid.NewGuid(), 1, files.Folder, "set", 0, DateTime.Now, DateTime.Now);
+            var model = init(appCtx).Item1 with { storedDatasets = new[] { stored } };
+
+            var unaligned = new Dictionary<int, int[]> { [0] = Enumerable.Range(0, 14).ToArray() };
+            var (shown, _) = update(appCtx, Msg.NewShowUnalignedActivitiesDialog(stored, "set", dataset, unaligned), model);
+
+            var rows = shown.condItemsSource.Item;
+            Assert.Equal(new[] { 0 }.Concat(Enumerable.Repeat(1, 10)).Append(2), rows.Select(r => r.Level));
+            Assert.Contains("act. start = ", rows[1].Content.ToString());
+            Assert.Equal(4, rows[11].Content);
+        }
+
+        [Fact]
+        public void HiddenRdaActivitiesAreListedAfterTheUnalignedDialog()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            var dataset = DelayCalculation.loadDataset(FSharpValueOption<Encoding>.ValueNone, new[] { Xer(files, "a.xer", 1, 12, type: "TT_Rsrc") }).ResultValue;
+            var stored = new StoredDataset(Guid.NewGuid(), 1, files.Folder, "set", 0, DateTime.Now, DateTime.Now);
+            var model = init(appCtx).Item1 with { condNavigationModel = FSharpValueOption<Tuple<StoredDataset, string, DelayCalculation.LoadedDataset>>.NewValueSome(Tuple.Create(stored, "set", dataset)) };
+
+            var (_, cmd) = update(appCtx, Msg.SubmitUnalignedActivities, model);
+            var (shown, _) = update(appCtx, Run(cmd), model);
+            var rows = shown.condRdaItemsSource.Item;
+            Assert.Equal(new[] { 0 }.Concat(Enumerable.Repeat(1, 10)).Append(2), rows.Select(r => r.Level));
+            Assert.Equal(2, rows[11].Content);
+
+            var (_, submitted) = update(appCtx, Msg.SubmitRdaConversion, shown);
+            Assert.True(((Msg.External)Run(submitted)).Item.IsDatasetLoaded);
+        }
+    }
+}
