@@ -33,6 +33,7 @@ namespace Da
 
         public static Tuple<OpenProjectModel, MsgCmd> update(Types.ApplicationContext appCtx, Msg msg, OpenProjectModel model)
         {
+            // Cases with data by their type, then the cases without data by their tag.
             switch (msg)
             {
                 case Msg.LoadDialogCompletedOrCanceled completed:
@@ -54,7 +55,11 @@ namespace Da
                 case Msg.OpenStoredDataset open:
                 {
                     int idx = Array.FindIndex(model.storedDatasets, s => s.cpe == open._id);
-                    return idx < 0 ? result(model) : work(model, "Opening analysis set...", () => _loadDataset(model, idx), Msg.NewOperationCompletedOrCanceled);
+                    if (idx < 0)
+                        return result(model);
+                    // Debounced in message order: a later open supersedes this one.
+                    var opening = _loadDataset(model, idx);
+                    return work(model, "Opening analysis set...", () => opening, Msg.NewOperationCompletedOrCanceled);
                 }
                 case Msg.RemoveStoredDataset remove:
                 {
@@ -64,9 +69,9 @@ namespace Da
                 case Msg.RemoveStoredDatasetCompleted removed:
                     return result(idle(withoutStoredDataset(model, removed.item)));
                 case Msg.UpdateAnalysisSetName name:
-                    return saveStoredDataset(model with { filePath = name.item }, s => s with { cpg = name.item });
+                    return saveNameAndEncoding(model with { filePath = name.item }, s => s with { cpg = name.item });
                 case Msg.UpdateAnalysisSetEncodingIdx encoding:
-                    return saveStoredDataset(model with { encodingIdx = encoding.item }, s => s with { cph = encoding.item });
+                    return saveNameAndEncoding(model with { encodingIdx = encoding.item }, s => s with { cph = encoding.item });
                 case Msg.LoadDatasetSucceeded succeeded:
                     return work(model, "Saving analysis set...", () => _saveAndGetCreatedStoredDataset(appCtx, model, succeeded.item),
                         saved => Msg.NewShowUnalignedActivitiesDialog(saved.Item1, saved.Item2, saved.Item3, saved.Item4));
@@ -100,7 +105,7 @@ namespace Da
             switch (msg.Tag)
             {
                 case 0: // LoadDialog
-                    return work(model, "Loading analysis sets...", () => Task.Run(() => listStoredDatasets(appCtx.db)),
+                    return work(model, "Loading analysis sets...", () => Task.Run(() => listStoredDatasetsAtStart(appCtx.db)),
                         stored => Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<OpenProjectModel>.Some(model with { storedDatasets = stored })));
                 case 2: // CancelDialog
                     return handleClickCancel(model);
@@ -186,11 +191,10 @@ namespace Da
                     FSharpFunc<Exception, Msg>.FromConverter(Msg.NewWorkFailure)));
 
         /// <summary>Lists the stored sets and makes their keys the ones new sets count on from (Startup state).</summary>
-        static StoredDataset[] listStoredDatasets(string persistenceRoot)
+        static StoredDataset[] listStoredDatasetsAtStart(string persistenceRoot)
         {
             var stored = Persistence.listStoredDatasets(persistenceRoot);
-            lock (storedDatasetsSource)
-                Startup.DatasetManagement.datasetCounter = Math.Max(Startup.DatasetManagement.datasetCounter, stored.Length);
+            Startup.DatasetManagement.datasetCounter = Math.Max(Startup.DatasetManagement.datasetCounter, stored.Length);
             return stored;
         }
 
@@ -251,7 +255,7 @@ namespace Da
                 FSharpFunc<Exception, Msg>.FromConverter(Msg.NewWorkFailure));
 
         /// <summary>Saves the name or encoding of an opened stored set.</summary>
-        static Tuple<OpenProjectModel, MsgCmd> saveStoredDataset(OpenProjectModel model, Func<StoredDataset, StoredDataset> change)
+        static Tuple<OpenProjectModel, MsgCmd> saveNameAndEncoding(OpenProjectModel model, Func<StoredDataset, StoredDataset> change)
         {
             if (model.openedDatasetIdx == null)
                 return result(model);
@@ -266,7 +270,7 @@ namespace Da
                 awaitSave(saveStoredDatasetDebouncer.Debounce(storedDataset.cpd, ct => Persistence.saveStoredDataset(storedDataset))));
         }
 
-        /// <summary>Reads the files and folders (not yet in the set) in the background and adds them.</summary>
+        /// <summary>Reads the folders and .xer files (not yet in the set) in the background and adds them.</summary>
         static Tuple<OpenProjectModel, MsgCmd> addPaths(OpenProjectModel model, string[] paths) =>
             work(model, "Reading files...", () => Task.Run(() => withPaths(model, paths)), added => Msg.NewOperationCompleted(added, true));
 
@@ -274,7 +278,7 @@ namespace Da
         {
             var known = new HashSet<string>(allNodes(model.nodes).Select(node => node.path));
             var encoding = FSharpValueOption<Encoding>.NewValueSome(Types.encodings[model.encodingIdx].encoding);
-            var added = paths.Where(path => !known.Contains(path))
+            var added = paths.Where(path => !known.Contains(path) && (Directory.Exists(path) || path.EndsWith(".xer", StringComparison.OrdinalIgnoreCase)))
                 .Select(path => Directory.Exists(path) ? scanFolder(path, encoding) : (IOpenedDatasetNode)readXerFile(path, encoding))
                 .Where(node => node != null)
                 .ToArray();

@@ -33,15 +33,23 @@ namespace Da.Tests
                 .Concat(Enumerable.Range(1, activities).Select(i => $"%R\t{i}\tA{i}\tA{i} name\t{type}\t8\t{start}\t{proj}\t1\t1\t8"))
                 .Append("%E").ToArray());
 
-        /// <summary>Runs a command's subscriptions and gives the first message they dispatch.</summary>
-        static Msg Run(MsgCmd cmd)
+        /// <summary>Starts a command's subscriptions; the messages they dispatch are collected.</summary>
+        static BlockingCollection<Msg> Start(MsgCmd cmd)
         {
             var sent = new BlockingCollection<Msg>();
             foreach (var sub in cmd)
                 sub.Invoke(FSharpFunc<Msg, Unit>.FromConverter(m => { sent.Add(m); return null; }));
+            return sent;
+        }
+
+        static Msg Take(BlockingCollection<Msg> sent)
+        {
             Assert.True(sent.TryTake(out var msg, TimeSpan.FromSeconds(20)), "no message");
             return msg;
         }
+
+        /// <summary>Runs a command and gives the first message it dispatches.</summary>
+        static Msg Run(MsgCmd cmd) => Take(Start(cmd));
 
         /// <summary>Hands msg and the messages its commands send to update until one is External or none is sent.</summary>
         static (OpenProjectModel model, Msg last) Drive(Types.ApplicationContext appCtx, OpenProjectModel model, Msg msg)
@@ -188,6 +196,38 @@ namespace Da.Tests
 
             var (_, submitted) = update(appCtx, Msg.SubmitRdaConversion, shown);
             Assert.True(((Msg.External)Run(submitted)).Item.IsDatasetLoaded);
+        }
+
+        [Fact]
+        public void OnlyTheLastOfTwoQuickOpensIsApplied()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            Save(appCtx.db, init(appCtx).Item1, "first", new DateTime(2026, 1, 1));
+            Save(appCtx.db, init(appCtx).Item1, "second", new DateTime(2026, 1, 2));
+            var model = Listed(appCtx);
+
+            var superseded = Start(update(appCtx, Msg.NewOpenStoredDataset(2), model).Item2);
+            var latest = Start(update(appCtx, Msg.NewOpenStoredDataset(1), model).Item2);
+
+            Assert.Null(((Msg.OperationCompletedOrCanceled)Take(superseded)).Item);
+            Assert.Equal("second", ((Msg.OperationCompletedOrCanceled)Take(latest)).Item.Value.filePath);
+        }
+
+        [Fact]
+        public void AFileThatCannotBeLoadedIsReportedAndTheDialogStaysOpen()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            var path = Xer(files, "a.xer", 1, 1);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { path, files.Write("notes.txt", "x") }));
+            File.WriteAllText(path, "not an xer file any more");
+
+            var (failed, last) = Drive(appCtx, model, Msg.LoadDataset);
+
+            Assert.Contains(path, ((ExternalMsg.ErrorOccurred)((Msg.External)last).Item).Item.Message);
+            Assert.False(failed.condWorking);
+            Assert.Single(failed.nodes);
         }
     }
 }
