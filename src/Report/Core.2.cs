@@ -36,39 +36,39 @@ namespace Da.Report
 
                 var bd_ = baseDate;
 
-                var chartStart = fullPeriodPartition.bkl;
+                var chartStart = fullPeriodPartition.start;
 
-                var chartFinish = fullPeriodPartition.bkm;
+                var chartFinish = fullPeriodPartition.finish;
 
-                var earlyCalStart = fullPeriodPartition.bkl;
+                var earlyCalStart = fullPeriodPartition.start;
 
-                var earlyCalFinish_ = fullPeriodPartition.bkm;
+                var earlyCalFinish_ = fullPeriodPartition.finish;
 
                 // The working intervals, timeline intervals and instants are all clipped to the
                 // same full-period window, so the chart shares one time axis.
                 var workingIntervals_ = TimelineAggregation.windowCalendarWorkingIntervals(
                     earlyCalStart, earlyCalFinish_,
-                    partitioned.drs.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]]);
+                    processedCalendars.rawArrayUnsafe[calVersions.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]].processedCalendarId]);
 
-                var earlyActTimeStart = fullPeriodPartition.bkl;
+                var earlyActTimeStart = fullPeriodPartition.start;
 
-                var earlyActTimeFinish = fullPeriodPartition.bkm;
+                var earlyActTimeFinish = fullPeriodPartition.finish;
 
                 var timelineIntervals = TimelineAggregation.windowActivityTimelineIntervals(earlyActTimeStart, earlyActTimeFinish,
-                    partitioned.drr.dzk.rawArrayUnsafe[i]);
+                    timelines.intervals.rawArrayUnsafe[i]);
 
-                var instantsStart = fullPeriodPartition.bkl;
+                var instantsStart = fullPeriodPartition.start;
 
                 // The first and last periods get distinct instant windowing, keyed on the diff
                 // index against the last slot of drb.
-                var isFirst_ = diff.eml == 0;
+                var isFirst_ = diff.periodIdx == 0;
 
-                var instantsFinish = fullPeriodPartition.bkm;
+                var instantsFinish = fullPeriodPartition.finish;
 
-                var isLast = diff.eml == (partitioned.drm.drb.rawArrayUnsafe.Length - 1) * 1;
+                var isLast = diff.periodIdx == (partitioned.diffs.rawArrayUnsafe.Length - 1) * 1;
 
                 var timelineInstants = TimelineAggregation.windowActivityTimelineInstants(instantsStart, isFirst_, instantsFinish, isLast,
-                    partitioned.drr.dzm.rawArrayUnsafe[i]);
+                    timelines.instants.rawArrayUnsafe[i]);
 
                 var timelineData = new Da.Shared.ActivityTimelineData(
                     actId, bd_, chartStart, chartFinish, workingIntervals_, timelineIntervals,
@@ -78,11 +78,11 @@ namespace Da.Report
                 // calendar version to compute with and supplies the hour-per-day factors.
                 var cv = calVersions.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]];
 
-                var oldestPrjCalVersion = cv.euc;
+                var oldestPrjCalVersion = cv.processedCalendarId;
 
                 var cal = processedCalendars.rawArrayUnsafe[oldestPrjCalVersion];
 
-                var convFactors = cv.euf;
+                var convFactors = cv.conversionFactors;
 
                 int finalDelayMin;
 
@@ -133,8 +133,8 @@ namespace Da.Report
         }
 
         /// <summary>
-        /// Pairs a previous and a new driving path into one change record, taking dmc from the new
-        /// path and dlx from both.
+        /// Pairs a previous and a new driving path into one change record, taking the target from the new
+        /// path and the path from both.
         /// </summary>
         [Serializable]
         internal sealed class DrivingPathsChangeMapping : FSharpFunc<Tuple<DrivingPathInfo, DrivingPathInfo>, ImpactChartDrivingPathsChange>
@@ -145,7 +145,7 @@ namespace Da.Report
 
                 var dnew = tupledArg.Item2;
 
-                return new ImpactChartDrivingPathsChange(dnew.dmc, drop.dlx, dnew.dlx);
+                return new ImpactChartDrivingPathsChange(dnew.targetActivity, drop.path, dnew.path);
             }
 
             internal static readonly DrivingPathsChangeMapping Instance = new DrivingPathsChangeMapping();
@@ -170,7 +170,7 @@ namespace Da.Report
         /// index and its customized diff.
         /// </summary>
         [Serializable]
-        internal sealed class PeriodDataBuilder : OptimizedClosures.FSharpFunc<int, Customization.CustomizedDiff, PeriodData>
+        internal sealed partial class PeriodDataBuilder : OptimizedClosures.FSharpFunc<int, Customization.CustomizedDiff, PeriodData>
         {
             public DelayCalculation.ScheduleInputsOutputsCache scheduleCache;
 
@@ -243,7 +243,7 @@ namespace Da.Report
         }
 
         [Serializable]
-        public class TextMeasurer : IDisposable
+        public partial class TextMeasurer : IDisposable
         {
             internal System.Drawing.Font font;
 
@@ -259,7 +259,7 @@ namespace Da.Report
         }
 
         [Serializable]
-        public class BrowseExportPathCommand : ICommand
+        public partial class BrowseExportPathCommand : ICommand
         {
             internal ExportVM vm;
 

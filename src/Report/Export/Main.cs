@@ -208,7 +208,7 @@ public static partial class Main
                                    minusIcon,
                                    periodSummaryTableLegend,
                                    linkedCts.Token,
-                                   dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.dmp),
+                                   dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.periodNumber),
                                    workbookPaths,
                                    period);
             if (!__tmp.IsSome)

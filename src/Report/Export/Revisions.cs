@@ -171,12 +171,12 @@ public static partial class Revisions {
         // Hold the events for each period and activity.
         var eventsByPeriodRanges = new[] {
             computeActivityAtCompleteDurationEventsForPeriodRange(
-                dataset, report, inputsOutputsCache, 0, dataset.drm.drb.rawArrayUnsafe[dataset.drm.drb.rawArrayUnsafe.Length - 1].eml
+                dataset, report, inputsOutputsCache, 0, dataset.diffs.rawArrayUnsafe[dataset.diffs.rawArrayUnsafe.Length - 1].periodIdx
             )
         };
         // Every period slot must be filled before the merge, which reads each slot.
         var activityEventsByPeriod = new TypedIndexArray<List<ActivityAtCompleteDurationEvents>>(
-            ArrayModule.ZeroCreate<List<ActivityAtCompleteDurationEvents>>(dataset.drm.drb.rawArrayUnsafe.Length)
+            ArrayModule.ZeroCreate<List<ActivityAtCompleteDurationEvents>>(dataset.diffs.rawArrayUnsafe.Length)
         );
         foreach (var eventsByPeriod in eventsByPeriodRanges) {
             foreach (var kv in eventsByPeriod) {
@@ -185,12 +185,12 @@ public static partial class Revisions {
         }
 
         var result = new TypedIndexArray<PeriodAtCompleteDurationEvents[]>(
-            ArrayModule.ZeroCreate<PeriodAtCompleteDurationEvents[]>(dataset.drp.dqj.evu.evg)
+            ArrayModule.ZeroCreate<PeriodAtCompleteDurationEvents[]>(dataset.analyzed.loaded.unifiedSchedule.activities.count)
         );
         // The merge spans every activity id, from 0 to evg - 1.
         var sequencesByActivityRange = new[] {
             computePeriodAtCompleteDurationEventsForActivityRange(
-                activityEventsByPeriod, 0, dataset.drp.dqj.evu.evg - 1
+                activityEventsByPeriod, 0, dataset.analyzed.loaded.unifiedSchedule.activities.count - 1
             )
         };
         foreach (var sequences in sequencesByActivityRange) {
@@ -320,11 +320,11 @@ public static partial class Revisions {
         shape.Fill.Style = eFillStyle.SolidFill;
         shape.Fill.Color = System.Drawing.Color.White;
         shape.Fill.Transparancy = 100;
-        shape.Font.Fill.Color = System.Drawing.Color.FromArgb(0, 0, 0);
-        var textParagraph = shape.RichText.Add(text, false);
+        shape.Font.Color = System.Drawing.Color.FromArgb(0, 0, 0);
+        var textParagraph = shape.RichText.Add(text);
         // "#,###" prints nothing for zero, so zero revisions read "()".
-        shape.RichText.Add($" ({numRevs.ToString("#,###")})", false);
-        shape.Hyperlink = new ExcelHyperLink($"'P{period.dmp} - {text}'!A1", "");
+        shape.RichText.Add($" ({numRevs.ToString("#,###")})");
+        setShapeHyperlink(ws, shape, new ExcelHyperLink($"'P{period.periodNumber} - {text}'!A1", ""));
         if (!isCurrentSheet) {
             textParagraph.UnderLine = eUnderLineType.Single;
         }
@@ -344,7 +344,7 @@ public static partial class Revisions {
         shape.Fill.Style = eFillStyle.SolidFill;
         shape.Fill.Color = System.Drawing.Color.White;
         shape.Fill.Transparancy = 100;
-        shape.Font.Fill.Color = System.Drawing.Color.FromArgb(153, 153, 153);
+        shape.Font.Color = System.Drawing.Color.FromArgb(153, 153, 153);
         shape.Text = text;
         var textSize = System.Windows.Forms.TextRenderer.MeasureText(text, textMeasurer.font);
         shape.SetSize(textSize.Width + 30, 16);
@@ -361,10 +361,10 @@ public static partial class Revisions {
         legend.Border.Fill.Style = eFillStyle.NoFill;
         legend.Fill.Style = eFillStyle.SolidFill;
         legend.Fill.Color = System.Drawing.Color.FromArgb(241, 241, 231);
-        legend.TextBody.WrapText = eTextWrappingType.Square;
-        legend.TextBody.LeftInsert = 15d;
-        legend.TextBody.RightInsert = 20d;
-        var title = legend.RichText.Add("Table Description\n\n", false);
+        setShapeBodyProperty(ws, legend, "wrap", "square");
+        setShapeBodyProperty(ws, legend, "lIns", $"{(int)(15d * 12700)}");
+        setShapeBodyProperty(ws, legend, "rIns", $"{(int)(20d * 12700)}");
+        var title = legend.RichText.Add("Table Description\n\n");
         var groupParagraphs = new List<ExcelParagraph>();
         var nameParagraphs = new List<ExcelParagraph>();
         var descriptionParagraphs = new List<ExcelParagraph>();
@@ -372,28 +372,28 @@ public static partial class Revisions {
             var (group, columnName, description) = columnNamesWithDescription[i];
             var isLast = i == columnNamesWithDescription.Length - 1;
             if (!string.Equals(group, "")) {
-                groupParagraphs.Add(legend.RichText.Add($"{group}: ", false));
+                groupParagraphs.Add(legend.RichText.Add($"{group}: "));
             }
             if (!string.Equals(columnName, "")) {
-                nameParagraphs.Add(legend.RichText.Add(columnName, false));
+                nameParagraphs.Add(legend.RichText.Add(columnName));
             }
             if (string.Equals(group, "") && string.Equals(columnName, "")) {
-                descriptionParagraphs.Add(legend.RichText.Add(isLast ? description : $"{description}\n\n", false));
+                descriptionParagraphs.Add(legend.RichText.Add(isLast ? description : $"{description}\n\n"));
             } else {
-                descriptionParagraphs.Add(legend.RichText.Add(isLast ? $" - {description}" : $" - {description}\n\n", false));
+                descriptionParagraphs.Add(legend.RichText.Add(isLast ? $" - {description}" : $" - {description}\n\n"));
             }
         }
         title.Bold = true;
-        title.Fill.Color = System.Drawing.Color.FromArgb(84, 130, 53);
+        title.Color = System.Drawing.Color.FromArgb(84, 130, 53);
         foreach (var paragraph in groupParagraphs) {
-            paragraph.Fill.Color = System.Drawing.Color.FromArgb(84, 130, 53);
+            paragraph.Color = System.Drawing.Color.FromArgb(84, 130, 53);
         }
         foreach (var paragraph in nameParagraphs) {
             paragraph.Bold = true;
-            paragraph.Fill.Color = System.Drawing.Color.FromArgb(84, 130, 53);
+            paragraph.Color = System.Drawing.Color.FromArgb(84, 130, 53);
         }
         foreach (var paragraph in descriptionParagraphs) {
-            paragraph.Fill.Color = System.Drawing.Color.FromArgb(0, 0, 0);
+            paragraph.Color = System.Drawing.Color.FromArgb(0, 0, 0);
         }
         legend.SetSize(width, height);
         // EPPlus positions are zero-based, so the box's top sits on row rowAfterTable + 3 and its
@@ -416,7 +416,7 @@ public static partial class Revisions {
     /// covers, starting at rowAfterTable + 3, where addTableLegend places the box.
     /// </summary>
     internal static void addTableTitle(Core.PeriodData period, ExcelWorksheet ws, string title, int numRevs, int firstCol, int lastCol, int rowAfterTable, int legendHeight) {
-        var headerText = $"Period {period.dmp} | {title}";
+        var headerText = $"Period {period.periodNumber} | {title}";
         var titleCell = ws.Cells[2, firstCol, 2, lastCol];
         titleCell.Style.Font.Size = 14f;
         var legendLabel = Core.colNumberToLabel(firstCol - 1);
@@ -424,10 +424,10 @@ public static partial class Revisions {
         // r + 12, and height 10 gives r + 5.
         var legendLastRow = Math.Max(rowAfterTable + 5, rowAfterTable + 4 + (int)Math.Ceiling(legendHeight / 20d));
         titleCell.Hyperlink = new ExcelHyperLink($"{legendLabel}{rowAfterTable + 3}:{legendLabel}{legendLastRow}", headerText);
-        titleCell.RichText.Add($" ({numRevs.ToString("#,###")}) ", false);
-        var openBracket = titleCell.RichText.Add("[", false);
-        var description = titleCell.RichText.Add("Description", false);
-        var closeBracket = titleCell.RichText.Add("]", false);
+        titleCell.RichText.Add($" ({numRevs.ToString("#,###")}) ");
+        var openBracket = titleCell.RichText.Add("[");
+        var description = titleCell.RichText.Add("Description");
+        var closeBracket = titleCell.RichText.Add("]");
         openBracket.Color = System.Drawing.Color.FromArgb(85, 85, 85);
         description.Color = System.Drawing.Color.FromArgb(85, 85, 85);
         description.UnderLine = true;
@@ -442,7 +442,7 @@ public static partial class Revisions {
     /// </summary>
     internal static int writeAtCompleteDurationCells(bool isUsingMacros, Core.WorkbookPaths workbookPaths, Core.ReportData reportData, PrecomputedMetadata metadata, Core.PeriodData period, DelayCalculation.CachedScheduleInputsAndOutputs inputsOutputsPeriodStart, ExcelWorksheet ws, int row, int col, TimeConversionFactors afterConv, AtCompleteDurationEventType eventType, int actId) {
         var col1 = col;
-        var maybeEvents = ActivityAtCompleteDurationEventSequence.getAdjacentEvents(period.dmn, eventType, actId, inputsOutputsPeriodStart, metadata);
+        var maybeEvents = ActivityAtCompleteDurationEventSequence.getAdjacentEvents(period.diffId, eventType, actId, inputsOutputsPeriodStart, metadata);
         if (maybeEvents is { Tag: FSharpValueOption<AdjacentEvents>.Tags.ValueNone }) {
             // With no event for this activity and kind, all seven columns are skipped so later
             // columns stay aligned.
@@ -471,7 +471,7 @@ public static partial class Revisions {
             } else {
                 // Otherwise a HYPERLINK formula opens the workbook of the event's own period at A1
                 // of the named sheet. The sheet-name column stays empty.
-                var periodPath = workbookPaths.GetPeriodPath(reportData.dno.rawArrayUnsafe[prev._period]);
+                var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[prev._period]);
                 cell.Formula = $"HYPERLINK(\"[{periodPath}]'{prevEventLinkSheet}'!A1\",{impact})";
                 cell.Style.Font.UnderLine = true;
                 col1++;
@@ -494,7 +494,7 @@ public static partial class Revisions {
                 cell.Value = impact;
                 ws.SetValue(row, col1++, curEventLinkSheet);
             } else {
-                var periodPath = workbookPaths.GetPeriodPath(reportData.dno.rawArrayUnsafe[next._period]);
+                var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[next._period]);
                 cell.Formula = $"HYPERLINK(\"[{periodPath}]'{curEventLinkSheet}'!A1\",{impact})";
                 col1++;
             }
@@ -505,7 +505,7 @@ public static partial class Revisions {
 
         // Impact from the current value to the activity's final recorded value. Both columns stay
         // empty when the final event is the current one.
-        var lastEvent = ActivityAtCompleteDurationEventSequence.getLastEventAfter(period.dmn, eventType, actId, metadata);
+        var lastEvent = ActivityAtCompleteDurationEventSequence.getLastEventAfter(period.diffId, eventType, actId, metadata);
         if (lastEvent._eventType != AtCompleteDurationEventType.None) {
             var lastCol = col1++;
             var cell = ws.Cells[row, lastCol];
@@ -516,7 +516,7 @@ public static partial class Revisions {
                 cell.Value = impact;
                 ws.SetValue(row, col1++, eventLinkSheet);
             } else {
-                var periodPath = workbookPaths.GetPeriodPath(reportData.dno.rawArrayUnsafe[lastEvent._period]);
+                var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[lastEvent._period]);
                 cell.Formula = $"HYPERLINK(\"[{periodPath}]'{eventLinkSheet}'!A1\",{impact})";
                 col1++;
             }
@@ -546,7 +546,7 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[actId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[actId]].euf;
+            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[actId]].conversionFactors;
             var floatCol = col.contents++;
             // Total float is the smaller of start and finish float. int.MaxValue means none and
             // gives a blank. Example: 960 minutes on an 8 hours/day calendar gives 2.0 days.
@@ -578,14 +578,14 @@ public static partial class Revisions {
         switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
             case 1:
                 typeAdjustedRelType =
-                    relType == RelationshipType.FS ? RelationshipType.SS :
-                    relType == RelationshipType.FF ? RelationshipType.SF :
+                    relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
+                    relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
             case 2:
                 typeAdjustedRelType =
-                    relType == RelationshipType.SS ? RelationshipType.FS :
-                    relType == RelationshipType.SF ? RelationshipType.FF :
+                    relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
+                    relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
                     relType;
                 break;
             default:
@@ -599,12 +599,12 @@ public static partial class Revisions {
         // start-leaving links test its start. The successor counts when either of its ends is
         // weakly critical.
         switch (typeAdjustedRelType) {
-            case RelationshipType.FS:
-            case RelationshipType.FF:
+            case RelationshipType.FinishToStart:
+            case RelationshipType.FinishToFinish:
                 isWeaklyCritical = finishIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
-            case RelationshipType.SS:
-            case RelationshipType.SF:
+            case RelationshipType.StartToStart:
+            case RelationshipType.StartToFinish:
                 isWeaklyCritical = startIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
             default:
@@ -624,7 +624,7 @@ public static partial class Revisions {
         col.contents = 3;
         ws.SetValue(row.contents, col.contents++, "Rel");
         ws.SetValue(row.contents, col.contents++, batchNum);
-        var predId = rel.evd;
+        var predId = rel.predecessor;
         var predCode = actCodes.rawArrayUnsafe[predId];
         maxIdLength.contents = Math.Max(maxIdLength.contents, System.Windows.Forms.TextRenderer.MeasureText(predCode, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, predCode);
@@ -634,13 +634,13 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[predId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[predId]].euf;
+            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[predId]].conversionFactors;
             var floatCol = col.contents++;
             var totalFloat = Math.Min(startFloats.rawArrayUnsafe[predId], finishFloats.rawArrayUnsafe[predId]);
             ws.SetValue(row.contents, floatCol, totalFloat == int.MaxValue ? (object)"" : totalFloat / (conv.HoursPerDay * 60d));
         }
-        ws.SetValue(row.contents, col.contents++, Helpers.printRelTypeAbbrev(rel.evf));
-        var succId = rel.eve;
+        ws.SetValue(row.contents, col.contents++, Helpers.printRelTypeAbbrev(rel.type));
+        var succId = rel.successor;
         var succCode = actCodes.rawArrayUnsafe[succId];
         maxSuccIdLength.contents = Math.Max(maxSuccIdLength.contents, System.Windows.Forms.TextRenderer.MeasureText(succCode, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, succCode);
@@ -650,12 +650,12 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[succId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[succId]].euf;
+            var conv = calVersionsAfter.rawArrayUnsafe[actCalAfter.rawArrayUnsafe[succId]].conversionFactors;
             var floatCol = col.contents++;
             var totalFloat = Math.Min(startFloats.rawArrayUnsafe[succId], finishFloats.rawArrayUnsafe[succId]);
             ws.SetValue(row.contents, floatCol, totalFloat == int.MaxValue ? (object)"" : totalFloat / (conv.HoursPerDay * 60d));
         }
-        var relType = rel.evf;
+        var relType = rel.type;
         LinkStyle linkStyle;
         // A relationship not active on a driving date gets no style. One that is active but not
         // driving gets DrivingDateOnly. Only DrivenAndWeaklyCriticalRelations produces a check
@@ -694,7 +694,7 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[actId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[actId]].euf;
+            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[actId]].conversionFactors;
             var floatCol = col.contents++;
             var totalFloat = Math.Min(startFloats.rawArrayUnsafe[actId], finishFloats.rawArrayUnsafe[actId]);
             ws.SetValue(row.contents, floatCol, totalFloat == int.MaxValue ? (object)"" : totalFloat / (conv.HoursPerDay * 60d));
@@ -719,14 +719,14 @@ public static partial class Revisions {
         switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
             case 1:
                 typeAdjustedRelType =
-                    relType == RelationshipType.FS ? RelationshipType.SS :
-                    relType == RelationshipType.FF ? RelationshipType.SF :
+                    relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
+                    relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
             case 2:
                 typeAdjustedRelType =
-                    relType == RelationshipType.SS ? RelationshipType.FS :
-                    relType == RelationshipType.SF ? RelationshipType.FF :
+                    relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
+                    relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
                     relType;
                 break;
             default:
@@ -737,12 +737,12 @@ public static partial class Revisions {
         var finishIsWeaklyCritical_pred = finishIsWeaklyCritical.rawArrayUnsafe[predActId];
         bool isWeaklyCritical;
         switch (typeAdjustedRelType) {
-            case RelationshipType.FS:
-            case RelationshipType.FF:
+            case RelationshipType.FinishToStart:
+            case RelationshipType.FinishToFinish:
                 isWeaklyCritical = finishIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
-            case RelationshipType.SS:
-            case RelationshipType.SF:
+            case RelationshipType.StartToStart:
+            case RelationshipType.StartToFinish:
                 isWeaklyCritical = startIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
             default:
@@ -760,7 +760,7 @@ public static partial class Revisions {
         col.contents = 3;
         ws.SetValue(row.contents, col.contents++, "Rel");
         ws.SetValue(row.contents, col.contents++, batchNum);
-        var predId = rel.evd;
+        var predId = rel.predecessor;
         var predCode = actCodes.rawArrayUnsafe[predId];
         maxIdLength.contents = Math.Max(maxIdLength.contents, System.Windows.Forms.TextRenderer.MeasureText(predCode, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, predCode);
@@ -770,13 +770,13 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[predId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[predId]].euf;
+            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[predId]].conversionFactors;
             var floatCol = col.contents++;
             var totalFloat = Math.Min(startFloats.rawArrayUnsafe[predId], finishFloats.rawArrayUnsafe[predId]);
             ws.SetValue(row.contents, floatCol, totalFloat == int.MaxValue ? (object)"" : totalFloat / (conv.HoursPerDay * 60d));
         }
-        ws.SetValue(row.contents, col.contents++, Helpers.printRelTypeAbbrev(rel.evf));
-        var succId = rel.eve;
+        ws.SetValue(row.contents, col.contents++, Helpers.printRelTypeAbbrev(rel.type));
+        var succId = rel.successor;
         var succCode = actCodes.rawArrayUnsafe[succId];
         maxSuccIdLength.contents = Math.Max(maxSuccIdLength.contents, System.Windows.Forms.TextRenderer.MeasureText(succCode, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, succCode);
@@ -786,12 +786,12 @@ public static partial class Revisions {
         if (activities.rawArrayUnsafe[succId].actualFinish < int.MaxValue) {
             col.contents = col.contents + 1;
         } else {
-            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[succId]].euf;
+            var conv = calVersionsBefore.rawArrayUnsafe[actCalBefore.rawArrayUnsafe[succId]].conversionFactors;
             var floatCol = col.contents++;
             var totalFloat = Math.Min(startFloats.rawArrayUnsafe[succId], finishFloats.rawArrayUnsafe[succId]);
             ws.SetValue(row.contents, floatCol, totalFloat == int.MaxValue ? (object)"" : totalFloat / (conv.HoursPerDay * 60d));
         }
-        var relType = rel.evf;
+        var relType = rel.type;
         LinkStyle linkStyle;
         if (relDrivingDateIsActive.rawArrayUnsafe[relId]) {
             linkStyle = relIsDriving.rawArrayUnsafe[relId]
@@ -816,7 +816,7 @@ public static partial class Revisions {
     /// </summary>
     internal static void writeWorkweekRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DayOfWeek dayOfWeek, WorkShift[] beforeShifts, WorkShift[] afterShifts) {
         col.contents = 3;
-        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.bgn].eue;
+        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, calendarName);
         ws.SetValue(row.contents, col.contents++, "Workweek Hours Changed");
@@ -881,7 +881,7 @@ public static partial class Revisions {
     /// </summary>
     internal static void writeExceptionRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DateTime date, WorkShift[] beforeShifts, WorkShift[] afterShifts, int revType) {
         col.contents = 3;
-        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.bgn].eue;
+        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, calendarName);
         string revision;
@@ -954,7 +954,7 @@ public static partial class Revisions {
     /// </summary>
     internal static void writeTimePeriodRevisionRow<TBeforeFactor, TAfterFactor>(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, int convFactorIdx, TBeforeFactor beforeFactor, TAfterFactor afterFactor) {
         col.contents = 3;
-        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.bgn].eue;
+        var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
         ws.SetValue(row.contents, col.contents++, calendarName);
         ws.SetValue(row.contents, col.contents++, "Time Period Redefined");
@@ -1000,14 +1000,14 @@ public static partial class Revisions {
         switch (activitiesBefore.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
             case 1:
                 typeAdjustedRelType =
-                    relType == RelationshipType.FS ? RelationshipType.SS :
-                    relType == RelationshipType.FF ? RelationshipType.SF :
+                    relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
+                    relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
             case 2:
                 typeAdjustedRelType =
-                    relType == RelationshipType.SS ? RelationshipType.FS :
-                    relType == RelationshipType.SF ? RelationshipType.FF :
+                    relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
+                    relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
                     relType;
                 break;
             default:
@@ -1018,12 +1018,12 @@ public static partial class Revisions {
         var finishIsWeaklyCritical_pred = finishIsWeaklyCriticalBefore.rawArrayUnsafe[predActId];
         bool isWeaklyCritical;
         switch (typeAdjustedRelType) {
-            case RelationshipType.FS:
-            case RelationshipType.FF:
+            case RelationshipType.FinishToStart:
+            case RelationshipType.FinishToFinish:
                 isWeaklyCritical = finishIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
-            case RelationshipType.SS:
-            case RelationshipType.SF:
+            case RelationshipType.StartToStart:
+            case RelationshipType.StartToFinish:
                 isWeaklyCritical = startIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
             default:
@@ -1042,14 +1042,14 @@ public static partial class Revisions {
         switch (activitiesAfter.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
             case 1:
                 typeAdjustedRelType =
-                    relType == RelationshipType.FS ? RelationshipType.SS :
-                    relType == RelationshipType.FF ? RelationshipType.SF :
+                    relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
+                    relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
             case 2:
                 typeAdjustedRelType =
-                    relType == RelationshipType.SS ? RelationshipType.FS :
-                    relType == RelationshipType.SF ? RelationshipType.FF :
+                    relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
+                    relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
                     relType;
                 break;
             default:
@@ -1060,12 +1060,12 @@ public static partial class Revisions {
         var finishIsWeaklyCritical_pred = finishIsWeaklyCriticalAfter.rawArrayUnsafe[predActId];
         bool isWeaklyCritical;
         switch (typeAdjustedRelType) {
-            case RelationshipType.FS:
-            case RelationshipType.FF:
+            case RelationshipType.FinishToStart:
+            case RelationshipType.FinishToFinish:
                 isWeaklyCritical = finishIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
-            case RelationshipType.SS:
-            case RelationshipType.SF:
+            case RelationshipType.StartToStart:
+            case RelationshipType.StartToFinish:
                 isWeaklyCritical = startIsWeaklyCritical_pred && succIsWeaklyCritical;
                 break;
             default:
@@ -1084,18 +1084,18 @@ public static partial class Revisions {
             var wasOrWere = numRevisions == 1 ? "was" : "were";
             var revisionOrRevisions = numRevisions == 1 ? "revision" : "revisions";
             var itOrThey = numRevisions == 1 ? "it" : "they";
-            return $"In period {period.dmp}, there {wasOrWere} {numRevisions.ToString("#,###")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
+            return $"In period {period.periodNumber}, there {wasOrWere} {numRevisions.ToString("#,###")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
         }
         else if (numRevisions == 1)  {
             // The text says "advanced" only when dnd is strictly earlier than dne; equal or later
             // reads "retreated".
-            return $"In period {period.dmp}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}."
+            return $"In period {period.periodNumber}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}."
             + "\n\n"
-            + $"As a result, the {targetString} {(DateTime.Compare(period.dnd, period.dne) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.dnd)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.dne)} at the end of the period.";
+            + $"As a result, the {targetString} {(DateTime.Compare(period.targetFinishAtHalfStep, period.targetFinishAtFinish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtHalfStep)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtFinish)} at the end of the period.";
         } else {
-            return $"In period {period.dmp}, there were {numRevisions.ToString("#,###")} schedule revisions{disclaimer}, some or all of which contributed to {impactString} days of net revision impact to the {targetString}."
+            return $"In period {period.periodNumber}, there were {numRevisions.ToString("#,###")} schedule revisions{disclaimer}, some or all of which contributed to {impactString} days of net revision impact to the {targetString}."
             + "\n\n"
-            + $"As a result, the {targetString} {(DateTime.Compare(period.dnd, period.dne) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.dnd)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.dne)} at the end of the period.";
+            + $"As a result, the {targetString} {(DateTime.Compare(period.targetFinishAtHalfStep, period.targetFinishAtFinish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtHalfStep)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtFinish)} at the end of the period.";
         }
     }
 
