@@ -103,10 +103,8 @@ namespace Da.Report
             public static ExportError NewRenderFailed(string message) => new Case(5, message);
             public static ExportError NewOutOfMemory(string message) => new Case(6, message);
             public static ExportError NewUnknown(string message) => new Case(7, message);
-            public static ExportError Cancelled { get; } = new Case(8, "");
 
             public bool IsFileInUse => Tag == 2;
-            public bool IsCancelled => Tag == 8;
 
             public string Item => ((Case)this).Item;
         }
