@@ -247,6 +247,11 @@ namespace Da.Report.Export
         /// </summary>
         static FSharpValueOption<Core.ExportError> dfy(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
             bool enableMacros, ExportMode mode, CancellationToken ct, FSharpFunc<int, Unit> reportProgress, Core.WorkbookPaths paths) =>
+            writeOverview(partitioned, reportData, maxLongestPathFragments, enableMacros, mode, ct, reportProgress, paths);
+
+        /// <summary>dfy's work, which needs no dispatcher: nothing in the overview is rendered.</summary>
+        static FSharpValueOption<Core.ExportError> writeOverview(DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
+            bool enableMacros, ExportMode mode, CancellationToken ct, FSharpFunc<int, Unit> reportProgress, Core.WorkbookPaths paths) =>
             runWorkbook(paths.OverviewPath, enableMacros, mode, ct, package =>
             {
                 var ws = package.Workbook.Worksheets.Add("Project Overview");

@@ -238,6 +238,17 @@ namespace Da.Report.Export
             }))))))));
 
         /// <summary>
+        /// The processed calendar of each calendar version; the loaded dataset leaves them to be
+        /// filled (null), so those are processed here.
+        /// </summary>
+        static TypedIndexArray<ProcessedCalendar> processedCalendars(DelayCalculation.LoadedDataset loaded)
+        {
+            var calendars = loaded.unifiedSchedule.calendars;
+            return tia(calendars.calendarVersions.rawArrayUnsafe.Select((v, i) =>
+                calendars.processedCalendars.rawArrayUnsafe[i] ?? new ProcessedCalendar(v.calendar, loaded.baseDate)).ToArray());
+        }
+
+        /// <summary>
         /// The report's data: one PeriodData per diff, built by PeriodDataBuilder from the schedule
         /// cache. The impact chart has three samples a period: the target finish at its start,
         /// half-step and finish (the target activity's, or the project finish).
@@ -263,7 +274,7 @@ namespace Da.Report.Export
                 new TextFragment(Da.Shared.Helpers.getP6DateOrDateTimeString(loaded.baseDate.AddMinutes(d.snapshotAfter.dataDate)), true),
             }).ToArray();
             var builder = new Core.PeriodDataBuilder(cache, partitioned, loaded.baseDate, targetActivityId, nearCriticalThreshold, tia(fragments),
-                unified.activities.codes, unified.names, unified.calendars.processedCalendars, vm,
+                unified.activities.codes, unified.names, processedCalendars(loaded), vm,
                 tia(diffs.Select(d => 3 * d.periodIdx).ToArray()), samples.ToArray());
             return new Core.ReportData(tia(diffs.Select((d, i) => builder.Invoke(i, d)).ToArray()));
         }
