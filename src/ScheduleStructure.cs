@@ -15,7 +15,13 @@ namespace Da
         public sealed record TopologicalOrder(int[] topoSortedActivityIds, TypedIndexArray<int> topoPositions);
 
         /// <summary>Activities and relationships that appear (true) or disappear (false) together.</summary>
-        public sealed record StructureChangeBatch((int, bool)[] activityExistenceChanges, (int, bool)[] relationshipExistenceChanges);
+        public sealed record StructureChangeBatch((int, bool)[] activityExistenceChanges, (int, bool)[] relationshipExistenceChanges)
+        {
+            public bool Equals(StructureChangeBatch other) => other is not null
+                && activityExistenceChanges.AsSpan().SequenceEqual(other.activityExistenceChanges) && relationshipExistenceChanges.AsSpan().SequenceEqual(other.relationshipExistenceChanges);
+
+            public override int GetHashCode() => HashCode.Combine(activityExistenceChanges.Length, relationshipExistenceChanges.Length);
+        }
 
         /// <summary>The structure a period starts with: its index in the dataset's structures and its positions.</summary>
         public sealed record StructuredProject(int structureId, TypedIndexArray<int> topoPositions);

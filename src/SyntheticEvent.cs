@@ -1,3 +1,4 @@
+using System;
 using Microsoft.FSharp.Core;
 using Primavera;
 using Primavera.Scheduling;
@@ -16,7 +17,13 @@ namespace Da.Shared
     // The revisions between two snapshots. Ids are the unified ids of the analysis set; dates are
     // minutes from its base date; snapshotId is the index of the snapshot whose values apply.
     public sealed record StructureChangedEvent(int snapshotId, ScheduleStructure.StructureChangeBatch batch);
-    public sealed record StructureInvertedEvent(int snapshotId, ScheduleStructure.StructureChangeBatch[] batches, int structureId);
+    public sealed record StructureInvertedEvent(int snapshotId, ScheduleStructure.StructureChangeBatch[] batches, int structureId)
+    {
+        public bool Equals(StructureInvertedEvent other) =>
+            other is not null && snapshotId == other.snapshotId && structureId == other.structureId && batches.AsSpan().SequenceEqual(other.batches);
+
+        public override int GetHashCode() => HashCode.Combine(snapshotId, structureId, batches.Length);
+    }
     public sealed record CalendarEditedEvent(int calendarId, int processedCalendarId, int calendarVersionId);
     public sealed record ActivityCalendarReassignedEvent(int activityId, int calendarId);
     public sealed record ActivityTypeChangedEvent(int activityId, ActivityType activityType, int snapshotId);
@@ -44,6 +51,15 @@ namespace Da.Shared
         {
             Tag = tag;
         }
+
+        /// <summary>The case's payload (every case has one Item).</summary>
+        object payload => GetType().GetProperty("Item").GetValue(this);
+
+        /// <summary>Structural, as F# unions: the same case with equal payloads.</summary>
+        public override bool Equals(object obj) =>
+            obj is SyntheticEvent other && Tag == other.Tag && LanguagePrimitives.GenericEqualityComparer.Equals(payload, other.payload);
+
+        public override int GetHashCode() => LanguagePrimitives.GenericEqualityComparer.GetHashCode(payload);
 
         public sealed class StructureChanged : SyntheticEvent
         {

@@ -127,7 +127,7 @@ namespace Da.Tests
         {
             using var files = new XerTestFiles();
             var before = Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8) }, new[] { R(1, 1, 2) });
-            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 40), T(2, "B", 8, start: 44) }, new[] { R(1, 1, 2) });
+            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 40), T(2, "B", 8, start: 44), T(3, "C", 8) }, new[] { R(1, 1, 2, lagHours: 2), R(2, 2, 3) });
             var first = Simulate(before, after).sim.events.rawArrayUnsafe;
             var second = Simulate(before, after).sim.events.rawArrayUnsafe;
 
