@@ -497,24 +497,24 @@ namespace Da
                 // 9. Create an interval report for the last two scheduling events.
                 activityIntervals.Clear();
 
-                // Criticality uses the smaller of the start and finish floats. Zero float is
+                // Criticality uses the smaller of the start and finish floats. Float at or below zero is
                 // critical, float up to nearCriticalThreshold is near-critical, and anything more is non-critical.
                 foreach (int idx_11 in postponingActivities)
                 {
                     var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_11], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_11]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
                 foreach (int idx_13 in stallingActivities)
                 {
                     var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_13];
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
                 foreach (int idx_15 in normallyExecutingActivities)
                 {
                     var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_15], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_15]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat == 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
                 foreach (int idx_17 in outOfSequenceExecutingActivities)
                 {

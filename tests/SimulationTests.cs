@@ -14,9 +14,9 @@ namespace Da.Tests
     {
         static string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
 
-        /// <summary>A TASK row before proj_id: id, code, remaining hours, actual start and finish (hours).</summary>
-        static string T(int id, string code, int remainingHours, int? start = null, int? finish = null) =>
-            $"{id}\t{code}\t{code}\tTT_Task\t{remainingHours}\t{(start is int s ? H(s) : "")}\t{(finish is int f ? H(f) : "")}";
+        /// <summary>A TASK row before proj_id: id, code, remaining hours, actual start and finish (hours), constraint type and hour.</summary>
+        static string T(int id, string code, int remainingHours, int? start = null, int? finish = null, string cstr = "", int cstrHours = 0) =>
+            $"{id}\t{code}\t{code}\tTT_Task\t{remainingHours}\t{(start is int s ? H(s) : "")}\t{(finish is int f ? H(f) : "")}\t{cstr}\t{(cstr == "" ? "" : H(cstrHours))}";
 
         /// <summary>A finish-to-start TASKPRED row before proj_id.</summary>
         static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
@@ -36,7 +36,7 @@ namespace Da.Tests
                     "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
                     $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
                     "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
                 }
                 .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t1\t1\t8"))
                 .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
@@ -88,6 +88,18 @@ namespace Da.Tests
             Assert.Equal(new[] { new EarlyActual(id("A"), 32 * 60, 4 * 60, false, false, true) }, ((SimulationEventDetail.Recovery)recovery.detail).Item.earlyActuals);
             Assert.True(recovery.intervalStatus.IsFinishedEarly);
             Assert.Equal(38 * 60, sim.finalTargetFinish);
+        }
+
+        [Fact]
+        public void APostponedActivityPastItsFinishConstraintIsCritical()
+        {
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, cstr: "CS_MEOB", cstrHours: 30) }, new string[0]),
+                Xer(files, 2, 26, new[] { T(1, "A", 8, cstr: "CS_MEOB", cstrHours: 30) }, new string[0]));
+
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Postponing, Criticality.Critical) },
+                ((SimulationEventDetail.Interval)sim.events.rawArrayUnsafe.Single().detail).Item);
         }
 
         [Fact]
