@@ -179,8 +179,11 @@ namespace Da
             inputs.useProgressOverride = false;
             var switchToSDAModeEventIdx = usesProgressOverride ? reschedule(SimulationEventDetail.NewForwardPassModeChangedTo(ForwardPassMode.RetainedLogic)) : -1;
 
-            // Activities in progress at the period start may consume all their remaining duration.
+            // Activities in progress at the period start are tracked from the start and may consume all their remaining duration.
             var actMinRemainingBeforeStall = diff.stallExemptActivities.ToDictionary(id => id, id => inputs.activities.rawArrayUnsafe[id].remainingDuration);
+            // So are those that finish in the period without starting in it (their start is a revision).
+            foreach (var finish in diff.actualFinishes.Where(f => !actMinRemainingBeforeStall.ContainsKey(f.Activity) && diff.actualStarts.All(s => s.Activity != f.Activity)))
+                actMinRemainingBeforeStall[finish.Activity] = 0;
             var activitiesToRemove = Enumerable.Range(0, n)
                 .Where(id => diff.snapshotBefore.activityExists.rawArrayUnsafe[id] && !diff.snapshotAfter.activityExists.rawArrayUnsafe[id]).ToArray();
             var impulseData = new Engine.ImpulseData(n);

@@ -103,6 +103,19 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AFinishWhoseStartIsARevisionIsProgress()
+        {
+            // A's start is recorded before the first data date (a revision), its finish inside the period.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8) }, new string[0]),
+                Xer(files, 2, 48, new[] { T(1, "A", 0, start: 20, finish: 30) }, new string[0]));
+
+            Assert.Equal(30 * 60, sim.targetFinishAfterGo);
+            Assert.IsType<SyntheticEvent.ActualStartImproperlyChanged>(sim.scheduleRevisionEvents.Single().Item2.revisions.Single());
+        }
+
+        [Fact]
         public void ALagRevisionIsARevisionEvent()
         {
             using var files = new XerTestFiles();
