@@ -116,6 +116,24 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void OutOfSequenceProgressIsConsumedAtThePeriodEnd()
+        {
+            // B works from 24h to 30h although A, its predecessor, runs until 32h.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8, start: 20) }, new[] { R(1, 1, 2) }),
+                Xer(files, 2, 30, new[] { T(1, "A", 2, start: 0), T(2, "B", 2, start: 20) }, new[] { R(1, 1, 2) }));
+
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical),
+                new ActivityInterval(id("B"), IntervalStatus.ExecutingOutOfSequence, Criticality.NonCritical) },
+                ((SimulationEventDetail.Interval)sim.events.rawArrayUnsafe[0].detail).Item);
+            var recovery = sim.events.rawArrayUnsafe.Single(e => e.detail is SimulationEventDetail.Recovery);
+            Assert.Equal((30 * 60, -6 * 60), (recovery.start, recovery.targetFinishDelta));
+            Assert.Equal(new[] { new OutOfSequenceActivityProgress(id("B"), 6 * 60, true) }, ((SimulationEventDetail.Recovery)recovery.detail).Item.progresses);
+            Assert.Equal(new[] { new OutOfSequenceDurationConsumptionInstant(30 * 60, id("B"), 6 * 60) }, sim.oosConsumptionInstants);
+        }
+
+        [Fact]
         public void ALagRevisionIsARevisionEvent()
         {
             using var files = new XerTestFiles();
