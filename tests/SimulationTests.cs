@@ -21,16 +21,16 @@ namespace Da.Tests
         /// <summary>A finish-to-start TASKPRED row before proj_id.</summary>
         static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
 
-        /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day.</summary>
-        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false)
+        /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day; retained logic or progress override.</summary>
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false, bool progressOverride = false)
         {
             var shift = dayShift ? "08:00|f|16:00" : "00:00|f|00:00";
             var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|{shift})())))"));
             return files.Write($"p{proj}.xer", new[]
                 {
                     "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1",
+                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id\tsched_progress_override",
+                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1\t{(progressOverride ? "Y" : "N")}",
                     "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
                     $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
                     "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
@@ -131,6 +131,22 @@ namespace Da.Tests
             Assert.Equal((30 * 60, -6 * 60), (recovery.start, recovery.targetFinishDelta));
             Assert.Equal(new[] { new OutOfSequenceActivityProgress(id("B"), 6 * 60, true) }, ((SimulationEventDetail.Recovery)recovery.detail).Item.progresses);
             Assert.Equal(new[] { new OutOfSequenceDurationConsumptionInstant(30 * 60, id("B"), 6 * 60) }, sim.oosConsumptionInstants);
+        }
+
+        [Fact]
+        public void UnderProgressOverrideTheProgressIsSimulatedWithRetainedLogic()
+        {
+            // B, started before A finishes, runs at once under progress override, after A under retained logic.
+            using var files = new XerTestFiles();
+            var tasks = new[] { T(1, "A", 8, start: 0), T(2, "B", 8, start: 20) };
+            var (sim, id) = Simulate(Xer(files, 1, 24, tasks, new[] { R(1, 1, 2) }, progressOverride: true), Xer(files, 2, 30, tasks, new[] { R(1, 1, 2) }, progressOverride: true));
+
+            var events = sim.events.rawArrayUnsafe;
+            Assert.Equal((0, 1, 32 * 60), (sim.switchToSDAModeEventIdx, sim.firstGoEventIdx, sim.initialTargetFinish));
+            Assert.Equal((8 * 60, ForwardPassMode.RetainedLogic), (events[0].targetFinishDelta, ((SimulationEventDetail.ForwardPassModeChangedTo)events[0].detail).Item));
+            Assert.Equal(sim.firstGoEventIdx + sim.numGoEvents, sim.switchToP6ModeEventIdx);
+            Assert.Equal(ForwardPassMode.ProgressOverride, ((SimulationEventDetail.ForwardPassModeChangedTo)events[sim.switchToP6ModeEventIdx].detail).Item);
+            Assert.Equal(32 * 60, sim.targetFinishAfterReturningToP6);
         }
 
         [Fact]
