@@ -23,11 +23,10 @@ namespace Da.Tests
 
         static string D(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
 
-        /// <summary>One project on a calendar working 08:00-16:00 every day (8 h a day); tasks: code, remaining hours, actual start, actual finish.</summary>
+        /// <summary>One project on a calendar working 08:00-16:00 every day (8 h a day); tasks: code, remaining hours, actual start, actual finish; A drives B.</summary>
         static string Xer(XerTestFiles files, int proj, int dataDateHours, params (string code, int rem, string start, string finish)[] tasks)
         {
-            var day = "((0||0(s|08:00|f|16:00)()))";
-            var week = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}(){day})"));
+            var week = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|08:00|f|16:00)())))"));
             return files.Write($"p{proj}.xer", new[]
                 {
                     "ERMHDR\t19.12",
@@ -41,47 +40,26 @@ namespace Da.Tests
                     "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
                 }
                 .Concat(tasks.Select((t, i) => $"%R\t{i + 1}\t{t.code}\t{t.code} name\tTT_Task\t{t.rem}\t{t.start}\t{t.finish}\t\t\t{proj}\t1\t1\t8"))
-                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id", "%E" }).ToArray());
+                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id", $"%R\t1\t2\t1\tPR_FS\t0\t{proj}\t{proj}", "%E" }).ToArray());
         }
-
-        /// <summary>A scheduled state as the simulation caches it: no relationships, the given early finishes.</summary>
-        static CachedScheduleInputsAndOutputs State(int dataDate, params int[] finishes) => new CachedScheduleInputsAndOutputs
-        {
-            inputs = new ScheduleInputs<Types.UnifiedCalendarVersion>
-            {
-                dataDate = dataDate,
-                activities = new TypedIndexArray<ActivityInputs>(finishes.Select((_, i) => new ActivityInputs { id = i }).ToArray()),
-                predecessorRelationships = new TypedIndexArray<RelationshipInputs>(new RelationshipInputs[0]),
-            },
-            forward = new ForwardPassOutput(finishes.Length, 0) { actRemEarlyFinishes = new TypedIndexArray<int>(finishes), projectFinish = finishes.Max() },
-        };
 
         static TypedIndexArray<T> Tia<T>(params T[] items) => new TypedIndexArray<T>(items);
 
+        /// <summary>
+        /// From Monday 08:00 to Wednesday 08:00: A, due Monday 16:00, finishes Tuesday 12:00; its
+        /// successor B has not started and its remaining duration is revised from 8 to 16 hours;
+        /// C starts and finishes on Monday as planned. Simulated as the program does.
+        /// </summary>
         static (PartitionedDataset, ScheduleInputsOutputsCache) Dataset(XerTestFiles files)
         {
-            // A is in progress all period, B starts and finishes in it, C is in progress but the
-            // simulation already records its whole period as delay, D has not started and its
-            // remaining duration is revised.
-            var before = Xer(files, 1, 24, ("A", 16, D(8), ""), ("B", 8, "", ""), ("C", 24, D(8), ""), ("D", 8, "", ""));
-            var after = Xer(files, 2, 96, ("A", 8, D(8), ""), ("B", 0, D(56), D(64)), ("C", 24, D(8), ""), ("D", 16, "", ""));
+            var before = Xer(files, 1, 8, ("A", 8, D(8), ""), ("B", 8, "", ""), ("C", 8, "", ""));
+            var after = Xer(files, 2, 56, ("A", 0, D(8), D(36)), ("B", 16, "", ""), ("C", 0, D(8), D(16)));
             var loaded = loadDataset(FSharpValueOption<Encoding>.ValueNone, new[] { before, after });
             Assert.True(loaded.IsOk);
             var partitioned = partition(analyzeStructure(loaded.ResultValue));
-            Assert.Equal(new[] { "A", "B", "C", "D" }, loaded.ResultValue.unifiedSchedule.activities.codes.rawArrayUnsafe);
-            var cache = new ScheduleInputsOutputsCache
-            {
-                periodStart = Tia(State(H(24), H(100), H(60), H(110), H(120))),
-                halfStep = Tia(State(H(96), H(104), H(64), H(150), H(144))),
-                periodFinish = Tia(State(H(96), H(104), H(64), H(130), H(138))),
-                timelines = new TimelineAggregation.ActivityTimelines(
-                    Tia(new[] { new TimelineAggregation.TimelineInterval(H(32), H(40), false), new TimelineAggregation.TimelineInterval(H(56), H(60), true) },
-                        new TimelineAggregation.TimelineInterval[0],
-                        new[] { new TimelineAggregation.TimelineInterval(H(0), H(200), false), new TimelineAggregation.TimelineInterval(H(80), H(88), true) },
-                        new TimelineAggregation.TimelineInterval[0]),
-                    Tia(new int[0], new[] { H(56), H(64) }, new int[0], new int[0])),
-            };
-            return (partitioned, cache);
+            Assert.Equal(new[] { "A", "B", "C" }, loaded.ResultValue.unifiedSchedule.activities.codes.rawArrayUnsafe);
+            var parameters = new Simulation.SimulationParameters(new Engine.Settings(Engine.BackwardPassTarget.ProjectFinish), 480);
+            return (partitioned, Simulation.simulateDataset(CancellationToken.None, FuncConvert.FromAction<double>(_ => { }), parameters, partitioned));
         }
 
         [Fact]
@@ -90,28 +68,34 @@ namespace Da.Tests
             using var files = new XerTestFiles();
             var (partitioned, cache) = Dataset(files);
 
-            var period = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM()).periods.rawArrayUnsafe.Single();
+            var report = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM());
+            var period = report.periods.rawArrayUnsafe.Single();
 
-            // Working minutes in the period (3 days of 480): A 1440 less 480 recorded delay and 240
-            // of gap = 1.5 days; B 480 = 1 day; C 1440 less 1440 and 480 = -1 day, left out of the
-            // progress-impact rows.
-            Assert.Equal(new[] { ("A", 1.5), ("B", 1.0) }, period.progressTableEntries.Select(e => (e.code, e.Delay_)));
-            Assert.Equal(new[] { 0, 1 }, period.progressTableActivities);
-            Assert.Equal(new[] { 1.5, 1.0, -1.0 }, period.fullProgressTableEntries.Select(e => e.entry.Delay_));
-            Assert.Equal(new TimelineAggregation.ActivityProgressStats(480, 240), period.progressTableEntries[0].stats);
-            Assert.Equal(new[] { H(56), H(64) }, period.progressTableEntries[1].timeline.timelineInstants);
-            Assert.Equal(3, period.progressTableEntries[0].timeline.workingIntervals.Length);
-            // The project finish: 120 h at the start, 150 h at the half-step, 138 h at the finish.
-            Assert.Equal((1.25, -0.5, 0.75), (period.progressImpactDays, period.revisionImpactDays, period.netImpactDays));
-            Assert.Equal(new DateTime(2026, 1, 11, 6, 0, 0), period.targetFinishAtHalfStep);
-            Assert.Equal(new PushPullSummary(0, 0.5, -0.5, "0 days"), period.revisionPushPullSummary);
-            Assert.Equal(40.0, period.pushPullSummaryScalar);
+            // A works Monday 8-16 and Tuesday 8-12 (720 minutes) and consumes its 480: 0.5 days of
+            // delay. C works and consumes 480: no delay. B has not started.
+            Assert.Equal(new[] { ("A", 0.5), ("C", 0.0) }, period.progressTableEntries.Select(e => (e.code, e.Delay_)));
+            Assert.Equal(new[] { 0, 2 }, period.progressTableActivities);
+            Assert.Equal(new TimelineAggregation.ActivityProgressStats(480, 0), period.progressTableEntries[0].stats);
+            Assert.Equal(new[] { (H(8), H(16)), (H(32), H(40)) }, period.progressTableEntries[0].timeline.workingIntervals.Select(w => (w.start, w.finish)));
+            // The project finish (B's): Tuesday 16:00 at the start, Wednesday 16:00 after the
+            // progress, Thursday 16:00 after B's revision.
+            Assert.Equal((1.0, 1.0, 2.0), (period.progressImpactDays, period.revisionImpactDays, period.netImpactDays));
+            Assert.Equal(new DateTime(2026, 1, 7, 16, 0, 0), period.targetFinishAtHalfStep);
+            Assert.Equal(new PushPullSummary(2, 0, 2, "2 days"), period.netPushPullSummary);
+            Assert.Equal(25.0, period.pushPullSummaryScalar);
             Assert.Equal((0, 1, 1), (period.diffId, period.periodNumber, period.numScheduleRevisions));
-            Assert.Equal("06-Jan-26 to 09-Jan-26", string.Concat(period.rangeFragments.Select(f => f.text)));
-            // The activity finishing last drives: D, then C at the half-step, then D again.
-            Assert.Equal(new[] { 3, 2 }, period.drivingPaths.Select(p => p.targetActivity));
-            Assert.Equal(new[] { (2, 3), (3, 2) }, period.impactChartData.drivingPathsChanges.Select(c => (c.targetActivity, c.pathBefore.Single())));
-            Assert.Equal(new[] { H(120), H(150), H(138) }, period.impactChartData.samples.ToArray().Select(s => s.targetFinish));
+            Assert.Equal("05-Jan-26 08:00 to 07-Jan-26 08:00", string.Concat(period.rangeFragments.Select(f => f.text)));
+            var samples = period.impactChartData.samples.ToArray();
+            Assert.Equal((H(40), H(88)), (samples.First().targetFinish, samples.Last().targetFinish));
+
+            // A's at-complete duration grows by its progress (480 to 720 minutes), B's by its revision (480 to 960).
+            var metadata = Revisions.precomputeTableMetadata(partitioned, report, cache);
+            Assert.Equal(new[] { new PeriodAtCompleteDurationEvents(0, AtCompleteDurationEventType.ImpactfulProgressDelayOrRecovery, 720, 720) }, metadata.activityAtCompleteDurationEvents.rawArrayUnsafe[0]);
+            Assert.Null(metadata.activityAtCompleteDurationEvents.rawArrayUnsafe[2]);
+            var onB = ActivityAtCompleteDurationEventSequence.getAdjacentEvents(0, AtCompleteDurationEventType.RemDurRevision, 1, cache.periodStarts.rawArrayUnsafe[0], metadata).Value;
+            Assert.Equal((new AtCompleteDurationEvent(0, AtCompleteDurationEventType.InfoOnly, 480), 960), (onB.prev, onB.currAtCompleteDuration));
+            // The progress baseline is read from the period start's schedule.
+            Assert.Equal(480, ActivityAtCompleteDurationEventSequence.getAdjacentEvents(0, AtCompleteDurationEventType.ImpactfulProgressDelayOrRecovery, 0, cache.periodStarts.rawArrayUnsafe[0], metadata).Value.prev.atCompleteDuration);
         }
 
         [Fact]
@@ -176,7 +160,7 @@ namespace Da.Tests
         {
             using var files = new XerTestFiles();
             var (partitioned, cache) = Dataset(files);
-            var report = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.NewValueSome("D"), FSharpValueOption<string>.ValueNone, new ReportDataVM());
+            var report = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.NewValueSome("B"), FSharpValueOption<string>.ValueNone, new ReportDataVM());
             var paths = new Paths(Path.Combine(files.Folder, "out"));
             var progress = new System.Collections.Generic.List<int>();
             FSharpValueOption<Core.ExportError> overview(ExportMode mode) => Call<FSharpValueOption<Core.ExportError>>("writeOverview", partitioned, report, 1, false, mode,
@@ -187,9 +171,9 @@ namespace Da.Tests
             using (var package = new ExcelPackage(new FileInfo(paths.OverviewPath)))
             {
                 var ws = package.Workbook.Worksheets["Project Overview"];
-                Assert.Equal("Target: finish of D", ws.Cells[3, 3].Value);
-                Assert.Equal((1.0, -0.25, 0.75), ((double)ws.Cells[5, 7].Value, (double)ws.Cells[5, 8].Value, (double)ws.Cells[5, 9].Value));
-                Assert.Equal("D", ws.Cells[5, 13].Value);
+                Assert.Equal("Target: finish of B", ws.Cells[3, 3].Value);
+                Assert.Equal((1.0, 1.0, 2.0), ((double)ws.Cells[5, 7].Value, (double)ws.Cells[5, 8].Value, (double)ws.Cells[5, 9].Value));
+                Assert.Equal("A, …", ws.Cells[5, 13].Value);
                 Assert.Contains("Period 1.xlsx]'P1 - Summary'!A1", ws.Cells[5, 3].Formula);
             }
             Assert.Equal(new[] { 100 }, progress);

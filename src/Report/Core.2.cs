@@ -133,8 +133,8 @@ namespace Da.Report
         }
 
         /// <summary>
-        /// Pairs a previous and a new driving path into one change record, taking the target from the new
-        /// path and the path from both.
+        /// Pairs a previous and a new driving path into one change record, taking the paths id from the new
+        /// path and the activities from both.
         /// </summary>
         [Serializable]
         internal sealed class DrivingPathsChangeMapping : FSharpFunc<Tuple<DrivingPathInfo, DrivingPathInfo>, ImpactChartDrivingPathsChange>
@@ -145,7 +145,7 @@ namespace Da.Report
 
                 var dnew = tupledArg.Item2;
 
-                return new ImpactChartDrivingPathsChange(dnew.targetActivity, drop.path, dnew.path);
+                return new ImpactChartDrivingPathsChange(dnew.drivingPathsId, drop.activities, dnew.activities);
             }
 
             internal static readonly DrivingPathsChangeMapping Instance = new DrivingPathsChangeMapping();

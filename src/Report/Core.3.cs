@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Da.Shared;
 using Da.Views;
 using Microsoft.FSharp.Core;
-using Primavera.Scheduling;
 using Primavera.Scheduling.Calendars;
 using UtilFs.Collections;
 
@@ -146,25 +145,21 @@ namespace Da.Report
         internal sealed partial class PeriodDataBuilder
         {
             /// <summary>
-            /// Builds the period's data: the target finish at the period start, half-step and
-            /// finish (from the schedule cache), the impacts between them, the progress rows of
-            /// the activities in progress during the period, the driving paths and the period's
-            /// slice of the impact chart.
+            /// Builds the period's data from its simulation: the target finish at the period start,
+            /// after the progress (half-step) and after the revisions, the impacts between them, the
+            /// progress rows of the activities in progress during the period, the driving paths and
+            /// the period's slice of the impact chart.
             /// </summary>
             public override PeriodData Invoke(int index, Customization.CustomizedDiff diff)
             {
                 var p = diff.periodIdx;
                 var before = diff.snapshotBefore;
                 var after = diff.snapshotAfter;
-                var atStart = scheduleCache.periodStart.rawArrayUnsafe[p];
-                var atHalfStep = scheduleCache.halfStep.rawArrayUnsafe[p];
-                var atFinish = scheduleCache.periodFinish.rawArrayUnsafe[p];
-                var target = targetActivityIdString.IsSome ? System.Array.IndexOf(codes.rawArrayUnsafe, targetActivityIdString.Value) : -1;
-                int targetFinish(DelayCalculation.CachedScheduleInputsAndOutputs s) =>
-                    target >= 0 ? s.forward.actRemEarlyFinishes.rawArrayUnsafe[target] : s.forward.projectFinish;
-                var finishAtStart = targetFinish(atStart);
-                var finishAtHalfStep = targetFinish(atHalfStep);
-                var finishAtFinish = targetFinish(atFinish);
+                var simulation = scheduleCache.simulations.rawArrayUnsafe[p];
+                var timelines = TimelineAggregation.ofSimulation(simulation, after);
+                var finishAtStart = simulation.initialTargetFinish;
+                var finishAtHalfStep = simulation.targetFinishAfterReturningToP6;
+                var finishAtFinish = simulation.finalTargetFinish;
                 var progressImpact = (finishAtHalfStep - finishAtStart) / 1440.0;
                 var revisionImpact = (finishAtFinish - finishAtHalfStep) / 1440.0;
                 var netImpact = progressImpact + revisionImpact;
@@ -181,7 +176,7 @@ namespace Da.Report
                     baseDate = baseDate,
                     fullPeriodPartition = new TimelineAggregation.Interval(before.dataDate, after.dataDate),
                     partitioned = partitioned,
-                    timelines = scheduleCache.timelines,
+                    timelines = timelines,
                     actCalendars = before.activityCalendarId,
                     diff = diff,
                     calVersions = before.calendarVersion,
@@ -204,14 +199,23 @@ namespace Da.Report
                     if (start >= after.dataDate || finish <= before.dataDate)
                         continue;
                     var calendar = processedCalendars.rawArrayUnsafe[before.calendarVersion.rawArrayUnsafe[before.activityCalendarId.rawArrayUnsafe[act]].processedCalendarId];
-                    var stats = TimelineAggregation.aggregateActivityProgress(before.dataDate, after.dataDate, scheduleCache.timelines.intervals.rawArrayUnsafe[act], calendar);
+                    var stats = TimelineAggregation.aggregateActivityProgress(before.dataDate, after.dataDate, timelines.intervals.rawArrayUnsafe[act], calendar);
                     rows.Add(rowBuilder.Invoke((act, stats)));
                 }
                 var shown = rows.Where(NonNegativeDelayFilter.Instance.Invoke).ToArray();
 
-                var paths = new[] { drivingPath(atStart, target), drivingPath(atHalfStep, target), drivingPath(atFinish, target) };
-                var changes = paths.Zip(paths.Skip(1), Tuple.Create)
-                    .Where(pair => !pair.Item1.path.SequenceEqual(pair.Item2.path))
+                // The paths at the half-step are the last ones that start before the revisions.
+                var paths = simulation.drivingPaths.rawArrayUnsafe.Select((activities, id) => new DrivingPathInfo(activities, id)).ToArray();
+                var sequence = simulation.drivingPathsSequence;
+                var none = new DrivingPathInfo(System.Array.Empty<int>(), -1);
+                DrivingPathInfo pathsOf(Simulation.DrivingPathsInterval interval) => paths[interval.pathsId];
+                var firstRevisionEvent = simulation.firstGoEventIdx + simulation.numGoEvents;
+                var atHalfStep = sequence.LastOrDefault(i => !i.lowerBoundEventId_dataDate.IsSome || i.lowerBoundEventId_dataDate.Value < firstRevisionEvent);
+                var summary = sequence.Length == 0
+                    ? new PeriodSummaryDrivingPaths(none, none, none)
+                    : new PeriodSummaryDrivingPaths(pathsOf(sequence[0]), pathsOf(atHalfStep), pathsOf(sequence[sequence.Length - 1]));
+                var changes = sequence.Zip(sequence.Skip(1), (x, y) => Tuple.Create(pathsOf(x), pathsOf(y)))
+                    .Where(pair => pair.Item1.drivingPathsId != pair.Item2.drivingPathsId)
                     .Select(DrivingPathsChangeMapping.Instance.Invoke).ToArray();
                 var samplesStart = periodImpactChartSamplesOffset.rawArrayUnsafe[p];
                 var samplesEnd = p + 1 < periodImpactChartSamplesOffset.rawArrayUnsafe.Length ? periodImpactChartSamplesOffset.rawArrayUnsafe[p + 1] : impactChartSamples.Length;
@@ -226,46 +230,13 @@ namespace Da.Report
                     baseDate.AddMinutes(finishAtStart), baseDate.AddMinutes(finishAtHalfStep), baseDate.AddMinutes(finishAtFinish),
                     revisions.Length,
                     shown, shown.Select(r => r.actId).ToArray(), rows.Select(r => new FullProgressTableEntry(r)).ToArray(),
-                    new PeriodSummaryDrivingPaths(paths[0], paths[1], paths[2]),
-                    paths.Distinct(DrivingPathComparer.Instance).ToArray(),
+                    summary, paths,
                     new ImpactChartData(impactChartSamples.Slice(samplesStart, samplesEnd - samplesStart), changes),
                     vm);
             }
 
             static PushPullSummary pushPull(double days) =>
                 new PushPullSummary(Math.Max(0, days), Math.Max(0, -days), days, Helpers.getDaysString((int)Math.Round(Math.Abs(days))));
-
-            /// <summary>
-            /// The chain of driving relationships that ends at the target (the activity finishing
-            /// last when there is none), walked back to an activity with no driving predecessor.
-            /// </summary>
-            static DrivingPathInfo drivingPath(DelayCalculation.CachedScheduleInputsAndOutputs s, int target)
-            {
-                var finishes = s.forward.actRemEarlyFinishes.rawArrayUnsafe;
-                if (target < 0)
-                    target = System.Array.IndexOf(finishes, s.forward.projectFinish);
-                var path = new List<int>();
-                for (var act = target; act >= 0 && !path.Contains(act);)
-                {
-                    path.Add(act);
-                    var driving = Primavera.Helpers.getActivityPredecessorRelationships(s.inputs, s.inputs.activities.rawArrayUnsafe[act])
-                        .Where(r => s.forward.relIsDriving.rawArrayUnsafe[r.exists_ignored_hasLag_unused_isFinal_relType_id & ScheduleInputs.RelationshipIdMask])
-                        .Select(r => r.relatedId).DefaultIfEmpty(-1).First();
-                    act = driving;
-                }
-                path.Reverse();
-                return new DrivingPathInfo(path.ToArray(), target);
-            }
-        }
-
-        /// <summary>Paths are the same when they hold the same activities in the same order.</summary>
-        sealed class DrivingPathComparer : IEqualityComparer<DrivingPathInfo>
-        {
-            internal static readonly DrivingPathComparer Instance = new DrivingPathComparer();
-
-            public bool Equals(DrivingPathInfo x, DrivingPathInfo y) => x.targetActivity == y.targetActivity && x.path.SequenceEqual(y.path);
-
-            public int GetHashCode(DrivingPathInfo x) => x.targetActivity;
         }
 
         public partial class TextMeasurer

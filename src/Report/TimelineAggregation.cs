@@ -16,16 +16,40 @@ namespace Da.Report
         public readonly record struct Interval(int start, int finish);
 
         /// <summary>
-        /// A span the simulation recorded on an activity: a delay it already puts down to another
-        /// cause (e.g. a stalled predecessor) or a gap (the activity was not meant to progress,
-        /// e.g. suspended). What is left of the activity's working time in a period is its own delay.
+        /// A span of an activity's timeline: it consumed duration (the simulation moved it on) or,
+        /// for a gap, it was suspended. What is left of its working time in progress is its delay.
         /// </summary>
         public readonly record struct TimelineInterval(int start, int finish, bool isGap);
 
-        /// <summary>Per activity, the recorded intervals and instants (dates of recorded events), each sorted.</summary>
+        /// <summary>Per activity, the timeline intervals and instants (out-of-sequence consumption), each sorted.</summary>
         public sealed record ActivityTimelines(TypedIndexArray<TimelineInterval[]> intervals, TypedIndexArray<int[]> instants);
 
-        /// <summary>The working minutes of an activity's delay intervals and gap intervals in a period.</summary>
+        /// <summary>
+        /// The timelines of a period's simulation: each activity's duration-consumption intervals,
+        /// its suspension in the snapshot at the period finish as a gap (to the resume date, or
+        /// open), and its out-of-sequence consumption instants.
+        /// </summary>
+        public static ActivityTimelines ofSimulation(Simulation.DiffSimulation simulation, Types.ScheduleSnapshot after)
+        {
+            var n = after.activityExists.rawArrayUnsafe.Length;
+            var intervals = Enumerable.Range(0, n).Select(_ => new List<TimelineInterval>()).ToArray();
+            foreach (var consumption in simulation.consumptionIntervals)
+                foreach (var act in consumption.activityIds)
+                    intervals[act].Add(new TimelineInterval(consumption.start, consumption.finish, false));
+            foreach (var (act, (suspend, resume)) in after.activitySuspendResume)
+                if (suspend != int.MinValue)
+                    intervals[act].Add(new TimelineInterval(suspend, resume == int.MinValue ? int.MaxValue : resume, true));
+            var instants = simulation.oosConsumptionInstants.ToLookup(i => i.activity, i => i.instant);
+            return new ActivityTimelines(
+                new TypedIndexArray<TimelineInterval[]>(intervals.Select(l => l.OrderBy(i => i.start).ToArray()).ToArray()),
+                new TypedIndexArray<int[]>(Enumerable.Range(0, n).Select(a => instants[a].OrderBy(t => t).ToArray()).ToArray()));
+        }
+
+        /// <summary>
+        /// The working minutes of an activity's timeline intervals in a period: TotalDelayMinutes
+        /// (the name the progress table reads) those it consumed duration in, TotalGapSizeInMinutes
+        /// those it was suspended in.
+        /// </summary>
         public sealed record ActivityProgressStats(int TotalDelayMinutes, int TotalGapSizeInMinutes);
 
         /// <summary>The working intervals of the calendar inside [start, finish).</summary>
@@ -55,10 +79,10 @@ namespace Da.Report
         public static int[] windowActivityTimelineInstants(int start, bool isFirst, int finish, bool isLast, int[] instants) =>
             instants.Where(t => (isFirst || t >= start) && (isLast || t < finish)).ToArray();
 
-        /// <summary>Working minutes of the delay and gap intervals inside [start, finish) on the calendar.</summary>
+        /// <summary>Working minutes of the consumption and gap intervals inside [start, finish) on the calendar.</summary>
         public static ActivityProgressStats aggregateActivityProgress(int start, int finish, TimelineInterval[] intervals, ProcessedCalendar calendar)
         {
-            var delay = 0;
+            var consumed = 0;
             var gap = 0;
             foreach (var i in windowActivityTimelineIntervals(start, finish, intervals))
             {
@@ -66,9 +90,9 @@ namespace Da.Report
                 if (i.isGap)
                     gap += minutes;
                 else
-                    delay += minutes;
+                    consumed += minutes;
             }
-            return new ActivityProgressStats(delay, gap);
+            return new ActivityProgressStats(consumed, gap);
         }
     }
 }

@@ -31,10 +31,10 @@ namespace Da.Shared
     /// <summary>A row of the full progress table: every activity in progress in the period, whatever its delay.</summary>
     public sealed record FullProgressTableEntry(ProgressTableEntry entry);
 
-    /// <summary>A driving path: the activities that drive the target, target last.</summary>
-    public sealed record DrivingPathInfo(int[] path, int targetActivity);
+    /// <summary>A set of driving paths of the simulation: its activities and its id.</summary>
+    public sealed record DrivingPathInfo(int[] activities, int drivingPathsId);
 
-    /// <summary>The target's driving paths at the period start, half-step and finish.</summary>
+    /// <summary>The driving paths at the period start, at the half-step (after the progress) and at the finish.</summary>
     public sealed record PeriodSummaryDrivingPaths(DrivingPathInfo atStart, DrivingPathInfo atHalfStep, DrivingPathInfo atFinish)
     {
         public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as PeriodSummaryDrivingPaths);
@@ -45,8 +45,8 @@ namespace Da.Shared
     /// <summary>The target finish (minutes from the base date) at one date of the analysis.</summary>
     public readonly record struct ImpactChartSample(int date, int targetFinish);
 
-    /// <summary>A change of the driving path to one target between two samples.</summary>
-    public sealed record ImpactChartDrivingPathsChange(int targetActivity, int[] pathBefore, int[] pathAfter);
+    /// <summary>A change of the driving paths: the new paths' id and the activities before and after.</summary>
+    public sealed record ImpactChartDrivingPathsChange(int drivingPathsId, int[] activitiesBefore, int[] activitiesAfter);
 
     /// <summary>The samples of one period's impact chart and the driving-path changes in it.</summary>
     public sealed record ImpactChartData(ReadOnlyMemory<ImpactChartSample> samples, ImpactChartDrivingPathsChange[] drivingPathsChanges)

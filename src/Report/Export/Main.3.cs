@@ -242,8 +242,8 @@ namespace Da.Report.Export
 
         /// <summary>
         /// Writes the overview workbook: one sheet listing every period with its dates, revision
-        /// count, impacts, target finishes and the driving path at its finish (at most
-        /// maxLongestPathFragments activities, ending at the target), each period linked to its workbook.
+        /// count, impacts, target finishes and the activities on the driving paths at its finish
+        /// (at most maxLongestPathFragments of them), each period linked to its workbook.
         /// </summary>
         static FSharpValueOption<Core.ExportError> dfy(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
             bool enableMacros, ExportMode mode, CancellationToken ct, FSharpFunc<int, Unit> reportProgress, Core.WorkbookPaths paths) =>
@@ -285,7 +285,7 @@ namespace Da.Report.Export
                         new Revisions.TableHeader { width = 16, name = "At Half-Step", NumberFormat = dateFormat },
                         new Revisions.TableHeader { width = 16, name = "At Finish", NumberFormat = dateFormat },
                     }),
-                    Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { new Revisions.TableHeader { width = 80, name = "Driving Path at Finish" } }),
+                    Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { new Revisions.TableHeader { width = 80, name = "Driving Activities at Finish" } }),
                 });
                 for (var i = 0; i < periods.Length; i++)
                 {
@@ -304,9 +304,8 @@ namespace Da.Report.Export
                     ws.SetValue(row, 10, period.targetFinishAtStart);
                     ws.SetValue(row, 11, period.targetFinishAtHalfStep);
                     ws.SetValue(row, 12, period.targetFinishAtFinish);
-                    var path = period.summaryDrivingPaths.atFinish.path;
-                    var shown = path.Skip(Math.Max(0, path.Length - maxLongestPathFragments)).Select(a => codes[a]);
-                    ws.SetValue(row, 13, (path.Length > maxLongestPathFragments ? "… → " : "") + string.Join(" → ", shown));
+                    var driving = period.summaryDrivingPaths.atFinish.activities;
+                    ws.SetValue(row, 13, string.Join(", ", driving.Take(maxLongestPathFragments).Select(a => codes[a])) + (driving.Length > maxLongestPathFragments ? ", …" : ""));
                     reportProgress.Invoke(100 * (i + 1) / periods.Length);
                 }
             });

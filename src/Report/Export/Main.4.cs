@@ -38,9 +38,8 @@ namespace Da.Report.Export
             var diff = partitioned.diffs.rawArrayUnsafe[p];
             var before = diff.snapshotBefore;
             var after = diff.snapshotAfter;
-            var atStart = cache.periodStart.rawArrayUnsafe[p];
-            var atHalfStep = cache.halfStep.rawArrayUnsafe[p];
-            var atFinish = cache.periodFinish.rawArrayUnsafe[p];
+            var atStart = cache.periodStarts.rawArrayUnsafe[p];
+            var atFinish = scheduleAfterRevisions(partitioned, cache, p);
             var revisions = partitioned.analyzed.periodRevisions.rawArrayUnsafe[p];
             var codes = unified.activities.codes;
             var names = unified.names;
@@ -54,10 +53,10 @@ namespace Da.Report.Export
                     _ => System.Array.Empty<(int, ScheduleStructure.StructureChangeBatch)>(),
                 });
 
-            // Added rows read the state after the revisions, removed rows the state before them.
+            // Added rows read the schedule after the revisions, removed rows the one at the period start.
             int structureSheet(ExcelWorksheet ws, bool additions)
             {
-                var state = additions ? atFinish : atHalfStep;
+                var state = additions ? atFinish : atStart;
                 var snapshot = additions ? after : before;
                 var row = new FSharpRef<int>(5);
                 var col = new FSharpRef<int>(3);
@@ -65,7 +64,7 @@ namespace Da.Report.Export
                 var maxName = new FSharpRef<int>(0);
                 var maxSuccId = new FSharpRef<int>(0);
                 var maxSuccName = new FSharpRef<int>(0);
-                var b = state.backward;
+                var b = state.backwardPass;
                 foreach (var (batch, changes) in batches())
                 {
                     foreach (var (act, exists) in changes.activityExistenceChanges.Where(c => c.Item2 == additions))
@@ -78,11 +77,11 @@ namespace Da.Report.Export
                     foreach (var (rel, exists) in changes.relationshipExistenceChanges.Where(c => c.Item2 == additions))
                         if (additions)
                             Revisions.writeRelRowAfter(codes, names, snapshot.activityName, snapshot.calendarVersion, snapshot.activityCalendarId, textMeasurer, ws, state.inputs.activities,
-                                b.actStartTotalFloats, b.actFinishTotalFloats, state.forward.relDrivingDateIsActive, state.forward.relIsDriving, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical,
+                                b.actStartTotalFloats, b.actFinishTotalFloats, state.forwardPass.relDrivingDateIsActive, state.forwardPass.relIsDriving, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical,
                                 unified.relationships.rels, row, col, maxId, maxName, maxSuccId, maxSuccName, batch, rel);
                         else
                             Revisions.writeRelRowBefore(codes, names, snapshot.activityName, snapshot.calendarVersion, snapshot.activityCalendarId, textMeasurer, ws, state.inputs.activities,
-                                b.actStartTotalFloats, b.actFinishTotalFloats, state.forward.relDrivingDateIsActive, state.forward.relIsDriving, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical,
+                                b.actStartTotalFloats, b.actFinishTotalFloats, state.forwardPass.relDrivingDateIsActive, state.forwardPass.relIsDriving, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical,
                                 unified.relationships.rels, row, col, maxId, maxName, maxSuccId, maxSuccName, batch, rel);
                 }
                 var c0 = 3;
@@ -96,7 +95,7 @@ namespace Da.Report.Export
                 Revisions.addTableTitle(period, ws, label, row.contents - 5, 3, c0 - 1, row.contents, 100);
                 Revisions.addTableLegend(ws, 600, 100, additions ? "added" : "removed", row.contents, 3, c0 - 1, new[]
                 {
-                    ("", "", $"The activities (Act) and relationships (Rel) {(additions ? "added" : "removed")} by the period's revisions, by batch, with total floats in work days {(additions ? "after" : "before")} the revisions."),
+                    ("", "", $"The activities (Act) and relationships (Rel) {(additions ? "added" : "removed")} by the period's revisions, by batch, with total floats in work days {(additions ? "after the revisions" : "at the period start")}."),
                     ("", "Critical", "✓ when the activity, or both ends of a driving relationship, are weakly critical."),
                 });
                 return row.contents;
@@ -214,6 +213,26 @@ namespace Da.Report.Export
         }
 
         /// <summary>
+        /// The schedule after a period's revisions: the next period's start, or for the last period
+        /// the schedule of its final snapshot, on the structure that orders it.
+        /// </summary>
+        static DelayCalculation.CachedScheduleInputsAndOutputs scheduleAfterRevisions(DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, int p)
+        {
+            if (p + 1 < cache.periodStarts.rawArrayUnsafe.Length)
+                return cache.periodStarts.rawArrayUnsafe[p + 1];
+            var analyzed = partitioned.analyzed;
+            var diff = partitioned.diffs.rawArrayUnsafe[p];
+            var inverted = analyzed.periodRevisions.rawArrayUnsafe[p].OfType<SyntheticEvent.StructureInverted>().Select(e => e.Item.structureId).ToArray();
+            var structure = inverted.Length == 0 ? diff.structure
+                : new ScheduleStructure.StructuredProject(inverted[0], analyzed.structures.rawArrayUnsafe[inverted[0]].topoPositions);
+            var inputs = Simulation.periodStartInputs(analyzed, diff with { snapshotBefore = diff.snapshotAfter, structure = structure });
+            var (n, m) = (inputs.activities.rawArrayUnsafe.Length, inputs.lags.rawArrayUnsafe.Length);
+            var state = new DelayCalculation.CachedScheduleInputsAndOutputs(inputs, new ForwardPassOutput(n, m), new BackwardPassOutput(n));
+            Engine.schedule(cache.simulations.rawArrayUnsafe[p].parameters.engineSettings, inputs, new ScheduleCalculationBuffers(n, m), state.forwardPass, state.backwardPass);
+            return state;
+        }
+
+        /// <summary>
         /// The sidebar's table of contents: links to the summary and the two progress tables (with
         /// their row counts; the one at sheetIndex 0-2 is the current sheet), then a "Revisions"
         /// heading linked to the first revision sheet there is (grey when there is none).
@@ -238,20 +257,9 @@ namespace Da.Report.Export
             }))))))));
 
         /// <summary>
-        /// The processed calendar of each calendar version; the loaded dataset leaves them to be
-        /// filled (null), so those are processed here.
-        /// </summary>
-        static TypedIndexArray<ProcessedCalendar> processedCalendars(DelayCalculation.LoadedDataset loaded)
-        {
-            var calendars = loaded.unifiedSchedule.calendars;
-            return tia(calendars.calendarVersions.rawArrayUnsafe.Select((v, i) =>
-                calendars.processedCalendars.rawArrayUnsafe[i] ?? new ProcessedCalendar(v.calendar, loaded.baseDate)).ToArray());
-        }
-
-        /// <summary>
-        /// The report's data: one PeriodData per diff, built by PeriodDataBuilder from the schedule
-        /// cache. The impact chart has three samples a period: the target finish at its start,
-        /// half-step and finish (the target activity's, or the project finish).
+        /// The report's data: one PeriodData per diff, built by PeriodDataBuilder from the
+        /// period's simulation. A period's impact chart samples the target finish at its start,
+        /// after each simulation event and at its finish (after the revisions).
         /// </summary>
         public static Core.ReportData buildReportData(DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache,
             FSharpValueOption<string> targetActivityId, FSharpValueOption<string> nearCriticalThreshold, ReportDataVM vm)
@@ -259,14 +267,18 @@ namespace Da.Report.Export
             var loaded = partitioned.analyzed.loaded;
             var unified = loaded.unifiedSchedule;
             var diffs = partitioned.diffs.rawArrayUnsafe;
-            var target = targetActivityId.IsSome ? System.Array.IndexOf(unified.activities.codes.rawArrayUnsafe, targetActivityId.Value) : -1;
             var samples = new List<ImpactChartSample>();
+            var offsets = new int[diffs.Length];
             foreach (var diff in diffs)
-                foreach (var state in new[] { cache.periodStart, cache.halfStep, cache.periodFinish })
-                {
-                    var s = state.rawArrayUnsafe[diff.periodIdx];
-                    samples.Add(new ImpactChartSample(s.inputs.dataDate, target >= 0 ? s.forward.actRemEarlyFinishes.rawArrayUnsafe[target] : s.forward.projectFinish));
-                }
+            {
+                var simulation = cache.simulations.rawArrayUnsafe[diff.periodIdx];
+                offsets[diff.periodIdx] = samples.Count;
+                var targetFinish = simulation.initialTargetFinish;
+                samples.Add(new ImpactChartSample(diff.snapshotBefore.dataDate, targetFinish));
+                foreach (var e in simulation.events.rawArrayUnsafe)
+                    samples.Add(new ImpactChartSample(e.finish, targetFinish += e.targetFinishDelta));
+                samples.Add(new ImpactChartSample(diff.snapshotAfter.dataDate, simulation.finalTargetFinish));
+            }
             var fragments = diffs.Select(d => new[]
             {
                 new TextFragment(Da.Shared.Helpers.getP6DateOrDateTimeString(loaded.baseDate.AddMinutes(d.snapshotBefore.dataDate)), true),
@@ -274,8 +286,7 @@ namespace Da.Report.Export
                 new TextFragment(Da.Shared.Helpers.getP6DateOrDateTimeString(loaded.baseDate.AddMinutes(d.snapshotAfter.dataDate)), true),
             }).ToArray();
             var builder = new Core.PeriodDataBuilder(cache, partitioned, loaded.baseDate, targetActivityId, nearCriticalThreshold, tia(fragments),
-                unified.activities.codes, unified.names, processedCalendars(loaded), vm,
-                tia(diffs.Select(d => 3 * d.periodIdx).ToArray()), samples.ToArray());
+                unified.activities.codes, unified.names, unified.calendars.processedCalendars, vm, tia(offsets), samples.ToArray());
             return new Core.ReportData(tia(diffs.Select((d, i) => builder.Invoke(i, d)).ToArray()));
         }
 

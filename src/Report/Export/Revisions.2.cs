@@ -7,6 +7,8 @@ using OfficeOpenXml.Drawing;
 using System.Linq;
 using Primavera;
 using Primavera.Scheduling;
+using Primavera.Scheduling.Calendars;
+using UtilFs.Collections;
 using Da.Shared;
 
 namespace Da.Report.Export
@@ -49,19 +51,30 @@ namespace Da.Report.Export
 
         /// <summary>
         /// For each period from firstPeriod through lastPeriod, the activities whose at-complete
-        /// duration changed, with the kinds of the change: progress (from the period start to the
-        /// half-step; impactful when the activity is in the period's progress-impact table) and
-        /// the revisions of the activity that changed it (from the half-step to the finish).
+        /// duration changed, with the kinds of the change. At the period start it is read from the
+        /// cached schedule; at the half-step the period's progress is applied to it (the actual
+        /// dates recorded in the period, the remaining duration less what the simulation consumed,
+        /// none once finished); at the finish it is read from the snapshot after the revisions.
+        /// Progress is impactful when the activity is in the period's progress-impact table; a
+        /// change from the half-step to the finish takes the kinds of the activity's revisions.
         /// Each list is sorted by Act and ends with an entry whose Act is MaxAct.
         /// </summary>
         internal static IEnumerable<KeyValuePair<int, List<ActivityAtCompleteDurationEvents>>> computeActivityAtCompleteDurationEventsForPeriodRange(
             DelayCalculation.PartitionedDataset dataset, Core.ReportData report, DelayCalculation.ScheduleInputsOutputsCache cache, int firstPeriod, int lastPeriod)
         {
+            var processed = dataset.analyzed.loaded.unifiedSchedule.calendars.processedCalendars.rawArrayUnsafe;
             for (var p = firstPeriod; p <= lastPeriod; p++)
             {
-                var start = cache.periodStart.rawArrayUnsafe[p].inputs;
-                var halfStep = cache.halfStep.rawArrayUnsafe[p].inputs;
-                var finish = cache.periodFinish.rawArrayUnsafe[p].inputs;
+                var diff = dataset.diffs.rawArrayUnsafe[p];
+                var after = diff.snapshotAfter;
+                var start = cache.periodStarts.rawArrayUnsafe[p].inputs;
+                var afterCalendars = new TypedIndexArray<ProcessedCalendar>(after.calendarVersion.rawArrayUnsafe.Select(v => v == null ? null : processed[v.processedCalendarId]).ToArray());
+                var starts = diff.actualStarts.ToDictionary(e => e.Activity, e => e.EstimatedDate);
+                var finishes = diff.actualFinishes.ToDictionary(e => e.Activity, e => e.EstimatedDate);
+                var consumed = new Dictionary<int, int>();
+                foreach (var interval in cache.simulations.rawArrayUnsafe[p].consumptionIntervals)
+                    foreach (var act in interval.activityIds)
+                        consumed[act] = consumed.GetValueOrDefault(act) + start.calendars.rawArrayUnsafe[start.activities.rawArrayUnsafe[act].calendarId].GetWorkingMinutesBetween(interval.start, interval.finish);
                 var impactful = report.periods.rawArrayUnsafe[p].progressTableActivities.ToHashSet();
                 var revisionKinds = new Dictionary<int, AtCompleteDurationEventType>();
                 void add(int act, AtCompleteDurationEventType kind) =>
@@ -80,16 +93,33 @@ namespace Da.Report.Export
                 var events = new List<ActivityAtCompleteDurationEvents>();
                 for (var act = 0; act < start.activities.rawArrayUnsafe.Length; act++)
                 {
-                    var atStart = computeAtCompleteDuration(start.dataDate, start.activities.rawArrayUnsafe[act], start.calendars);
-                    var atHalfStep = computeAtCompleteDuration(halfStep.dataDate, halfStep.activities.rawArrayUnsafe[act], halfStep.calendars);
-                    var atFinish = computeAtCompleteDuration(finish.dataDate, finish.activities.rawArrayUnsafe[act], finish.calendars);
+                    if (!diff.snapshotBefore.activityExists.rawArrayUnsafe[act] || !after.activityExists.rawArrayUnsafe[act])
+                        continue;
+                    var atStart = start.activities.rawArrayUnsafe[act];
+                    var halfStep = new ActivityInputs
+                    {
+                        calendarId = atStart.calendarId,
+                        actualStart = starts.GetValueOrDefault(act, atStart.actualStart),
+                        actualFinish = finishes.GetValueOrDefault(act, atStart.actualFinish),
+                    };
+                    halfStep.remainingDuration = halfStep.actualFinish < int.MaxValue ? 0 : Math.Max(0, atStart.remainingDuration - consumed.GetValueOrDefault(act));
+                    var atFinish = new ActivityInputs
+                    {
+                        calendarId = after.activityCalendarId.rawArrayUnsafe[act],
+                        actualStart = after.activityActualStart.rawArrayUnsafe[act],
+                        actualFinish = after.activityActualFinish.rawArrayUnsafe[act],
+                        remainingDuration = after.activityActualFinish.rawArrayUnsafe[act] < int.MaxValue ? 0 : after.activityRemainingDuration.rawArrayUnsafe[act],
+                    };
+                    var startDuration = computeAtCompleteDuration(start.dataDate, atStart, start.calendars);
+                    var halfStepDuration = computeAtCompleteDuration(after.dataDate, halfStep, start.calendars);
+                    var finishDuration = computeAtCompleteDuration(after.dataDate, atFinish, afterCalendars);
                     var kinds = AtCompleteDurationEventType.None;
-                    if (atHalfStep != atStart)
+                    if (halfStepDuration != startDuration)
                         kinds |= impactful.Contains(act) ? AtCompleteDurationEventType.ImpactfulProgressDelayOrRecovery : AtCompleteDurationEventType.NonImpactfulProgressDelayOrRecovery;
-                    if (atFinish != atHalfStep)
+                    if (finishDuration != halfStepDuration)
                         kinds |= revisionKinds.GetValueOrDefault(act);
                     if (kinds != AtCompleteDurationEventType.None)
-                        events.Add(new ActivityAtCompleteDurationEvents(act, kinds, atHalfStep, atFinish));
+                        events.Add(new ActivityAtCompleteDurationEvents(act, kinds, halfStepDuration, finishDuration));
                 }
                 events.Add(new ActivityAtCompleteDurationEvents(ActivityAtCompleteDurationEvents.MaxAct, AtCompleteDurationEventType.None, 0, 0));
                 yield return new KeyValuePair<int, List<ActivityAtCompleteDurationEvents>>(p, events);
