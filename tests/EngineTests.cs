@@ -18,17 +18,21 @@ namespace Da.Tests
 
         static readonly FSharpValueOption<DateTime> None = FSharpValueOption<DateTime>.ValueNone;
 
-        static Activity Act(int id, int duration, ActivityConstraint constraint = null, int actualStart = -1, int actualFinish = -1) =>
-            new Activity(id, "A" + id, "Activity " + id, ActivityType.TaskDependent, 1, 1, duration, duration,
+        static Activity Act(int id, int duration, ActivityConstraint constraint = null, int actualStart = -1, int actualFinish = -1, int calendar = 1) =>
+            new Activity(id, "A" + id, "Activity " + id, ActivityType.TaskDependent, calendar, 1, duration, duration,
                 actualStart < 0 ? None : At(actualStart), actualFinish < 0 ? None : At(actualFinish),
                 constraint ?? ActivityConstraint.NoConstraint, None, None, None);
+
+        /// <summary>Calendar 2: every minute works.</summary>
+        static readonly Calendar AllDay = new Calendar(2, "24h", System.Array.ConvertAll(new int[7], _ => new[] { new WorkShift(0, 1440) }),
+            new System.Collections.Generic.Dictionary<DateTime, WorkShift[]>(), new TimeConversionFactors(24, 168, 720, 8760));
 
         static Relationship Rel(int id, int pred, int succ, RelationshipType type, int lag = 0) => new Relationship(id, pred, succ, type, lag);
 
         static ScheduleInputs<Calendar> Inputs(int dataDate, Activity[] activities, params Relationship[] relationships) =>
             ScheduleInputs.ofSchedule(new Schedule(new ProjectInfo(1, "P", BaseDate.AddMinutes(dataDate), BaseDate, 1),
                 new TypedIndexArray<Activity>(activities), new TypedIndexArray<Relationship>(relationships),
-                new TypedIndexArray<Calendar>(new[] { FiveDay() }), new TypedIndexArray<WbsNode>(new[] { new WbsNode(1, -1, "W", "W") })), BaseDate);
+                new TypedIndexArray<Calendar>(new[] { FiveDay(), AllDay }), new TypedIndexArray<WbsNode>(new[] { new WbsNode(1, -1, "W", "W") })), BaseDate);
 
         static (ForwardPassOutput fwd, BackwardPassOutput bwd) Schedule<T>(ScheduleInputs<T> inputs, Engine.BackwardPassTarget target = null)
         {
@@ -43,27 +47,30 @@ namespace Da.Tests
         [Fact]
         public void ChainAcrossAWeekend()
         {
-            // Data date Thursday 08:00. 0 (2 days) -FS-> 1 (1 day) -FS 4h-> 2 (1 day); 3 (1 day) is open.
-            var inputs = Inputs(M(3, 8), new[] { Act(0, 960), Act(1, 480), Act(2, 480), Act(3, 480) },
-                Rel(10, 0, 1, RelationshipType.FinishToStart), Rel(11, 1, 2, RelationshipType.FinishToStart, 240));
+            // Data date Thursday 08:00. 0 (2 days) -FS-> 1 (1 day) -FS 4h-> 2 (1 day); 3 (1 day) is
+            // open; 4 (3 days) -SS-> 3 leaves its finish open.
+            var inputs = Inputs(M(3, 8), new[] { Act(0, 960), Act(1, 480), Act(2, 480), Act(3, 480), Act(4, 1440) },
+                Rel(10, 0, 1, RelationshipType.FinishToStart), Rel(11, 1, 2, RelationshipType.FinishToStart, 240), Rel(12, 4, 3, RelationshipType.StartToStart));
             var (fwd, bwd) = Schedule(inputs);
 
-            Assert.Equal(new[] { M(3, 8), M(7, 8), M(8, 13), M(3, 8) }, fwd.actRemEarlyStarts.rawArrayUnsafe);
-            Assert.Equal(new[] { M(4, 17), M(7, 17), M(9, 12), M(3, 17) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
+            Assert.Equal(new[] { M(3, 8), M(7, 8), M(8, 13), M(3, 8), M(3, 8) }, fwd.actRemEarlyStarts.rawArrayUnsafe);
+            Assert.Equal(new[] { M(4, 17), M(7, 17), M(9, 12), M(3, 17), M(7, 17) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
             Assert.Equal(M(9, 12), fwd.projectFinish);
-            // The open end 3 may slip to Wednesday 12:00: Friday, Monday, Tuesday and half a day.
-            Assert.Equal(new[] { 0, 0, 0, 1680 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
+            // The open end 3 may slip to Wednesday 12:00: Friday, Monday, Tuesday and half a day;
+            // so may the open finish of 4 (Tuesday and half a day), though 3 alone would let it
+            // run to Friday.
+            Assert.Equal(new[] { 0, 0, 0, 1680, 720 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
             Assert.Equal(M(9, 12), bwd.actRemLateFinishes.rawArrayUnsafe[3]);
-            Assert.Equal(new[] { true, true, true, false }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
-            Assert.Equal(new[] { true, true, true, false }, bwd.actStartIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, true, false, false }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, true, false, false }, bwd.actStartIsWeaklyCritical.rawArrayUnsafe);
             // The relationship ids follow the successors: 0->1 is 0, 1->2 is 1.
             Assert.Equal(M(8, 13), fwd.relDrivingDates.rawArrayUnsafe[1]);
             Assert.True(fwd.relIsDriving.rawArrayUnsafe[1]);
 
             // Against activity 1's finish, only 0 and 1 lead there.
             var (_, toActivity) = Schedule(inputs, Engine.BackwardPassTarget.NewActivity(1));
-            Assert.Equal(new[] { 0, 0, int.MaxValue, int.MaxValue }, toActivity.actFinishTotalFloats.rawArrayUnsafe);
-            Assert.Equal(new[] { true, true, false, false }, toActivity.actFinishIsWeaklyCritical.rawArrayUnsafe);
+            Assert.Equal(new[] { 0, 0, int.MaxValue, int.MaxValue, int.MaxValue }, toActivity.actFinishTotalFloats.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true, false, false, false }, toActivity.actFinishIsWeaklyCritical.rawArrayUnsafe);
         }
 
         [Fact]
@@ -110,6 +117,20 @@ namespace Da.Tests
             Assert.Equal(M(0, 8), fwd.actLogicalEarlyStarts.rawArrayUnsafe[0]);
             // 0 finishes Monday 17:00, so by logic 1 could start Tuesday 08:00.
             Assert.Equal(M(1, 8), fwd.actLogicalEarlyStarts.rawArrayUnsafe[1]);
+        }
+
+        [Fact]
+        public void LagsCountOnTheSuccessorsCalendar()
+        {
+            // 0 (8h on the 24-hour calendar) finishes Monday 16:00; its FS lag of 480 counts on
+            // the 5-day calendar of 1, so 1 starts Tuesday 16:00, not Tuesday 08:00.
+            var inputs = Inputs(M(0, 8), new[] { Act(0, 480, calendar: 2), Act(1, 480) }, Rel(1, 0, 1, RelationshipType.FinishToStart, 480));
+            var (fwd, bwd) = Schedule(inputs);
+
+            Assert.Equal(new[] { M(0, 16), M(2, 16) }, fwd.actRemEarlyFinishes.rawArrayUnsafe);
+            Assert.Equal(M(1, 16), fwd.actRemEarlyStarts.rawArrayUnsafe[1]);
+            Assert.Equal(new[] { 0, 0 }, bwd.actFinishTotalFloats.rawArrayUnsafe);
+            Assert.Equal(new[] { true, true }, bwd.actFinishIsWeaklyCritical.rawArrayUnsafe);
         }
 
         static ScheduleInputs<Calendar> InProgressNetwork() =>
