@@ -409,7 +409,7 @@ namespace Da
                         id, hasDate ? FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(dateAfter) : default, !after.ignoreExternalRelationships)));
             }
             foreach (var id in changed(BoolColumn3Selector.Instance, IntColumn8Selector.Instance, before, after))
-                events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.rels.rawArrayUnsafe[id].predecessor)));
+                events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.rels.rawArrayUnsafe[id].successor)));
 
             var wbsBefore = BoolColumn1Selector.Instance.Invoke(before).rawArrayUnsafe;
             var wbsAfter = BoolColumn1Selector.Instance.Invoke(after).rawArrayUnsafe;

@@ -73,7 +73,7 @@ namespace Da.Tests
             Assert.Equal(ActivityConstraint.NewStartOnOrAfter(DateTime.Parse(H(80))), constraintChange.constraint);
             Assert.Equal(ActivityConstraint.StartOnOrAfterTag | (80 * 60) << 3, constraintChange.packedConstraint);
             Assert.Equal(new ForecastDurationChangedEvent(ActId(loaded, "A1"), 960), ((SyntheticEvent.ForecastDurationChanged)events[2]).Item);
-            Assert.Equal(new LagChangedEvent(60, RelId(loaded, "A1", "A2"), ActId(loaded, "A1")), ((SyntheticEvent.LagChanged)events[3]).Item);
+            Assert.Equal(new LagChangedEvent(60, RelId(loaded, "A1", "A2"), ActId(loaded, "A2")), ((SyntheticEvent.LagChanged)events[3]).Item);
             var nameChange = ((SyntheticEvent.WbsNodeNameChanged)events[4]).Item;
             Assert.Equal("Design phase", loaded.unifiedSchedule.names.rawArrayUnsafe[nameChange.name]);
         }
