@@ -123,19 +123,26 @@ namespace Da
                 case 14: // RequestQuickLoad: opens the most recent stored set and loads it
                     return model.storedDatasets.Length == 0 ? result(model) : result(model, ofSub(async dispatch =>
                     {
-                        var opened = await _loadDataset(model, 0);
-                        dispatch(Msg.NewOperationCompletedOrCanceled(opened));
-                        if (opened != null)
-                            dispatch(Msg.LoadDataset);
+                        try
+                        {
+                            var opened = await _loadDataset(model, 0);
+                            dispatch(Msg.NewOperationCompletedOrCanceled(opened));
+                            if (opened != null)
+                                dispatch(Msg.LoadDataset);
+                        }
+                        catch (Exception ex)
+                        {
+                            dispatch(Msg.NewWorkFailure(ex));
+                        }
                     }));
                 case 19: // MakeCurrentEncodingDefault
                     defaultEncodingIdx = model.encodingIdx;
                     return result(model);
                 case 20: // LoadDataset
                 {
-                    var files = xerFiles(model.nodes, activeOnly: true);
+                    var files = activeXerFiles(model.nodes).ToArray();
                     var encoding = FSharpValueOption<Encoding>.NewValueSome(Types.encodings[model.encodingIdx].encoding);
-                    return files.Length == 0 ? result(model) : work(model, "Loading analysis set...", () => Task.Run(() => DelayCalculation.loadDataset(encoding, files)),
+                    return files.Length == 0 ? result(model) : work(model, "Loading analysis set...", () => Task.Run(() => loadActiveSnapshots(encoding, files)),
                         loaded => loaded.IsOk ? Msg.NewLoadDatasetSucceeded(loaded.ResultValue) : Msg.NewLoadDatasetFailed(loaded.ErrorValue));
                 }
                 case 25: // CancelUnalignedActivities
@@ -157,7 +164,7 @@ namespace Da
                     return result(model with { showXerCatalogDialog = false });
                 case 32: // ObfuscateDataset
                 {
-                    var files = xerFiles(model.nodes, activeOnly: false);
+                    var files = allNodes(model.nodes).OfType<OpenedXerFile>().Select(file => file.path).ToArray();
                     return files.Length == 0 ? result(model) : handleClickObfuscateDataset(model, files);
                 }
             }
@@ -317,12 +324,31 @@ namespace Da
         static IEnumerable<IOpenedDatasetNode> allNodes(IEnumerable<IOpenedDatasetNode> nodes) =>
             nodes.SelectMany(node => node is OpenedFolder folder ? allNodes(folder.children).Prepend(node) : new[] { node });
 
-        /// <summary>The .xer files of the set; with activeOnly, those in active folders with an active snapshot.</summary>
-        static string[] xerFiles(IEnumerable<IOpenedDatasetNode> nodes, bool activeOnly) =>
-            nodes.Where(node => !activeOnly || node.isActive)
-                .SelectMany(node => node is OpenedFolder folder ? xerFiles(folder.children, activeOnly)
-                    : !activeOnly || ((OpenedXerFile)node).snapshots.Any(s => s.isActive) ? new[] { node.path } : new string[0])
-                .ToArray();
+        /// <summary>The active .xer files in active folders that have an active snapshot.</summary>
+        static IEnumerable<OpenedXerFile> activeXerFiles(IEnumerable<IOpenedDatasetNode> nodes) =>
+            nodes.Where(node => node.isActive)
+                .SelectMany(node => node is OpenedFolder folder ? activeXerFiles(folder.children)
+                    : ((OpenedXerFile)node).snapshots.Any(s => s.isActive) ? new[] { (OpenedXerFile)node } : new OpenedXerFile[0]);
+
+        /// <summary>
+        /// The projects of the active snapshots, loaded as DelayCalculation.loadDataset loads whole
+        /// files; the first file that cannot be read is the failure.
+        /// </summary>
+        static FSharpResult<DelayCalculation.LoadedDataset, DelayCalculation.LoadFailureInfo> loadActiveSnapshots(FSharpValueOption<Encoding> encoding, OpenedXerFile[] files)
+        {
+            var schedules = new List<Schedule>();
+            foreach (var file in files)
+            {
+                var parsed = XerParser.ParseSchedules(encoding, file.path);
+                if (parsed.IsError)
+                    return FSharpResult<DelayCalculation.LoadedDataset, DelayCalculation.LoadFailureInfo>.NewError(new DelayCalculation.LoadFailureInfo(file.path, parsed.ErrorValue.ToString()));
+                var active = file.snapshots.Where(s => s.isActive).Select(s => s.projectId).ToHashSet();
+                schedules.AddRange(parsed.ResultValue.Where(schedule => active.Contains(schedule.Project.Id.ToString())));
+            }
+            return schedules.Count == 0
+                ? FSharpResult<DelayCalculation.LoadedDataset, DelayCalculation.LoadFailureInfo>.NewError(new DelayCalculation.LoadFailureInfo(files[0].path, "no active snapshot was found in the files"))
+                : FSharpResult<DelayCalculation.LoadedDataset, DelayCalculation.LoadFailureInfo>.NewOk(DelayCalculation.createLoadedDataset(schedules.ToArray()));
+        }
 
         static IOpenedDatasetNode[] removeNode(IOpenedDatasetNode[] nodes, int id) =>
             nodes.Where(node => node.id != id)

@@ -117,10 +117,9 @@ namespace Da.Tests
             Assert.Equal(("older", 1, 1), (opened.filePath, opened.encodingIdx, opened.openedDatasetIdx.Value));
 
             var (loaded, last) = Drive(appCtx, opened, Msg.LoadDataset);
-            Assert.True(last.IsShowRdaConversionDialog);
-            (loaded, last) = Drive(appCtx, loaded, Msg.SubmitRdaConversion);
             var datasetLoaded = (ExternalMsg.DatasetLoaded)((Msg.External)last).Item;
-            Assert.Equal(("older", 3), (datasetLoaded.Item2, datasetLoaded.Item3.projectInfos.rawArrayUnsafe.Length));
+            Assert.Equal("older", datasetLoaded.Item2);
+            Assert.Equal(new[] { "ALPHA", "P1" }, datasetLoaded.Item3.projectInfos.rawArrayUnsafe.Select(p => p.SortedProjectCode).OrderBy(c => c));
             Assert.Equal(new[] { older.cpd, newer.cpd }, loaded.storedDatasets.Select(s => s.cpd));
             Assert.Equal(listed.storedDatasets.Reverse().Select(s => (object)s.cpe), loaded.datasetsList.Items.Select(r => r.Id));
             Assert.Equal(new[] { older.cpd, newer.cpd }, Persistence.listStoredDatasets(appCtx.db).Select(s => s.cpd));
