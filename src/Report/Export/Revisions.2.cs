@@ -40,12 +40,14 @@ namespace Da.Report.Export
         internal static void setShapeHyperlink(ExcelWorksheet ws, ExcelShape shape, ExcelHyperLink link)
         {
             var part = typeof(OfficeOpenXml.Drawing.ExcelDrawings).GetProperty("Part", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ws.Drawings);
-            var relationship = (OfficeOpenXml.Packaging.ZipPackageRelationship)part.GetType().GetMethod("CreateRelationship").Invoke(part, new object[]
+            var relationship = (OfficeOpenXml.Packaging.ZipPackageRelationship)part.GetType().GetMethod("CreateRelationship", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(part, new object[]
             {
                 new Uri("#" + link.ReferenceAddress, UriKind.Relative), OfficeOpenXml.Packaging.TargetMode.External, relationshipsNs + "/hyperlink",
             });
             var click = ws.Drawings.DrawingXml.CreateElement("a", "hlinkClick", drawingNs);
-            click.SetAttribute("id", relationshipsNs, relationship.Id);
+            var id = ws.Drawings.DrawingXml.CreateAttribute("r", "id", relationshipsNs);
+            id.Value = relationship.Id;
+            click.Attributes.Append(id);
             shapeElement(ws, shape, "xdr:nvSpPr/xdr:cNvPr").AppendChild(click);
         }
 
