@@ -179,5 +179,25 @@ namespace Da.Tests
             Assert.Equal(new[] { 100 }, progress);
             Assert.Equal(1, overview(ExportMode.CreateNew).Value.Tag);
         }
+    
+        [Fact]
+        public void AProgressTableSheetHasItsRowsTitleAndLegend()
+        {
+            using var files = new XerTestFiles();
+            var (partitioned, cache) = Dataset(files);
+            var report = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM());
+            var period = report.periods.rawArrayUnsafe.Single();
+            using var package = new ExcelPackage();
+            var ws = package.Workbook.Worksheets.Add("P1 - Progress Impacts");
+
+            Call<object>("writeProgressTable", partitioned, cache, report, new Paths(files.Folder), "Progress Impacts", 0, false,
+                new System.Collections.Generic.Stack<GanttControlGeometry.ComputeTileGeometryArgs>(), period, ws, CancellationToken.None);
+
+            Assert.Equal(("A", 0.5, "C", 0.0), (ws.Cells[5, 3].Value, ws.Cells[5, 5].Value, ws.Cells[6, 3].Value, ws.Cells[6, 5].Value));
+            Assert.Equal(("Activity ID", "Timeline"), (ws.Cells[4, 3].Value, ws.Cells[4, 10].Value));
+            Assert.Equal("Period 1 | Progress Impacts (2) [Description]", ws.Cells[2, 3].Text);
+            Assert.NotNull(ws.Drawings["Progress_Impacts-legend"]);
+            package.SaveAs(new FileInfo(Path.Combine(files.Folder, "table.xlsx")));
+        }
     }
 }
