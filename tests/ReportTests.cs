@@ -96,6 +96,9 @@ namespace Da.Tests
             Assert.Equal((new AtCompleteDurationEvent(0, AtCompleteDurationEventType.InfoOnly, 480), 960), (onB.prev, onB.currAtCompleteDuration));
             // The progress baseline is read from the period start's schedule.
             Assert.Equal(480, ActivityAtCompleteDurationEventSequence.getAdjacentEvents(0, AtCompleteDurationEventType.ImpactfulProgressDelayOrRecovery, 0, cache.periodStarts.rawArrayUnsafe[0], metadata).Value.prev.atCompleteDuration);
+            // The summary text counts no revisions as 0.
+            var text = (string)typeof(Revisions).GetMethod("describeRevisionImpact", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { period, 0, 0, "project finish", "0", "" });
+            Assert.Equal("In period 1, there were 0 schedule revisions, but they had no net impact on the project finish.", text);
         }
 
         [Fact]

@@ -472,7 +472,7 @@ public static partial class Revisions {
                 // Otherwise a HYPERLINK formula opens the workbook of the event's own period at A1
                 // of the named sheet. The sheet-name column stays empty.
                 var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[prev._period]);
-                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{prevEventLinkSheet}'!A1\",{impact})";
+                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{prevEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                 cell.Style.Font.UnderLine = true;
                 col1++;
             }
@@ -495,7 +495,7 @@ public static partial class Revisions {
                 ws.SetValue(row, col1++, curEventLinkSheet);
             } else {
                 var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[next._period]);
-                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{curEventLinkSheet}'!A1\",{impact})";
+                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{curEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                 col1++;
             }
             cell.Style.Font.UnderLine = true;
@@ -517,7 +517,7 @@ public static partial class Revisions {
                 ws.SetValue(row, col1++, eventLinkSheet);
             } else {
                 var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[lastEvent._period]);
-                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{eventLinkSheet}'!A1\",{impact})";
+                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{eventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                 col1++;
             }
             cell.Style.Font.UnderLine = true;
@@ -1084,7 +1084,7 @@ public static partial class Revisions {
             var wasOrWere = numRevisions == 1 ? "was" : "were";
             var revisionOrRevisions = numRevisions == 1 ? "revision" : "revisions";
             var itOrThey = numRevisions == 1 ? "it" : "they";
-            return $"In period {period.periodNumber}, there {wasOrWere} {numRevisions.ToString("#,###")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
+            return $"In period {period.periodNumber}, there {wasOrWere} {numRevisions.ToString("#,##0")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
         }
         else if (numRevisions == 1)  {
             // The text says "advanced" only when dnd is strictly earlier than dne; equal or later
