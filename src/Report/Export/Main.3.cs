@@ -371,16 +371,15 @@ namespace Da.Report.Export
                 var hosts = new List<(ExcelWorksheet, int, Revisions.RevisionTable)> { (summary, 0, noRevisionTable), (progressSheets[0], 1, noRevisionTable), (progressSheets[1], 2, noRevisionTable) };
                 hosts.AddRange(sheets.Where(s => worksheetInfo.ContainsKey(s.table)).Select(s => (worksheetInfo[s.table].Item1, 3, s.table)));
                 var toc = buildPeriodTableOfContents.Invoke(paths);
+                var firstTable = sheets.Where(s => worksheetInfo.ContainsKey(s.table)).Select(s => FSharpValueOption<string>.NewValueSome(s.label)).FirstOrDefault();
                 foreach (var (ws, sheetIndex, host) in hosts)
                 {
+                    // One list names the sidebar's shapes (sidebarLink0, 1, ...): the table of contents, then the revision tables.
                     var sidebar = new List<(bool, ExcelShape)>();
-                    var firstTable = new FSharpRef<FSharpValueOption<string>>(FSharpValueOption<string>.ValueNone);
-                    var revisionLinks = new List<(bool, ExcelShape)>();
+                    toc.Invoke(firstTable).Invoke(sheetIndex).Invoke(period).Invoke(period.progressTableEntries.Length).Invoke(period.fullProgressTableEntries.Length).Invoke(sidebar).Invoke(ws);
+                    var firstPresent = new FSharpRef<FSharpValueOption<string>>(FSharpValueOption<string>.ValueNone);
                     foreach (var sheet in sheets)
-                        Revisions.addSidebarTableLink(period, textMeasurer, worksheetInfo, firstTable, ws, host, revisionLinks, sheet.table, sheet.label);
-                    // The revision links are in place; the table of contents goes above them.
-                    toc.Invoke(firstTable.contents).Invoke(sheetIndex).Invoke(period).Invoke(period.progressTableEntries.Length).Invoke(period.fullProgressTableEntries.Length).Invoke(sidebar).Invoke(ws);
-                    sidebar.AddRange(revisionLinks);
+                        Revisions.addSidebarTableLink(period, textMeasurer, worksheetInfo, firstPresent, ws, host, sidebar, sheet.table, sheet.label);
                     layOutSidebar(ws, sidebar);
                 }
                 reportProgress.Invoke(100);
