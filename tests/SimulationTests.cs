@@ -14,29 +14,29 @@ namespace Da.Tests
     {
         static string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
 
-        /// <summary>A TASK row before proj_id: id, code, remaining hours, actual start and finish (hours).</summary>
-        static string T(int id, string code, int remainingHours, int? start = null, int? finish = null) =>
-            $"{id}\t{code}\t{code}\tTT_Task\t{remainingHours}\t{(start is int s ? H(s) : "")}\t{(finish is int f ? H(f) : "")}";
+        /// <summary>A TASK row before proj_id: id, code, remaining hours, actual start and finish (hours), constraint type and hour.</summary>
+        static string T(int id, string code, int remainingHours, int? start = null, int? finish = null, string cstr = "", int cstrHours = 0) =>
+            $"{id}\t{code}\t{code}\tTT_Task\t{remainingHours}\t{(start is int s ? H(s) : "")}\t{(finish is int f ? H(f) : "")}\t{cstr}\t{(cstr == "" ? "" : H(cstrHours))}";
 
         /// <summary>A finish-to-start TASKPRED row before proj_id.</summary>
         static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
 
-        /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day.</summary>
-        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false)
+        /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day; retained logic or progress override.</summary>
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false, bool progressOverride = false)
         {
             var shift = dayShift ? "08:00|f|16:00" : "00:00|f|00:00";
             var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|{shift})())))"));
             return files.Write($"p{proj}.xer", new[]
                 {
                     "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1",
+                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id\tsched_progress_override",
+                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1\t{(progressOverride ? "Y" : "N")}",
                     "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
                     $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
                     "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
                     $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
                     "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
                 }
                 .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t1\t1\t8"))
                 .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
@@ -91,6 +91,65 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void APostponedActivityPastItsFinishConstraintIsCritical()
+        {
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, cstr: "CS_MEOB", cstrHours: 30) }, new string[0]),
+                Xer(files, 2, 26, new[] { T(1, "A", 8, cstr: "CS_MEOB", cstrHours: 30) }, new string[0]));
+
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Postponing, Criticality.Critical) },
+                ((SimulationEventDetail.Interval)sim.events.rawArrayUnsafe.Single().detail).Item);
+        }
+
+        [Fact]
+        public void AFinishWhoseStartIsARevisionIsProgress()
+        {
+            // A's start is recorded before the first data date (a revision), its finish inside the period.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8) }, new string[0]),
+                Xer(files, 2, 48, new[] { T(1, "A", 0, start: 20, finish: 30) }, new string[0]));
+
+            Assert.Equal(30 * 60, sim.targetFinishAfterGo);
+            Assert.IsType<SyntheticEvent.ActualStartImproperlyChanged>(sim.scheduleRevisionEvents.Single().Item2.revisions.Single());
+        }
+
+        [Fact]
+        public void OutOfSequenceProgressIsConsumedAtThePeriodEnd()
+        {
+            // B works from 24h to 30h although A, its predecessor, runs until 32h.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8, start: 20) }, new[] { R(1, 1, 2) }),
+                Xer(files, 2, 30, new[] { T(1, "A", 2, start: 0), T(2, "B", 2, start: 20) }, new[] { R(1, 1, 2) }));
+
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical),
+                new ActivityInterval(id("B"), IntervalStatus.ExecutingOutOfSequence, Criticality.NonCritical) },
+                ((SimulationEventDetail.Interval)sim.events.rawArrayUnsafe[0].detail).Item);
+            var recovery = sim.events.rawArrayUnsafe.Single(e => e.detail is SimulationEventDetail.Recovery);
+            Assert.Equal((30 * 60, -6 * 60), (recovery.start, recovery.targetFinishDelta));
+            Assert.Equal(new[] { new OutOfSequenceActivityProgress(id("B"), 6 * 60, true) }, ((SimulationEventDetail.Recovery)recovery.detail).Item.progresses);
+            Assert.Equal(new[] { new OutOfSequenceDurationConsumptionInstant(30 * 60, id("B"), 6 * 60) }, sim.oosConsumptionInstants);
+        }
+
+        [Fact]
+        public void UnderProgressOverrideTheProgressIsSimulatedWithRetainedLogic()
+        {
+            // B, started before A finishes, runs at once under progress override, after A under retained logic.
+            using var files = new XerTestFiles();
+            var tasks = new[] { T(1, "A", 8, start: 0), T(2, "B", 8, start: 20) };
+            var (sim, id) = Simulate(Xer(files, 1, 24, tasks, new[] { R(1, 1, 2) }, progressOverride: true), Xer(files, 2, 30, tasks, new[] { R(1, 1, 2) }, progressOverride: true));
+
+            var events = sim.events.rawArrayUnsafe;
+            Assert.Equal((0, 1, 32 * 60), (sim.switchToSDAModeEventIdx, sim.firstGoEventIdx, sim.initialTargetFinish));
+            Assert.Equal((8 * 60, ForwardPassMode.RetainedLogic), (events[0].targetFinishDelta, ((SimulationEventDetail.ForwardPassModeChangedTo)events[0].detail).Item));
+            Assert.Equal(sim.firstGoEventIdx + sim.numGoEvents, sim.switchToP6ModeEventIdx);
+            Assert.Equal(ForwardPassMode.ProgressOverride, ((SimulationEventDetail.ForwardPassModeChangedTo)events[sim.switchToP6ModeEventIdx].detail).Item);
+            Assert.Equal(32 * 60, sim.targetFinishAfterReturningToP6);
+        }
+
+        [Fact]
         public void ALagRevisionIsARevisionEvent()
         {
             using var files = new XerTestFiles();
@@ -127,7 +186,7 @@ namespace Da.Tests
         {
             using var files = new XerTestFiles();
             var before = Xer(files, 1, 24, new[] { T(1, "A", 8, start: 0), T(2, "B", 8) }, new[] { R(1, 1, 2) });
-            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 40), T(2, "B", 8, start: 44) }, new[] { R(1, 1, 2) });
+            var after = Xer(files, 2, 48, new[] { T(1, "A", 0, start: 0, finish: 40), T(2, "B", 8, start: 44), T(3, "C", 8) }, new[] { R(1, 1, 2, lagHours: 2), R(2, 2, 3) });
             var first = Simulate(before, after).sim.events.rawArrayUnsafe;
             var second = Simulate(before, after).sim.events.rawArrayUnsafe;
 
