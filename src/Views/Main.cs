@@ -1,0 +1,259 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+using Msg = Da.Program.Msg;
+
+namespace Da.Views
+{
+    /// <summary>
+    /// The main window, built in code: the toolbar, the dataset dialog while it is open, the
+    /// analysis state and the settings of the chosen screen. It is rebuilt from the model after
+    /// each update; every control sends its message through dispatch.
+    /// </summary>
+    public static class MainView
+    {
+        public static void render(Window window, Program.Model model, Action<Msg> dispatch)
+        {
+            window.Title = model.title;
+            if (model.shutDown)
+            {
+                Application.Current.Shutdown();
+                return;
+            }
+            var root = new StackPanel { Margin = new Thickness(8) };
+            root.Children.Add(row(
+                button("Open dataset...", Msg.OpenDataset, dispatch),
+                button("Exit", Msg.Exit, dispatch)));
+            root.Children.Add(new TextBlock { Text = model.status, Margin = new Thickness(0, 4, 0, 4) });
+            if (model.error.IsSome)
+            {
+                root.Children.Add(new TextBlock { Text = "Error: " + model.error.Value.Message, Foreground = System.Windows.Media.Brushes.DarkRed });
+            }
+            if (model.processing.IsSome)
+            {
+                var step = model.restorationStep.IsSome ? model.restorationStep.Value : Program.RestorationStep.NoRestoration;
+                root.Children.Add(button("Cancel processing", Msg.NewCancelDatasetProcessing(step), dispatch));
+            }
+            if (model.datasetDialog.IsSome)
+            {
+                root.Children.Add(datasetDialog(model.datasetDialog.Value, m => dispatch(Msg.NewDatasetManagement(m))));
+            }
+            else if (model.analysis.IsSome)
+            {
+                root.Children.Add(analysis(model, model.analysis.Value, dispatch));
+            }
+            window.Content = new ScrollViewer { Content = root };
+        }
+
+        static UIElement datasetDialog(DatasetManagement.OpenProjectModel dialog, Action<DatasetManagement.Msg> dispatch)
+        {
+            var panel = new GroupBox { Header = "Analysis set: " + dialog.filePath, Margin = new Thickness(0, 8, 0, 8) };
+            var content = new StackPanel();
+            foreach (var node in dialog.nodes)
+            {
+                var active = node.isActive;
+                content.Children.Add(check(node.path, active, on => DatasetManagement.Msg.NewSetNodeIsActive(node.id, on), dispatch));
+            }
+            content.Children.Add(row(
+                button("Add files...", DatasetManagement.Msg.BrowseForFiles, dispatch),
+                button("Add folder...", DatasetManagement.Msg.BrowseForFolder, dispatch),
+                button("Load", DatasetManagement.Msg.LoadDataset, dispatch),
+                button("Cancel", DatasetManagement.Msg.CancelDialog, dispatch)));
+            if (dialog.condItemsSource.IsSome)
+            {
+                content.Children.Add(row(new TextBlock { Text = "Some activities are not aligned across snapshots." },
+                    button("Continue", DatasetManagement.Msg.SubmitUnalignedActivities, dispatch),
+                    button("Back", DatasetManagement.Msg.CancelUnalignedActivities, dispatch)));
+            }
+            if (dialog.condRdaItemsSource.IsSome)
+            {
+                content.Children.Add(row(new TextBlock { Text = "Some activities are hidden by RDA conversion." },
+                    button("Continue", DatasetManagement.Msg.SubmitRdaConversion, dispatch),
+                    button("Back", DatasetManagement.Msg.CancelRdaConversion, dispatch)));
+            }
+            if (dialog.filePathProcessing != null)
+            {
+                content.Children.Add(new TextBlock { Text = dialog.filePathProcessing.Value });
+            }
+            content.Children.Add(new TextBlock { Text = "Stored analysis sets:", Margin = new Thickness(0, 8, 0, 0) });
+            foreach (var stored in dialog.storedDatasets)
+            {
+                content.Children.Add(button(stored.cpg, DatasetManagement.Msg.NewOpenStoredDataset(stored.cpe), dispatch));
+            }
+            panel.Content = content;
+            return panel;
+        }
+
+        static UIElement analysis(Program.Model model, Program.Analysis analysis, Action<Msg> dispatch)
+        {
+            var panel = new StackPanel();
+            var codes = analysis.partitioned.analyzed.loaded.unifiedSchedule.activities.codes.rawArrayUnsafe;
+            var target = model.backwardPassTarget is Primavera.Scheduling.Engine.BackwardPassTarget.Activity activity ? codes[activity.Item] : "project finish";
+            panel.Children.Add(new TextBlock
+            {
+                Text = $"{analysis.name}: {analysis.partitioned.diffs.rawArrayUnsafe.Length} periods, analysed in {analysis.duration.TotalSeconds:0.0} s; target {target}; near-critical {model.nearCriticalDays} days",
+            });
+
+            var targetCode = new TextBox { Width = 120 };
+            var setTarget = new Button { Content = "Set target activity", Margin = new Thickness(2) };
+            setTarget.Click += (_, __) =>
+            {
+                int id = Array.IndexOf(codes, targetCode.Text.Trim());
+                if (id >= 0)
+                {
+                    dispatch(Msg.NewSetTargetActivityView(new ElementHandle(id)));
+                }
+            };
+            panel.Children.Add(row(targetCode, setTarget));
+
+            if (model.nearCriticalEdit.IsSome)
+            {
+                var days = new TextBox { Width = 60, Text = model.nearCriticalEdit.Value.ToString() };
+                days.LostFocus += (_, __) =>
+                {
+                    if (double.TryParse(days.Text, out var value))
+                    {
+                        dispatch(Msg.NewEditNearCritical(value));
+                    }
+                };
+                panel.Children.Add(row(new TextBlock { Text = "Near-critical days:" }, days,
+                    button("Apply", Msg.SubmitNearCriticalEdit, dispatch), button("Cancel", Msg.CancelNearCriticalEdit, dispatch)));
+            }
+            else
+            {
+                panel.Children.Add(row(button("Edit near-critical...", Msg.StartNearCriticalEdit, dispatch), button("Clear near-critical", Msg.ClearNearCritical, dispatch)));
+            }
+
+            panel.Children.Add(row(Screen.All.Select(screen => (UIElement)button(screen.ToString(), Msg.NewSelectScreen(screen), dispatch, screen.Equals(model.screen, null))).ToArray()));
+            panel.Children.Add(model.screen.Tag switch
+            {
+                0 => timeline(model, dispatch),
+                1 => gantt(model, dispatch),
+                2 => network(model, dispatch),
+                _ => report(model, dispatch),
+            });
+            return panel;
+        }
+
+        static UIElement timeline(Program.Model model, Action<Msg> dispatch)
+        {
+            var kind = SyntheticEventKind.LagChangedKind;
+            var (key, direction) = model.revisionSortKeys.keysByKind[kind.Tag][0];
+            var keys = new[]
+            {
+                RevisionKey.Code, RevisionKey.Change, RevisionKey.AbsoluteChange, RevisionKey.FloatBefore, RevisionKey.FloatAfter,
+            };
+            var keyBox = new ComboBox { ItemsSource = new[] { "Code", "Change", "Absolute change", "Float before", "Float after" }, SelectedIndex = Array.FindIndex(keys, k => k.Tag == key.Tag) };
+            keyBox.SelectionChanged += (_, __) => dispatch(Msg.NewChangeRevisionSortKey(kind, 1, keys[keyBox.SelectedIndex]));
+            return new StackPanel
+            {
+                Children =
+                {
+                    row(check("By event kind", model.partitionScheme.Tag == 1,
+                            on => Msg.NewSetPartitionScheme(on ? TimelinePartitionScheme.ByEventKind : TimelinePartitionScheme.ByPeriod), dispatch),
+                        check("Names as labels", model.labelsMode.Tag == 1, on => Msg.NewSetLabelsMode(on ? LabelsMode.ActivityNames : LabelsMode.ActivityIds), dispatch),
+                        check("Colour by event kind", model.colorsMode.Tag == 1, on => Msg.NewSetColorsMode(on ? ColorsMode.EventKind : ColorsMode.Criticality), dispatch),
+                        check("Legend", model.isLegendPaneExpanded, Msg.NewSetIsLegendPaneExpanded, dispatch),
+                        check("Delay annotations", model.showDelayAnnotations, Msg.NewSetShowDelayAnnotations, dispatch)),
+                    row(new TextBlock { Text = "Lag revisions sorted by" }, keyBox,
+                        check("descending", direction.Tag == 1,
+                            on => Msg.NewChangeRevisionSortKeyDirection(kind, 1, on ? RevisionKeyDirection.Descending : RevisionKeyDirection.Ascending), dispatch)),
+                },
+            };
+        }
+
+        static UIElement gantt(Program.Model model, Action<Msg> dispatch)
+        {
+            var options = model.ganttOptions;
+            var filters = new[]
+            {
+                ("Driving path (period)", Gantt.BuiltInActivityFilter.DrivingPathFromPeriod), ("Driving path (all periods)", Gantt.BuiltInActivityFilter.DrivingPathFromAllPeriods),
+                ("Critical", Gantt.BuiltInActivityFilter.Critical), ("Near-critical", Gantt.BuiltInActivityFilter.NearCritical),
+                ("Non-critical", Gantt.BuiltInActivityFilter.NonCritical), ("Unstarted", Gantt.BuiltInActivityFilter.Unstarted),
+                ("In progress", Gantt.BuiltInActivityFilter.InProgress), ("Complete", Gantt.BuiltInActivityFilter.Complete),
+            };
+            var panel = new StackPanel
+            {
+                Children =
+                {
+                    row(check("Ascending", options.sortAscending, Msg.NewSetGanttSortFieldIsAscending, dispatch),
+                        check("Group by WBS", options.groupByWbs, Msg.NewSetGanttIsGroupedByWbs, dispatch),
+                        check("Filter", options.enableFiltering, Msg.NewSetGanttIsFilteringEnabled, dispatch),
+                        check("All filters must match", options.mustMatchAllFilters, Msg.NewSetGanttMustAllFiltersMatch, dispatch),
+                        check("Lock", model.ganttLocked, Msg.NewSetGanttLock, dispatch),
+                        check("Exception lines", model.ganttShowExceptionLines, Msg.NewSetGanttShowExceptionLines, dispatch)),
+                    row(filters.Select(f => (UIElement)check(f.Item1, options.activeFilters.Contains(f.Item2), on => Msg.NewSetGanttFilterIsActive(f.Item2, on), dispatch)).ToArray()),
+                    row(button("Collapse all", Msg.GanttCollapseAll, dispatch), button("Expand all", Msg.GanttExpandAll, dispatch),
+                        button("Up", Msg.GanttMoveSelectionUp, dispatch), button("Down", Msg.GanttMoveSelectionDown, dispatch),
+                        new TextBlock { Text = model.ganttSelectedRow.IsSome ? "Row " + model.ganttSelectedRow.Value : "" }),
+                },
+            };
+            panel.Children.Add(model.ganttExport.IsSome
+                ? export("Schedules", model.ganttExport.Value, Msg.ExportGantt, Msg.CancelGanttExport, Msg.CloseGanttExport, dispatch)
+                : button("Export schedules...", Msg.LaunchGanttExport, dispatch));
+            return panel;
+        }
+
+        static UIElement network(Program.Model model, Action<Msg> dispatch)
+        {
+            var page = model.annotationPages.Length == 0 ? "No annotations" : model.annotationPages[model.annotationPage].title;
+            return row(button("Previous", Msg.PrevAnnotationPage, dispatch), new TextBlock { Text = page }, button("Next", Msg.NextAnnotationPage, dispatch));
+        }
+
+        static UIElement report(Program.Model model, Action<Msg> dispatch)
+        {
+            var panel = new StackPanel
+            {
+                Children =
+                {
+                    row(check("Cumulative", model.curCumSeriesMode == CurCumChartSeriesMode.Cumulative,
+                            on => Msg.NewSetOverallCurCumChartSeriesMode(on ? CurCumChartSeriesMode.Cumulative : CurCumChartSeriesMode.Current), dispatch),
+                        check("Dates on the axis", model.curCumXAxisMode == CurCumChartXAxisMode.Dates,
+                            on => Msg.NewSetOverallCurCumChartXAxisMode(on ? CurCumChartXAxisMode.Dates : CurCumChartXAxisMode.Periods), dispatch)),
+                },
+            };
+            panel.Children.Add(model.reportExport.IsSome
+                ? export("Report", model.reportExport.Value, Msg.ExportReport, Msg.CancelReportExport, Msg.CloseReportExport, dispatch)
+                : button("Export report...", Msg.LaunchReportExport, dispatch));
+            return panel;
+        }
+
+        static UIElement export<TError>(string what, Program.ExportState<TError> state, Msg start, Msg cancel, Msg close, Action<Msg> dispatch)
+        {
+            string outcome = state.running.IsSome ? "Exporting..."
+                : state.outcome.IsNone ? ""
+                : state.outcome.Value.Tag == 0 ? "Cancelled"
+                : state.outcome.Value.Item.IsSome ? "Failed: " + state.outcome.Value.Item.Value
+                : "Done";
+            return row(new TextBlock { Text = what + " to " + state.folder }, button("Export", start, dispatch), button("Cancel", cancel, dispatch),
+                button("Close", close, dispatch), new TextBlock { Text = outcome });
+        }
+
+        static StackPanel row(params UIElement[] children)
+        {
+            var panel = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
+            foreach (var child in children)
+            {
+                panel.Children.Add(child);
+            }
+            return panel;
+        }
+
+        static Button button<TMsg>(string text, TMsg msg, Action<TMsg> dispatch, bool isCurrent = false)
+        {
+            var button = new Button { Content = text, Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2), FontWeight = isCurrent ? FontWeights.Bold : FontWeights.Normal };
+            button.Click += (_, __) => dispatch(msg);
+            return button;
+        }
+
+        static CheckBox check<TMsg>(string text, bool isChecked, Func<bool, TMsg> msg, Action<TMsg> dispatch)
+        {
+            var box = new CheckBox { Content = text, IsChecked = isChecked, Margin = new Thickness(4, 2, 4, 2) };
+            box.Click += (_, __) => dispatch(msg(box.IsChecked == true));
+            return box;
+        }
+    }
+}

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+using Primavera.Scheduling;
+using Xunit;
+using Model = Da.Program.Model;
+using Msg = Da.Program.Msg;
+
+namespace Da.Tests
+{
+    public class ProgramTests
+    {
+        /// <summary>A .xer file of project 1 on a round-the-clock calendar: A then B, 8 hours each, at a data date hours after 2026-01-05.</summary>
+        static string Xer(XerTestFiles files, string name, int dataDateHours, string aFinish)
+        {
+            string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
+            var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|00:00|f|00:00)())))"));
+            return files.Write(name,
+                "ERMHDR\t19.12",
+                "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
+                $"%R\t1\tP1\t{H(dataDateHours)}\t{H(0)}\t1",
+                "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
+                $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
+                "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
+                "%R\t1\t1\tY\t\tP1\tProject",
+                "%T\tTASK",
+                "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
+                $"%R\t1\tA\tA\tTT_Task\t{(aFinish == "" ? 8 : 0)}\t{(aFinish == "" ? "" : H(0))}\t{aFinish}\t1\t1\t1\t8",
+                "%R\t2\tB\tB\tTT_Task\t8\t\t\t1\t1\t1\t8",
+                "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id",
+                "%R\t1\t2\t1\tPR_FS\t0\t1\t1",
+                "%E");
+        }
+
+        /// <summary>
+        /// Hands msg to update, runs its commands and hands on what they send, until a message
+        /// satisfies until (or, with no until, nothing is left to run). The dataset dialog's
+        /// unaligned-activities and RDA steps are answered with Continue.
+        /// </summary>
+        static Model Send(Model model, Msg msg, Func<Msg, bool> until = null)
+        {
+            var queue = new BlockingCollection<Msg> { msg };
+            var dispatch = FSharpFunc<Msg, Unit>.FromConverter(m => { queue.Add(m); return null; });
+            while (true)
+            {
+                Assert.True(queue.TryTake(out var next, TimeSpan.FromSeconds(60)), "no message");
+                var (after, cmd) = Program.update(next, model);
+                model = after;
+                if (until != null && until(next))
+                {
+                    return model;
+                }
+                foreach (var sub in cmd)
+                {
+                    sub.Invoke(dispatch);
+                }
+                var dialog = model.datasetDialog;
+                if (dialog.IsSome && dialog.Value.condItemsSource.IsSome && !dialog.Value.condWorking)
+                {
+                    queue.Add(Msg.NewDatasetManagement(DatasetManagement.Msg.SubmitUnalignedActivities));
+                }
+                if (dialog.IsSome && dialog.Value.condRdaItemsSource.IsSome && !dialog.Value.condWorking)
+                {
+                    queue.Add(Msg.NewDatasetManagement(DatasetManagement.Msg.SubmitRdaConversion));
+                }
+                if (until == null && cmd.IsEmpty && queue.Count == 0)
+                {
+                    return model;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens the dataset dialog, drops two snapshots of a project, and loads them as a stored
+        /// set. Listing and creating stored sets goes through a WPF collection view, so here the
+        /// set is stored as the dialog stores it and handed to the dialog as opened.
+        /// </summary>
+        static Model Load(XerTestFiles files)
+        {
+            var model = Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1;
+            model = Program.update(Msg.OpenDataset, model).Item1;
+            var first = Xer(files, "week1.xer", 0, "");
+            var second = Xer(files, "week2.xer", 24, new DateTime(2026, 1, 5, 12, 0, 0).ToString("yyyy-MM-dd HH:mm"));
+            model = Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(new[] { first, second })));
+
+            var id = Guid.NewGuid();
+            var stored = new DatasetManagement.StoredDataset(id, 0, Path.Combine(model.appCtx.db, "dataset_" + id), "weeks", 1, DateTime.Now, DateTime.Now);
+            DatasetManagement.Persistence.saveDataset(stored, model.datasetDialog.Value).Wait();
+            DatasetManagement.Persistence.saveStoredDataset(stored).Wait();
+            var opened = model.datasetDialog.Value with { storedDatasets = new[] { stored }, openedDatasetIdx = FSharpOption<int>.Some(0), filePath = "weeks" };
+            model = Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<DatasetManagement.OpenProjectModel>.Some(opened))));
+            return Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDataset), m => m.IsDatasetInitialized);
+        }
+
+        [Fact]
+        public void LoadingASetInTheDatasetDialogAnalysesItAndItsSchedulesExportAsXer()
+        {
+            using var files = new XerTestFiles();
+            var model = Load(files);
+
+            Assert.True(model.datasetDialog.IsNone && model.processing.IsNone);
+            var analysis = model.analysis.Value;
+            Assert.Equal(("weeks", 1), (analysis.name, analysis.partitioned.diffs.rawArrayUnsafe.Length));
+            Assert.Single(analysis.cache.simulations.rawArrayUnsafe);
+            Assert.Equal(analysis.name, model.title);
+
+            model = Send(model, Msg.LaunchGanttExport);
+            var folder = Path.Combine(files.Folder, "out");
+            model = Send(model with { ganttExport = FSharpValueOption<Program.ExportState<Gantt.ExportError>>.NewValueSome(model.ganttExport.Value with { folder = folder }) },
+                Msg.ExportGantt, m => m.IsOnGanttExportComplete);
+            var outcome = model.ganttExport.Value.outcome.Value;
+            Assert.True(outcome.Tag == 1 && outcome.Item.IsNone);
+            var written = XerScheduleTests.Parse(Path.Combine(folder, "weeks.xer"));
+            Assert.Equal(2, written.Length);
+        }
+
+        [Fact]
+        public void ANewTargetIsAnalysedAndCancellingItsAnalysisPutsThePreviousTargetBack()
+        {
+            using var files = new XerTestFiles();
+            var model = Load(files);
+            var b = Array.IndexOf(model.analysis.Value.partitioned.analyzed.loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, "B");
+
+            var retargeted = Send(model, Msg.NewSetTargetActivityView(new ElementHandle(b)), m => m.IsCompoundMsg);
+            Assert.Equal(Engine.BackwardPassTarget.NewActivity(b), retargeted.backwardPassTarget);
+            Assert.True(retargeted.processing.IsNone && retargeted.analysis.Value != model.analysis.Value);
+
+            var (started, _) = Program.update(Msg.NewSetTargetActivityView(new ElementHandle(b)), model);
+            Assert.True(started.processing.IsSome);
+            var (cancelled, _) = Program.update(Msg.NewCancelDatasetProcessing(started.restorationStep.Value), started);
+            Assert.True(cancelled.processing.IsNone && started.processing.Value.IsCancellationRequested);
+            Assert.Equal(Engine.BackwardPassTarget.ProjectFinish, cancelled.backwardPassTarget);
+        }
+
+        [Fact]
+        public void ARevisionSortKeyAndAGanttFilterLandInTheModel()
+        {
+            var model = Program.init(new Types.ApplicationContext("")).Item1;
+            var lag = SyntheticEventKind.LagChangedKind;
+
+            model = Program.update(Msg.NewChangeRevisionSortKey(lag, 1, RevisionKey.Change), model).Item1;
+            model = Program.update(Msg.NewChangeRevisionSortKeyDirection(lag, 2, RevisionKeyDirection.Descending), model).Item1;
+            model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Critical, true), model).Item1;
+            model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Complete, true), model).Item1;
+            model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Critical, false), model).Item1;
+
+            Assert.Equal(new[] { (RevisionKey.Change, RevisionKeyDirection.Descending), (RevisionKey.Code, RevisionKeyDirection.Descending) },
+                model.revisionSortKeys.keysByKind[lag.Tag]);
+            Assert.Equal(new[] { Gantt.BuiltInActivityFilter.Complete }, model.ganttOptions.activeFilters.ToArray());
+        }
+
+        [Fact]
+        public void AReportExportToAFolderThatCannotBeCreatedEndsWithItsError()
+        {
+            using var files = new XerTestFiles();
+            var blocker = files.Write("file", "x");
+            var model = Program.init(new Types.ApplicationContext("")).Item1 with
+            {
+                analysis = FSharpValueOption<Program.Analysis>.NewValueSome(new Program.Analysis(Guid.Empty, "set", TimeSpan.Zero, null, null)),
+            };
+
+            model = Send(model, Msg.LaunchReportExport);
+            var folder = Path.Combine(blocker, "report");
+            model = Send(model with { reportExport = FSharpValueOption<Program.ExportState<Report.Core.ExportError>>.NewValueSome(model.reportExport.Value with { folder = folder }) },
+                Msg.ExportReport, m => m.IsOnReportExportComplete);
+
+            var outcome = model.reportExport.Value.outcome.Value;
+            var error = outcome.Item.Value;
+            Assert.Equal((1, 0, folder), (outcome.Tag, error.Tag, error.Item));
+            Assert.True(model.reportExport.Value.running.IsNone);
+        }
+
+        [Fact]
+        public void ACompoundMessageRunsEachMessageInTurn()
+        {
+            var model = Program.init(new Types.ApplicationContext("")).Item1;
+
+            model = Send(model, Msg.NewCompoundMsg(new[] { Msg.NewSetGanttLock(true), Msg.NewGoToReportSection(3), Msg.Exit }), m => m.IsShutDown);
+
+            Assert.True(model.ganttLocked && model.exiting && model.shutDown);
+            Assert.Equal((Screen.Report, 3), (model.screen, model.reportSection));
+        }
+    }
+}
