@@ -270,9 +270,17 @@ namespace Da
             return export.IsNone ? export : some(export.Value with { running = default, outcome = some(outcome) });
         }
 
+        /// <summary>The set's name as a file name: a set named after a folder or file has its path as name.</summary>
+        static string fileName(Analysis analysis)
+        {
+            var name = Path.GetFileName(analysis.name.TrimEnd('/', '\\'));
+            name = string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            return name == "" ? "Dataset" : name;
+        }
+
         static string exportFolder(Model model, string what)
         {
-            var name = model.analysis.IsSome ? model.analysis.Value.name : "Dataset";
+            var name = model.analysis.IsSome ? fileName(model.analysis.Value) : "Dataset";
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), name + " " + what);
         }
 
@@ -292,7 +300,7 @@ namespace Da
                 return default;
             }
             var schedules = analysis.partitioned.analyzed.loaded.xers.rawArrayUnsafe;
-            var written = Primavera.XerOutput.writeSchedules(Path.Combine(folder, analysis.name + ".xer"), System.Text.Encoding.UTF8, schedules);
+            var written = Primavera.XerOutput.writeSchedules(Path.Combine(folder, fileName(analysis) + ".xer"), System.Text.Encoding.UTF8, schedules);
             return written.IsError ? some(Gantt.ExportError.NewScheduleExportFailed(written.ErrorValue)) : default;
         }
 

@@ -111,16 +111,17 @@ namespace Da.Views
 
             if (model.nearCriticalEdit.IsSome)
             {
+                // The window is rebuilt after each message, so the edit is sent with Apply, not per keystroke.
                 var days = new TextBox { Width = 60, Text = model.nearCriticalEdit.Value.ToString() };
-                days.LostFocus += (_, __) =>
+                var apply = new Button { Content = "Apply", Margin = new Thickness(2) };
+                apply.Click += (_, __) =>
                 {
                     if (double.TryParse(days.Text, out var value))
                     {
-                        dispatch(Msg.NewEditNearCritical(value));
+                        dispatch(Msg.NewCompoundMsg(new[] { Msg.NewEditNearCritical(value), Msg.SubmitNearCriticalEdit }));
                     }
                 };
-                panel.Children.Add(row(new TextBlock { Text = "Near-critical days:" }, days,
-                    button("Apply", Msg.SubmitNearCriticalEdit, dispatch), button("Cancel", Msg.CancelNearCriticalEdit, dispatch)));
+                panel.Children.Add(row(new TextBlock { Text = "Near-critical days:" }, days, apply, button("Cancel", Msg.CancelNearCriticalEdit, dispatch)));
             }
             else
             {
