@@ -16,9 +16,10 @@ namespace Da
         public sealed record CachedScheduleInputsAndOutputs(
             ScheduleInputs<Types.UnifiedCalendarVersion> inputs, ForwardPassOutput forwardPass, BackwardPassOutput backwardPass);
 
-        /// <summary>Per period: the schedule at its start and its simulation.</summary>
+        /// <summary>Per period: the schedule at its start, its simulation and its annotated revisions with their kinds.</summary>
         public sealed record ScheduleInputsOutputsCache(
-            TypedIndexArray<CachedScheduleInputsAndOutputs> periodStarts, TypedIndexArray<Simulation.DiffSimulation> simulations);
+            TypedIndexArray<CachedScheduleInputsAndOutputs> periodStarts, TypedIndexArray<Simulation.DiffSimulation> simulations,
+            TypedIndexArray<(SyntheticEventKind kind, Views.ScheduleRevisionProps props)[]> revisions);
     }
 
     public static partial class Simulation
@@ -142,10 +143,11 @@ namespace Da
         /// (SDA mode) if the snapshot uses progress override, runs the progress of the period up to
         /// the second snapshot's data date (ejh), switches back (P6 mode), then replays the
         /// period's revisions in batches of one kind. Each step after the first records an event
-        /// with its change of the target finish.
+        /// with its change of the target finish. The rows of the revisions the list annotates go
+        /// to revisionRows when given.
         /// </summary>
         public static DiffSimulation simulatePeriod(CancellationToken token, FSharpFunc<double, Unit> reportFraction, SimulationParameters parameters,
-            DelayCalculation.PartitionedDataset dataset, int period)
+            DelayCalculation.PartitionedDataset dataset, int period, List<(SyntheticEventKind, Views.ScheduleRevisionProps)> revisionRows = null)
         {
             var analyzed = dataset.analyzed;
             var diff = dataset.diffs.rawArrayUnsafe[period];
@@ -217,7 +219,11 @@ namespace Da
             foreach (var batch in UtilFs.Collections.Array.chunk(FuncConvert.FromFunc<Shared.SyntheticEvent, Shared.SyntheticEvent, bool>((x, y) => x.Tag == y.Tag), revisions))
             {
                 foreach (var revision in batch)
-                    applySyntheticEvent(analyzed.loaded.unifiedSchedule, analyzed.loaded.snapshots, analyzed.structures, inputs, revision);
+                {
+                    var row = applyAnnotatedRevision(parameters.engineSettings, analyzed, inputs, buffers, forwardPass, backwardPassA.contents, revision);
+                    if (row != null)
+                        revisionRows?.Add(row.Value);
+                }
                 var revisionBatch = new ScheduleRevisionBatch(batch);
                 revisionEvents.Add((reschedule(SimulationEventDetail.NewRevision(revisionBatch)), revisionBatch));
             }
@@ -242,6 +248,7 @@ namespace Da
             var periods = dataset.diffs.rawArrayUnsafe.Length;
             var starts = new DelayCalculation.CachedScheduleInputsAndOutputs[periods];
             var simulations = new DiffSimulation[periods];
+            var revisions = new (SyntheticEventKind, Views.ScheduleRevisionProps)[periods][];
             for (var period = 0; period < periods; period++)
             {
                 var inputs = periodStartInputs(dataset.analyzed, dataset.diffs.rawArrayUnsafe[period]);
@@ -249,10 +256,12 @@ namespace Da
                 starts[period] = new DelayCalculation.CachedScheduleInputsAndOutputs(inputs, new ForwardPassOutput(n, m), new BackwardPassOutput(n));
                 Engine.schedule(parameters.engineSettings, inputs, new ScheduleCalculationBuffers(n, m), starts[period].forwardPass, starts[period].backwardPass);
                 var done = period;
-                simulations[period] = simulatePeriod(token, FuncConvert.FromAction<double>(f => reportFraction.Invoke((done + f) / periods)), parameters, dataset, period);
+                var rows = new List<(SyntheticEventKind, Views.ScheduleRevisionProps)>();
+                simulations[period] = simulatePeriod(token, FuncConvert.FromAction<double>(f => reportFraction.Invoke((done + f) / periods)), parameters, dataset, period, rows);
+                revisions[period] = rows.ToArray();
             }
             return new DelayCalculation.ScheduleInputsOutputsCache(new TypedIndexArray<DelayCalculation.CachedScheduleInputsAndOutputs>(starts),
-                new TypedIndexArray<DiffSimulation>(simulations));
+                new TypedIndexArray<DiffSimulation>(simulations), new TypedIndexArray<(SyntheticEventKind, Views.ScheduleRevisionProps)[]>(revisions));
         }
     }
 }

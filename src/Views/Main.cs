@@ -149,7 +149,7 @@ namespace Da.Views
             };
             var keyBox = new ComboBox { ItemsSource = new[] { "Code", "Change", "Absolute change", "Float before", "Float after" }, SelectedIndex = Array.FindIndex(keys, k => k.Tag == key.Tag) };
             keyBox.SelectionChanged += (_, __) => dispatch(Msg.NewChangeRevisionSortKey(kind, 1, keys[keyBox.SelectedIndex]));
-            return new StackPanel
+            var panel = new StackPanel
             {
                 Children =
                 {
@@ -164,6 +164,67 @@ namespace Da.Views
                             on => Msg.NewChangeRevisionSortKeyDirection(kind, 1, on ? RevisionKeyDirection.Descending : RevisionKeyDirection.Ascending), dispatch)),
                 },
             };
+            panel.Children.Add(periods(model, dispatch));
+            return panel;
+        }
+
+        /// <summary>
+        /// The periods, a list that selects the timeline node, and the selected period's revisions
+        /// grouped by kind, each group in the order of its kind's sort keys.
+        /// </summary>
+        static UIElement periods(Program.Model model, Action<Msg> dispatch)
+        {
+            var analysis = model.analysis.Value;
+            var baseDate = analysis.partitioned.analyzed.loaded.baseDate;
+            var list = new ListBox
+            {
+                MaxHeight = 200,
+                ItemsSource = analysis.partitioned.diffs.rawArrayUnsafe
+                    .Select(d => $"Period {d.periodIdx + 1}: {baseDate.AddMinutes(d.snapshotBefore.dataDate):g} to {baseDate.AddMinutes(d.snapshotAfter.dataDate):g}").ToArray(),
+            };
+            var node = model.timelineNode;
+            var period = node.IsSome && node.Value.index.IsSome ? node.Value.index.Value : -1;
+            list.SelectedIndex = period;
+            list.SelectionChanged += (_, __) => dispatch(Msg.NewSelectTimelineNode(FSharpValueOption<SelectTimelineNodeArgs<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(
+                new SelectTimelineNodeArgs<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(
+                    FSharpValueOption<int>.NewValueSome(list.SelectedIndex), true, 0, Controls.SuperListBoxSelectionOffsetMode.Nearest))));
+            var panel = new StackPanel { Children = { list } };
+            if (period < 0 || period >= analysis.cache.revisions.rawArrayUnsafe.Length)
+            {
+                return panel;
+            }
+            foreach (var group in analysis.cache.revisions.rawArrayUnsafe[period].GroupBy(r => r.kind.Tag).OrderBy(g => g.Key))
+            {
+                var first = group.First();
+                panel.Children.Add(new TextBlock { Text = first.props.Event.GetType().Name.Substring("Annotated".Length), FontWeight = FontWeights.Bold, Margin = new Thickness(0, 6, 0, 2) });
+                foreach (var props in TimelineModule.sortRevisions(first.kind, model.revisionSortKeys, group.Select(r => r.props)))
+                {
+                    panel.Children.Add(new TextBlock { Text = describe(props) });
+                }
+            }
+            return panel;
+        }
+
+        /// <summary>A revision's code and what it changed; durations, lags and floats in working hours.</summary>
+        static string describe(ScheduleRevisionProps props)
+        {
+            string hours(int minutes) => minutes == int.MaxValue ? "-" : (minutes / 60.0).ToString("0.#") + "h";
+            var detail = props.Event switch
+            {
+                AnnotatedSyntheticEvent.Case<FloatAnnotation> e => $"float {hours(e.Item.beforeFloat)} to {hours(e.Item.afterFloat)}",
+                AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged e =>
+                    $"duration {hours(e.Item.@event.durationBefore)} to {hours(e.Item.@event.durationAfter)}, float {hours(e.Item.beforeFloat)} to {hours(e.Item.afterFloat)}",
+                AnnotatedSyntheticEvent.AnnotatedLagChanged e =>
+                    $"lag {hours(e.Item.@event.before)} to {hours(e.Item.@event.after)}, float {hours(e.Item.beforeFloat)} to {hours(e.Item.afterFloat)}",
+                AnnotatedSyntheticEvent.AnnotatedCalendarEdited e => $"{e.Item.numActivitiesAfter} activities on it",
+                _ => "",
+            };
+            if (props.TargetProps is RevisionTargetProps.StructureChange structure)
+            {
+                var counts = structure.Item;
+                detail = $"activities +{counts.numAddedActs} -{counts.numRemovedActs}, relationships +{counts.numAddedRels} -{counts.numRemovedRels}, {detail}";
+            }
+            return props.Code + ": " + detail;
         }
 
         static UIElement gantt(Program.Model model, Action<Msg> dispatch)
