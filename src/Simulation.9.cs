@@ -46,6 +46,8 @@ namespace Da
 
             int leastFloat()
             {
+                if (touched.All(a => a < 0))
+                    return int.MaxValue;
                 Engine.schedule(settings, inputs, buffers, forwardPass, backwardPass);
                 return touched.Where(a => a >= 0).Select(a => backwardPass.actFinishTotalFloats.rawArrayUnsafe[a]).DefaultIfEmpty(int.MaxValue).Min();
             }
