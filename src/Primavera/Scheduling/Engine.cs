@@ -195,6 +195,13 @@ namespace Primavera.Scheduling
             return atStartForm && predCal.StartAtCount(c) > latest ? c - 1 : c;
         }
 
+        /// <summary>
+        /// Whether a relationship leaves its predecessor's finish, with a milestone's one date on
+        /// its own side: a start milestone's links leave its start, a finish milestone's its finish.
+        /// </summary>
+        static bool fromFinishOf(ActivityInputs pred, RelationshipType t) =>
+            typeOf(pred) == (int)ActivityType.FinishMilestone || (typeOf(pred) != (int)ActivityType.StartMilestone && fromFinish(t));
+
         static int clampToInt(long v) => (int)Math.Clamp(v, int.MinValue + 1L, int.MaxValue - 1L);
 
         /// <summary>
@@ -553,7 +560,8 @@ namespace Primavera.Scheduling
         /// finish is and the start is set by its own start-side bounds (data date, start
         /// relationships, start constraint, external start), not only by finish relationships;
         /// a predecessor's finish (FS, FF) or not-yet-actual start (SS, SF) is when a driving
-        /// relationship leads from it to a weakly critical end. Completed activities never are.
+        /// relationship leads from it to a weakly critical end (a milestone's links leave its one
+        /// date: a start milestone's start, a finish milestone's finish). Completed activities never are.
         /// </summary>
         static void weakCriticality<TCal>(Settings settings, ScheduleInputs<TCal> inputs, ScheduleCalculationBuffers buf, ForwardPassOutput fwd, BackwardPassOutput bwd)
         {
@@ -590,7 +598,7 @@ namespace Primavera.Scheduling
                     var p = rel.relatedId;
                     if (!(toStart(t) ? startWc[s] : finishWc[s]) || !live(p))
                         continue;
-                    if (fromFinish(t))
+                    if (fromFinishOf(acts[p], t))
                         finishWc[p] = true;
                     else if (!acts[p].isStarted)
                         startWc[p] = true;
