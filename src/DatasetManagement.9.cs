@@ -107,8 +107,6 @@ namespace Da
 
             public bool IsDatasetLoaded => Tag == 1;
 
-            public bool IsErrorOccurred => Tag == 2;
-
             sealed class CloseDialogCase : ExternalMsg
             {
             }
@@ -149,8 +147,6 @@ namespace Da
         {
             // Work started by a handler failed; the dialog stays open.
             public static Msg NewWorkFailure(Exception item) => new WorkFailure(item);
-
-            public bool IsWorkFailure => Tag == 38;
 
             public sealed class WorkFailure : Msg
             {

@@ -138,10 +138,6 @@ namespace Da
                 return new RestoreBackwardPassTarget(item1, item2);
             }
 
-            public bool IsNoRestoration => _tag == 0;
-            public bool IsRestorePrevTitle => _tag == 1;
-            public bool IsRestoreBackwardPassTarget => _tag == 2;
-
             public int GetHashCode(IEqualityComparer comp)
             {
                 switch (this)

@@ -74,7 +74,6 @@ namespace Primavera
             public static ExportScheduleError NewFileNotWritable(string item) => new ExportScheduleError(1, item);
 
             public bool IsInvalidValue => Tag == 0;
-            public bool IsFileNotWritable => Tag == 1;
 
             public override bool Equals(object obj) => obj is ExportScheduleError other && Tag == other.Tag && Item == other.Item;
 

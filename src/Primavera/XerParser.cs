@@ -59,8 +59,6 @@ namespace Primavera
             public static ParseProjectInfosError NewNotAnXerFile(string item) => new ParseProjectInfosError(1, item);
             public static ParseProjectInfosError NewInvalidValue(string item) => new ParseProjectInfosError(2, item);
 
-            public bool IsFileNotReadable => Tag == 0;
-            public bool IsNotAnXerFile => Tag == 1;
             public bool IsInvalidValue => Tag == 2;
 
             public override string ToString() =>

@@ -103,8 +103,6 @@ namespace Da.Report
             public static ExportError NewOutOfMemory(string message) => new Case(6, message);
             public static ExportError NewUnknown(string message) => new Case(7, message);
 
-            public bool IsFileInUse => Tag == 2;
-
             public string Item => ((Case)this).Item;
         }
 

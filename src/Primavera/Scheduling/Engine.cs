@@ -52,9 +52,6 @@ namespace Primavera.Scheduling
             /// <summary>The project finish: open ends finish by it.</summary>
             public static BackwardPassTarget ProjectFinish { get; } = new BackwardPassTarget(1);
 
-            public bool IsActivity => Tag == 0;
-            public bool IsProjectFinish => Tag == 1;
-
             public bool Equals(BackwardPassTarget other) =>
                 other != null && Tag == other.Tag && (Tag != 0 || ((Activity)this).Item == ((Activity)other).Item);
 

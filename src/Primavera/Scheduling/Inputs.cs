@@ -46,9 +46,6 @@ namespace Primavera.Scheduling
         public static ForwardPassMode RetainedLogic { get; } = new ForwardPassMode(0);
         public static ForwardPassMode ProgressOverride { get; } = new ForwardPassMode(1);
 
-        public bool IsRetainedLogic => Tag == 0;
-        public bool IsProgressOverride => Tag == 1;
-
         public bool Equals(ForwardPassMode other) => other != null && Tag == other.Tag;
 
         public override bool Equals(object obj) => Equals(obj as ForwardPassMode);
