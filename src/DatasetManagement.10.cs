@@ -49,7 +49,6 @@ namespace Da
             /// </summary>
             internal sealed class amt : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
             {
-                readonly OpenProjectModel model;
                 readonly List<string> rootFolders;
                 readonly List<(string, SerializedSnapshot[])> rootXerFiles;
                 readonly List<(string, bool?, SerializedSnapshot[])> nestedXerFiles;
@@ -58,7 +57,6 @@ namespace Da
                 internal amt(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
                     List<(string, bool?, SerializedSnapshot[])> nestedXerFiles, List<string> inactiveNestedFolders)
                 {
-                    this.model = model;
                     this.rootFolders = rootFolders;
                     this.rootXerFiles = rootXerFiles;
                     this.nestedXerFiles = nestedXerFiles;
