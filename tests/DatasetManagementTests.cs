@@ -18,20 +18,8 @@ namespace Da.Tests
     {
         /// <summary>A .xer file of one project whose activities A1.. have this type and actual start.</summary>
         static string Xer(XerTestFiles files, string name, int proj, int activities, string type = "TT_Task", string start = "") =>
-            files.Write(name, new[]
-                {
-                    "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                    $"%R\t{proj}\tP{proj}\t2026-01-0{proj} 08:00\t2026-01-01 08:00\t1",
-                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
-                    "%R\t1\tStandard\t8\t40\t172\t2000\t",
-                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
-                    $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
-                    "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
-                }
-                .Concat(Enumerable.Range(1, activities).Select(i => $"%R\t{i}\tA{i}\tA{i} name\t{type}\t8\t{start}\t{proj}\t1\t1\t8"))
-                .Append("%E").ToArray());
+            files.WriteProject(name, proj, $"2026-01-0{proj} 08:00", "2026-01-01 08:00", "Standard\t8\t40\t172\t2000\t",
+                Enumerable.Range(1, activities).Select(i => $"{i}\tA{i}\tA{i} name\t{type}\t8\t{start}\t\t\t"), new string[0]);
 
         /// <summary>Starts a command's subscriptions; the messages they dispatch are collected.</summary>
         static BlockingCollection<Msg> Start(MsgCmd cmd)

@@ -22,22 +22,7 @@ namespace Da.Tests
 
         /// <summary>Writes a .xer file of one project with a Standard calendar, a project node and one WBS node (id 2) under it.</summary>
         static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, string rootName = "Project", string wbsName = "Design") =>
-            files.Write($"p{proj}.xer", new[]
-                {
-                    "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(8)}\t1",
-                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
-                    "%R\t1\tStandard\t8\t40\t172\t2000\t",
-                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
-                    $"%R\t1\t{proj}\tY\t\tP{proj}\t{rootName}", $"%R\t2\t{proj}\tN\t1\tW1\t{wbsName}",
-                    "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
-                }
-                .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t2\t1\t8"))
-                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
-                .Concat(rels.Select(r => $"%R\t{r}\t{proj}\t{proj}"))
-                .Append("%E").ToArray());
+            files.WriteProject($"p{proj}.xer", proj, H(dataDateHours), H(8), "Standard\t8\t40\t172\t2000\t", tasks, rels, rootName: rootName, wbsName: wbsName);
 
         static LoadedDataset Load(params string[] files)
         {

@@ -17,22 +17,9 @@ namespace Da.Tests
         static string Xer(XerTestFiles files, string name, int dataDateHours, string aFinish)
         {
             string H(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
-            var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|00:00|f|00:00)())))"));
-            return files.Write(name,
-                "ERMHDR\t19.12",
-                "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                $"%R\t1\tP1\t{H(dataDateHours)}\t{H(0)}\t1",
-                "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
-                $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
-                "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
-                "%R\t1\t1\tY\t\tP1\tProject",
-                "%T\tTASK",
-                "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
-                $"%R\t1\tA\tA\tTT_Task\t{(aFinish == "" ? 8 : 0)}\t{(aFinish == "" ? "" : H(0))}\t{aFinish}\t1\t1\t1\t8",
-                "%R\t2\tB\tB\tTT_Task\t8\t\t\t1\t1\t1\t8",
-                "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id",
-                "%R\t1\t2\t1\tPR_FS\t0\t1\t1",
-                "%E");
+            return files.WriteProject(name, 1, H(dataDateHours), H(0), "Always\t24\t168\t720\t8760\t" + XerTestFiles.EveryDay("00:00|f|00:00"),
+                new[] { $"1\tA\tA\tTT_Task\t{(aFinish == "" ? 8 : 0)}\t{(aFinish == "" ? "" : H(0))}\t{aFinish}\t\t", "2\tB\tB\tTT_Task\t8\t\t\t\t" },
+                new[] { "1\t2\t1\tPR_FS\t0" });
         }
 
         /// <summary>

@@ -24,24 +24,9 @@ namespace Da.Tests
         static string D(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
 
         /// <summary>One project on a calendar working 08:00-16:00 every day (8 h a day); tasks: code, remaining hours, actual start, actual finish; A drives B.</summary>
-        static string Xer(XerTestFiles files, int proj, int dataDateHours, params (string code, int rem, string start, string finish)[] tasks)
-        {
-            var week = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|08:00|f|16:00)())))"));
-            return files.Write($"p{proj}.xer", new[]
-                {
-                    "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id",
-                    $"%R\t{proj}\tP{proj}\t{D(dataDateHours)}\t{D(8)}\t1",
-                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
-                    $"%R\t1\tDaily\t8\t56\t240\t2920\t(0||CalendarData()((0||DaysOfWeek()({week}))(0||Exceptions()())))",
-                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
-                    $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
-                    "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
-                }
-                .Concat(tasks.Select((t, i) => $"%R\t{i + 1}\t{t.code}\t{t.code} name\tTT_Task\t{t.rem}\t{t.start}\t{t.finish}\t\t\t{proj}\t1\t1\t8"))
-                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id", $"%R\t1\t2\t1\tPR_FS\t0\t{proj}\t{proj}", "%E" }).ToArray());
-        }
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, params (string code, int rem, string start, string finish)[] tasks) =>
+            files.WriteProject($"p{proj}.xer", proj, D(dataDateHours), D(8), "Daily\t8\t56\t240\t2920\t" + XerTestFiles.EveryDay("08:00|f|16:00"),
+                tasks.Select((t, i) => $"{i + 1}\t{t.code}\t{t.code} name\tTT_Task\t{t.rem}\t{t.start}\t{t.finish}\t\t"), new[] { "1\t2\t1\tPR_FS\t0" });
 
         static TypedIndexArray<T> Tia<T>(params T[] items) => new TypedIndexArray<T>(items);
 

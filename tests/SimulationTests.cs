@@ -22,27 +22,9 @@ namespace Da.Tests
         static string R(int id, int pred, int succ, int lagHours = 0) => $"{id}\t{succ}\t{pred}\tPR_FS\t{lagHours}";
 
         /// <summary>A .xer file of one project on a round-the-clock calendar, or working 8:00-16:00 every day; retained logic or progress override.</summary>
-        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false, bool progressOverride = false)
-        {
-            var shift = dayShift ? "08:00|f|16:00" : "00:00|f|00:00";
-            var days = string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()((0||0(s|{shift})())))"));
-            return files.Write($"p{proj}.xer", new[]
-                {
-                    "ERMHDR\t19.12",
-                    "%T\tPROJECT", "%F\tproj_id\tproj_short_name\tlast_recalc_date\tplan_start_date\tclndr_id\tsched_progress_override",
-                    $"%R\t{proj}\tP{proj}\t{H(dataDateHours)}\t{H(0)}\t1\t{(progressOverride ? "Y" : "N")}",
-                    "%T\tCALENDAR", "%F\tclndr_id\tclndr_name\tday_hr_cnt\tweek_hr_cnt\tmonth_hr_cnt\tyear_hr_cnt\tclndr_data",
-                    $"%R\t1\tAlways\t24\t168\t720\t8760\t(0||CalendarData()((0||DaysOfWeek()({days}))))",
-                    "%T\tPROJWBS", "%F\twbs_id\tproj_id\tproj_node_flag\tparent_wbs_id\twbs_short_name\twbs_name",
-                    $"%R\t1\t{proj}\tY\t\tP{proj}\tProject",
-                    "%T\tTASK",
-                    "%F\ttask_id\ttask_code\ttask_name\ttask_type\tremain_drtn_hr_cnt\tact_start_date\tact_end_date\tcstr_type\tcstr_date\tproj_id\twbs_id\tclndr_id\ttarget_drtn_hr_cnt",
-                }
-                .Concat(tasks.Select(t => $"%R\t{t}\t{proj}\t1\t1\t8"))
-                .Concat(new[] { "%T\tTASKPRED", "%F\ttask_pred_id\ttask_id\tpred_task_id\tpred_type\tlag_hr_cnt\tproj_id\tpred_proj_id" })
-                .Concat(rels.Select(r => $"%R\t{r}\t{proj}\t{proj}"))
-                .Append("%E").ToArray());
-        }
+        static string Xer(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels, bool dayShift = false, bool progressOverride = false) =>
+            files.WriteProject($"p{proj}.xer", proj, H(dataDateHours), H(0),
+                "Always\t24\t168\t720\t8760\t" + XerTestFiles.EveryDay(dayShift ? "08:00|f|16:00" : "00:00|f|00:00"), tasks, rels, progressOverride);
 
         /// <summary>Loads, analyses and simulates the files as the program joins them; the single period's simulation.</summary>
         static (DiffSimulation sim, Func<string, int> actId) Simulate(params string[] files)
