@@ -36,8 +36,6 @@ namespace Da.Tests
             return (cache.simulations.rawArrayUnsafe.Single(), code => System.Array.IndexOf(loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, code));
         }
 
-        static T[] Details<T>(DiffSimulation sim) where T : SimulationEventDetail => sim.events.rawArrayUnsafe.Select(e => e.detail).OfType<T>().ToArray();
-
         [Fact]
         public void AnActivityFinishingLatePushesTheTargetFinish()
         {
