@@ -128,10 +128,6 @@ namespace Da
             + "|" + string.Join(";", cal.Exceptions.OrderBy(e => e.Key).Select(e => e.Key.ToString("yyyyMMdd") + ":" + string.Join(",", e.Value.Select(s => $"{s.StartMinute}-{s.FinishMinute}"))))
             + "|" + cal.ConversionFactors.HoursPerDay + "," + cal.ConversionFactors.HoursPerWeek + "," + cal.ConversionFactors.HoursPerMonth + "," + cal.ConversionFactors.HoursPerYear;
 
-        /// <summary>The constraint as the engine packs it: the kind in the low three bits, the date (minutes) above them.</summary>
-        static int packConstraint(ActivityConstraint constraint, Func<DateTime, int> minutes) =>
-            constraint.IsNoConstraint || constraint.IsAsLateAsPossible ? constraint.Tag : constraint.Tag | (minutes(constraint.Item) << 3);
-
         /// <summary>
         /// Unifies the projects of an analysis set (one per schedule) and builds their snapshots:
         /// activities are matched by code, WBS nodes by their code path, calendars by name and
@@ -237,7 +233,7 @@ namespace Da
                     calendarId[id] = calendarOfXerId.TryGetValue(act.CalendarId, out var cal) ? cal : -1;
                     type[id] = act.ActivityType;
                     constraint[id] = act.Constraint;
-                    packedConstraint[id] = packConstraint(act.Constraint, minutes);
+                    packedConstraint[id] = ScheduleInputs.packConstraint(act.Constraint, baseDate);
                     originalDuration[id] = act.OriginalDuration;
                     remainingDuration[id] = act.RemainingDuration;
                     actualStart[id] = minutesOr(act.ActualStart, int.MaxValue);
