@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.FSharp.Core;
 using UtilFs.Collections;
 
@@ -33,30 +34,15 @@ namespace Da
         /// </summary>
         public static FSharpValueOption<TopologicalOrder> tryTopologicalOrder(Types.UnifiedRelationships relationships, int activityCount, Func<int, bool> relationshipExists)
         {
-            var predecessorCounts = new int[activityCount];
-            var successors = new List<int>[activityCount];
-            for (var id = 0; id < relationships.rels.rawArrayUnsafe.Length; id++)
-            {
-                if (!relationshipExists(id))
-                    continue;
-                var rel = relationships.rels.rawArrayUnsafe[id];
-                (successors[rel.predecessor] ??= new List<int>()).Add(rel.successor);
-                predecessorCounts[rel.successor]++;
-            }
-            var order = new List<int>(activityCount);
-            for (var act = 0; act < activityCount; act++)
-                if (predecessorCounts[act] == 0)
-                    order.Add(act);
-            for (var i = 0; i < order.Count; i++)
-                foreach (var succ in successors[order[i]] ?? new List<int>())
-                    if (--predecessorCounts[succ] == 0)
-                        order.Add(succ);
-            if (order.Count < activityCount)
+            var rels = relationships.rels.rawArrayUnsafe;
+            var order = Primavera.Scheduling.ScheduleInputs.tryTopologicalOrder(activityCount,
+                Enumerable.Range(0, rels.Length).Where(relationshipExists).Select(id => (rels[id].predecessor, rels[id].successor)));
+            if (order == null)
                 return FSharpValueOption<TopologicalOrder>.ValueNone;
             var positions = new int[activityCount];
-            for (var i = 0; i < order.Count; i++)
+            for (var i = 0; i < order.Length; i++)
                 positions[order[i]] = i;
-            return FSharpValueOption<TopologicalOrder>.NewValueSome(new TopologicalOrder(order.ToArray(), new TypedIndexArray<int>(positions)));
+            return FSharpValueOption<TopologicalOrder>.NewValueSome(new TopologicalOrder(order, new TypedIndexArray<int>(positions)));
         }
     }
 }

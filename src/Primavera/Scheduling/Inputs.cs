@@ -318,37 +318,47 @@ namespace Primavera.Scheduling
         /// </summary>
         public static int[] topologicalOrder(ActivityInputs[] activities, RelationshipInputs[] preds)
         {
-            var n = activities.Length;
-            var indegree = new int[n];
-            var succs = new List<int>[n];
-            for (var a = 0; a < n; a++)
+            var edges = new List<(int, int)>();
+            for (var a = 0; a < activities.Length; a++)
             {
                 var offset = activities[a].predsOffset_activityType >> 3;
                 for (var k = 0; k < activities[a].predsCount; k++)
                 {
                     var rel = preds[offset + k];
-                    if ((rel.exists_ignored_hasLag_unused_isFinal_relType_id & (ExistsBit | IgnoredBit)) != ExistsBit)
-                        continue;
-                    indegree[a]++;
-                    (succs[rel.relatedId] ??= new List<int>()).Add(a);
+                    if ((rel.exists_ignored_hasLag_unused_isFinal_relType_id & (ExistsBit | IgnoredBit)) == ExistsBit)
+                        edges.Add((rel.relatedId, a));
                 }
             }
-            var order = new int[n];
-            var count = 0;
-            for (var a = 0; a < n; a++)
+            return tryTopologicalOrder(activities.Length, edges) ?? throw new InvalidOperationException("the relationships form a loop");
+        }
+
+        /// <summary>
+        /// Ids 0 to count - 1 ordered so that each (predecessor, successor) edge's predecessor
+        /// comes first; null when the edges form a loop.
+        /// </summary>
+        public static int[] tryTopologicalOrder(int count, IEnumerable<(int predecessor, int successor)> edges)
+        {
+            var indegree = new int[count];
+            var succs = new List<int>[count];
+            foreach (var (pred, succ) in edges)
+            {
+                indegree[succ]++;
+                (succs[pred] ??= new List<int>()).Add(succ);
+            }
+            var order = new int[count];
+            var n = 0;
+            for (var a = 0; a < count; a++)
                 if (indegree[a] == 0)
-                    order[count++] = a;
-            for (var i = 0; i < count; i++)
+                    order[n++] = a;
+            for (var i = 0; i < n; i++)
             {
                 if (succs[order[i]] == null)
                     continue;
                 foreach (var s in succs[order[i]])
                     if (--indegree[s] == 0)
-                        order[count++] = s;
+                        order[n++] = s;
             }
-            if (count < n)
-                throw new InvalidOperationException("the relationships form a loop");
-            return order;
+            return n < count ? null : order;
         }
 
         /// <summary>
