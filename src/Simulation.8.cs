@@ -46,8 +46,21 @@ namespace Da
                 act.actualStart = snapshot.activityActualStart.rawArrayUnsafe[id];
                 act.actualFinish = snapshot.activityActualFinish.rawArrayUnsafe[id];
                 act.remainingDuration = act.actualFinish < int.MaxValue ? 0 : snapshot.activityRemainingDuration.rawArrayUnsafe[id];
+                var hasSuspension = snapshot.activitySuspendResume.TryGetValue(id, out var suspendResume);
+                var hasExternalEarlyStart = snapshot.activityExternalEarlyStarts.TryGetValue(id, out var externalEarlyStart);
+                if (hasSuspension)
+                    schedule.activitySuspendResumeDates[id] = suspendResume;
+                if (hasExternalEarlyStart)
+                    schedule.activityExternalEarlyStarts[id] = externalEarlyStart;
                 act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)(((packedConstraint & 7) != 0 ? 4 : 0)
+                    | (hasSuspension ? 1 : 0) | (hasExternalEarlyStart && schedule.areExternalRelationshipsActive ? 2 : 0)
                     | (act.actualStart < int.MaxValue && act.actualStart > schedule.dataDate ? 8 : 0) | (act.actualFinish < int.MaxValue && act.actualFinish > schedule.dataDate ? 16 : 0));
+                // The engine moves only the listed ALAP activities, kept in topological order.
+                if ((packedConstraint & 7) == (int)ActivityConstraintType.AsLateAsPossible && !schedule.topoSortedAlapActivityIds.Contains(id))
+                {
+                    schedule.topoSortedAlapActivityIds.Add(id);
+                    schedule.topoSortedAlapActivityIds.Sort((x, y) => System.Array.IndexOf(schedule.topoSortedActivityIds, x).CompareTo(System.Array.IndexOf(schedule.topoSortedActivityIds, y)));
+                }
                 schedule.activityConstraints.rawArrayUnsafe[id] = snapshot.activityConstraint.rawArrayUnsafe[id];
                 schedule.activityWbsNodes.rawArrayUnsafe[id] = snapshot.activityWbsNode.rawArrayUnsafe[id];
                 schedule.activityNames.rawArrayUnsafe[id] = snapshot.activityName.rawArrayUnsafe[id];

@@ -162,6 +162,21 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AnActivityAddedAsLateAsPossibleIsScheduledAsLateAsPossible()
+        {
+            // X (4h) appears, or turns as-late-as-possible, beside A (start on or after 24h, 8h): either way it sits at the project finish.
+            using var files = new XerTestFiles();
+            var a = T(1, "A", 8, cstr: "CS_MSOA", cstrHours: 24);
+            var xAlap = T(2, "X", 4, cstr: "CS_ALAP");
+            int floatAfter(string before) => ((Views.AnnotatedSyntheticEvent.Case<Views.FloatAnnotation>)Simulation.simulateDataset(CancellationToken.None,
+                FuncConvert.FromAction<double>(_ => { }), new SimulationParameters(new Engine.Settings(Engine.BackwardPassTarget.ProjectFinish), 480),
+                DelayCalculation.partition(DelayCalculation.analyzeStructure(DelayCalculation.loadDataset(FSharpValueOption<Encoding>.ValueNone,
+                    new[] { before, Xer(files, 2, 8, new[] { a, xAlap }, new string[0]) }).ResultValue))).revisions.rawArrayUnsafe.Single().Single().props.Event).Item.afterFloat;
+
+            Assert.Equal(floatAfter(Xer(files, 1, 0, new[] { a, T(2, "X", 4) }, new string[0])), floatAfter(Xer(files, 1, 0, new[] { a }, new string[0])));
+        }
+
+        [Fact]
         public void TwoEqualRunsCompareEquivalent()
         {
             using var files = new XerTestFiles();
