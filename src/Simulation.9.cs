@@ -56,7 +56,7 @@ namespace Da
                 lag == null ? 0 : inputs.lags.rawArrayUnsafe[lag.Item.relationshipId]);
             applySyntheticEvent(unified, analyzed.loaded.snapshots, analyzed.structures, inputs, revision);
             var floats = new FloatAnnotation(floatBefore, leastFloat());
-            var code = activity >= 0 ? codes[activity] : string.Join(", ", touched.Select(a => codes[a]));
+            var code = activity >= 0 ? codes[activity] : string.Join(", ", touched.Where(a => a >= 0).Select(a => codes[a]));
             AnnotatedSyntheticEvent annotated;
             switch (revision)
             {

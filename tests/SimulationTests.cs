@@ -177,6 +177,18 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AnEditedCalendarIsARevisionEvent()
+        {
+            // The calendar goes from working round the clock to 8:00-16:00: A's 8 hours end on the next day's 16:00.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(Xer(files, 1, 0, new[] { T(1, "A", 8, cstr: "CS_MSOA", cstrHours: 24) }, new string[0]),
+                Xer(files, 2, 8, new[] { T(1, "A", 8, cstr: "CS_MSOA", cstrHours: 24) }, new string[0], dayShift: true));
+
+            Assert.IsType<SyntheticEvent.CalendarEdited>(sim.scheduleRevisionEvents.Single().Item2.revisions.Single());
+            Assert.Equal(40 * 60, sim.finalTargetFinish);
+        }
+
+        [Fact]
         public void TwoEqualRunsCompareEquivalent()
         {
             using var files = new XerTestFiles();
