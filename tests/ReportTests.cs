@@ -169,6 +169,27 @@ namespace Da.Tests
         }
     
         [Fact]
+        public void ACalendarNewInThePeriodHasNoRowsOnTheCalendarsSheet()
+        {
+            using var files = new XerTestFiles();
+            var daily = "Daily\t8\t56\t240\t2920\t" + XerTestFiles.EveryDay("08:00|f|16:00");
+            string xer(int proj, int dataDateHours, string calendars) =>
+                files.WriteProject($"p{proj}.xer", proj, D(dataDateHours), D(8), calendars, new[] { "1\tA\tA\tTT_Task\t8\t\t\t\t" }, new string[0]);
+            var loaded = loadDataset(FSharpValueOption<Encoding>.ValueNone,
+                new[] { xer(1, 8, daily), xer(2, 56, daily + "\r\n%R\t2\tNight\t8\t56\t240\t2920\t" + XerTestFiles.EveryDay("00:00|f|08:00")) }).ResultValue;
+            var partitioned = partition(analyzeStructure(loaded));
+            var cache = Simulation.simulateDataset(CancellationToken.None, FuncConvert.FromAction<double>(_ => { }),
+                new Simulation.SimulationParameters(new Engine.Settings(Engine.BackwardPassTarget.ProjectFinish), 480), partitioned);
+            var report = Main.buildReportData(partitioned, cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM());
+            var sheet = Call<System.Collections.IEnumerable>("revisionSheets", partitioned, cache, report, new Paths(files.Folder),
+                precomputeTableMetadata(partitioned, report, cache), false, null, report.periods.rawArrayUnsafe.Single()).Cast<object>()
+                .Single(s => (string)s.GetType().GetProperty("label").GetValue(s) == "Calendars");
+            using var package = new ExcelPackage();
+
+            Assert.Equal(5, ((Func<ExcelWorksheet, int>)sheet.GetType().GetProperty("write").GetValue(sheet)).Invoke(package.Workbook.Worksheets.Add("P1 - Calendars")));
+        }
+
+        [Fact]
         public void AProgressTableSheetHasItsRowsTitleAndLegend()
         {
             using var files = new XerTestFiles();

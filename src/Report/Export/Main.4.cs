@@ -109,7 +109,8 @@ namespace Da.Report.Export
                 var maxBefore = new FSharpRef<int>(0);
                 var maxAfter = new FSharpRef<int>(0);
                 var shifts = new System.Text.StringBuilder();
-                foreach (var edit in revisions.OfType<SyntheticEvent.CalendarEdited>().Select(e => e.Item))
+                // A calendar new in the period (CalendarEdited sets its version for the simulation) has no earlier version to compare.
+                foreach (var edit in revisions.OfType<SyntheticEvent.CalendarEdited>().Select(e => e.Item).Where(e => before.calendarVersion.rawArrayUnsafe[e.calendarId] != null))
                 {
                     var props = new bep<CalendarEditedEvent, int>(edit, after.activityCalendarId.rawArrayUnsafe.Count(c => c == edit.calendarId));
                     var calBefore = before.calendarVersion.rawArrayUnsafe[edit.calendarId].calendar;
