@@ -116,9 +116,15 @@ namespace Da
                 FSharpFunc<Exception, Msg>.FromConverter(ex => ex is OperationCanceledException ? Msg.NoOp : Msg.NewErrorOccurred(ex)));
         }
 
-        static Simulation.SimulationParameters parameters(Model model)
+        /// <summary>
+        /// The engine's target and the near-critical threshold in working minutes of float: a day
+        /// is the hours per day of the latest snapshot's default calendar, as the report counts float days.
+        /// </summary>
+        static Simulation.SimulationParameters parameters(Model model, DelayCalculation.LoadedDataset loaded)
         {
-            return new Simulation.SimulationParameters(new Engine.Settings(model.backwardPassTarget), (int)Math.Round(model.nearCriticalDays * 1440));
+            var latest = loaded.xers.rawArrayUnsafe[^1];
+            var hoursPerDay = latest.Calendars.rawArrayUnsafe.First(c => c.Id == latest.Project.DefaultCalendarId).ConversionFactors.HoursPerDay;
+            return new Simulation.SimulationParameters(new Engine.Settings(model.backwardPassTarget), (int)Math.Round(model.nearCriticalDays * hoursPerDay * 60));
         }
 
         /// <summary>
@@ -144,7 +150,7 @@ namespace Da
         {
             cancel(model.processing);
             var cts = new CancellationTokenSource();
-            var parameters = Program.parameters(model);
+            var parameters = Program.parameters(model, loaded);
             return result(
                 model with
                 {
@@ -171,7 +177,7 @@ namespace Da
             cancel(model.processing);
             var cts = new CancellationTokenSource();
             var analysis = model.analysis.Value;
-            var parameters = Program.parameters(model);
+            var parameters = Program.parameters(model, analysis.partitioned.analyzed.loaded);
             return result(
                 model with
                 {

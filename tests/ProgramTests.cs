@@ -65,12 +65,13 @@ namespace Da.Tests
         /// set. Listing and creating stored sets goes through a WPF collection view, so here the
         /// set is stored as the dialog stores it and handed to the dialog as opened.
         /// </summary>
-        static Model Load(XerTestFiles files)
+        static Model Load(XerTestFiles files) =>
+            Load(files, Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1,
+                Xer(files, "week1.xer", 0, ""), Xer(files, "week2.xer", 24, new DateTime(2026, 1, 5, 12, 0, 0).ToString("yyyy-MM-dd HH:mm")));
+
+        static Model Load(XerTestFiles files, Model model, string first, string second)
         {
-            var model = Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1;
             model = Program.update(Msg.OpenDataset, model).Item1;
-            var first = Xer(files, "week1.xer", 0, "");
-            var second = Xer(files, "week2.xer", 24, new DateTime(2026, 1, 5, 12, 0, 0).ToString("yyyy-MM-dd HH:mm"));
             model = Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(new[] { first, second })));
 
             var id = Guid.NewGuid();
@@ -102,6 +103,28 @@ namespace Da.Tests
             Assert.True(outcome.Tag == 1 && outcome.Item.IsNone);
             var written = XerScheduleTests.Parse(Path.Combine(folder, "weeks.xer"));
             Assert.Equal(2, written.Length);
+        }
+
+        [Fact]
+        public void TheNearCriticalThresholdCountsDaysOfTheDefaultCalendar()
+        {
+            // On an 8-hour calendar, A (8h) then B (16h) is the critical path; C (8h) alone has 16h
+            // of float: two days, so with a one-day threshold C is not near-critical.
+            using var files = new XerTestFiles();
+            var calendar = "Day\t8\t40\t172\t2000\t" + XerTestFiles.EveryDay("08:00|f|16:00");
+            string snapshot(string name, string dataDate) => files.WriteProject(name, 1, dataDate, "2026-01-05 08:00", calendar,
+                new[] { "1\tA\tA\tTT_Task\t8\t\t\t\t", "2\tB\tB\tTT_Task\t16\t\t\t\t", "3\tC\tC\tTT_Task\t8\t\t\t\t" },
+                new[] { "1\t2\t1\tPR_FS\t0" });
+            var init = Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1 with { nearCriticalDays = 1 };
+            var model = Load(files, init, snapshot("day1.xer", "2026-01-05 08:00"), snapshot("day2.xer", "2026-01-06 08:00"));
+
+            var analysis = model.analysis.Value;
+            var c = Array.IndexOf(analysis.partitioned.analyzed.loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, "C");
+            var intervals = analysis.cache.simulations.rawArrayUnsafe[0].events.rawArrayUnsafe
+                .Select(e => e.detail).OfType<Simulation.SimulationEventDetail.Interval>()
+                .SelectMany(i => i.Item).Where(a => a.activity == c).ToArray();
+            Assert.NotEmpty(intervals);
+            Assert.All(intervals, a => Assert.Equal(Simulation.Criticality.NonCritical, a.criticality));
         }
 
         [Fact]
