@@ -376,12 +376,13 @@ namespace Da
                     events.Add(SyntheticEvent.NewActualFinishImproperlyChanged(new ActualFinishImproperlyChangedEvent(
                         id, dateOption(after.activityActualFinish.rawArrayUnsafe[id], int.MaxValue), snapshotId)));
 
-            // Only an activity that has not started in either snapshot has a forecast duration
-            // that progress cannot explain.
+            // An unstarted activity whose remaining duration changed, and every started, unfinished
+            // one: the simulation replays only what its progress does not explain.
             for (var id = 0; id < after.activityExists.rawArrayUnsafe.Length; id++)
                 if (before.activityExists.rawArrayUnsafe[id] && after.activityExists.rawArrayUnsafe[id]
-                    && before.activityActualStart.rawArrayUnsafe[id] == int.MaxValue && after.activityActualStart.rawArrayUnsafe[id] == int.MaxValue
-                    && before.activityRemainingDuration.rawArrayUnsafe[id] != after.activityRemainingDuration.rawArrayUnsafe[id])
+                    && after.activityActualFinish.rawArrayUnsafe[id] == int.MaxValue
+                    && (after.activityActualStart.rawArrayUnsafe[id] != int.MaxValue
+                        || before.activityRemainingDuration.rawArrayUnsafe[id] != after.activityRemainingDuration.rawArrayUnsafe[id]))
                     events.Add(SyntheticEvent.NewForecastDurationChanged(new ForecastDurationChangedEvent(id, after.activityRemainingDuration.rawArrayUnsafe[id])));
 
             foreach (var id in before.activitySuspendResume.Keys.Union(after.activitySuspendResume.Keys).OrderBy(id => id))

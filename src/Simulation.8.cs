@@ -227,7 +227,10 @@ namespace Da
             var switchToP6ModeEventIdx = usesProgressOverride ? reschedule(SimulationEventDetail.NewForwardPassModeChangedTo(ForwardPassMode.ProgressOverride)) : -1;
             var targetFinishAfterReturningToP6 = currTargetFinish.contents;
 
-            var revisions = analyzed.periodRevisions.rawArrayUnsafe[period];
+            // A new remaining duration that the simulated progress already reached is no revision.
+            var revisions = analyzed.periodRevisions.rawArrayUnsafe[period]
+                .Where(e => !(e is Shared.SyntheticEvent.ForecastDurationChanged f && inputs.activities.rawArrayUnsafe[f.Item.activityId].remainingDuration == f.Item.forecastDuration))
+                .ToArray();
             var revisionEvents = new List<(int, ScheduleRevisionBatch)>();
             foreach (var batch in UtilFs.Collections.Array.chunk(FuncConvert.FromFunc<Shared.SyntheticEvent, Shared.SyntheticEvent, bool>((x, y) => x.Tag == y.Tag), revisions))
             {
@@ -250,6 +253,10 @@ namespace Da
                 revisions.Length, currTargetFinish.contents - targetFinishAfterReturningToP6, maxProjectFinish.contents, maxActivityFloat,
                 consumptionIntervals.ToArray(), oosConsumptionInstants.ToArray(), System.Array.Empty<StableOnFinishMinuteSwitchback>());
         }
+
+        /// <summary>The revisions a period's simulation replayed, in order.</summary>
+        public static Shared.SyntheticEvent[] replayedRevisions(DiffSimulation simulation) =>
+            simulation.scheduleRevisionEvents.SelectMany(e => e.Item2.revisions).ToArray();
 
         /// <summary>
         /// Simulates every period of the dataset and keeps the schedule at each period's start;

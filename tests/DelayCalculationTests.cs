@@ -82,7 +82,7 @@ namespace Da.Tests
             Assert.Equal(new[] { new ActivityStartedEvent(ActId(loaded, "C"), 32 * 60) }, diff.actualStarts);
             Assert.Equal(new[] { new ActivityFinishedEvent(ActId(loaded, "D"), 40 * 60) }, diff.actualFinishes);
             Assert.Equal(new[] { (ActId(loaded, "E"), 2 * 60), (ActId(loaded, "F"), 20 * 60) }, analyzed.periodRevisions.rawArrayUnsafe.Single()
-                .Select(e => ((SyntheticEvent.ActualStartImproperlyChanged)e).Item).Select(e => (e.activityId, e.actualStart.Item)));
+                .OfType<SyntheticEvent.ActualStartImproperlyChanged>().Select(e => (e.Item.activityId, e.Item.actualStart.Item)));
         }
 
         [Fact]

@@ -56,6 +56,21 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AStartedActivitysReEstimateIsARevisionAndItsProgressIsNot()
+        {
+            // A, started at 0 with 10h left, has 10h left again at 4h: 4h more than its progress
+            // explains, which pushes B's finish from 18h to 22h. C's 4h left at 4h is its progress.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(
+                Xer(files, 1, 0, new[] { T(1, "A", 10, start: 0), T(2, "B", 8), T(3, "C", 8, start: 0) }, new[] { R(1, 1, 2) }),
+                Xer(files, 2, 4, new[] { T(1, "A", 10, start: 0), T(2, "B", 8), T(3, "C", 4, start: 0) }, new[] { R(1, 1, 2) }));
+
+            Assert.Equal((18 * 60, 18 * 60, 22 * 60), (sim.initialTargetFinish, sim.targetFinishAfterGo, sim.finalTargetFinish));
+            var revision = Assert.Single(replayedRevisions(sim));
+            Assert.Equal(new ForecastDurationChangedEvent(id("A"), 10 * 60), ((SyntheticEvent.ForecastDurationChanged)revision).Item);
+        }
+
+        [Fact]
         public void AnEarlyFinishIsARecovery()
         {
             using var files = new XerTestFiles();

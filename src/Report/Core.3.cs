@@ -162,7 +162,7 @@ namespace Da.Report
                 var revisionImpact = (finishAtFinish - finishAtHalfStep) / 1440.0;
                 var netImpact = progressImpact + revisionImpact;
 
-                var revisions = partitioned.analyzed.periodRevisions.rawArrayUnsafe[p];
+                var revisions = Simulation.replayedRevisions(simulation);
                 var rowBuilder = new avt
                 {
                     actsWithImproperStarts = revisions.OfType<SyntheticEvent.ActualStartImproperlyChanged>().Select(e => e.Item.activityId).ToHashSet(),

@@ -40,7 +40,7 @@ namespace Da.Report.Export
             var after = diff.snapshotAfter;
             var atStart = cache.periodStarts.rawArrayUnsafe[p];
             var atFinish = scheduleAfterRevisions(partitioned, cache, p);
-            var revisions = partitioned.analyzed.periodRevisions.rawArrayUnsafe[p];
+            var revisions = Simulation.replayedRevisions(cache.simulations.rawArrayUnsafe[p]);
             var codes = unified.activities.codes;
             var names = unified.names;
             var toDate = new Revisions.MinutesToDateString1(baseDate);

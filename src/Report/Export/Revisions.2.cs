@@ -81,7 +81,7 @@ namespace Da.Report.Export
                 var revisionKinds = new Dictionary<int, AtCompleteDurationEventType>();
                 void add(int act, AtCompleteDurationEventType kind) =>
                     revisionKinds[act] = revisionKinds.GetValueOrDefault(act) | kind;
-                foreach (var revision in dataset.analyzed.periodRevisions.rawArrayUnsafe[p])
+                foreach (var revision in Simulation.replayedRevisions(cache.simulations.rawArrayUnsafe[p]))
                 {
                     switch (revision)
                     {
