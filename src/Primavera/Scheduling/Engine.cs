@@ -166,6 +166,10 @@ namespace Primavera.Scheduling
         static bool fromIsActual(ActivityInputs p, RelationshipType t) =>
             (fromFinish(t) ? p.actualFinish : p.actualStart) < int.MaxValue;
 
+        /// <summary>Whether the predecessor end a relationship leaves is not actual and is shifting.</summary>
+        static bool fromEndShifts(ScheduleCalculationBuffers buf, ActivityInputs p, RelationshipType t) =>
+            !fromIsActual(p, t) && (fromFinish(t) ? buf.finishShifting[p.id] : buf.startShifting[p.id]);
+
         /// <summary>The predecessor date a relationship counts from: its (actual or early) finish or start.</summary>
         static int fromDate(ActivityInputs p, RelationshipType t, ForwardPassOutput fwd) =>
             fromFinish(t)
@@ -350,7 +354,7 @@ namespace Primavera.Scheduling
                             continue;
                         var t = relType(word);
                         var p = acts[rel.relatedId];
-                        var fromShifts = !fromIsActual(p, t) && (fromFinish(t) ? buf.finishShifting[p.id] : buf.startShifting[p.id]);
+                        var fromShifts = fromEndShifts(buf, p, t);
                         if (toStart(t) && buf.relBound[rid] == start)
                             startRelShifts |= fromShifts;
                         else if (!toStart(t) && buf.relBound[rid] == start + dur)
@@ -657,7 +661,7 @@ namespace Primavera.Scheduling
                         pushed |= atDataDate && toStart(t) && !fromIsActual(p, t);
                         continue;
                     }
-                    var fromShifts = !fromIsActual(p, t) && (fromFinish(t) ? buf.finishShifting[p.id] : buf.startShifting[p.id]);
+                    var fromShifts = fromEndShifts(buf, p, t);
                     var gap = (toStart(t) ? buf.startCount[s] : buf.finishCount[s]) - buf.relBound[rid];
                     if (fromShifts && gap > 0)
                         untilShiftChange = Math.Min(untilShiftChange, realUntil(cal, gap));
