@@ -27,7 +27,7 @@ namespace Da.Tests
         /// satisfies until (or, with no until, nothing is left to run). The dataset dialog's
         /// unaligned-activities and RDA steps are answered with Continue.
         /// </summary>
-        static Model Send(Model model, Msg msg, Func<Msg, bool> until = null)
+        internal static Model Send(Model model, Msg msg, Func<Msg, bool> until = null)
         {
             var queue = new BlockingCollection<Msg> { msg };
             var dispatch = FSharpFunc<Msg, Unit>.FromConverter(m => { queue.Add(m); return null; });
@@ -69,7 +69,7 @@ namespace Da.Tests
             Load(files, Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1,
                 Xer(files, "week1.xer", 0, ""), Xer(files, "week2.xer", 24, new DateTime(2026, 1, 5, 12, 0, 0).ToString("yyyy-MM-dd HH:mm")));
 
-        static Model Load(XerTestFiles files, Model model, string first, string second)
+        internal static Model Load(XerTestFiles files, Model model, string first, string second)
         {
             model = Program.update(Msg.OpenDataset, model).Item1;
             model = Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(new[] { first, second })));

@@ -294,7 +294,7 @@ namespace Da.Views
                 button("Close", close, dispatch), new TextBlock { Text = outcome });
         }
 
-        static StackPanel row(params UIElement[] children)
+        internal static StackPanel row(params UIElement[] children)
         {
             var panel = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
             foreach (var child in children)
@@ -304,14 +304,14 @@ namespace Da.Views
             return panel;
         }
 
-        static Button button<TMsg>(string text, TMsg msg, Action<TMsg> dispatch, bool isCurrent = false)
+        internal static Button button<TMsg>(string text, TMsg msg, Action<TMsg> dispatch, bool isCurrent = false)
         {
             var button = new Button { Content = text, Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2), FontWeight = isCurrent ? FontWeights.Bold : FontWeights.Normal };
             button.Click += (_, __) => dispatch(msg);
             return button;
         }
 
-        static CheckBox check<TMsg>(string text, bool isChecked, Func<bool, TMsg> msg, Action<TMsg> dispatch)
+        internal static CheckBox check<TMsg>(string text, bool isChecked, Func<bool, TMsg> msg, Action<TMsg> dispatch)
         {
             var box = new CheckBox { Content = text, IsChecked = isChecked, Margin = new Thickness(4, 2, 4, 2) };
             box.Click += (_, __) => dispatch(msg(box.IsChecked == true));
