@@ -337,9 +337,9 @@ namespace Da
                 MsgCmd.Empty);
         }
 
-        internal static Task<Tuple<string, int>> obfuscateSchedules(string[] files, string outputDir)
+        internal static Task<Tuple<string, int>> obfuscateSchedules(string[] files, string outputDir, Encoding encoding)
         {
-            return Task.Run(() => Parser.Obfuscator.obfuscateSchedules(files, outputDir));
+            return Task.Run(() => Parser.Obfuscator.obfuscateSchedules(files, outputDir, encoding));
         }
 
         internal static Tuple<OpenProjectModel, MsgCmd> handleClickObfuscateDataset(OpenProjectModel model, string[] files)
@@ -362,7 +362,7 @@ namespace Da
                 var cmd =
                     Elmish.Cmd.OfAsync.either<Unit, Tuple<string, int>, Msg>(
                         FSharpFunc<Unit, FSharpAsync<Tuple<string, int>>>.FromConverter(
-                            _ => FSharpAsync.AwaitTask(obfuscateSchedules(files, outputDir))),
+                            _ => FSharpAsync.AwaitTask(obfuscateSchedules(files, outputDir, Types.encodings[model.encodingIdx].encoding))),
                         null,
                         FSharpFunc<Tuple<string, int>, Msg>.FromConverter(
                             completed => Msg.NewObfuscateDatasetCompleted(completed.Item1, completed.Item2)),

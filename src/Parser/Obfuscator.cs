@@ -66,24 +66,29 @@ namespace Parser
         }
 
         /// <summary>
-        /// Writes an obfuscated copy of each file, under its own name, into outputDir (which must
-        /// exist) and lists the files that failed, with why, in obfuscation-log.txt there.
-        /// Returns outputDir and the number of files that failed.
+        /// Writes an obfuscated copy of each file, read and written in the given encoding, into
+        /// outputDir (which must exist): under its own name, or with " (2)", " (3)"... added when
+        /// an earlier file of the run had that name. Lists the files that failed, with why, in
+        /// obfuscation-log.txt there. Returns outputDir and the number of files that failed.
         /// </summary>
-        public static Tuple<string, int> obfuscateSchedules(string[] files, string outputDir)
+        public static Tuple<string, int> obfuscateSchedules(string[] files, string outputDir, Encoding encoding)
         {
             var renamers = new Renamers();
             var failures = new List<string>();
+            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var file in files)
             {
-                var parsed = XerParser.ParseSchedules(FSharpValueOption<Encoding>.ValueNone, file);
+                var parsed = XerParser.ParseSchedules(FSharpValueOption<Encoding>.NewValueSome(encoding), file);
                 if (parsed.IsError)
                 {
                     failures.Add($"{file}: could not read it: {parsed.ErrorValue}");
                     continue;
                 }
-                var copy = Path.Combine(outputDir, Path.GetFileName(file));
-                var written = XerOutput.writeSchedules(copy, Encoding.Default, Array.ConvertAll(parsed.ResultValue, renamers.Obfuscate));
+                var name = Path.GetFileName(file);
+                for (int n = 2; !names.Add(name); n++)
+                    name = $"{Path.GetFileNameWithoutExtension(file)} ({n}){Path.GetExtension(file)}";
+                var copy = Path.Combine(outputDir, name);
+                var written = XerOutput.writeSchedules(copy, encoding, Array.ConvertAll(parsed.ResultValue, renamers.Obfuscate));
                 if (written.IsError)
                     failures.Add($"{file}: could not write its copy: {written.ErrorValue}");
             }
