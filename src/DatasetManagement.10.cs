@@ -196,12 +196,14 @@ namespace Da
             /// <summary>A folder node with the indexed files and inactive folders below it.</summary>
             static OpenedFolder folderNode(string folder, bool isActive, (string, bool?, SerializedSnapshot[])[] nested, string[] inactiveFolders)
             {
-                string subfolder(string path) => path.Substring(0, path.IndexOf(Path.DirectorySeparatorChar, folder.Length + 1) is var end && end > 0 ? end : path.Length);
-                bool below(string path) => path.StartsWith(folder + Path.DirectorySeparatorChar);
+                // The folder's path may end in a separator (a drive root such as E:\ always does).
+                var prefix = folder.EndsWith(Path.DirectorySeparatorChar) ? folder : folder + Path.DirectorySeparatorChar;
+                string subfolder(string path) => path.Substring(0, path.IndexOf(Path.DirectorySeparatorChar, prefix.Length) is var end && end > 0 ? end : path.Length);
+                bool below(string path) => path.StartsWith(prefix) && path.Length > prefix.Length;
 
                 var subfolders = nested.Select(file => Path.GetDirectoryName(file.Item1)).Concat(inactiveFolders)
                     .Where(below).Select(subfolder).Distinct();
-                var files = nested.Where(file => Path.GetDirectoryName(file.Item1) == folder);
+                var files = nested.Where(file => below(file.Item1) && file.Item1.IndexOf(Path.DirectorySeparatorChar, prefix.Length) < 0);
 
                 return new OpenedFolder(nextNodeId(), folder, isActive,
                     subfolders.Select(sub => (IOpenedDatasetNode)folderNode(sub, !inactiveFolders.Contains(sub), nested, inactiveFolders))

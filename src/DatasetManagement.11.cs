@@ -47,7 +47,7 @@ namespace Da
                 case Msg.RemoveNode remove:
                     return saveFiles(model with { nodes = removeNode(model.nodes, remove.Item) });
                 case Msg.SetNodeIsActive setNode:
-                    return saveFiles(model with { nodes = model.nodes.Select(node => withNestedActive(node, setNode.Item1, setNode.Item2)).ToArray() });
+                    return saveFiles(model with { nodes = model.nodes.Select(node => withActive(node, setNode.Item1, setNode.Item2)).ToArray() });
                 case Msg.SetSnapshotIsActive setSnapshot:
                     return saveFiles(model with { nodes = withSnapshotsActive(model.nodes, s => s.id == setSnapshot.Item1, setSnapshot.Item2) });
                 case Msg.SetAllSnapshotsAreActive setAll:
@@ -355,12 +355,13 @@ namespace Da
                 .Select(node => node is OpenedFolder folder ? folder with { children = removeNode(folder.children, id) } : node)
                 .ToArray();
 
-        /// <summary>Sets the flag of a file or folder below a top-level folder (top-level nodes stay active).</summary>
+        /// <summary>Sets the flag of a file or folder below this folder.</summary>
         static IOpenedDatasetNode withNestedActive(IOpenedDatasetNode node, int id, bool isActive) =>
             node is OpenedFolder folder
                 ? folder with { children = folder.children.Select(child => withActive(child, id, isActive)).ToArray() }
                 : node;
 
+        /// <summary>Sets the flag of this node, or of a file or folder below it.</summary>
         static IOpenedDatasetNode withActive(IOpenedDatasetNode node, int id, bool isActive) =>
             node is OpenedFolder folder
                 ? withNestedActive(node.id == id ? folder with { isActive = isActive } : folder, id, isActive)

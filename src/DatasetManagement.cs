@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Controls;
+using Da.Shared;
 using static Da.DelayCalculation;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
@@ -95,9 +97,35 @@ namespace Da
             // in.
             var (storedDataset, promotedModel) = await Persistence.createOrPromoteCurrentDataset(appCtx.db, model);
 
-            // The dictionary is returned empty, so the unaligned-activities list built from it has
-            // no projects.
-            return Tuple.Create(storedDataset, promotedModel.filePath, loadedDataset, new Dictionary<int, int[]>());
+            // The activities of the new snapshots that the unaligned-activities list shows.
+            return Tuple.Create(storedDataset, promotedModel.filePath, loadedDataset, unalignedActivities(model.nodes, loadedDataset, newSnapshots));
+        }
+
+        /// <summary>
+        /// Per project of the loaded dataset read from a new snapshot (its position in the dataset),
+        /// the indices of its activities with an actual start or finish off the whole hour or a
+        /// remaining duration that is not whole hours, as handleShowUnalignedActivitiesDialog lists
+        /// them; projects with none are left out.
+        /// </summary>
+        static Dictionary<int, int[]> unalignedActivities(IOpenedDatasetNode[] nodes, LoadedDataset loadedDataset, HashSet<int> newSnapshots)
+        {
+            var snapshots = activeXerFiles(nodes).SelectMany(file => file.snapshots)
+                .Where(s => s.isActive && newSnapshots.Contains(s.id)).Select(s => (s.projectId, s.dataDate)).ToHashSet();
+            var unaligned = new Dictionary<int, int[]>();
+            var xers = loadedDataset.xers.rawArrayUnsafe;
+            for (int p = 0; p < xers.Length; p++)
+            {
+                if (!snapshots.Contains((xers[p].Project.Id.ToString(), xers[p].Project.DataDate)))
+                    continue;
+                var activities = xers[p].Activities.rawArrayUnsafe;
+                var indices = Enumerable.Range(0, activities.Length).Where(i =>
+                    activities[i].ActualStart.IsSome && activities[i].ActualStart.Item.Minute != 0
+                    || activities[i].ActualFinish.IsSome && activities[i].ActualFinish.Item.Minute != 0
+                    || activities[i].RemainingDuration % 60 != 0).ToArray();
+                if (indices.Length > 0)
+                    unaligned.Add(p, indices);
+            }
+            return unaligned;
         }
 
         internal static async Task<Tuple<StoredDataset, string, LoadedDataset, Dictionary<int, int[]>>> _saveAfterPendingSave(

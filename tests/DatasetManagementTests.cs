@@ -114,6 +114,66 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void TopLevelFilesAndFoldersSwitchedOffAreNotLoaded()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            Directory.CreateDirectory(Path.Combine(files.Folder, "sched"));
+            Xer(files, Path.Combine("sched", "a.xer"), 1, 1);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Path.Combine(files.Folder, "sched"), Xer(files, "b.xer", 2, 1), Xer(files, "c.xer", 3, 1) }));
+
+            model = update(appCtx, Msg.NewSetNodeIsActive(model.nodes[0].id, false), model).Item1;
+            model = update(appCtx, Msg.NewSetNodeIsActive(model.nodes[1].id, false), model).Item1;
+
+            Assert.Equal(new[] { false, false, true }, model.nodes.Select(node => node.isActive));
+            var loaded = (Msg.LoadDatasetSucceeded)Run(update(appCtx, Msg.LoadDataset, model).Item2);
+            Assert.Equal(new[] { "P3" }, loaded.Item.projectInfos.rawArrayUnsafe.Select(p => p.SortedProjectCode));
+        }
+
+        [Fact]
+        public void AFolderAddedWithATrailingSeparatorIsReopenedWithItsFiles()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(Path.Combine(files.Folder, "store"));
+            Directory.CreateDirectory(Path.Combine(files.Folder, "site", "sub"));
+            Xer(files, Path.Combine("site", "a.xer"), 1, 1);
+            Xer(files, Path.Combine("site", "sub", "b.xer"), 2, 1);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Path.Combine(files.Folder, "site") + Path.DirectorySeparatorChar }));
+            Save(appCtx.db, model, "set", DateTime.Now);
+
+            var (opened, _) = Drive(appCtx, Listed(appCtx), Msg.NewOpenStoredDataset(1));
+
+            Assert.Equal(2, ((OpenedFolder)opened.nodes.Single()).children.Length);
+            Assert.Equal(Describe(model.nodes), Describe(opened.nodes));
+        }
+
+        [Fact]
+        public void ActivitiesOffTheWholeHourInAddedSnapshotsAreShownBeforeTheSetLoads()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(Path.Combine(files.Folder, "store"));
+            string snapshot(string name, string dataDate, params string[] tasks) =>
+                files.WriteProject(name, 1, dataDate, "2026-01-05 08:00", "Standard\t8\t40\t172\t2000\t", tasks, new string[0]);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[]
+            {
+                snapshot("week1.xer", "2026-01-05 08:00", "1\tA100\tA100 name\tTT_Task\t7.5\t2026-01-05 08:30\t\t\t", "2\tA200\tA200 name\tTT_Task\t8\t\t\t\t"),
+            }));
+            Save(appCtx.db, model, "set", DateTime.Now);
+            (model, _) = Drive(appCtx, Listed(appCtx), Msg.NewOpenStoredDataset(1));
+            (model, _) = Drive(appCtx, model, Msg.NewDropFiles(new[]
+            {
+                snapshot("week2.xer", "2026-01-12 08:00", "2\tA200\tA200 name\tTT_Task\t7.5\t2026-01-12 08:30\t\t\t", "3\tA300\tA300 name\tTT_Task\t8\t\t\t\t"),
+            }));
+
+            var (shown, _) = Drive(appCtx, model, Msg.LoadDataset);
+
+            var rows = shown.condItemsSource.Item;
+            Assert.Equal(new[] { 0, 1 }, rows.Select(r => r.Level));
+            Assert.Contains("ProjectCode = P1", rows[0].Content.ToString());
+            Assert.Matches("A200 .*act. start = .*08:30:00, rem. dur. = 7.50 hrs", rows[1].Content.ToString());
+        }
+
+        [Fact]
         public void RemovingAStoredSetMovesItsFolderToTheArchive()
         {
             using var files = new XerTestFiles();
