@@ -83,7 +83,22 @@ namespace Da
         {
             public ObservableCollection<StoredDataset> Items { get; } = new ObservableCollection<StoredDataset>();
 
+            /// <summary>
+            /// The window's thread, where the list view was made and which alone may change Items
+            /// (a WPF collection view refuses changes from other threads); None: changed in place.
+            /// </summary>
+            public SynchronizationContext Context { get; set; }
+
+            /// <summary>Replaces Items on the window's thread, waiting until it is done.</summary>
             public void UpdateStoredDatasets(StoredDataset[] storedDatasets)
+            {
+                if (Context == null)
+                    replace(storedDatasets);
+                else
+                    Context.Send(_ => replace(storedDatasets), null);
+            }
+
+            void replace(StoredDataset[] storedDatasets)
             {
                 Items.Clear();
                 foreach (var storedDataset in storedDatasets)
@@ -180,8 +195,19 @@ namespace Da
 
         internal static int nextNodeId() => Interlocked.Increment(ref nodeCounter);
 
-        /// <summary>The view of the stored sets, grouped in Startup; made on first use (WPF).</summary>
+        /// <summary>The view of the stored sets, grouped in Startup; made on the window's thread by startOnWindowThread (WPF).</summary>
         internal static System.Windows.Data.ListCollectionView eys => DatasetsView.view;
+
+        /// <summary>
+        /// Called once at start on the window's thread: makes the stored-set view there (reading
+        /// Startup's datasetsView runs its static constructor, which makes eys and groups it) and
+        /// hands every later change of the view's source to that thread through context.
+        /// </summary>
+        public static void startOnWindowThread(SynchronizationContext context)
+        {
+            storedDatasetsSource.Context = context;
+            _ = Startup.DatasetManagement.datasetsView;
+        }
 
         static class DatasetsView
         {

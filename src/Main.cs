@@ -21,6 +21,7 @@ namespace Da
         {
             var app = new Application();
             var window = new Window { Width = 1100, Height = 750 };
+            DatasetManagement.startOnWindowThread(new System.Windows.Threading.DispatcherSynchronizationContext(window.Dispatcher));
             var appCtx = new Types.ApplicationContext(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Da"));
             FSharpFunc<Msg, Unit> dispatch = null;

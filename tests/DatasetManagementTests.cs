@@ -173,6 +173,38 @@ namespace Da.Tests
             Assert.Matches("A200 .*act. start = .*08:30:00, rem. dur. = 7.50 hrs", rows[1].Content.ToString());
         }
 
+        /// <summary>Runs what is sent to it at once on the sender's thread, marking that thread as inside it meanwhile.</summary>
+        sealed class MarkingContext : System.Threading.SynchronizationContext
+        {
+            [ThreadStatic] internal static bool inside;
+
+            public override void Send(System.Threading.SendOrPostCallback d, object state)
+            {
+                inside = true;
+                try { d(state); } finally { inside = false; }
+            }
+        }
+
+        [Fact]
+        public void EveryChangeOfTheStoredSetListIsHandedToTheWindowsContext()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(Path.Combine(files.Folder, "store"));
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Xer(files, "a.xer", 1, 1) }));
+            Save(appCtx.db, model, "set", DateTime.Now);
+            var source = new StoredDatasetsSource { Context = new MarkingContext() };
+            var changes = new ConcurrentQueue<bool>();
+            source.Items.CollectionChanged += (_, __) => changes.Enqueue(MarkingContext.inside);
+
+            var listed = init(appCtx).Item1 with { storedDatasets = Persistence.listStoredDatasets(appCtx.db), datasetsSource = source };
+            (model, _) = Drive(appCtx, listed, Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<OpenProjectModel>.Some(listed)));
+            (model, _) = Drive(appCtx, model, Msg.NewOpenStoredDataset(1));
+            var (_, last) = Drive(appCtx, model, Msg.LoadDataset);
+
+            Assert.True(((Msg.External)last).Item.IsDatasetLoaded);
+            Assert.Equal(new[] { true, true, true, true }, changes);
+        }
+
         [Fact]
         public void RemovingAStoredSetMovesItsFolderToTheArchive()
         {
