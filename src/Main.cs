@@ -46,6 +46,15 @@ namespace Da
                     })),
                 program);
 
+            // Files and folders dropped on the window go to the dataset dialog (ignored while it is closed).
+            window.AllowDrop = true;
+            window.Drop += (_, e) =>
+            {
+                if (dispatch != null && e.Data.GetData(DataFormats.FileDrop) is string[] paths)
+                {
+                    dispatch.Invoke(Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(paths)));
+                }
+            };
             window.Closing += (_, e) =>
             {
                 if (!shutDown && dispatch != null)

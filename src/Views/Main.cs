@@ -48,44 +48,8 @@ namespace Da.Views
             window.Content = new ScrollViewer { Content = root };
         }
 
-        static UIElement datasetDialog(DatasetManagement.OpenProjectModel dialog, Action<DatasetManagement.Msg> dispatch)
-        {
-            var panel = new GroupBox { Header = "Analysis set: " + dialog.filePath, Margin = new Thickness(0, 8, 0, 8) };
-            var content = new StackPanel();
-            foreach (var node in dialog.nodes)
-            {
-                var active = node.isActive;
-                content.Children.Add(check(node.path, active, on => DatasetManagement.Msg.NewSetNodeIsActive(node.id, on), dispatch));
-            }
-            content.Children.Add(row(
-                button("Add files...", DatasetManagement.Msg.BrowseForFiles, dispatch),
-                button("Add folder...", DatasetManagement.Msg.BrowseForFolder, dispatch),
-                button("Load", DatasetManagement.Msg.LoadDataset, dispatch),
-                button("Cancel", DatasetManagement.Msg.CancelDialog, dispatch)));
-            if (dialog.condItemsSource.IsSome)
-            {
-                content.Children.Add(row(new TextBlock { Text = "Some activities are not aligned across snapshots." },
-                    button("Continue", DatasetManagement.Msg.SubmitUnalignedActivities, dispatch),
-                    button("Back", DatasetManagement.Msg.CancelUnalignedActivities, dispatch)));
-            }
-            if (dialog.condRdaItemsSource.IsSome)
-            {
-                content.Children.Add(row(new TextBlock { Text = "Some activities are hidden by RDA conversion." },
-                    button("Continue", DatasetManagement.Msg.SubmitRdaConversion, dispatch),
-                    button("Back", DatasetManagement.Msg.CancelRdaConversion, dispatch)));
-            }
-            if (dialog.filePathProcessing != null)
-            {
-                content.Children.Add(new TextBlock { Text = dialog.filePathProcessing.Value });
-            }
-            content.Children.Add(new TextBlock { Text = "Stored analysis sets:", Margin = new Thickness(0, 8, 0, 0) });
-            foreach (var stored in dialog.storedDatasets)
-            {
-                content.Children.Add(button(stored.cpg, DatasetManagement.Msg.NewOpenStoredDataset(stored.cpe), dispatch));
-            }
-            panel.Content = content;
-            return panel;
-        }
+        static UIElement datasetDialog(DatasetManagement.OpenProjectModel dialog, Action<DatasetManagement.Msg> dispatch) =>
+            DatasetView.dialog(dialog, dispatch);
 
         static UIElement analysis(Program.Model model, Program.Analysis analysis, Action<Msg> dispatch)
         {
