@@ -21,6 +21,7 @@ namespace Da
         {
             var app = new Application();
             var window = new Window { Width = 1100, Height = 750 };
+            DatasetManagement.startOnWindowThread(new System.Windows.Threading.DispatcherSynchronizationContext(window.Dispatcher));
             var appCtx = new Types.ApplicationContext(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Da"));
             FSharpFunc<Msg, Unit> dispatch = null;
@@ -45,6 +46,15 @@ namespace Da
                     })),
                 program);
 
+            // Files and folders dropped on the window go to the dataset dialog (ignored while it is closed).
+            window.AllowDrop = true;
+            window.Drop += (_, e) =>
+            {
+                if (dispatch != null && e.Data.GetData(DataFormats.FileDrop) is string[] paths)
+                {
+                    dispatch.Invoke(Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(paths)));
+                }
+            };
             window.Closing += (_, e) =>
             {
                 if (!shutDown && dispatch != null)
