@@ -290,8 +290,11 @@ namespace Da
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), name + " " + what);
         }
 
-        /// <summary>Writes the analysed schedules as one .xer file in the folder.</summary>
-        static FSharpValueOption<Gantt.ExportError> exportGantt(Analysis analysis, string folder, CancellationToken ct)
+        /// <summary>
+        /// Writes each analysed snapshot into the folder as its own .xer file, named after the .xer
+        /// file it was loaded from: snapshots of one project share their ids, so one file cannot hold them.
+        /// </summary>
+        static FSharpValueOption<Gantt.ExportError> exportGantt(Model model, Analysis analysis, string folder, CancellationToken ct)
         {
             try
             {
@@ -301,13 +304,39 @@ namespace Da
             {
                 return some(Gantt.ExportError.CouldNotCreateDirectory);
             }
-            if (ct.IsCancellationRequested)
+            var sources = sourceFiles(model.appCtx.db, analysis.datasetId);
+            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var schedule in analysis.partitioned.analyzed.loaded.xers.rawArrayUnsafe)
             {
-                return default;
+                if (ct.IsCancellationRequested)
+                {
+                    return default;
+                }
+                var source = sources.FirstOrDefault(s => s.projectId == schedule.Project.Id.ToString() && s.dataDate == schedule.Project.DataDate).path;
+                var name = Path.GetFileNameWithoutExtension(source ?? fileName(analysis));
+                var unique = name;
+                for (var n = 2; !names.Add(unique); n++)
+                {
+                    unique = $"{name} ({n})";
+                }
+                var written = Primavera.XerOutput.writeSchedules(Path.Combine(folder, unique + ".xer"), System.Text.Encoding.UTF8, new[] { schedule });
+                if (written.IsError)
+                {
+                    return some(Gantt.ExportError.NewScheduleExportFailed(written.ErrorValue));
+                }
             }
-            var schedules = analysis.partitioned.analyzed.loaded.xers.rawArrayUnsafe;
-            var written = Primavera.XerOutput.writeSchedules(Path.Combine(folder, fileName(analysis) + ".xer"), System.Text.Encoding.UTF8, schedules);
-            return written.IsError ? some(Gantt.ExportError.NewScheduleExportFailed(written.ErrorValue)) : default;
+            return default;
+        }
+
+        /// <summary>The .xer files of the stored set with the snapshots (project id, data date) the set read from each.</summary>
+        static (string path, string projectId, DateTime? dataDate)[] sourceFiles(string db, Guid datasetId)
+        {
+            var stored = DatasetManagement.Persistence.listStoredDatasets(db).FirstOrDefault(set => set.cpd == datasetId);
+            var path = stored == null ? "" : Path.Combine(stored.cpf, "files");
+            var index = File.Exists(path) ? Newtonsoft.Json.JsonConvert.DeserializeObject<DatasetManagement.Persistence.SerializedDataset>(File.ReadAllText(path)) : null;
+            return index == null || index.IsMissingData ? new (string, string, DateTime?)[0]
+                : index.rootXerFiles.Concat(index.nestedXerFiles.Select(file => (file.Item1, file.Item3)))
+                    .SelectMany(file => file.Item2.Select(snapshot => (file.Item1, snapshot.projectId, snapshot.dataDate))).ToArray();
         }
 
         /// <summary>
@@ -424,9 +453,25 @@ namespace Da
                 case Msg.SelectTimelineNode node:
                     return result(model with { timelineNode = node.item });
                 case Msg.SelectActivity select:
-                    return result(model with { selectedActivity = some(select.item) });
+                {
+                    // On the Gantt, the activity's row is selected.
+                    var selected = model with { selectedActivity = some(select.item) };
+                    return model.screen.Tag == Screen.Gantt.Tag
+                        ? update(Msg.NewGoToGanttActivity(some(select.item.activityId), select.item.focusBehavior), selected)
+                        : result(selected);
+                }
                 case Msg.FindActivity find:
-                    return result(model with { findArgs = some(find.item) });
+                {
+                    // The first activity whose id or name holds the text is the one to find; its row is selected and shown.
+                    var found = Gantt.findActivity(model, find.item.text);
+                    var finding = model with { findArgs = some(find.item) };
+                    return found < 0
+                        ? update(Msg.NewSetActivityToFind(default, false), finding)
+                        : update(Msg.NewCompoundMsg(new[]
+                        {
+                            Msg.NewSetActivityToFind(some(new ElementHandle(found)), true), Msg.NewGoToGanttActivity(some(found), ActivityFocusBehavior.ScrollIntoView),
+                        }), finding);
+                }
                 case Msg.SelectScreen screen:
                     return result(model with { screen = screen.item });
                 case Msg.GoToReportSection section:
@@ -470,7 +515,12 @@ namespace Da
                 case Msg.GoToNetworkActivity network:
                     return result(model with { screen = Screen.Network, networkActivity = network.item });
                 case Msg.GoToGanttActivity gantt:
-                    return result(model with { screen = Screen.Gantt, ganttActivity = some((gantt.item1, gantt._focusBehvaior)), ganttSelectedRow = gantt.item1 });
+                {
+                    // item1 is an activity, not a row: the row selected is the activity's, its group unfolded so that it shows.
+                    var shown = model with { screen = Screen.Gantt, ganttActivity = some((gantt.item1, gantt._focusBehvaior)), ganttCollapsed = model.ganttCollapsed && gantt.item1.IsNone };
+                    var row = gantt.item1.IsSome ? System.Array.FindIndex(Gantt.shownLines(shown), line => line.activityId == gantt.item1.Value) : -1;
+                    return result(shown with { ganttSelectedRow = row >= 0 ? some(row) : default });
+                }
             }
 
             switch (msg.Tag)
@@ -503,9 +553,13 @@ namespace Da
                     cancel(model.reportExport);
                     return result(model with { reportExport = default });
                 case 20: // GanttMoveSelectionDown
-                    return result(model with { ganttSelectedRow = some(model.ganttSelectedRow.IsSome ? model.ganttSelectedRow.Value + 1 : 0) });
                 case 21: // GanttMoveSelectionUp
-                    return result(model with { ganttSelectedRow = some(model.ganttSelectedRow.IsSome ? Math.Max(0, model.ganttSelectedRow.Value - 1) : 0) });
+                {
+                    // The selection stays within the rows shown.
+                    var last = Gantt.shownLines(model).Length - 1;
+                    var row = model.ganttSelectedRow.IsSome ? model.ganttSelectedRow.Value + (msg.Tag == 20 ? 1 : -1) : 0;
+                    return last < 0 ? result(model) : result(model with { ganttSelectedRow = some(Math.Clamp(row, 0, last)) });
+                }
                 case 32: // GanttCollapseAll
                     return result(model with { ganttCollapsed = true });
                 case 33: // GanttExpandAll
@@ -519,7 +573,7 @@ namespace Da
                         return result(model);
                     }
                     var analysis = model.analysis.Value;
-                    var (export, cmd) = startExport(model.ganttExport, (folder, ct) => exportGantt(analysis, folder, ct), Msg.NewOnGanttExportComplete);
+                    var (export, cmd) = startExport(model.ganttExport, (folder, ct) => exportGantt(model, analysis, folder, ct), Msg.NewOnGanttExportComplete);
                     return result(model with { ganttExport = export }, cmd);
                 }
                 case 37: // CancelGanttExport

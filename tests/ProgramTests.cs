@@ -101,8 +101,7 @@ namespace Da.Tests
                 Msg.ExportGantt, m => m.IsOnGanttExportComplete);
             var outcome = model.ganttExport.Value.outcome.Value;
             Assert.True(outcome.Tag == 1 && outcome.Item.IsNone);
-            var written = XerScheduleTests.Parse(Path.Combine(folder, "weeks.xer"));
-            Assert.Equal(2, written.Length);
+            Assert.Equal(new[] { 1, 1 }, new[] { "week1.xer", "week2.xer" }.Select(f => XerScheduleTests.Parse(Path.Combine(folder, f)).Length));
         }
 
         [Fact]

@@ -253,6 +253,7 @@ namespace Da.Views
                         new TextBlock { Text = model.ganttSelectedRow.IsSome ? "Row " + model.ganttSelectedRow.Value : "" }),
                 },
             };
+            panel.Children.Add(GanttView.render(model, dispatch));
             panel.Children.Add(model.ganttExport.IsSome
                 ? export("Schedules", model.ganttExport.Value, Msg.ExportGantt, Msg.CancelGanttExport, Msg.CloseGanttExport, dispatch)
                 : button("Export schedules...", Msg.LaunchGanttExport, dispatch));
