@@ -60,17 +60,14 @@ namespace Da
             {
                 var act = activities[id];
                 var complete = act.actualFinish < int.MaxValue;
-                return filter.Tag switch
-                {
-                    1 => simulations[period].allDrivingPathActivities.Contains(id),
-                    2 => simulations.Any(s => s.allDrivingPathActivities.Contains(id)),
-                    3 => !complete && totalFloat(id) <= 0,
-                    4 => !complete && totalFloat(id) > 0 && totalFloat(id) <= threshold,
-                    5 => !complete && totalFloat(id) > threshold,
-                    6 => !act.isStarted,
-                    7 => act.isStarted && !complete,
-                    _ => complete,
-                };
+                return filter.IsDrivingPathFromPeriod ? simulations[period].allDrivingPathActivities.Contains(id)
+                    : filter.IsDrivingPathFromAllPeriods ? simulations.Any(s => s.allDrivingPathActivities.Contains(id))
+                    : filter.IsCritical ? !complete && totalFloat(id) <= 0
+                    : filter.IsNearCritical ? !complete && totalFloat(id) > 0 && totalFloat(id) <= threshold
+                    : filter.IsNonCritical ? !complete && totalFloat(id) > threshold
+                    : filter.IsUnstarted ? !act.isStarted
+                    : filter.IsInProgress ? act.isStarted && !complete
+                    : complete;
             }
 
             var options = model.ganttOptions;

@@ -313,7 +313,7 @@ namespace Da
                     return default;
                 }
                 var source = sources.FirstOrDefault(s => s.projectId == schedule.Project.Id.ToString() && s.dataDate == schedule.Project.DataDate).path;
-                var name = Path.GetFileNameWithoutExtension(source ?? fileName(analysis));
+                var name = source == null ? fileName(analysis) : Path.GetFileNameWithoutExtension(source);
                 var unique = name;
                 for (var n = 2; !names.Add(unique); n++)
                 {
