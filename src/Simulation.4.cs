@@ -376,9 +376,10 @@ namespace Da
                     }
 
                     var t = intervalStart + pt_minUntilMoment_2;
-                    // A negative sum is read as overflow, for example float near Int32.MaxValue,
-                    // and means no boundary.
-                    if (t < 0) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
+                    // A sum at or before the interval start (float 0 or less, or a negative sum
+                    // read as overflow, for example float near Int32.MaxValue) could never be
+                    // left and means no boundary.
+                    if (t <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
                 }
                 int nextDayBoundaryDate;
                 // Next midnight in minutes from the base date, shifted by baseDateDayOffset. For

@@ -26,15 +26,31 @@ namespace Da.Tests
             files.WriteProject($"p{proj}.xer", proj, H(dataDateHours), H(0),
                 "Always\t24\t168\t720\t8760\t" + XerTestFiles.EveryDay(dayShift ? "08:00|f|16:00" : "00:00|f|00:00"), tasks, rels, progressOverride);
 
-        /// <summary>Loads, analyses and simulates the files as the program joins them; the single period's simulation.</summary>
-        static (DiffSimulation sim, Func<string, int> actId) Simulate(params string[] files)
+        /// <summary>A .xer file of one project on a calendar working Monday to Friday 08:00-16:00.</summary>
+        static string Weekdays(XerTestFiles files, int proj, int dataDateHours, string[] tasks, string[] rels) =>
+            files.WriteProject($"p{proj}.xer", proj, H(dataDateHours), H(0), "Day\t8\t40\t172\t2000\t(0||CalendarData()((0||DaysOfWeek()("
+                + string.Concat(Enumerable.Range(1, 7).Select(d => d == 1 || d == 7 ? $"(0||{d}()())" : $"(0||{d}()((0||0(s|08:00|f|16:00)())))")) + "))))", tasks, rels);
+
+        /// <summary>Loads, analyses and simulates the files as the program joins them: the dataset and its simulations.</summary>
+        static (DelayCalculation.PartitionedDataset, DelayCalculation.ScheduleInputsOutputsCache, Func<string, int>) SimulateDataset(params string[] files)
         {
             var loaded = DelayCalculation.loadDataset(FSharpValueOption<Encoding>.ValueNone, files).ResultValue;
             var dataset = DelayCalculation.partition(DelayCalculation.analyzeStructure(loaded));
             var parameters = new SimulationParameters(new Engine.Settings(Engine.BackwardPassTarget.ProjectFinish), 480);
-            var cache = simulateDataset(CancellationToken.None, FuncConvert.FromAction<double>(_ => { }), parameters, dataset);
-            return (cache.simulations.rawArrayUnsafe.Single(), code => System.Array.IndexOf(loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, code));
+            // A loop that cannot leave an interval is cancelled, and the test fails, rather than hanging.
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            var cache = simulateDataset(timeout.Token, FuncConvert.FromAction<double>(_ => { }), parameters, dataset);
+            return (dataset, cache, code => System.Array.IndexOf(loaded.unifiedSchedule.activities.codes.rawArrayUnsafe, code));
         }
+
+        /// <summary>The single period's simulation of the files.</summary>
+        static (DiffSimulation sim, Func<string, int> actId) Simulate(params string[] files)
+        {
+            var (_, cache, id) = SimulateDataset(files);
+            return (cache.simulations.rawArrayUnsafe.Single(), id);
+        }
+
+        static ActivityInterval[] Intervals(SimulationEvent e) => ((SimulationEventDetail.Interval)e.detail).Item;
 
         [Fact]
         public void AnActivityFinishingLatePushesTheTargetFinish()
@@ -49,10 +65,64 @@ namespace Da.Tests
             Assert.Equal(sim.targetFinishAfterGo - sim.initialTargetFinish, sim.events.rawArrayUnsafe.Sum(e => e.targetFinishDelta));
             var events = sim.events.rawArrayUnsafe;
             Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical) }, ((SimulationEventDetail.Interval)events[0].detail).Item);
-            // Run out at 16:00, A's finish jumps over the night, then moves on to its actual finish.
-            Assert.Equal(new[] { new StartJump(id("A"), false, false) }, ((SimulationEventDetail.StartJumps)events[1].detail).Item);
-            Assert.Equal((16 * 60, 16 * 60), (events[1].start, events[1].targetFinishDelta));
-            Assert.Equal((16 * 60, 36 * 60, 4 * 60), (events[2].start, events[2].finish, events[2].targetFinishDelta));
+            // Run out at 16:00, A stalls: its finish, at the data date, follows it over the night to its actual finish.
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Stalling, Criticality.Critical) }, Intervals(events[1]));
+            Assert.Equal((16 * 60, 36 * 60, 20 * 60), (events[1].start, events[1].finish, events[1].targetFinishDelta));
+        }
+
+        [Fact]
+        public void WorkOverANightIsInSequence()
+        {
+            // A (18 h) starts on Monday at 09:00, an hour late, and finishes on Wednesday at 11:00 as then planned.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(Weekdays(files, 1, 8, new[] { T(1, "A", 18) }, new string[0]),
+                Weekdays(files, 2, 64, new[] { T(1, "A", 0, start: 9, finish: 59) }, new string[0]));
+
+            var events = sim.events.rawArrayUnsafe;
+            Assert.Equal(new[] { 60 }, events.Select(e => e.targetFinishDelta).Where(d => d != 0));
+            Assert.Equal(new ActivityInterval(id("A"), IntervalStatus.Postponing, Criticality.Critical), Intervals(events[0]).Single());
+            // Boundaries fall in the nights too (Tuesday 03:00).
+            Assert.Contains(events, e => e.start == 27 * 60);
+            Assert.All(events.Skip(1).Where(e => e.finish <= 59 * 60),
+                e => Assert.Equal(new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical), Intervals(e).Single()));
+        }
+
+        [Fact]
+        public void AnOverrunPastTheEndOfTheDayCountsTheNight()
+        {
+            // A was due on Monday at 16:00 and finishes on Tuesday at 12:00; B (8 h) follows it.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(Weekdays(files, 1, 8, new[] { T(1, "A", 8, start: 8), T(2, "B", 8) }, new[] { R(1, 1, 2) }),
+                Weekdays(files, 2, 56, new[] { T(1, "A", 0, start: 8, finish: 36), T(2, "B", 4, start: 36) }, new[] { R(1, 1, 2) }));
+
+            Assert.Equal((40 * 60, 60 * 60), (sim.initialTargetFinish, sim.targetFinishAfterGo));
+            var events = sim.events.rawArrayUnsafe;
+            Assert.Equal(sim.targetFinishAfterGo - sim.initialTargetFinish, events.Sum(e => e.targetFinishDelta));
+            // A stalls over the night; at Tuesday 08:00 B's finish jumps over the next night, then A stalls until 12:00.
+            var stalling = new[] { new ActivityInterval(id("A"), IntervalStatus.Stalling, Criticality.Critical) };
+            Assert.Equal(((16 * 60, 32 * 60), 0), ((events[1].start, events[1].finish), events[1].targetFinishDelta));
+            Assert.Equal(stalling, Intervals(events[1]));
+            Assert.Equal((32 * 60, 16 * 60), (events[2].start, events[2].targetFinishDelta));
+            Assert.Equal(new FinishJump(id("A"), false, false), ((SimulationEventDetail.FinishJumps)events[2].detail).Item.Single());
+            Assert.Equal(((32 * 60, 36 * 60), 4 * 60), ((events[3].start, events[3].finish), events[3].targetFinishDelta));
+            Assert.Equal(stalling, Intervals(events[3]));
+        }
+
+        [Fact]
+        public void ACriticalStallWhileNothingShiftsEndsAtTheNextBoundary()
+        {
+            // A (4 h) runs out at Monday 12:00 and finishes at 14:00.
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(Weekdays(files, 1, 8, new[] { T(1, "A", 4, start: 8) }, new string[0]),
+                Weekdays(files, 2, 16, new[] { T(1, "A", 0, start: 8, finish: 14) }, new string[0]));
+            Assert.Equal(((12 * 60, 14 * 60), 2 * 60), ((sim.events.rawArrayUnsafe[1].start, sim.events.rawArrayUnsafe[1].finish), sim.events.rawArrayUnsafe[1].targetFinishDelta));
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Stalling, Criticality.Critical) }, Intervals(sim.events.rawArrayUnsafe[1]));
+
+            // B (2 h), started out of sequence, has worked its hours when A finishes at 16:00, and then stalls.
+            (sim, id) = Simulate(Weekdays(files, 3, 8, new[] { T(1, "A", 8, start: 0), T(2, "B", 2, start: 0) }, new[] { R(1, 1, 2) }),
+                Weekdays(files, 4, 40, new[] { T(1, "A", 0, start: 0, finish: 16), T(2, "B", 0, start: 0, finish: 34) }, new[] { R(1, 1, 2) }));
+            Assert.Equal((16 * 60, 24 * 60), (sim.events.rawArrayUnsafe[2].start, sim.events.rawArrayUnsafe[2].finish));
+            Assert.Equal(new[] { new ActivityInterval(id("B"), IntervalStatus.Stalling, Criticality.Critical) }, Intervals(sim.events.rawArrayUnsafe[2]));
         }
 
         [Fact]

@@ -91,7 +91,8 @@ namespace Primavera.Scheduling
         /// <summary>
         /// Payload bits: 1 the start is at the data date only because a predecessor pushes it;
         /// 2 the start and 4 the finish move forward with the data date (the simulation may set
-        /// them on in-progress activities, which the engine keeps).
+        /// them on in-progress activities, which they move once no work is left, from inside
+        /// working time).
         /// </summary>
         public struct ActShiftingStatus
         {
@@ -240,8 +241,9 @@ namespace Primavera.Scheduling
         public static void scheduleWithImpulse<TCal>(Impulse impulse, ImpulseData impulseData, Settings settings, ScheduleInputs<TCal> inputs,
             ScheduleCalculationBuffers buffers, ForwardPassOutput fwd, BackwardPassOutput bwd, TypedIndexArray<int> prevRemLateFinishes)
         {
-            run(settings, inputs, buffers, fwd, bwd, impulse == Impulse.Finish ? Limit.Right : Limit.Left, impulseData);
-            reportImpulse(impulseData, settings, inputs, buffers, fwd);
+            var limit = impulse == Impulse.Finish ? Limit.Right : Limit.Left;
+            run(settings, inputs, buffers, fwd, bwd, limit, impulseData);
+            reportImpulse(impulseData, settings, inputs, buffers, fwd, limit);
         }
 
         static void run<TCal>(Settings settings, ScheduleInputs<TCal> inputs, ScheduleCalculationBuffers buffers, ForwardPassOutput fwd, BackwardPassOutput bwd,
@@ -363,23 +365,28 @@ namespace Primavera.Scheduling
                     var bySt = start == a;
                     var byFin = b != NegInf && start == b - dur;
                     var seed = impulseData.actIsShifting.rawArrayUnsafe[s].payload;
+                    // The data date moves the start only from inside working time: the minute
+                    // after it (the minute before it for the instant before).
+                    var ddWorking = (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) == dd;
                     if (status == ActivityStatus.NotStarted)
                     {
-                        // The data date moves the start only from inside working time: the minute
-                        // after it (the minute before it for the instant before).
-                        var ddWorking = (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) == dd;
                         var shifts = (bySt && ((a == ddCount && ddWorking) || startRelShifts)) || (byFin && finishRelShifts);
                         buf.startShifting[s] = buf.finishShifting[s] = shifts;
                     }
                     else
                     {
+                        // The simulation's flags move a started activity only once no work is left,
+                        // and only from inside working time.
                         var relShifts = (bySt && startRelShifts) || (byFin && finishRelShifts);
-                        buf.startShifting[s] = (seed & 2) != 0 || relShifts;
-                        buf.finishShifting[s] = (seed & 4) != 0 || relShifts;
+                        var seeded = dur == 0 && ddWorking;
+                        buf.startShifting[s] = (seeded && (seed & 2) != 0) || relShifts;
+                        buf.finishShifting[s] = (seeded && (seed & 4) != 0) || relShifts;
                     }
                 }
+                // The remaining work of a started activity that nothing holds past the data date
+                // resumes at the data date itself, also in non-working time.
                 setDates(act, cal, buf, fwd, dd,
-                    limit == Limit.Left && buf.startShifting[s], limit == Limit.Right && buf.finishShifting[s]);
+                    (limit == Limit.Left && buf.startShifting[s]) || (status == ActivityStatus.InProgress && start == ddCount), limit == Limit.Right && buf.finishShifting[s]);
                 projectFinish = Math.Max(projectFinish, ef[s]);
             }
             fwd.projectFinish = projectFinish == int.MinValue ? dd : projectFinish;
@@ -388,7 +395,8 @@ namespace Primavera.Scheduling
         /// <summary>
         /// Turns the counts into dates: a start at the beginning of a working minute, a finish
         /// at the end of one; a finish milestone sits at a finish (not before the data date).
-        /// leftStart/rightFinish take the other form (the impulse limits).
+        /// leftStart/rightFinish take the other form (the impulse limits; leftStart also puts
+        /// remaining work that resumes at the data date there).
         /// </summary>
         static void setDates(ActivityInputs act, ProcessedCalendar cal, ScheduleCalculationBuffers buf, ForwardPassOutput fwd, int dd, bool leftStart, bool rightFinish)
         {
@@ -608,7 +616,7 @@ namespace Primavera.Scheduling
         }
 
         /// <summary>Shifting statuses, pushes, eligibility and the horizons after an impulse.</summary>
-        static void reportImpulse<TCal>(ImpulseData data, Settings settings, ScheduleInputs<TCal> inputs, ScheduleCalculationBuffers buf, ForwardPassOutput fwd)
+        static void reportImpulse<TCal>(ImpulseData data, Settings settings, ScheduleInputs<TCal> inputs, ScheduleCalculationBuffers buf, ForwardPassOutput fwd, Limit limit)
         {
             var acts = inputs.activities.rawArrayUnsafe;
             var cals = inputs.calendars.rawArrayUnsafe;
@@ -668,7 +676,12 @@ namespace Primavera.Scheduling
                 }
                 data.actIsBeingPushed.rawArrayUnsafe[s] = pushed;
                 data.actWasEligibleForFinishImpulse.rawArrayUnsafe[s] = atDataDate && !pushed;
-                data.actIsShifting.rawArrayUnsafe[s] = new ActShiftingStatus(buf.startShifting[s], buf.finishShifting[s], pushed);
+                // A started activity with no work left keeps the simulation's flags over
+                // non-working time, where they do not move it.
+                var ddCount = cal.WorkingCount(dd);
+                var kept = status == ActivityStatus.InProgress && durationOf(act) == 0
+                    && (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) != dd ? data.actIsShifting.rawArrayUnsafe[s].payload : 0;
+                data.actIsShifting.rawArrayUnsafe[s] = new ActShiftingStatus(buf.startShifting[s] || (kept & 2) != 0, buf.finishShifting[s] || (kept & 4) != 0, pushed);
                 if (atDataDate && !pushed && status == ActivityStatus.NotStarted && buf.startShifting[s])
                 {
                     var distance = cal.GetRealTimeDistanceToNextNonworkingPeriodUnsafe(dd);
