@@ -25,6 +25,14 @@ namespace Da
             List<int[]> drivingPaths, List<Simulation.DrivingPathsInterval> drivingPathsSequence, List<ValueTuple<int, int>> actOosProgressRecoveryBuffer, FSharpRef<Primavera.Scheduling.BackwardPassOutput> backwardPassOutputA, FSharpRef<Primavera.Scheduling.BackwardPassOutput> backwardPassOutputB, FSharpRef<int> maxProjectFinish, FSharpRef<int> currTargetFinish, 
             FSharpRef<int> nextFutureRemStart, FSharpRef<bool> isCriticalShiftingActivity, FSharpRef<int> currDrivingPaths, FSharpRef<int> currDrivingPathsFirstEvtIdx, FSharpRef<int> numSamples, FSharpRef<int> nextReportingMin, int intervalStart)
         {
+            // Actuals dated at the period start are taken before the first pass, as the loop takes
+            // those of each later boundary at the end of the pass before it.
+            while (upcomingActualStarts.Count > 0 && upcomingActualStarts.Peek().EstimatedDate == intervalStart)
+                startingActivities.Add(upcomingActualStarts.Dequeue().Activity);
+            while (upcomingActualFinishes.Count > 0 && upcomingActualFinishes.Peek().EstimatedDate == intervalStart)
+                finishingActivities.Add(upcomingActualFinishes.Dequeue().Activity);
+            processIntervalFinish(parameters, diff, events, scheduleInputs, engineBuffers, forwardPassOutput, actMinRemainingBeforeStall, actDailyOutOfSequenceProgress, getTargetFinish, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, earlyActuals, oosProgresses, oosConsumptionInstants, drivingPaths, drivingPathsSequence, actOosProgressRecoveryBuffer, backwardPassOutputA, backwardPassOutputB, maxProjectFinish, currTargetFinish, currDrivingPaths, currDrivingPathsFirstEvtIdx, intervalStart, false);
+
             while (true)
             {
                 // Counts loop passes; the count also paces the cancellation check at the end of

@@ -126,6 +126,18 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AnActivityStartedAtThePeriodStartExecutesFromIt()
+        {
+            using var files = new XerTestFiles();
+            var (sim, id) = Simulate(Weekdays(files, 1, 8, new[] { T(1, "A", 8) }, new string[0]),
+                Weekdays(files, 2, 12, new[] { T(1, "A", 4, start: 8) }, new string[0]));
+
+            var interval = sim.events.rawArrayUnsafe.Single();
+            Assert.Equal(((8 * 60, 12 * 60), 0), ((interval.start, interval.finish), interval.targetFinishDelta));
+            Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical) }, Intervals(interval));
+        }
+
+        [Fact]
         public void AStartedActivitysReEstimateIsARevisionAndItsProgressIsNot()
         {
             // A, started at 0 with 10h left, has 10h left again at 4h: 4h more than its progress
