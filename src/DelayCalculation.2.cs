@@ -230,7 +230,8 @@ namespace Da
                     var id = actIds.get(act.Code);
                     codes[act.Id] = id;
                     exists[id] = true;
-                    calendarId[id] = calendarOfXerId.TryGetValue(act.CalendarId, out var cal) ? cal : -1;
+                    // A calendar missing from the file falls back to the project's, as ScheduleInputs.ofSchedule does.
+                    calendarId[id] = calendarOfXerId.TryGetValue(act.CalendarId, out var cal) || calendarOfXerId.TryGetValue(xer.Project.DefaultCalendarId, out cal) ? cal : -1;
                     type[id] = act.ActivityType;
                     constraint[id] = act.Constraint;
                     packedConstraint[id] = ScheduleInputs.packConstraint(act.Constraint, baseDate);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -135,6 +136,21 @@ namespace Da.Tests
             var interval = sim.events.rawArrayUnsafe.Single();
             Assert.Equal(((8 * 60, 12 * 60), 0), ((interval.start, interval.finish), interval.targetFinishDelta));
             Assert.Equal(new[] { new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical) }, Intervals(interval));
+        }
+
+        [Fact]
+        public void ATaskOnACalendarMissingFromTheFileTakesTheProjectsCalendar()
+        {
+            using var files = new XerTestFiles();
+            string onCalendar9(string path)
+            {
+                File.WriteAllText(path, File.ReadAllText(path).Replace("\t1\t1\t1\t8\r\n", "\t1\t1\t9\t8\r\n"));
+                return path;
+            }
+            var (sim, _) = Simulate(onCalendar9(Weekdays(files, 1, 8, new[] { T(1, "A", 8) }, new string[0])),
+                onCalendar9(Weekdays(files, 2, 12, new[] { T(1, "A", 8) }, new string[0])));
+
+            Assert.Equal(16 * 60, sim.initialTargetFinish);
         }
 
         [Fact]
