@@ -76,16 +76,19 @@ namespace Da.Tests
         {
             // A (18 h) starts on Monday at 09:00, an hour late, and finishes on Wednesday at 11:00 as then planned.
             using var files = new XerTestFiles();
-            var (sim, id) = Simulate(Weekdays(files, 1, 8, new[] { T(1, "A", 18) }, new string[0]),
+            var (dataset, cache, id) = SimulateDataset(Weekdays(files, 1, 8, new[] { T(1, "A", 18) }, new string[0]),
                 Weekdays(files, 2, 64, new[] { T(1, "A", 0, start: 9, finish: 59) }, new string[0]));
 
-            var events = sim.events.rawArrayUnsafe;
+            var events = cache.simulations.rawArrayUnsafe.Single().events.rawArrayUnsafe;
             Assert.Equal(new[] { 60 }, events.Select(e => e.targetFinishDelta).Where(d => d != 0));
             Assert.Equal(new ActivityInterval(id("A"), IntervalStatus.Postponing, Criticality.Critical), Intervals(events[0]).Single());
             // Boundaries fall in the nights too (Tuesday 03:00).
             Assert.Contains(events, e => e.start == 27 * 60);
             Assert.All(events.Skip(1).Where(e => e.finish <= 59 * 60),
                 e => Assert.Equal(new ActivityInterval(id("A"), IntervalStatus.Normal, Criticality.Critical), Intervals(e).Single()));
+            // The report's impact chart, the events' changes added up, follows the target finish: Wednesday 10:00, then 11:00.
+            var report = Report.Export.Main.buildReportData(dataset, cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM());
+            Assert.Equal(new[] { 58 * 60, 59 * 60 }, report.periods.rawArrayUnsafe.Single().impactChartData.samples.ToArray().Select(s => s.targetFinish).Distinct());
         }
 
         [Fact]
