@@ -25,6 +25,14 @@ namespace Da
             List<int[]> drivingPaths, List<Simulation.DrivingPathsInterval> drivingPathsSequence, List<ValueTuple<int, int>> actOosProgressRecoveryBuffer, FSharpRef<Primavera.Scheduling.BackwardPassOutput> backwardPassOutputA, FSharpRef<Primavera.Scheduling.BackwardPassOutput> backwardPassOutputB, FSharpRef<int> maxProjectFinish, FSharpRef<int> currTargetFinish, 
             FSharpRef<int> nextFutureRemStart, FSharpRef<bool> isCriticalShiftingActivity, FSharpRef<int> currDrivingPaths, FSharpRef<int> currDrivingPathsFirstEvtIdx, FSharpRef<int> numSamples, FSharpRef<int> nextReportingMin, int intervalStart)
         {
+            // Actuals dated at the period start are taken before the first pass, as the loop takes
+            // those of each later boundary at the end of the pass before it.
+            while (upcomingActualStarts.Count > 0 && upcomingActualStarts.Peek().EstimatedDate == intervalStart)
+                startingActivities.Add(upcomingActualStarts.Dequeue().Activity);
+            while (upcomingActualFinishes.Count > 0 && upcomingActualFinishes.Peek().EstimatedDate == intervalStart)
+                finishingActivities.Add(upcomingActualFinishes.Dequeue().Activity);
+            processIntervalFinish(parameters, diff, events, scheduleInputs, engineBuffers, forwardPassOutput, actMinRemainingBeforeStall, actDailyOutOfSequenceProgress, getTargetFinish, startingActivities, finishingActivities, startingEarlyActivities, finishingEarlyActivities, earlyActuals, oosProgresses, oosConsumptionInstants, drivingPaths, drivingPathsSequence, actOosProgressRecoveryBuffer, backwardPassOutputA, backwardPassOutputB, maxProjectFinish, currTargetFinish, currDrivingPaths, currDrivingPathsFirstEvtIdx, intervalStart, false);
+
             while (true)
             {
                 // Counts loop passes; the count also paces the cancellation check at the end of
@@ -376,9 +384,10 @@ namespace Da
                     }
 
                     var t = intervalStart + pt_minUntilMoment_2;
-                    // A negative sum is read as overflow, for example float near Int32.MaxValue,
-                    // and means no boundary.
-                    if (t < 0) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
+                    // A sum at or before the interval start (float 0 or less, or a negative sum
+                    // read as overflow, for example float near Int32.MaxValue) could never be
+                    // left and means no boundary.
+                    if (t <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
                 }
                 int nextDayBoundaryDate;
                 // Next midnight in minutes from the base date, shifted by baseDateDayOffset. For
