@@ -46,6 +46,8 @@ namespace Da
             public FSharpValueOption<ElementHandle> targetActivity { get; init; }
             public double nearCriticalDays { get; init; }
             public FSharpValueOption<double> nearCriticalEdit { get; init; }
+            /// <summary>The threshold a near-critical re-analysis runs with; it becomes nearCriticalDays when that completes.</summary>
+            public double nearCriticalPending { get; init; }
 
             // Screens.
             public Screen screen { get; init; } = Screen.Timeline;
@@ -106,14 +108,18 @@ namespace Da
             return Elmish.Cmd.OfFunc.result<Msg>(msg);
         }
 
-        /// <summary>Runs work in the background; its message, or ErrorOccurred if it throws, comes back to update.</summary>
+        /// <summary>
+        /// Runs work in the background; its message, or ErrorOccurred if it throws, comes back to update.
+        /// Cancelled work ends quietly: its OperationCanceledException arrives wrapped in the task's AggregateException.
+        /// </summary>
         static Cmd ofTask(Func<Msg> work)
         {
             return Elmish.Cmd.OfAsync.either<Unit, Msg, Msg>(
                 FSharpFunc<Unit, FSharpAsync<Msg>>.FromConverter(_ => FSharpAsync.AwaitTask(Task.Run(work))),
                 null,
                 FSharpFunc<Msg, Msg>.FromConverter(msg => msg),
-                FSharpFunc<Exception, Msg>.FromConverter(ex => ex is OperationCanceledException ? Msg.NoOp : Msg.NewErrorOccurred(ex)));
+                FSharpFunc<Exception, Msg>.FromConverter(ex => (ex is AggregateException aggregate ? aggregate.InnerException : ex) is OperationCanceledException
+                    ? Msg.NoOp : Msg.NewErrorOccurred(ex)));
         }
 
         /// <summary>
@@ -145,10 +151,14 @@ namespace Da
             return Msg.NewDatasetInitialized(analysis.duration, analysis.datasetId, analysis.name, analysis.cache, analysis.partitioned);
         }
 
-        /// <summary>Starts the analysis of the set the dataset dialog loaded; the previous title comes back if it is cancelled.</summary>
+        /// <summary>
+        /// Starts the analysis of the set the dataset dialog loaded, to its project finish (a target
+        /// activity belongs to the set it was chosen in); the previous title comes back if it is cancelled.
+        /// </summary>
         static Tuple<Model, Cmd> startAnalysis(Model model, DatasetManagement.StoredDataset stored, string name, DelayCalculation.LoadedDataset loaded)
         {
             cancel(model.processing);
+            model = model with { backwardPassTarget = Engine.BackwardPassTarget.ProjectFinish, targetActivity = default };
             var cts = new CancellationTokenSource();
             var parameters = Program.parameters(model, loaded);
             return result(
@@ -190,6 +200,17 @@ namespace Da
                     var next = analyse(analysis.datasetId, analysis.name, analysis.partitioned, parameters, cts.Token);
                     return Msg.NewCompoundMsg(new[] { initialized(next), completed(next.partitioned) });
                 }));
+        }
+
+        /// <summary>
+        /// Re-analyses with a near-critical threshold of days; the model keeps the threshold of the
+        /// analysis it shows until that re-analysis completes (with no analysis, the days are taken at once).
+        /// </summary>
+        static Tuple<Model, Cmd> reanalyseNearCritical(Model model, double days)
+        {
+            var (next, cmd) = reanalyse(model with { nearCriticalDays = days, nearCriticalEdit = default, nearCriticalPending = days },
+                RestorationStep.NoRestoration, Msg.NewReanalysisCompletedAfterNearCriticalEdit);
+            return result(next.analysis.IsSome ? next with { nearCriticalDays = model.nearCriticalDays } : next, cmd);
         }
 
         /// <summary>Hands a message to the dataset dialog, or takes its external message for the application.</summary>
@@ -251,9 +272,12 @@ namespace Da
             return FSharpValueOption<T>.NewValueSome(value);
         }
 
-        /// <summary>Starts an export in the background; its outcome comes back through completed, Cancelled if cancelled first.</summary>
+        /// <summary>
+        /// Starts an export in the background; its outcome comes back through completed, Cancelled if cancelled first,
+        /// and an export that throws ends with the error failed makes of the exception.
+        /// </summary>
         static Tuple<FSharpValueOption<ExportState<TError>>, Cmd> startExport<TError>(FSharpValueOption<ExportState<TError>> export,
-            Func<string, CancellationToken, FSharpValueOption<TError>> run, Func<Types.Cancellable<FSharpValueOption<TError>>, Msg> completed)
+            Func<string, CancellationToken, FSharpValueOption<TError>> run, Func<Exception, TError> failed, Func<Types.Cancellable<FSharpValueOption<TError>>, Msg> completed)
         {
             if (export.IsNone || export.Value.running.IsSome)
             {
@@ -263,7 +287,15 @@ namespace Da
             var folder = export.Value.folder;
             var cmd = ofTask(() =>
             {
-                var error = run(folder, cts.Token);
+                FSharpValueOption<TError> error;
+                try
+                {
+                    error = run(folder, cts.Token);
+                }
+                catch (Exception ex)
+                {
+                    error = some(failed(ex));
+                }
                 return completed(cts.IsCancellationRequested
                     ? Types.Cancellable<FSharpValueOption<TError>>.Cancelled
                     : Types.Cancellable<FSharpValueOption<TError>>.NewCompleted(error));
@@ -352,6 +384,7 @@ namespace Da
                         analysis = some(new Analysis(initialized.item2, initialized.item3, initialized.item1, initialized.item4, initialized.item5)),
                         processing = default,
                         restorationStep = default,
+                        error = default,
                         title = initialized.item3,
                         status = $"Analysed in {initialized.item1.TotalSeconds:0.0} s",
                     });
@@ -379,8 +412,9 @@ namespace Da
                 case Msg.EditNearCritical edit:
                     return result(model with { nearCriticalEdit = some(edit.item) });
                 case Msg.ReanalysisCompletedAfterTargetChanged:
-                case Msg.ReanalysisCompletedAfterNearCriticalEdit:
                     return result(model with { status = "Re-analysed" });
+                case Msg.ReanalysisCompletedAfterNearCriticalEdit:
+                    return result(model with { status = "Re-analysed", nearCriticalDays = model.nearCriticalPending });
                 case Msg.ChangeRevisionSortKey key:
                     return result(model with { revisionSortKeys = TimelineModule.updateRevisionKey(key.item1, key._keyNumber, key.item3, model.revisionSortKeys) });
                 case Msg.ChangeRevisionSortKeyDirection direction:
@@ -408,6 +442,11 @@ namespace Da
                 case Msg.OnGanttExportComplete gantt:
                     return result(model with { ganttExport = endExport(model.ganttExport, gantt.item) });
                 case Msg.ErrorOccurred error:
+                    // An analysis that fails ends its processing and gives back what its restoration step holds.
+                    if (model.processing.IsSome)
+                    {
+                        model = update(Msg.NewCancelDatasetProcessing(model.restorationStep.IsSome ? model.restorationStep.Value : RestorationStep.NoRestoration), model).Item1;
+                    }
                     return result(model with { error = some(error.item), status = error.item?.Message ?? "Error" });
                 case Msg.CompoundMsg compound:
                 {
@@ -493,7 +532,8 @@ namespace Da
                         return result(model);
                     }
                     var analysis = model.analysis.Value;
-                    var (export, cmd) = startExport(model.reportExport, (folder, ct) => exportReport(model, analysis, folder, ct), Msg.NewOnReportExportComplete);
+                    var (export, cmd) = startExport(model.reportExport, (folder, ct) => exportReport(model, analysis, folder, ct),
+                        ex => Report.Core.ExportError.NewUnknown(ex.Message), Msg.NewOnReportExportComplete);
                     return result(model with { reportExport = export }, cmd);
                 }
                 case 17: // CancelReportExport
@@ -519,7 +559,8 @@ namespace Da
                         return result(model);
                     }
                     var analysis = model.analysis.Value;
-                    var (export, cmd) = startExport(model.ganttExport, (folder, ct) => exportGantt(analysis, folder, ct), Msg.NewOnGanttExportComplete);
+                    var (export, cmd) = startExport(model.ganttExport, (folder, ct) => exportGantt(analysis, folder, ct),
+                        _ => Gantt.ExportError.Unknown, Msg.NewOnGanttExportComplete);
                     return result(model with { ganttExport = export }, cmd);
                 }
                 case 37: // CancelGanttExport
@@ -535,11 +576,9 @@ namespace Da
                 case 51: // SubmitNearCriticalEdit
                     return model.nearCriticalEdit.IsNone
                         ? result(model)
-                        : reanalyse(model with { nearCriticalDays = model.nearCriticalEdit.Value, nearCriticalEdit = default },
-                            RestorationStep.NoRestoration, Msg.NewReanalysisCompletedAfterNearCriticalEdit);
+                        : reanalyseNearCritical(model, model.nearCriticalEdit.Value);
                 case 52: // ClearNearCritical
-                    return reanalyse(model with { nearCriticalDays = 0, nearCriticalEdit = default },
-                        RestorationStep.NoRestoration, Msg.NewReanalysisCompletedAfterNearCriticalEdit);
+                    return reanalyseNearCritical(model, 0);
                 case 59: // PrevAnnotationPage
                     return result(model with { annotationPage = Math.Max(0, model.annotationPage - 1) });
                 case 60: // NextAnnotationPage

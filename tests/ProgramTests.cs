@@ -138,11 +138,84 @@ namespace Da.Tests
             Assert.Equal(Engine.BackwardPassTarget.NewActivity(b), retargeted.backwardPassTarget);
             Assert.True(retargeted.processing.IsNone && retargeted.analysis.Value != model.analysis.Value);
 
-            var (started, _) = Program.update(Msg.NewSetTargetActivityView(new ElementHandle(b)), model);
+            var (started, work) = Program.update(Msg.NewSetTargetActivityView(new ElementHandle(b)), model);
             Assert.True(started.processing.IsSome);
             var (cancelled, _) = Program.update(Msg.NewCancelDatasetProcessing(started.restorationStep.Value), started);
             Assert.True(cancelled.processing.IsNone && started.processing.Value.IsCancellationRequested);
             Assert.Equal(Engine.BackwardPassTarget.ProjectFinish, cancelled.backwardPassTarget);
+
+            // The cancelled work ends quietly: the status stays as the cancel left it.
+            var ended = Program.update(Run(work), cancelled).Item1;
+            Assert.True(ended.error.IsNone && ended.status == "Cancelled");
+        }
+
+        /// <summary>Runs a command and returns the first message it sends.</summary>
+        static Msg Run(Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmd)
+        {
+            var queue = new BlockingCollection<Msg>();
+            foreach (var sub in cmd)
+            {
+                sub.Invoke(FSharpFunc<Msg, Unit>.FromConverter(m => { queue.Add(m); return null; }));
+            }
+            Assert.True(queue.TryTake(out var msg, TimeSpan.FromSeconds(60)), "no message");
+            return msg;
+        }
+
+        [Fact]
+        public void AnErrorStaysUntilWorkSucceedsAndFailedWorkEndsWithItsRestoration()
+        {
+            using var files = new XerTestFiles();
+            var init = Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1 with
+            {
+                error = FSharpValueOption<Exception>.NewValueSome(new IOException("unreadable")),
+            };
+            var model = Load(files, init, Xer(files, "week1.xer", 0, ""), Xer(files, "week2.xer", 24, ""));
+            Assert.True(model.error.IsNone);
+
+            var (started, _) = Program.update(Msg.NewSetTargetActivityView(new ElementHandle(1)), model);
+            var failed = Program.update(Msg.NewErrorOccurred(new InvalidOperationException("failed")), started).Item1;
+            Assert.True(failed.processing.IsNone && failed.error.IsSome);
+            Assert.Equal((Engine.BackwardPassTarget.ProjectFinish, "failed"), (failed.backwardPassTarget, failed.status));
+
+            // An export that throws (here on the analysis it lacks) ends with its error in its panel.
+            var broken = model with { analysis = FSharpValueOption<Program.Analysis>.NewValueSome(new Program.Analysis(Guid.Empty, "set", TimeSpan.Zero, null, null)) };
+            broken = Send(broken, Msg.LaunchReportExport);
+            broken = Send(broken with { reportExport = FSharpValueOption<Program.ExportState<Report.Core.ExportError>>.NewValueSome(broken.reportExport.Value with { folder = Path.Combine(files.Folder, "report") }) },
+                Msg.ExportReport, m => m.IsOnReportExportComplete);
+            var outcome = broken.reportExport.Value.outcome.Value;
+            Assert.True(broken.reportExport.Value.running.IsNone && outcome.Tag == 1 && outcome.Item.Value.Tag == 7);
+        }
+
+        [Fact]
+        public void ANearCriticalThresholdLandsWhenItsReanalysisCompletes()
+        {
+            using var files = new XerTestFiles();
+            var model = Load(files);
+
+            var (started, _) = Program.update(Msg.NewCompoundMsg(new[] { Msg.NewEditNearCritical(1), Msg.SubmitNearCriticalEdit }), model);
+            Assert.True(started.processing.IsSome && started.nearCriticalDays == 0);
+            var cancelled = Program.update(Msg.NewCancelDatasetProcessing(started.restorationStep.Value), started).Item1;
+            Assert.Equal(0, cancelled.nearCriticalDays);
+
+            var applied = Send(cancelled, Msg.NewCompoundMsg(new[] { Msg.NewEditNearCritical(1), Msg.SubmitNearCriticalEdit }));
+            Assert.True(applied.nearCriticalDays == 1 && applied.analysis.Value != model.analysis.Value);
+            Assert.Equal(0, Send(applied, Msg.ClearNearCritical).nearCriticalDays);
+        }
+
+        [Fact]
+        public void ANewlyLoadedSetIsAnalysedToItsProjectFinish()
+        {
+            using var files = new XerTestFiles();
+            var model = Send(Load(files), Msg.NewSetTargetActivityView(new ElementHandle(1)), m => m.IsCompoundMsg);
+            Assert.Equal(Engine.BackwardPassTarget.NewActivity(1), model.backwardPassTarget);
+
+            string single(string name) => files.WriteProject(name, 2, "2026-01-05 00:00", "2026-01-05 00:00",
+                "Always\t24\t168\t720\t8760\t" + XerTestFiles.EveryDay("00:00|f|00:00"), new[] { "7\tX\tX\tTT_Task\t8\t\t\t\t" }, new string[0]);
+            model = Load(files, model, single("x1.xer"), single("x2.xer"));
+
+            Assert.True(model.error.IsNone && model.targetActivity.IsNone);
+            Assert.Equal(Engine.BackwardPassTarget.ProjectFinish, model.backwardPassTarget);
+            Assert.Single(model.analysis.Value.partitioned.analyzed.loaded.unifiedSchedule.activities.codes.rawArrayUnsafe);
         }
 
         [Fact]
