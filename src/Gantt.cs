@@ -14,11 +14,13 @@ namespace Da
 
   public static partial class Gantt
   {
+    [CompilationMapping(SourceConstructFlags.SumType)]
     public sealed partial class BuiltInActivityFilter : IEquatable<BuiltInActivityFilter>, IStructuralEquatable, IComparable<BuiltInActivityFilter>, IComparable, IStructuralComparable
     {
       public static BuiltInActivityFilter DrivingPathFromPeriod
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
         get
         {
           return _unique_DrivingPathFromPeriod;
@@ -28,6 +30,7 @@ namespace Da
       public static BuiltInActivityFilter DrivingPathFromAllPeriods
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
         get
         {
           return _unique_DrivingPathFromAllPeriods;
@@ -37,6 +40,7 @@ namespace Da
       public static BuiltInActivityFilter Critical
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
         get
         {
           return _unique_Critical;
@@ -46,6 +50,7 @@ namespace Da
       public static BuiltInActivityFilter NearCritical
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 4)]
         get
         {
           return _unique_NearCritical;
@@ -55,6 +60,7 @@ namespace Da
       public static BuiltInActivityFilter NonCritical
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 5)]
         get
         {
           return _unique_NonCritical;
@@ -64,6 +70,7 @@ namespace Da
       public static BuiltInActivityFilter Unstarted
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 6)]
         get
         {
           return _unique_Unstarted;
@@ -73,6 +80,7 @@ namespace Da
       public static BuiltInActivityFilter InProgress
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 7)]
         get
         {
           return _unique_InProgress;
@@ -82,6 +90,7 @@ namespace Da
       public static BuiltInActivityFilter Complete
       {
         [DebuggerNonUserCode]
+        [CompilationMapping(SourceConstructFlags.UnionCase, 8)]
         get
         {
           return _unique_Complete;
@@ -486,6 +495,7 @@ namespace Da
     [Serializable]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [DebuggerDisplay("{__DebugDisplay(),nq}")]
+    [CompilationMapping(SourceConstructFlags.SumType)]
     public partial class ExportError : IEquatable<ExportError>, IStructuralEquatable
     {
       /// <summary>
@@ -493,7 +503,7 @@ namespace Da
       /// reserved for ScheduleExportFailed, which carries a payload and is built through
       /// NewScheduleExportFailed.
       /// </summary>
-      public static ExportError CouldNotCreateDirectory { get; } = new ExportError(0);
+      public static ExportError CouldNotCreateDirectory { [CompilationMapping(SourceConstructFlags.UnionCase, 0)] get; } = new ExportError(0);
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       internal readonly int _tag;
@@ -514,7 +524,7 @@ namespace Da
         }
       }
 
-      public static ExportError DirectoryOverwriteScanFailed { get; } = new ExportError(1);
+      public static ExportError DirectoryOverwriteScanFailed { [CompilationMapping(SourceConstructFlags.UnionCase, 1)] get; } = new ExportError(1);
 
       public bool IsDirectoryOverwriteScanFailed
       {
@@ -529,6 +539,7 @@ namespace Da
       /// Each call allocates a new ScheduleExportFailed instance wrapping the given error. Unlike
       /// the singleton cases, callers should not compare these by reference.
       /// </summary>
+      [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
       public static ExportError NewScheduleExportFailed(Primavera.XerOutput.ExportScheduleError item)
       {
         return new ScheduleExportFailed(item);
@@ -543,7 +554,7 @@ namespace Da
         }
       }
 
-      public static ExportError Unknown { get; } = new ExportError(3);
+      public static ExportError Unknown { [CompilationMapping(SourceConstructFlags.UnionCase, 3)] get; } = new ExportError(3);
 
       public bool IsUnknown
       {

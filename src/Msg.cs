@@ -22,8 +22,10 @@ namespace Da
                     this._focusBehvaior = focusBehvaior;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 62, 0)]
                 public FSharpValueOption<int> Item1 { get => item1; }
 
+                [CompilationMapping(SourceConstructFlags.Field, 62, 1)]
                 public ActivityFocusBehavior focusBehvaior { get => _focusBehvaior; }
             }
 
@@ -46,10 +48,13 @@ namespace Da
                     this.item3 = item3;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 63, 0)]
                 public SyntheticEventKind Item1 { get => item1; }
 
+                [CompilationMapping(SourceConstructFlags.Field, 63, 1)]
                 public int keyNumber { get => _keyNumber; }
 
+                [CompilationMapping(SourceConstructFlags.Field, 63, 2)]
                 public RevisionKey Item3 { get => item3; }
             }
 
@@ -72,10 +77,13 @@ namespace Da
                     this.item3 = item3;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 64, 0)]
                 public SyntheticEventKind Item1 { get => item1; }
 
+                [CompilationMapping(SourceConstructFlags.Field, 64, 1)]
                 public int keyNumber { get => _keyNumber; }
 
+                [CompilationMapping(SourceConstructFlags.Field, 64, 2)]
                 public RevisionKeyDirection Item3 { get => item3; }
             }
 
@@ -91,6 +99,7 @@ namespace Da
                     this.item = item;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 69, 0)]
                 public Exception Item { get => item; }
             }
 
@@ -107,6 +116,7 @@ namespace Da
                     this.item = item;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 70, 0)]
                 public IEnumerable<Msg> Item { get => item; }
             }
         }

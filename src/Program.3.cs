@@ -38,6 +38,7 @@ namespace Da {
         public partial class Msg : IEquatable<Msg>, IStructuralEquatable {
 
             /// After the user selected a target activity, we get the ElementHandle from the ActivityView
+            [CompilationMapping(SourceConstructFlags.UnionCase, 47)]
             public static Msg NewSetTargetActivityView(Da.Shared.ElementHandle item) {
                 // Only the handle is carried; the activity itself is looked up by whoever handles
                 // the message, so a stale handle reaches the handler unchanged.
@@ -54,6 +55,7 @@ namespace Da {
             /// IsStartNearCriticalEdit or Tag rather than expect a fresh object.
             /// </summary>
             public static Msg StartNearCriticalEdit {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 48)]
                 get { return _unique_StartNearCriticalEdit; }
             }
 
@@ -65,6 +67,7 @@ namespace Da {
             /// The value comes straight from the slider and is not range-checked here; any bounds
             /// must be enforced by the handler before submit.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 49)]
             public static Msg NewEditNearCritical(double item) {
                 return new Msg.EditNearCritical(item);
             }
@@ -74,6 +77,7 @@ namespace Da {
             }
 
             public static Msg CancelNearCriticalEdit {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 50)]
                 get { return _unique_CancelNearCriticalEdit; }
             }
 
@@ -82,6 +86,7 @@ namespace Da {
             }
 
             public static Msg SubmitNearCriticalEdit {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 51)]
                 get { return _unique_SubmitNearCriticalEdit; }
             }
 
@@ -90,6 +95,7 @@ namespace Da {
             }
 
             public static Msg ClearNearCritical {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 52)]
                 get { return _unique_ClearNearCritical; }
             }
 
@@ -99,6 +105,7 @@ namespace Da {
 
             // Panes: The user changes the state of a pane by dragging the boundary between two panes
             // and releasing the mouse. That event sends a state update for the affected pane.
+            [CompilationMapping(SourceConstructFlags.UnionCase, 53)]
             public static Msg NewUpdatePanes(PaneStates item1, string _setting, Da.Shared.ScreenPaneState _state) {
                 // The pane collection, the setting name and the new state travel together so the
                 // handler can update one pane by name without rebuilding the rest.
@@ -110,6 +117,7 @@ namespace Da {
             }
 
             // Plain setters for state components
+            [CompilationMapping(SourceConstructFlags.UnionCase, 54)]
             public static Msg NewUpdateGanttColumns(Da.Shared.GanttColumn[] item) {
                 return new Msg.UpdateGanttColumns(item);
             }
@@ -122,6 +130,7 @@ namespace Da {
             /// The two reanalysis messages carry the same dataset type but have separate tags, so
             /// the handler can tell which user action started the run and finish the matching flow.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 55)]
             public static Msg NewReanalysisCompletedAfterTargetChanged(DelayCalculation.PartitionedDataset item) {
                 return new Msg.ReanalysisCompletedAfterTargetChanged(item);
             }
@@ -130,6 +139,7 @@ namespace Da {
                 get { return Tag == 55; }
             }
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 56)]
             public static Msg NewReanalysisCompletedAfterNearCriticalEdit(DelayCalculation.PartitionedDataset item) {
                 return new Msg.ReanalysisCompletedAfterNearCriticalEdit(item);
             }
@@ -138,6 +148,7 @@ namespace Da {
                 get { return Tag == 56; }
             }
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 57)]
             public static Msg NewSelectNetworkNode(Da.Shared.NodeClickType item1, int item2) {
                 return new Msg.SelectNetworkNode(item1, item2);
             }
@@ -146,6 +157,7 @@ namespace Da {
                 get { return Tag == 57; }
             }
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 58)]
             public static Msg NewSetAnnotationPages(Da.Shared.AnnotationPage[] item) {
                 return new Msg.SetAnnotationPages(item);
             }
@@ -156,6 +168,7 @@ namespace Da {
 
             // From TimelineTopbar Buttons: < (Prev) and > (Next) icons
             public static Msg PrevAnnotationPage {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 59)]
                 get { return _unique_PrevAnnotationPage; }
             }
 
@@ -164,6 +177,7 @@ namespace Da {
             }
 
             public static Msg NextAnnotationPage {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 60)]
                 get { return _unique_NextAnnotationPage; }
             }
 
@@ -175,6 +189,7 @@ namespace Da {
             /// A value option is used so that "no activity" can be sent without a boxed null; the
             /// handler decides what an empty option means.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 61)]
             public static Msg NewGoToNetworkActivity(FSharpValueOption<int> item) {
                 return new Msg.GoToNetworkActivity(item);
             }
@@ -187,6 +202,7 @@ namespace Da {
             /// Besides the optional activity, the focus behaviour tells the Gantt view how to bring
             /// the activity into view.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 62)]
             public static Msg NewGoToGanttActivity(FSharpValueOption<int> item1, Da.Shared.ActivityFocusBehavior _focusBehvaior) {
                 return new Msg.GoToGanttActivity(item1, _focusBehvaior);
             }
@@ -199,6 +215,7 @@ namespace Da {
             /// The key number selects which of several sort keys is changed; it is passed through
             /// unchecked, so out-of-range numbers reach the handler.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 63)]
             public static Msg NewChangeRevisionSortKey(SyntheticEventKind item1, int _keyNumber, Da.Shared.RevisionKey item3) {
                 return new Msg.ChangeRevisionSortKey(item1, _keyNumber, item3);
             }
@@ -211,6 +228,7 @@ namespace Da {
             /// Direction changes use their own case so a key can be flipped without resending the
             /// key itself.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 64)]
             public static Msg NewChangeRevisionSortKeyDirection(SyntheticEventKind item1, int _keyNumber, Da.Shared.RevisionKeyDirection item3) {
                 return new Msg.ChangeRevisionSortKeyDirection(item1, _keyNumber, item3);
             }
@@ -222,6 +240,7 @@ namespace Da {
             // Technical messages
             /// Get latest log events from the logger
             public static Msg FlushLogs {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 65)]
                 get { return _unique_FlushLogs; }
             }
 
@@ -234,6 +253,7 @@ namespace Da {
             /// one.
             /// </summary>
             public static Msg FlushLogsCompleted {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 66)]
                 get { return _unique_FlushLogsCompleted; }
             }
 
@@ -242,6 +262,7 @@ namespace Da {
             }
 
             public static Msg Exit {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 67)]
                 get { return _unique_Exit; }
             }
 
@@ -254,6 +275,7 @@ namespace Da {
             /// distinct cases.
             /// </summary>
             public static Msg ShutDown {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 68)]
                 get { return _unique_ShutDown; }
             }
 
@@ -264,6 +286,7 @@ namespace Da {
             /// <summary>
             /// The exception is carried whole so the handler can report its message and stack.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 69)]
             public static Msg NewErrorOccurred(Exception item) {
                 return new Msg.ErrorOccurred(item);
             }
@@ -277,6 +300,7 @@ namespace Da {
             /// when a handler enumerates it, and an empty one stands for a message with nothing to
             /// do.
             /// </summary>
+            [CompilationMapping(SourceConstructFlags.UnionCase, 70)]
             public static Msg NewCompoundMsg(IEnumerable<Msg> item) {
                 return new Msg.CompoundMsg(item);
             }
@@ -287,6 +311,7 @@ namespace Da {
 
             // Idle doing nothing message
             public static Msg NoOp {
+                [CompilationMapping(SourceConstructFlags.UnionCase, 71)]
                 get { return _unique_NoOp; }
             }
 

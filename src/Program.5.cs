@@ -9,6 +9,7 @@ namespace Da
         {
             public partial class SelectActivity : Program.Msg
             {
+                [CompilationMapping(SourceConstructFlags.Field, 8, 0)]
                 public Da.Shared.SelectActivityArgs Item
                 {
                     get { return item; }
@@ -31,6 +32,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 9, 0)]
                 public Da.Shared.FindActivityArgs Item
                 {
                     get { return item; }
@@ -43,6 +45,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 10, 0)]
                 public Da.Shared.Screen Item
                 {
                     get { return item; }
@@ -59,6 +62,7 @@ namespace Da
                 {
                     this._sectionId = _sectionId;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 11, 0)]
                 public int sectionId
                 {
                     get { return _sectionId; }
@@ -71,6 +75,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 12, 0)]
                 public Da.Shared.CurCumChartSeriesMode Item
                 {
                     get { return item; }
@@ -83,6 +88,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 13, 0)]
                 public Da.Shared.CurCumChartXAxisMode Item
                 {
                     get { return item; }
@@ -100,6 +106,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 16, 0)]
                 public Types.Cancellable<FSharpValueOption<Da.Report.Core.ExportError>> Item
                 {
                     get { return item; }
@@ -116,6 +123,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 19, 0)]
                 public FSharpValueOption<int> Item
                 {
                     get { return item; }
@@ -128,6 +136,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 22, 0)]
                 public Da.Shared.SelectedActivityDetailsSubView Item
                 {
                     get { return item; }
@@ -141,12 +150,14 @@ namespace Da
                 /// </summary>
                 internal readonly bool item;
                 internal SetGanttLock(bool item) : base(23) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 23, 0)]
                 public bool Item { get { return item; } }
             }
             public class SetGanttSortField : Program.Msg
             {
                 internal readonly Da.Shared.ActivitySortField item;
                 internal SetGanttSortField(Da.Shared.ActivitySortField item) : base(24) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 24, 0)]
                 public Da.Shared.ActivitySortField Item { get { return item; } }
             }
             /// <summary>
@@ -157,12 +168,14 @@ namespace Da
             {
                 internal readonly bool item;
                 internal SetGanttSortFieldIsAscending(bool item) : base(25) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 25, 0)]
                 public bool Item { get { return item; } }
             }
             public class SetGanttIsGroupedByWbs : Program.Msg
             {
                 internal readonly bool item;
                 internal SetGanttIsGroupedByWbs(bool item) : base(26) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 26, 0)]
                 public bool Item { get { return item; } }
             }
             /// <summary>
@@ -173,6 +186,7 @@ namespace Da
             {
                 internal readonly bool item;
                 internal SetGanttIsFilteringEnabled(bool item) : base(27) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 27, 0)]
                 public bool Item { get { return item; } }
             }
             /// <summary>
@@ -183,6 +197,7 @@ namespace Da
             {
                 internal readonly bool item;
                 internal SetGanttMustAllFiltersMatch(bool item) : base(28) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 28, 0)]
                 public bool Item { get { return item; } }
             }
             /// <summary>
@@ -201,13 +216,16 @@ namespace Da
                     this.item1 = item1;
                     this.item2 = item2;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 29, 0)]
                 public Gantt.BuiltInActivityFilter Item1 { get { return item1; } }
+                [CompilationMapping(SourceConstructFlags.Field, 29, 1)]
                 public bool Item2 { get { return item2; } }
             }
             public class SetGanttShowExceptionLines : Program.Msg
             {
                 internal readonly bool item;
                 internal SetGanttShowExceptionLines(bool item) : base(30) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 30, 0)]
                 public bool Item { get { return item; } }
             }
             public class OnGanttExportComplete : Program.Msg
@@ -222,6 +240,7 @@ namespace Da
                 {
                     this.item = item;
                 }
+                [CompilationMapping(SourceConstructFlags.Field, 36, 0)]
                 public Types.Cancellable<FSharpValueOption<Gantt.ExportError>> Item
                 {
                     get { return item; }
@@ -231,6 +250,7 @@ namespace Da
             {
                 internal readonly Da.Shared.LabelsMode item;
                 internal SetLabelsMode(Da.Shared.LabelsMode item) : base(39) { this.item = item; }
+                [CompilationMapping(SourceConstructFlags.Field, 39, 0)]
                 public Da.Shared.LabelsMode Item { get { return item; } }
             }
             public partial class SetColorsMode : Program.Msg

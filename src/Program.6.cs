@@ -18,6 +18,8 @@ namespace Da
                     this.item = item;
                 }
 
+                // No Field mapping: the dialog's Msg formats itself with %+A without a union's
+                // CompilationMapping attributes, so printing it would recurse; this case prints as its name.
                 public Da.DatasetManagement.Msg Item => item;
             }
 
@@ -43,10 +45,15 @@ namespace Da
                     this.item5 = item5;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 5, 0)]
                 public TimeSpan Item1 => item1;
+                [CompilationMapping(SourceConstructFlags.Field, 5, 1)]
                 public Guid Item2 => item2;
+                [CompilationMapping(SourceConstructFlags.Field, 5, 2)]
                 public string Item3 => item3;
+                [CompilationMapping(SourceConstructFlags.Field, 5, 3)]
                 public DelayCalculation.ScheduleInputsOutputsCache Item4 => item4;
+                [CompilationMapping(SourceConstructFlags.Field, 5, 4)]
                 public DelayCalculation.PartitionedDataset Item5 => item5;
             }
 
@@ -59,6 +66,7 @@ namespace Da
                     this.item = item;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 6, 0)]
                 public RestorationStep Item => item;
             }
 
@@ -72,6 +80,7 @@ namespace Da
                     this.item = item;
                 }
 
+                [CompilationMapping(SourceConstructFlags.Field, 7, 0)]
                 public FSharpValueOption<SelectTimelineNodeArgs<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> Item => item;
             }
 
@@ -115,6 +124,7 @@ namespace Da
         /// What cancelling a dataset's processing puts back: nothing, the previous title, or the
         /// previous backward-pass target with the activity it was on.
         /// </summary>
+        [CompilationMapping(SourceConstructFlags.SumType)]
         public partial class RestorationStep
         {
             internal readonly int _tag;
@@ -126,13 +136,15 @@ namespace Da
 
             public int Tag => _tag;
 
-            public static RestorationStep NoRestoration { get; } = new RestorationStep(0);
+            public static RestorationStep NoRestoration { [CompilationMapping(SourceConstructFlags.UnionCase, 0)] get; } = new RestorationStep(0);
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             public static RestorationStep NewRestorePrevTitle(string item)
             {
                 return new RestorePrevTitle(item);
             }
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
             public static RestorationStep NewRestoreBackwardPassTarget(Primavera.Scheduling.Engine.BackwardPassTarget item1, Da.Shared.ElementHandle item2)
             {
                 return new RestoreBackwardPassTarget(item1, item2);

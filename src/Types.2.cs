@@ -77,9 +77,11 @@ namespace Da
         };
 
         /// <summary>The outcome of an operation the user can cancel: Cancelled (tag 0) or Completed (tag 1).</summary>
+        [CompilationMapping(SourceConstructFlags.SumType)]
         public sealed class Cancellable<T> : IStructuralEquatable
         {
             public int Tag { get; }
+            [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
             public T Item { get; }
 
             Cancellable(int tag, T item)
@@ -88,7 +90,8 @@ namespace Da
                 Item = item;
             }
 
-            public static Cancellable<T> Cancelled { get; } = new Cancellable<T>(0, default);
+            public static Cancellable<T> Cancelled { [CompilationMapping(SourceConstructFlags.UnionCase, 0)] get; } = new Cancellable<T>(0, default);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             public static Cancellable<T> NewCompleted(T item) => new Cancellable<T>(1, item);
 
             public bool Equals(object other, IEqualityComparer comp) =>

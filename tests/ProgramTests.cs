@@ -254,6 +254,30 @@ namespace Da.Tests
             var error = outcome.Item.Value;
             Assert.Equal((1, 0, folder), (outcome.Tag, error.Tag, error.Item));
             Assert.True(model.reportExport.Value.running.IsNone);
+            Assert.Equal("Failed: CouldNotCreateDirectory", "Failed: " + error);
+        }
+
+        [Fact]
+        public void AScheduleExportErrorAndTheMessagesPrintAsTheirCases()
+        {
+            using var files = new XerTestFiles();
+            var model = Program.init(new Types.ApplicationContext("")).Item1 with
+            {
+                analysis = FSharpValueOption<Program.Analysis>.NewValueSome(new Program.Analysis(Guid.Empty, "set", TimeSpan.Zero, null, null)),
+            };
+            model = Send(model, Msg.LaunchGanttExport);
+            var folder = Path.Combine(files.Write("file", "x"), "schedules");
+            model = Send(model with { ganttExport = FSharpValueOption<Program.ExportState<Gantt.ExportError>>.NewValueSome(model.ganttExport.Value with { folder = folder }) },
+                Msg.ExportGantt, m => m.IsOnGanttExportComplete);
+
+            var outcome = model.ganttExport.Value.outcome.Value;
+            Assert.Equal("Failed: CouldNotCreateDirectory", "Failed: " + outcome.Item.Value);
+            string print<T>(T value) => ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<T, string>, Unit, string, string>("%A")).Invoke(value);
+            var completed = Msg.NewOnGanttExportComplete(outcome);
+            Assert.Equal("OnGanttExportComplete (Completed (ValueSome CouldNotCreateDirectory))", print(completed));
+            Assert.Equal(print(completed), completed.ToString());
+            Assert.Equal("SetGanttFilterIsActive (Critical, true)", Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Critical, true).ToString());
+            Assert.Equal("CancelDatasetProcessing NoRestoration", print(Msg.NewCancelDatasetProcessing(Program.RestorationStep.NoRestoration)));
         }
 
         [Fact]

@@ -74,6 +74,7 @@ namespace Da.Report
         /// Why an export failed. The tags group the errors for retrying (Main.mapToRetryInterval):
         /// a file another program holds open may be free a moment later; the others are not.
         /// </summary>
+        [CompilationMapping(SourceConstructFlags.SumType)]
         public abstract class ExportError
         {
             public int Tag { get; }
@@ -94,16 +95,30 @@ namespace Da.Report
                 }
             }
 
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
             public static ExportError NewCouldNotCreateDirectory(string path) => new Case(0, path);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             public static ExportError NewFileAlreadyExists(string path) => new Case(1, path);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
             public static ExportError NewFileInUse(string path) => new Case(2, path);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
             public static ExportError NewAccessDenied(string path) => new Case(3, path);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 4)]
             public static ExportError NewWriteFailed(string message) => new Case(4, message);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 5)]
             public static ExportError NewRenderFailed(string message) => new Case(5, message);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 6)]
             public static ExportError NewOutOfMemory(string message) => new Case(6, message);
+            [CompilationMapping(SourceConstructFlags.UnionCase, 7)]
             public static ExportError NewUnknown(string message) => new Case(7, message);
 
             public string Item => ((Case)this).Item;
+
+            /// <summary>The case's name, as F# prints a union; the view shows it after "Failed: ".</summary>
+            public override string ToString()
+            {
+                return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ExportError, string>, Unit, string, string>("%+A")).Invoke(this);
+            }
         }
 
         /// <summary>A worksheet column's letters: 1 is "A", 26 "Z", 27 "AA".</summary>

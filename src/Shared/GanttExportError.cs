@@ -10,6 +10,7 @@ namespace Da
             /// <summary>The schedule export failed with the exporter's error.</summary>
             public sealed class ScheduleExportFailed : ExportError
             {
+                [CompilationMapping(SourceConstructFlags.Field, 2, 0)]
                 public Primavera.XerOutput.ExportScheduleError Item { get; }
 
                 internal ScheduleExportFailed(Primavera.XerOutput.ExportScheduleError item) : base(2)
