@@ -223,15 +223,20 @@ namespace Da.Tests
         {
             var model = Program.init(new Types.ApplicationContext("")).Item1;
             var lag = SyntheticEventKind.LagChangedKind;
+            var calendar = SyntheticEventKind.CalendarEditedKind;
 
             model = Program.update(Msg.NewChangeRevisionSortKey(lag, 1, RevisionKey.Change), model).Item1;
             model = Program.update(Msg.NewChangeRevisionSortKeyDirection(lag, 2, RevisionKeyDirection.Descending), model).Item1;
+            model = Program.update(Msg.NewChangeRevisionSortKey(calendar, 2, RevisionKey.NumActivitiesAfter), model).Item1;
+            model = Program.update(Msg.NewChangeRevisionSortKeyDirection(calendar, 1, RevisionKeyDirection.Descending), model).Item1;
             model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Critical, true), model).Item1;
             model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Complete, true), model).Item1;
             model = Program.update(Msg.NewSetGanttFilterIsActive(Gantt.BuiltInActivityFilter.Critical, false), model).Item1;
 
             Assert.Equal(new[] { (RevisionKey.Change, RevisionKeyDirection.Descending), (RevisionKey.Code, RevisionKeyDirection.Descending) },
                 model.revisionSortKeys.keysByKind[lag.Tag]);
+            Assert.Equal(new[] { (RevisionKey.Code, RevisionKeyDirection.Descending), (RevisionKey.NumActivitiesAfter, RevisionKeyDirection.Descending) },
+                model.revisionSortKeys.keysByKind[calendar.Tag]);
             Assert.Equal(new[] { Gantt.BuiltInActivityFilter.Complete }, model.ganttOptions.activeFilters.ToArray());
         }
 

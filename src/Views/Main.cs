@@ -141,14 +141,6 @@ namespace Da.Views
 
         static UIElement timeline(Program.Model model, Action<Msg> dispatch)
         {
-            var kind = SyntheticEventKind.LagChangedKind;
-            var (key, direction) = model.revisionSortKeys.keysByKind[kind.Tag][0];
-            var keys = new[]
-            {
-                RevisionKey.Code, RevisionKey.Change, RevisionKey.AbsoluteChange, RevisionKey.FloatBefore, RevisionKey.FloatAfter,
-            };
-            var keyBox = new ComboBox { ItemsSource = new[] { "Code", "Change", "Absolute change", "Float before", "Float after" }, SelectedIndex = Array.FindIndex(keys, k => k.Tag == key.Tag) };
-            keyBox.SelectionChanged += (_, __) => dispatch(Msg.NewChangeRevisionSortKey(kind, 1, keys[keyBox.SelectedIndex]));
             var panel = new StackPanel
             {
                 Children =
@@ -159,9 +151,6 @@ namespace Da.Views
                         check("Colour by event kind", model.colorsMode.Tag == 1, on => Msg.NewSetColorsMode(on ? ColorsMode.EventKind : ColorsMode.Criticality), dispatch),
                         check("Legend", model.isLegendPaneExpanded, Msg.NewSetIsLegendPaneExpanded, dispatch),
                         check("Delay annotations", model.showDelayAnnotations, Msg.NewSetShowDelayAnnotations, dispatch)),
-                    row(new TextBlock { Text = "Lag revisions sorted by" }, keyBox,
-                        check("descending", direction.Tag == 1,
-                            on => Msg.NewChangeRevisionSortKeyDirection(kind, 1, on ? RevisionKeyDirection.Descending : RevisionKeyDirection.Ascending), dispatch)),
                 },
             };
             panel.Children.Add(periods(model, dispatch));
@@ -170,7 +159,7 @@ namespace Da.Views
 
         /// <summary>
         /// The periods, a list that selects the timeline node, and the selected period's revisions
-        /// grouped by kind, each group in the order of its kind's sort keys.
+        /// grouped by kind, each group in the order of its kind's sort keys, which it offers to change.
         /// </summary>
         static UIElement periods(Program.Model model, Action<Msg> dispatch)
         {
@@ -197,12 +186,53 @@ namespace Da.Views
             {
                 var first = group.First();
                 panel.Children.Add(new TextBlock { Text = first.props.Event.GetType().Name.Substring("Annotated".Length), FontWeight = FontWeights.Bold, Margin = new Thickness(0, 6, 0, 2) });
+                panel.Children.Add(sortKeys(first.kind, first.props));
                 foreach (var props in TimelineModule.sortRevisions(first.kind, model.revisionSortKeys, group.Select(r => r.props)))
                 {
                     panel.Children.Add(new TextBlock { Text = describe(props) });
                 }
             }
             return panel;
+
+            // Key 1 and key 2 of a kind with their directions, among the keys its rows carry: the
+            // code, a structure change's counts, a duration or lag change, the floats, an edited calendar's activities.
+            UIElement sortKeys(SyntheticEventKind kind, ScheduleRevisionProps props)
+            {
+                var keys = new System.Collections.Generic.List<(string, RevisionKey)> { ("Code", RevisionKey.Code) };
+                if (props.TargetProps is RevisionTargetProps.StructureChange)
+                {
+                    keys.AddRange(new[]
+                    {
+                        ("Added activities", RevisionKey.NumAddedActivities), ("Removed activities", RevisionKey.NumRemovedActivities),
+                        ("Added relationships", RevisionKey.NumAddedRelationships), ("Removed relationships", RevisionKey.NumRemovedRelationships),
+                    });
+                }
+                var change = props.Event is AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged || props.Event is AnnotatedSyntheticEvent.AnnotatedLagChanged;
+                if (change)
+                {
+                    keys.AddRange(new[] { ("Change", RevisionKey.Change), ("Absolute change", RevisionKey.AbsoluteChange) });
+                }
+                if (change || props.Event is AnnotatedSyntheticEvent.Case<FloatAnnotation>)
+                {
+                    keys.AddRange(new[] { ("Float before", RevisionKey.FloatBefore), ("Float after", RevisionKey.FloatAfter) });
+                }
+                if (props.Event is AnnotatedSyntheticEvent.AnnotatedCalendarEdited)
+                {
+                    keys.Add(("Activities on the calendar", RevisionKey.NumActivitiesAfter));
+                }
+                var sorted = row(new TextBlock { Text = "Sorted by" });
+                for (var number = 1; number <= 2; number++)
+                {
+                    var keyNumber = number;
+                    var (key, direction) = model.revisionSortKeys.keysByKind[kind.Tag][keyNumber - 1];
+                    var keyBox = new ComboBox { ItemsSource = keys.Select(k => k.Item1).ToArray(), SelectedIndex = keys.FindIndex(k => k.Item2.Tag == key.Tag) };
+                    keyBox.SelectionChanged += (_, __) => dispatch(Msg.NewChangeRevisionSortKey(kind, keyNumber, keys[keyBox.SelectedIndex].Item2));
+                    sorted.Children.Add(keyBox);
+                    sorted.Children.Add(check("descending", direction.Tag == 1,
+                        on => Msg.NewChangeRevisionSortKeyDirection(kind, keyNumber, on ? RevisionKeyDirection.Descending : RevisionKeyDirection.Ascending), dispatch));
+                }
+                return sorted;
+            }
         }
 
         /// <summary>A revision's code and what it changed; durations, lags and floats in working hours.</summary>
