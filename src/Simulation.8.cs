@@ -220,7 +220,6 @@ namespace Da
                 maxProjectFinish, currTargetFinish, new FSharpRef<int>(int.MaxValue), new FSharpRef<bool>(false), currDrivingPaths, currDrivingPathsFirstEvtIdx,
                 new FSharpRef<int>(0), new FSharpRef<int>(periodStart), periodStart);
             var numGoEvents = events.Count - firstGoEventIdx;
-            drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
             var targetFinishAfterGo = currTargetFinish.contents;
 
             inputs.useProgressOverride = usesProgressOverride;
@@ -241,8 +240,20 @@ namespace Da
                         revisionRows?.Add(row.Value);
                 }
                 var revisionBatch = new ScheduleRevisionBatch(batch);
-                revisionEvents.Add((reschedule(SimulationEventDetail.NewRevision(revisionBatch)), revisionBatch));
+                var revisionEvent = reschedule(SimulationEventDetail.NewRevision(revisionBatch));
+                revisionEvents.Add((revisionEvent, revisionBatch));
+                // The driving paths after the batch: a new set opens an interval at its event.
+                if (!areDrivingPathsEquivalentAfterRevisions(new HashSet<int>(drivingPaths[currDrivingPaths.contents]), backwardPassA.contents, inputs))
+                {
+                    var batchPaths = getDrivingPaths(inputs, backwardPassA.contents);
+                    var cached = tryGetCachedDrivingPathsId(drivingPaths, batchPaths, inputs);
+                    if (cached.IsNone)
+                        drivingPaths.Add(batchPaths);
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, revisionEvent - 1));
+                    (currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents) = (cached.IsSome ? cached.Value : drivingPaths.Count - 1, revisionEvent);
+                }
             }
+            drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
 
             var eventArray = new TypedIndexArray<SimulationEvent>(events.ToArray());
             var paths = new TypedIndexArray<int[]>(drivingPaths.ToArray());

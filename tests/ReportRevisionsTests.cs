@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using Da.Report.Export;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+using Xunit;
+
+namespace Da.Tests
+{
+    public class ReportRevisionsTests
+    {
+        static string D(int hours) => new DateTime(2026, 1, 5).AddHours(hours).ToString("yyyy-MM-dd HH:mm");
+
+        /// <summary>
+        /// Six activities on an 8 h calendar (08:00-16:00 every day) from Monday 08:00 to Tuesday
+        /// 08:00: A drives B drives C, D drives E, F is free. A is done as planned; D→E's lag is
+        /// revised from 0 to 16 h and F gets a start-on-or-after Friday 08:00, so after the
+        /// revisions D, E and F finish on Friday 16:00 and drive the project finish.
+        /// Loaded through Program.update.
+        /// </summary>
+        internal static Program.Analysis Analysis(XerTestFiles files)
+        {
+            string xer(string name, int dataDate, int lag, string a, string f) => files.WriteProject(name, 1, D(dataDate), D(8), "Daily\t8\t56\t240\t2920\t" + XerTestFiles.EveryDay("08:00|f|16:00"),
+                new[] { "1\tA\tA name\tTT_Task\t" + a, "2\tB\tB name\tTT_Task\t8\t\t\t\t", "3\tC\tC name\tTT_Task\t8\t\t\t\t", "4\tD\tD name\tTT_Task\t8\t\t\t\t", "5\tE\tE name\tTT_Task\t8\t\t\t\t", "6\tF\tF name\tTT_Task\t8\t\t\t" + f },
+                new[] { "1\t2\t1\tPR_FS\t0", "2\t3\t2\tPR_FS\t0", $"3\t5\t4\tPR_FS\t{lag}" });
+            var model = ProgramTests.Load(files, Program.init(new Types.ApplicationContext(Path.Combine(files.Folder, "store"))).Item1,
+                xer("before.xer", 8, 0, $"8\t{D(8)}\t\t\t", "\t"), xer("after.xer", 32, 16, $"0\t{D(8)}\t{D(16)}\t\t", $"CS_MSOA\t{D(104)}"));
+            return model.analysis.Value;
+        }
+
+        [Fact]
+        public void TheDrivingPathAtFinishIsTheOneAfterTheRevisions()
+        {
+            using var files = new XerTestFiles();
+            var analysis = Analysis(files);
+            var codes = analysis.partitioned.analyzed.loaded.unifiedSchedule.activities.codes.rawArrayUnsafe;
+
+            var period = Main.buildReportData(analysis.partitioned, analysis.cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM()).periods.rawArrayUnsafe.Single();
+
+            string path(DrivingPathInfo info) => string.Join(", ", info.activities.Select(a => codes[a]));
+            Assert.Equal(new DateTime(2026, 1, 9, 16, 0, 0), period.targetFinishAtFinish);
+            Assert.Equal("D, E, F", path(period.summaryDrivingPaths.atFinish));
+            Assert.NotEqual("D, E, F", path(period.summaryDrivingPaths.atHalfStep));
+        }
+    }
+}
