@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Da.Report.Export;
 using Da.Shared;
 using Microsoft.FSharp.Core;
@@ -42,6 +43,24 @@ namespace Da.Tests
             Assert.Equal(new DateTime(2026, 1, 9, 16, 0, 0), period.targetFinishAtFinish);
             Assert.Equal("D, E, F", path(period.summaryDrivingPaths.atFinish));
             Assert.NotEqual("D, E, F", path(period.summaryDrivingPaths.atHalfStep));
+        }
+
+        // The row writers measure text with Windows Forms, so the sheets' rows are read, not run.
+        [Fact]
+        public void EveryKindOfRevisionThePeriodReplayedHasItsSheet()
+        {
+            using var files = new XerTestFiles();
+            var analysis = Analysis(files);
+            var report = Main.buildReportData(analysis.partitioned, analysis.cache, FSharpValueOption<string>.ValueNone, FSharpValueOption<string>.ValueNone, new ReportDataVM());
+
+            var sheets = (System.Collections.IEnumerable)typeof(Main).GetMethod("revisionSheets", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { analysis.partitioned,
+                analysis.cache, report, null, Revisions.precomputeTableMetadata(analysis.partitioned, report, analysis.cache), false, null, report.periods.rawArrayUnsafe.Single() });
+
+            string name(SyntheticEventKind kind) => typeof(SyntheticEventKind).GetProperties(BindingFlags.Public | BindingFlags.Static).Single(p => ((SyntheticEventKind)p.GetValue(null)).Tag == kind.Tag).Name;
+            var kinds = sheets.Cast<object>().Select(s => s.GetType().GetProperty("table").GetValue(s)).OfType<Revisions.RevisionTable.EventKindTable>().Select(t => name(t.Item)).ToHashSet();
+            var replayed = Simulation.replayedRevisions(analysis.cache.simulations.rawArrayUnsafe[0]).Select(r => r.GetType().Name + "Kind").ToHashSet();
+            Assert.Equal(new[] { "ConstraintChangedKind", "LagChangedKind" }, replayed.Order());
+            Assert.Subset(kinds, replayed);
         }
     }
 }

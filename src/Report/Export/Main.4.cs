@@ -24,9 +24,9 @@ namespace Da.Report.Export
 
         /// <summary>
         /// The period's revision sheets, one per kind the at-complete-duration links and the sidebar
-        /// name: added and removed activities and relationships, calendar edits, and the activity
-        /// revisions (calendar, type, irregular actual start or finish, remaining duration), the
-        /// last ones with their at-complete-duration cells. Each writer returns the row after its
+        /// name: added and removed activities and relationships, calendar edits, the activity
+        /// revisions (calendar, type, irregular actual start or finish, remaining duration) with
+        /// their at-complete-duration cells, constraints and lags. Each writer returns the row after its
         /// table (5 when the period has no such revision).
         /// </summary>
         static List<RevisionSheet> revisionSheets(DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, Core.ReportData reportData,
@@ -85,17 +85,59 @@ namespace Da.Report.Export
                                 unified.relationships.rels, row, col, maxId, maxName, maxSuccId, maxSuccName, batch, rel);
                 }
                 var c0 = 3;
-                Revisions.createTableHeaders(ws, ref c0, row.contents - 1, new[]
-                {
-                    Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { header(6, "Kind"), header(7, "Batch"), header(Math.Max(12, maxId.contents / 7.0), "ID"), header(Math.Max(30, maxName.contents / 7.0), "Name"), header(10, "Total Float", "#,##0.0") }),
-                    Tuple.Create(FSharpValueOption<string>.NewValueSome("Relationship"), new[] { header(6, "Type"), header(Math.Max(12, maxSuccId.contents / 7.0), "Successor ID"), header(Math.Max(30, maxSuccName.contents / 7.0), "Successor Name"), header(10, "Successor Float", "#,##0.0") }),
-                    Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { header(10, "Critical") }),
-                });
+                Revisions.createTableHeaders(ws, ref c0, row.contents - 1, rowHeaders(maxId, maxName, maxSuccId, maxSuccName));
                 var label = additions ? "Added Acts & Rels" : "Removed Acts & Rels";
                 Revisions.addTableTitle(period, ws, label, row.contents - 5, 3, c0 - 1, row.contents, 100);
                 Revisions.addTableLegend(ws, 600, 100, additions ? "added" : "removed", row.contents, 3, c0 - 1, new[]
                 {
                     ("", "", $"The activities (Act) and relationships (Rel) {(additions ? "added" : "removed")} by the period's revisions, by batch, with total floats in work days {(additions ? "after the revisions" : "at the period start")}."),
+                    ("", "Critical", "✓ when the activity, or both ends of a driving relationship, are weakly critical."),
+                });
+                return row.contents;
+            }
+
+            // The columns the activity and relationship row writers fill.
+            Tuple<FSharpValueOption<string>, Revisions.TableHeader[]>[] rowHeaders(FSharpRef<int> maxId, FSharpRef<int> maxName, FSharpRef<int> maxSuccId, FSharpRef<int> maxSuccName) => new[]
+            {
+                Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { header(6, "Kind"), header(7, "Batch"), header(Math.Max(12, maxId.contents / 7.0), "ID"), header(Math.Max(30, maxName.contents / 7.0), "Name"), header(10, "Total Float", "#,##0.0") }),
+                Tuple.Create(FSharpValueOption<string>.NewValueSome("Relationship"), new[] { header(6, "Type"), header(Math.Max(12, maxSuccId.contents / 7.0), "Successor ID"), header(Math.Max(30, maxSuccName.contents / 7.0), "Successor Name"), header(10, "Successor Float", "#,##0.0") }),
+                Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { header(10, "Critical") }),
+            };
+
+            // Lag revisions as relationship rows, constraint revisions as activity rows, with floats
+            // after the revisions and the revised value before and after; batches count the
+            // simulation's batches of the kind.
+            int revisedSheet<T>(ExcelWorksheet ws, string label, bool relationships, Func<T, int> id, string valueHeader, string valueFormat,
+                Func<Types.ScheduleSnapshot, int, object> value) where T : SyntheticEvent
+            {
+                var row = new FSharpRef<int>(5);
+                var col = new FSharpRef<int>(3);
+                var maxId = new FSharpRef<int>(0);
+                var maxName = new FSharpRef<int>(0);
+                var maxSuccId = new FSharpRef<int>(0);
+                var maxSuccName = new FSharpRef<int>(0);
+                var b = atFinish.backwardPass;
+                var kindBatches = cache.simulations.rawArrayUnsafe[p].scheduleRevisionEvents.Select(e => e.Item2.revisions.OfType<T>().Select(id).ToArray()).Where(ids => ids.Length > 0);
+                foreach (var (ids, batch) in kindBatches.Select((ids, i) => (ids, i + 1)))
+                    foreach (var revised in ids)
+                    {
+                        if (relationships)
+                            Revisions.writeRelRowAfter(codes, names, after.activityName, after.calendarVersion, after.activityCalendarId, textMeasurer, ws, atFinish.inputs.activities,
+                                b.actStartTotalFloats, b.actFinishTotalFloats, atFinish.forwardPass.relDrivingDateIsActive, atFinish.forwardPass.relIsDriving, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical,
+                                unified.relationships.rels, row, col, maxId, maxName, maxSuccId, maxSuccName, batch, revised);
+                        else
+                            Revisions.writeActivityRowAfter(codes, names, after.activityName, after.calendarVersion, after.activityCalendarId, textMeasurer, ws, atFinish.inputs.activities,
+                                b.actStartTotalFloats, b.actFinishTotalFloats, b.actStartIsWeaklyCritical, b.actFinishIsWeaklyCritical, row, col, maxId, maxName, batch, revised);
+                        ws.SetValue(row.contents - 1, col.contents, value(before, revised));
+                        ws.SetValue(row.contents - 1, col.contents + 1, value(after, revised));
+                    }
+                var c0 = 3;
+                Revisions.createTableHeaders(ws, ref c0, row.contents - 1, rowHeaders(maxId, maxName, maxSuccId, maxSuccName)
+                    .Append(Tuple.Create(FSharpValueOption<string>.NewValueSome(valueHeader), new[] { header(16, "Before", valueFormat), header(16, "After", valueFormat) })).ToArray());
+                Revisions.addTableTitle(period, ws, label, row.contents - 5, 3, c0 - 1, row.contents, 100);
+                Revisions.addTableLegend(ws, 600, 100, label.Replace(' ', '_'), row.contents, 3, c0 - 1, new[]
+                {
+                    ("", "", $"The {(relationships ? "relationships" : "activities")} whose {valueHeader.ToLowerInvariant()} the period's revisions changed, by batch, with total floats in work days after the revisions."),
                     ("", "Critical", "✓ when the activity, or both ends of a driving relationship, are weakly critical."),
                 });
                 return row.contents;
@@ -189,6 +231,11 @@ namespace Da.Report.Export
             IEnumerable<int> actsOf<T>(Func<T, int> act) where T : SyntheticEvent =>
                 revisions.OfType<T>().Select(act);
             object date(int minutes) => minutes == int.MaxValue ? "" : toDate.Invoke(minutes);
+            object constraint(ActivityConstraint c) => c.IsNoConstraint ? "" : c.IsAsLateAsPossible ? "As Late As Possible"
+                : $"{(ActivityConstraintType)c.Tag} {Da.Shared.Helpers.getP6DateOrDateTimeString(c.Item)}";
+            // A lag in work days of its successor's calendar.
+            object lagDays(Types.ScheduleSnapshot s, int rel) =>
+                Helpers.minutesToWorkDays(s.calendarVersion.rawArrayUnsafe[s.activityCalendarId.rawArrayUnsafe[unified.relationships.rels.rawArrayUnsafe[rel].successor]].conversionFactors, s.relationshipLag.rawArrayUnsafe[rel]);
 
             return new List<RevisionSheet>
             {
@@ -201,6 +248,8 @@ namespace Da.Report.Export
                 new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ActivityTypeChangedKind), "Activity Types", ws => activitySheet(ws, "Activity Types",
                     Revisions.AtCompleteDurationEventType.ActTypeRevision, actsOf<SyntheticEvent.ActivityTypeChanged>(e => e.Item.activityId), "Activity Type", null,
                     (s, a) => s.activityType.rawArrayUnsafe[a].ToString())),
+                new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ConstraintChangedKind), "Constraints", ws => revisedSheet<SyntheticEvent.ConstraintChanged>(ws, "Constraints", false,
+                    e => e.Item.activityId, "Constraint", null, (s, a) => constraint(s.activityConstraint.rawArrayUnsafe[a]))),
                 new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ActualStartImproperlyChangedKind), "Irreg. Actual Starts", ws => activitySheet(ws, "Irreg. Actual Starts",
                     Revisions.AtCompleteDurationEventType.ActStartRevision, actsOf<SyntheticEvent.ActualStartImproperlyChanged>(e => e.Item.activityId), "Actual Start", null,
                     (s, a) => date(s.activityActualStart.rawArrayUnsafe[a]))),
@@ -210,6 +259,8 @@ namespace Da.Report.Export
                 new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ForecastDurationChangedKind), "Remaining Durations", ws => activitySheet(ws, "Remaining Durations",
                     Revisions.AtCompleteDurationEventType.RemDurRevision, actsOf<SyntheticEvent.ForecastDurationChanged>(e => e.Item.activityId), "Remaining Duration", "#,##0.0",
                     (s, a) => Helpers.minutesToWorkDays(s.calendarVersion.rawArrayUnsafe[s.activityCalendarId.rawArrayUnsafe[a]].conversionFactors, s.activityRemainingDuration.rawArrayUnsafe[a]))),
+                new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.LagChangedKind), "Lags", ws => revisedSheet<SyntheticEvent.LagChanged>(ws, "Lags", true,
+                    e => e.Item.relationshipId, "Lag", "#,##0.0", (s, r) => lagDays(s, r))),
             };
         }
 
