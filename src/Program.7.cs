@@ -337,7 +337,7 @@ namespace Da
             FSharpValueOption<string> threshold, CancellationToken ct)
         {
             return Report.Export.Main.exportReport(System.Windows.Application.Current.Dispatcher, FuncConvert.FromAction<int>(_ => { }), analysis.partitioned,
-                analysis.cache, new System.Windows.DpiScale(1, 1), folder, false, Report.ExportMode.Overwrite, target, threshold, 10, 1.0, null, null, null, ct);
+                analysis.cache, new System.Windows.DpiScale(1, 1), folder, false, Report.ExportMode.Overwrite, target, threshold, 10, null, null, null, ct);
         }
 
         public static Tuple<Model, Cmd> update(Msg msg, Model model)

@@ -62,5 +62,18 @@ namespace Da.Tests
             Assert.Equal(new[] { "ConstraintChangedKind", "LagChangedKind" }, replayed.Order());
             Assert.Subset(kinds, replayed);
         }
+        [Fact]
+        public void TheSummarySheetNamesTheNearCriticalThreshold()
+        {
+            using var files = new XerTestFiles();
+            var analysis = Analysis(files);
+            var report = Main.buildReportData(analysis.partitioned, analysis.cache, FSharpValueOption<string>.NewValueSome("F"), FSharpValueOption<string>.NewValueSome("1 days"), new ReportDataVM());
+            using var package = new OfficeOpenXml.ExcelPackage();
+            var ws = package.Workbook.Worksheets.Add("P1 - Summary");
+
+            typeof(Main).GetMethod("writeSummary", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ws, report.periods.rawArrayUnsafe.Single(), null });
+
+            Assert.Equal(("Near-critical threshold: 1 days", "Target: finish of F"), (ws.Cells[4, 3].Value, ws.Cells[5, 3].Value));
+        }
     }
 }

@@ -322,7 +322,7 @@ namespace Da.Report.Export
         /// table of contents (buildPeriodTableOfContents) and a link to each revision sheet.
         /// </summary>
         static FSharpValueOption<Core.ExportError> dfz(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, DpiScale dpiScale,
-            Core.ReportData reportData, bool enableMacros, ExportMode mode, double barScalar,
+            Core.ReportData reportData, bool enableMacros, ExportMode mode,
             FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<Core.PeriodData, FSharpFunc<int, FSharpFunc<int, FSharpFunc<List<ValueTuple<bool, ExcelShape>>, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> buildPeriodTableOfContents,
             Revisions.PrecomputedMetadata metadata, byte[] plusIcon, byte[] minusIcon, byte[] periodSummaryTableLegend, CancellationToken ct, FSharpFunc<int, Unit> reportProgress,
             Core.WorkbookPaths paths, Core.PeriodData period)
@@ -333,7 +333,8 @@ namespace Da.Report.Export
             {
                 using var textMeasurer = new Core.TextMeasurer(new System.Drawing.Font("Calibri", 11f));
                 var summary = addSheet(package, period, "Summary");
-                renderError = writeSummary(dispatcher, summary, period, barScalar, periodSummaryTableLegend);
+                writeSummary(summary, period, periodSummaryTableLegend);
+                renderError = writeRevisionGauge(dispatcher, summary, period);
                 reportProgress.Invoke(10);
 
                 var progressSheets = new List<ExcelWorksheet>();
@@ -402,11 +403,11 @@ namespace Da.Report.Export
         }
 
         /// <summary>
-        /// The summary sheet: the period's range, the progress, revision and net impacts with the
-        /// revision gauge, the target finishes, the text on the revisions and the table legend
-        /// picture. The gauge is rendered on the dispatcher's thread; the error tells if it failed.
+        /// The summary sheet: the period's range, the near-critical threshold and the target, the
+        /// progress, revision and net impacts, the target finishes, the text on the revisions and
+        /// the table legend picture.
         /// </summary>
-        static FSharpValueOption<Core.ExportError> writeSummary(Dispatcher dispatcher, ExcelWorksheet ws, Core.PeriodData period, double barScalar, byte[] legendPicture)
+        static void writeSummary(ExcelWorksheet ws, Core.PeriodData period, byte[] legendPicture)
         {
             setTitle(ws, 2, $"Period {period.periodNumber} | Summary");
             ws.Cells[3, 3].Value = string.Concat(period.rangeFragments.Select(f => f.text));
@@ -419,6 +420,8 @@ namespace Da.Report.Export
                 ("Revision Impact", period.revisionImpactDays, period.targetFinishAtFinish),
                 ("Net Impact", period.netImpactDays, period.targetFinishAtFinish),
             };
+            if (period.nearCriticalThreshold.IsSome)
+                ws.Cells[4, 3].Value = $"Near-critical threshold: {period.nearCriticalThreshold.Value}";
             ws.Cells[5, 3].Value = $"Target: {targetString(period)}";
             ws.Cells[5, 4].Value = "Days";
             ws.Cells[5, 5].Value = "Target Finish";
@@ -445,10 +448,18 @@ namespace Da.Report.Export
 
             if (legendPicture != null && legendPicture.Length > 0)
                 addPicture(ws, "summaryTableLegend", legendPicture, 4, 7);
+        }
+
+        /// <summary>
+        /// The summary sheet's revision gauge, drawn on the period's scale and rendered on the
+        /// dispatcher's thread; the error tells if it failed.
+        /// </summary>
+        static FSharpValueOption<Core.ExportError> writeRevisionGauge(Dispatcher dispatcher, ExcelWorksheet ws, Core.PeriodData period)
+        {
             try
             {
                 using var gauge = new MemoryStream();
-                var renderer = new Revisions.ImpactGaugeRenderer(barScalar, revisionImpact, gauge);
+                var renderer = new Revisions.ImpactGaugeRenderer(period.pushPullSummaryScalar, (int)Math.Round(period.revisionImpactDays), gauge);
                 (dispatcher ?? Dispatcher.CurrentDispatcher).Invoke(() => renderer.Invoke());
                 addPicture(ws, "revisionImpactGauge", gauge.ToArray(), 7, 5);
             }

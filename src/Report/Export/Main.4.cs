@@ -351,7 +351,7 @@ namespace Da.Report.Export
         public static Types.Cancellable<FSharpValueOption<Core.ExportError>> exportReport(
             Dispatcher dispatcher, FSharpFunc<int, Unit> reportProgressPercent, DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache,
             DpiScale dpiScale, string directory, bool enableMacros, ExportMode mode, FSharpValueOption<string> targetActivityId, FSharpValueOption<string> nearCriticalThreshold,
-            int maxLongestPathFragments, double barScalar, byte[] plusIcon, byte[] minusIcon, byte[] periodSummaryTableLegend, CancellationToken ct)
+            int maxLongestPathFragments, byte[] plusIcon, byte[] minusIcon, byte[] periodSummaryTableLegend, CancellationToken ct)
         {
             var reportData = buildReportData(partitioned, cache, targetActivityId, nearCriticalThreshold, new ReportDataVM());
             var metadata = Revisions.precomputeTableMetadata(partitioned, reportData, cache);
@@ -366,7 +366,7 @@ namespace Da.Report.Export
                 exportProjectOverview(dispatcher, reportProgressPercent, partitioned, reportData, maxLongestPathFragments, enableMacros, mode, percentCompleteByFuncIndex, 0, 100, linkedCts, paths),
             };
             steps.AddRange(reportData.periods.rawArrayUnsafe.Select(period =>
-                exportPeriodDataset(dispatcher, reportProgressPercent, partitioned, cache, dpiScale, reportData, enableMacros, mode, barScalar, buildPeriodTableOfContents(textMeasurer),
+                exportPeriodDataset(dispatcher, reportProgressPercent, partitioned, cache, dpiScale, reportData, enableMacros, mode, buildPeriodTableOfContents(textMeasurer),
                     metadata, plusIcon, minusIcon, periodSummaryTableLegend, percentCompleteByFuncIndex, 0, 100, linkedCts, paths, period)));
             foreach (var step in steps)
             {
