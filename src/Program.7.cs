@@ -23,9 +23,15 @@ namespace Da
             Guid datasetId, string name, TimeSpan duration, DelayCalculation.ScheduleInputsOutputsCache cache,
             DelayCalculation.PartitionedDataset partitioned);
 
-        /// <summary>An export in progress or done: where it writes, how to cancel it, and its outcome once it ended.</summary>
+        /// <summary>
+        /// An export in progress or done: where it writes (the folder its view model holds, which
+        /// the panel's Browse... changes), how to cancel it, and its outcome once it ended.
+        /// </summary>
         public sealed record ExportState<TError>(
-            string folder, FSharpValueOption<CancellationTokenSource> running, FSharpValueOption<Types.Cancellable<FSharpValueOption<TError>>> outcome);
+            ExportVM vm, FSharpValueOption<CancellationTokenSource> running, FSharpValueOption<Types.Cancellable<FSharpValueOption<TError>>> outcome)
+        {
+            public string folder { get => vm.ExportPath; init => vm = new ExportVM { ExportPath = value }; }
+        }
 
         /// <summary>The application's state: the dataset dialog, the analysis and the settings of each screen.</summary>
         public sealed record Model
@@ -485,7 +491,7 @@ namespace Da
                     return result(model with { datasetDialog = some(dialog) }, Elmish.Cmd.map(FSharpFunc<DatasetManagement.Msg, Msg>.FromConverter(Msg.NewDatasetManagement), cmd));
                 }
                 case 14: // LaunchReportExport
-                    return result(model with { reportExport = some(new ExportState<Report.Core.ExportError>(exportFolder(model, "Report"), default, default)) });
+                    return result(model with { reportExport = some(new ExportState<Report.Core.ExportError>(new ExportVM { ExportPath = exportFolder(model, "Report") }, default, default)) });
                 case 15: // ExportReport
                 {
                     if (model.analysis.IsNone)
@@ -511,7 +517,7 @@ namespace Da
                 case 33: // GanttExpandAll
                     return result(model with { ganttCollapsed = false });
                 case 34: // LaunchGanttExport
-                    return result(model with { ganttExport = some(new ExportState<Gantt.ExportError>(exportFolder(model, "Schedules"), default, default)) });
+                    return result(model with { ganttExport = some(new ExportState<Gantt.ExportError>(new ExportVM { ExportPath = exportFolder(model, "Schedules") }, default, default)) });
                 case 35: // ExportGantt
                 {
                     if (model.analysis.IsNone)

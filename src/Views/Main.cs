@@ -290,7 +290,16 @@ namespace Da.Views
                 : state.outcome.Value.Tag == 0 ? "Cancelled"
                 : state.outcome.Value.Item.IsSome ? "Failed: " + state.outcome.Value.Item.Value
                 : "Done";
-            return row(new TextBlock { Text = what + " to " + state.folder }, button("Export", start, dispatch), button("Cancel", cancel, dispatch),
+            var folder = new TextBlock { Text = what + " to " + state.folder };
+            // The command sets the folder in the export's view model; the window is not rebuilt for it, so the label follows here.
+            var browse = new Button { Content = "Browse…", Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
+            var browseCommand = new Report.Core.BrowseExportPathCommand(state.vm);
+            browse.Click += (_, __) =>
+            {
+                browseCommand.Execute(null);
+                folder.Text = what + " to " + state.folder;
+            };
+            return row(folder, browse, button("Export", start, dispatch), button("Cancel", cancel, dispatch),
                 button("Close", close, dispatch), new TextBlock { Text = outcome });
         }
 
