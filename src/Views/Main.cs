@@ -277,6 +277,7 @@ namespace Da.Views
                             on => Msg.NewSetOverallCurCumChartXAxisMode(on ? CurCumChartXAxisMode.Dates : CurCumChartXAxisMode.Periods), dispatch)),
                 },
             };
+            panel.Children.Add(ReportView.sections(model, dispatch));
             panel.Children.Add(model.reportExport.IsSome
                 ? export("Report", model.reportExport.Value, Msg.ExportReport, Msg.CancelReportExport, Msg.CloseReportExport, dispatch)
                 : button("Export report...", Msg.LaunchReportExport, dispatch));

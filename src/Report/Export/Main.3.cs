@@ -117,7 +117,7 @@ namespace Da.Report.Export
         }
 
         /// <summary>The target as the texts name it: the target activity, or the project finish.</summary>
-        static string targetString(Core.PeriodData period) =>
+        internal static string targetString(Core.PeriodData period) =>
             period.targetActivityId.IsSome ? $"finish of {period.targetActivityId.Value}" : "project finish";
 
         static string workDays(double days) => days.ToString("#,##0.0");
