@@ -23,9 +23,15 @@ namespace Da
             Guid datasetId, string name, TimeSpan duration, DelayCalculation.ScheduleInputsOutputsCache cache,
             DelayCalculation.PartitionedDataset partitioned);
 
-        /// <summary>An export in progress or done: where it writes, how to cancel it, and its outcome once it ended.</summary>
+        /// <summary>
+        /// An export in progress or done: where it writes (the folder its view model holds, which
+        /// the panel's Browse... changes), how to cancel it, and its outcome once it ended.
+        /// </summary>
         public sealed record ExportState<TError>(
-            string folder, FSharpValueOption<CancellationTokenSource> running, FSharpValueOption<Types.Cancellable<FSharpValueOption<TError>>> outcome);
+            ExportVM vm, FSharpValueOption<CancellationTokenSource> running, FSharpValueOption<Types.Cancellable<FSharpValueOption<TError>>> outcome)
+        {
+            public string folder { get => vm.ExportPath; init => vm = new ExportVM { ExportPath = value }; }
+        }
 
         /// <summary>The application's state: the dataset dialog, the analysis and the settings of each screen.</summary>
         public sealed record Model
@@ -398,7 +404,7 @@ namespace Da
             FSharpValueOption<string> threshold, CancellationToken ct)
         {
             return Report.Export.Main.exportReport(System.Windows.Application.Current.Dispatcher, FuncConvert.FromAction<int>(_ => { }), analysis.partitioned,
-                analysis.cache, new System.Windows.DpiScale(1, 1), folder, false, Report.ExportMode.Overwrite, target, threshold, 10, 1.0, null, null, null, ct);
+                analysis.cache, new System.Windows.DpiScale(1, 1), folder, false, Report.ExportMode.Overwrite, target, threshold, 10, null, null, null, ct);
         }
 
         public static Tuple<Model, Cmd> update(Msg msg, Model model)
@@ -574,7 +580,7 @@ namespace Da
                     return result(model with { datasetDialog = some(dialog) }, Elmish.Cmd.map(FSharpFunc<DatasetManagement.Msg, Msg>.FromConverter(Msg.NewDatasetManagement), cmd));
                 }
                 case 14: // LaunchReportExport
-                    return result(model with { reportExport = some(new ExportState<Report.Core.ExportError>(exportFolder(model, "Report"), default, default)) });
+                    return result(model with { reportExport = some(new ExportState<Report.Core.ExportError>(new ExportVM { ExportPath = exportFolder(model, "Report") }, default, default)) });
                 case 15: // ExportReport
                 {
                     if (model.analysis.IsNone)
@@ -605,7 +611,7 @@ namespace Da
                 case 33: // GanttExpandAll
                     return result(model with { ganttCollapsed = false });
                 case 34: // LaunchGanttExport
-                    return result(model with { ganttExport = some(new ExportState<Gantt.ExportError>(exportFolder(model, "Schedules"), default, default)) });
+                    return result(model with { ganttExport = some(new ExportState<Gantt.ExportError>(new ExportVM { ExportPath = exportFolder(model, "Schedules") }, default, default)) });
                 case 35: // ExportGantt
                 {
                     if (model.analysis.IsNone)
