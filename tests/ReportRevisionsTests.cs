@@ -92,7 +92,7 @@ namespace Da.Tests
             model = ProgramTests.Send(model, Program.Msg.ExportGantt, m => m.IsOnGanttExportComplete);
 
             Assert.True(model.ganttExport.Value.outcome.Value.Item.IsNone);
-            Assert.True(File.Exists(Path.Combine(folder, "weeks.xer")));
+            Assert.True(File.Exists(Path.Combine(folder, "p1.xer")));
         }
 
         [Fact]
