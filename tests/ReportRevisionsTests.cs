@@ -16,7 +16,7 @@ namespace Da.Tests
         /// <summary>
         /// Six activities on an 8 h calendar (08:00-16:00 every day): A drives B drives C, D drives
         /// E, F is free. Period 1, Monday 08:00 to Tuesday 08:00: A is done as planned; D→E's lag
-        /// is revised from 0 to 16 h and F gets a start-on-or-after Friday 08:00, so after the
+        /// is revised from 0 to 16 h and F gets a start-on-or-after Friday 08:00 (and C a new name), so after the
         /// revisions D, E and F finish on Friday 16:00 and drive the project finish. Period 2, to
         /// Wednesday 08:00: B is done as planned, D does not start, E's remaining duration is
         /// revised from 8 to 16 h. Loaded through Program.update.
@@ -24,7 +24,7 @@ namespace Da.Tests
         static Program.Model Load(XerTestFiles files)
         {
             string xer(string name, int dataDate, string a, string b, int e) => files.WriteProject(name, 1, D(dataDate), D(8), "Daily\t8\t56\t240\t2920\t" + XerTestFiles.EveryDay("08:00|f|16:00"),
-                new[] { "1\tA\tA name\tTT_Task\t" + a, "2\tB\tB name\tTT_Task\t" + b, "3\tC\tC name\tTT_Task\t8\t\t\t\t", "4\tD\tD name\tTT_Task\t8\t\t\t\t",
+                new[] { "1\tA\tA name\tTT_Task\t" + a, "2\tB\tB name\tTT_Task\t" + b, $"3\tC\tC {(dataDate == 8 ? "name" : "renamed")}\tTT_Task\t8\t\t\t\t", "4\tD\tD name\tTT_Task\t8\t\t\t\t",
                     $"5\tE\tE name\tTT_Task\t{e}\t\t\t\t", "6\tF\tF name\tTT_Task\t8\t\t\t" + (dataDate == 8 ? "\t" : $"CS_MSOA\t{D(104)}") },
                 new[] { "1\t2\t1\tPR_FS\t0", "2\t3\t2\tPR_FS\t0", $"3\t5\t4\tPR_FS\t{(dataDate == 8 ? 0 : 16)}" });
             var (todo, done) = ("8\t\t\t\t", $"0\t{D(8)}\t{D(16)}\t\t");
@@ -62,7 +62,7 @@ namespace Da.Tests
             string name(SyntheticEventKind kind) => typeof(SyntheticEventKind).GetProperties(BindingFlags.Public | BindingFlags.Static).Single(p => ((SyntheticEventKind)p.GetValue(null)).Tag == kind.Tag).Name;
             var kinds = sheets.Cast<object>().Select(s => s.GetType().GetProperty("table").GetValue(s)).OfType<Revisions.RevisionTable.EventKindTable>().Select(t => name(t.Item)).ToHashSet();
             var replayed = Simulation.replayedRevisions(analysis.cache.simulations.rawArrayUnsafe[0]).Select(r => r.GetType().Name + "Kind").ToHashSet();
-            Assert.Equal(new[] { "ConstraintChangedKind", "LagChangedKind" }, replayed.Order());
+            Assert.Equal(new[] { "ActivityNameChangedKind", "ConstraintChangedKind", "LagChangedKind" }, replayed.Order());
             Assert.Subset(kinds, replayed);
         }
 

@@ -104,7 +104,7 @@ namespace Da.Report.Export
                 Tuple.Create(FSharpValueOption<string>.ValueNone, new[] { header(10, "Critical") }),
             };
 
-            // Lag revisions as relationship rows, constraint revisions as activity rows, with floats
+            // Lag revisions as relationship rows, the other revisions of one activity as activity rows, with floats
             // after the revisions and the revised value before and after; batches count the
             // simulation's batches of the kind.
             int revisedSheet<T>(ExcelWorksheet ws, string label, bool relationships, Func<T, int> id, string valueHeader, string valueFormat,
@@ -261,6 +261,12 @@ namespace Da.Report.Export
                     (s, a) => Helpers.minutesToWorkDays(s.calendarVersion.rawArrayUnsafe[s.activityCalendarId.rawArrayUnsafe[a]].conversionFactors, s.activityRemainingDuration.rawArrayUnsafe[a]))),
                 new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.LagChangedKind), "Lags", ws => revisedSheet<SyntheticEvent.LagChanged>(ws, "Lags", true,
                     e => e.Item.relationshipId, "Lag", "#,##0.0", (s, r) => lagDays(s, r))),
+                new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.SuspendResumeChangedKind), "Suspend & Resume", ws => revisedSheet<SyntheticEvent.SuspendResumeChanged>(ws, "Suspend & Resume", false,
+                    e => e.Item.activityId, "Suspend / Resume", null, (s, a) => s.activitySuspendResume.TryGetValue(a, out var dates) ? $"{date(dates.Item1)} / {date(dates.Item2)}" : "")),
+                new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ActivityWbsNodeChangedKind), "Activity WBS", ws => revisedSheet<SyntheticEvent.ActivityWbsNodeChanged>(ws, "Activity WBS", false,
+                    e => e.Item.activityId, "WBS", null, (s, a) => s.activityWbsNode.rawArrayUnsafe[a] < 0 ? "" : unified.wbsNodes.codes.rawArrayUnsafe[s.activityWbsNode.rawArrayUnsafe[a]])),
+                new(Revisions.RevisionTable.NewEventKindTable(SyntheticEventKind.ActivityNameChangedKind), "Activity Names", ws => revisedSheet<SyntheticEvent.ActivityNameChanged>(ws, "Activity Names", false,
+                    e => e.Item.activityId, "Name", null, (s, a) => s.activityName.rawArrayUnsafe[a] < 0 ? "" : names.rawArrayUnsafe[s.activityName.rawArrayUnsafe[a]])),
             };
         }
 
