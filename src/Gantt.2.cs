@@ -33,7 +33,7 @@ namespace Da
 
         /// <summary>
         /// The lines the Gantt screen shows for the period picked in the timeline: one row per
-        /// activity existing at the period's start, filtered, sorted and grouped by WBS as the
+        /// activity existing at the period's start or added in it, filtered, sorted and grouped by WBS as the
         /// model's options say (only the headings while the groups are collapsed). None while no
         /// period is picked.
         /// </summary>
@@ -54,38 +54,44 @@ namespace Da
             var threshold = simulations[period].parameters.nearCriticalThreshold;
             var links = buildActivityRows(inputs, start.forwardPass, backwardPass);
 
-            // Criticality as the simulation judges it, for activities not yet complete.
-            int totalFloat(int id) => Math.Min(backwardPass.actStartTotalFloats.rawArrayUnsafe[id], backwardPass.actFinishTotalFloats.rawArrayUnsafe[id]);
+            // The period's activities: those existing at its start and those it adds (scheduled only from when they exist).
+            bool existsAtStart(int id) => (activities[id].exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
+            var after = analysis.partitioned.diffs.rawArrayUnsafe[period].snapshotAfter;
+            int wbsNode(int id) => existsAtStart(id) ? inputs.activityWbsNodes.rawArrayUnsafe[id] : after.activityWbsNode.rawArrayUnsafe[id];
+
+            // Criticality as the simulation judges it, for activities existing and not yet complete.
+            int totalFloat(int id) => existsAtStart(id) ? Math.Min(backwardPass.actStartTotalFloats.rawArrayUnsafe[id], backwardPass.actFinishTotalFloats.rawArrayUnsafe[id]) : int.MaxValue;
             bool matches(int id, BuiltInActivityFilter filter)
             {
                 var act = activities[id];
-                var complete = act.actualFinish < int.MaxValue;
+                var scheduled = existsAtStart(id) && act.actualFinish == int.MaxValue;
                 return filter.IsDrivingPathFromPeriod ? simulations[period].allDrivingPathActivities.Contains(id)
                     : filter.IsDrivingPathFromAllPeriods ? simulations.Any(s => s.allDrivingPathActivities.Contains(id))
-                    : filter.IsCritical ? !complete && totalFloat(id) <= 0
-                    : filter.IsNearCritical ? !complete && totalFloat(id) > 0 && totalFloat(id) <= threshold
-                    : filter.IsNonCritical ? !complete && totalFloat(id) > threshold
+                    : filter.IsCritical ? scheduled && totalFloat(id) <= 0
+                    : filter.IsNearCritical ? scheduled && totalFloat(id) > 0 && totalFloat(id) <= threshold
+                    : filter.IsNonCritical ? scheduled && totalFloat(id) > threshold
                     : filter.IsUnstarted ? !act.isStarted
-                    : filter.IsInProgress ? act.isStarted && !complete
-                    : complete;
+                    : filter.IsInProgress ? act.isStarted && act.actualFinish == int.MaxValue
+                    : act.actualFinish < int.MaxValue;
             }
 
             var options = model.ganttOptions;
             var filters = options.activeFilters.ToArray();
             var ids = Enumerable.Range(0, activities.Length)
-                .Where(id => (activities[id].exists_activityConstraint & ScheduleInputs.ExistsBit) != 0)
+                .Where(id => existsAtStart(id) || after.activityExists.rawArrayUnsafe[id])
                 .Where(id => !options.enableFiltering || filters.Length == 0
                     || (options.mustMatchAllFilters ? filters.All(f => matches(id, f)) : filters.Any(f => matches(id, f))));
             // Activity_ID is the only sort field.
             ids = options.sortAscending ? ids.OrderBy(id => codes[id], StringComparer.Ordinal) : ids.OrderByDescending(id => codes[id], StringComparer.Ordinal);
 
-            GanttLine row(int id) => new GanttLine(id, inputs.activityWbsNodes.rawArrayUnsafe[id], rowText(analysis.partitioned.analyzed.loaded, start, id, totalFloat(id), links[id]));
+            GanttLine row(int id) => new GanttLine(id, wbsNode(id), rowText(analysis.partitioned.analyzed.loaded, start, id,
+                existsAtStart(id) ? inputs.activityNames.rawArrayUnsafe[id] : after.activityName.rawArrayUnsafe[id], totalFloat(id), links[id]));
             if (!options.groupByWbs)
             {
                 return ids.Select(row).ToArray();
             }
             var lines = new List<GanttLine>();
-            foreach (var group in ids.GroupBy(id => inputs.activityWbsNodes.rawArrayUnsafe[id]).OrderBy(g => g.Key < 0 ? "" : unified.wbsNodes.codes.rawArrayUnsafe[g.Key], StringComparer.Ordinal))
+            foreach (var group in ids.GroupBy(wbsNode).OrderBy(g => g.Key < 0 ? "" : unified.wbsNodes.codes.rawArrayUnsafe[g.Key], StringComparer.Ordinal))
             {
                 var wbsName = group.Key < 0 ? -1 : inputs.wbsNodeNames.rawArrayUnsafe[group.Key];
                 var heading = group.Key < 0 ? "(no WBS)" : unified.wbsNodes.codes.rawArrayUnsafe[group.Key].TrimStart('/') + " " + (wbsName < 0 ? "" : unified.names.rawArrayUnsafe[wbsName]);
@@ -116,9 +122,12 @@ namespace Da
             }
             var unified = model.analysis.Value.partitioned.analyzed.loaded.unifiedSchedule;
             var names = model.analysis.Value.cache.periodStarts.rawArrayUnsafe[pickedPeriod(model)].inputs.activityNames.rawArrayUnsafe;
+            // An activity added in the period has its name in the period's last snapshot.
+            var namesAfter = model.analysis.Value.partitioned.diffs.rawArrayUnsafe[pickedPeriod(model)].snapshotAfter.activityName.rawArrayUnsafe;
+            int name(int id) => names[id] >= 0 ? names[id] : namesAfter[id];
             bool holds(string s) => s.Contains(text, StringComparison.OrdinalIgnoreCase);
             var found = lines.FirstOrDefault(line => line.activityId >= 0
-                && (holds(unified.activities.codes.rawArrayUnsafe[line.activityId]) || names[line.activityId] >= 0 && holds(unified.names.rawArrayUnsafe[names[line.activityId]])));
+                && (holds(unified.activities.codes.rawArrayUnsafe[line.activityId]) || name(line.activityId) >= 0 && holds(unified.names.rawArrayUnsafe[name(line.activityId)])));
             return found == null ? -1 : found.activityId;
         }
 
@@ -154,10 +163,9 @@ namespace Da
         }
 
         /// <summary>An activity's row: code, name, start, finish, total float and its links with their styles.</summary>
-        static string rowText(DelayCalculation.LoadedDataset loaded, DelayCalculation.CachedScheduleInputsAndOutputs start, int id, int totalFloat, RowGeometry links)
+        static string rowText(DelayCalculation.LoadedDataset loaded, DelayCalculation.CachedScheduleInputsAndOutputs start, int id, int name, int totalFloat, RowGeometry links)
         {
             var act = start.inputs.activities.rawArrayUnsafe[id];
-            var name = start.inputs.activityNames.rawArrayUnsafe[id];
             string date(int minutes) => minutes == int.MaxValue ? "-" : loaded.baseDate.AddMinutes(minutes).ToString("yyyy-MM-dd HH:mm");
             return $"{loaded.unifiedSchedule.activities.codes.rawArrayUnsafe[id]}  {(name < 0 ? "" : loaded.unifiedSchedule.names.rawArrayUnsafe[name])}"
                 + $"  {date(act.isStarted ? act.actualStart : start.forwardPass.actRemEarlyStarts.rawArrayUnsafe[id])}  {date(start.forwardPass.actRemEarlyFinishes.rawArrayUnsafe[id])}"

@@ -104,13 +104,14 @@ namespace Da.Tests
 
             var model = AtPeriod2(Msg.NewSetGanttIsGroupedByWbs(false));
             var lines = Gantt.shownLines(model);
-            Assert.Equal("A B C D E F", Codes(model));
+            Assert.Equal("A B C D E F G", Codes(model));
             Assert.Equal("B  Build  2026-01-06 00:00  2026-01-06 16:00  float 0h  in: A FS driving date only  out: E FS critical, F SS driving date only", lines[1].text);
             Assert.EndsWith("float 6h  in: C FS driving  out: F FS driving", lines[3].text);
             Assert.EndsWith("out: G FS not existing", lines[4].text);
+            Assert.Equal("G  Handover  -  -  float -  in: E FS not existing  out: ", lines[6].text);
 
             model = Send(model, Enumerable.Repeat(Msg.GanttMoveSelectionDown, 12).ToArray());
-            Assert.Equal(5, model.ganttSelectedRow.Value);
+            Assert.Equal(6, model.ganttSelectedRow.Value);
             model = Send(model, Enumerable.Repeat(Msg.GanttMoveSelectionUp, 12).ToArray());
             Assert.Equal(0, model.ganttSelectedRow.Value);
         }
@@ -127,12 +128,12 @@ namespace Da.Tests
             Assert.Equal("", filtered(true, Gantt.BuiltInActivityFilter.Critical, Gantt.BuiltInActivityFilter.Complete));
             Assert.Equal("A B E", filtered(false, Gantt.BuiltInActivityFilter.Critical, Gantt.BuiltInActivityFilter.Complete));
 
-            Assert.Equal("F E D C B A", Codes(AtPeriod2(Msg.NewSetGanttIsGroupedByWbs(false), Msg.NewSetGanttSortFieldIsAscending(false))));
+            Assert.Equal("G F E D C B A", Codes(AtPeriod2(Msg.NewSetGanttIsGroupedByWbs(false), Msg.NewSetGanttSortFieldIsAscending(false))));
             var grouped = AtPeriod2();
-            Assert.Equal("| A B E | C D F", Codes(grouped));
+            Assert.Equal("| A B E | C D F G", Codes(grouped));
             Assert.Equal(new[] { "W1 First", "W2 Second" }, Gantt.shownLines(grouped).Where(l => l.activityId < 0).Select(l => l.text));
             Assert.Equal("| |", Codes(Send(grouped, Msg.GanttCollapseAll)));
-            Assert.Equal("| A B E | C D F", Codes(Send(grouped, Msg.GanttCollapseAll, Msg.GanttExpandAll)));
+            Assert.Equal("| A B E | C D F G", Codes(Send(grouped, Msg.GanttCollapseAll, Msg.GanttExpandAll)));
         }
 
         [Fact]
@@ -168,6 +169,8 @@ namespace Da.Tests
             model = Send(model, Msg.NewSelectActivity(new SelectActivityArgs(3, ActivityFocusBehavior.ScrollIntoView)));
             Assert.Equal(3, lines[model.ganttSelectedRow.Value].activityId);
             Assert.True(Send(model, Msg.NewFindActivity(new FindActivityArgs("zzz"))).activityToFind.IsNone);
+            // An activity the period adds is found by its name too.
+            Assert.Equal(6, Send(model, Msg.NewFindActivity(new FindActivityArgs("hand"))).activityToFind.Value.id);
         }
     }
 }
