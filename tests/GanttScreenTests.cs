@@ -61,16 +61,9 @@ namespace Da.Tests
                 Task(4, "D", "Deliver", 0, 34, 40, 3), Task(5, "E", "Test", 4, 40, -1, 2), Task(6, "F", "Fit", 6, -1, -1, 3),
                 Task(7, "G", "Handover", 8, -1, -1, 3),
             }, 2, true);
-            var model = Program.init(new Types.ApplicationContext(Path.Combine(Files.Folder, "store"))).Item1;
-            model = Program.update(Msg.OpenDataset, model).Item1;
-            model = ProgramTests.Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(new[] { week1, week2, week3 })));
-            var id = Guid.NewGuid();
-            var stored = new DatasetManagement.StoredDataset(id, 0, Path.Combine(model.appCtx.db, "dataset_" + id), "weeks", 1, DateTime.Now, DateTime.Now);
-            DatasetManagement.Persistence.saveDataset(stored, model.datasetDialog.Value).Wait();
-            DatasetManagement.Persistence.saveStoredDataset(stored).Wait();
-            var opened = model.datasetDialog.Value with { storedDatasets = new[] { stored }, openedDatasetIdx = FSharpOption<int>.Some(0), filePath = "weeks" };
-            model = ProgramTests.Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<DatasetManagement.OpenProjectModel>.Some(opened))));
-            Model = ProgramTests.Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDataset), m => m.IsDatasetInitialized);
+            var model = Program.update(Msg.OpenDataset, Program.init(new Types.ApplicationContext(Path.Combine(Files.Folder, "store"))).Item1).Item1;
+            model = ProgramTests.Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewDropFiles(new[] { week1 })));
+            Model = ProgramTests.Load(Files, model, week2, week3);
         }
 
         public void Dispose() => Files.Dispose();
