@@ -154,6 +154,13 @@ namespace Primavera.Scheduling
                 ? 0 : Math.Max(0, a.remainingDuration);
         }
 
+        /// <summary>
+        /// Whether the data date lies inside working time: the minute after it (the minute before
+        /// it for the instant before).
+        /// </summary>
+        static bool isWorkingAt(ProcessedCalendar cal, Limit limit, int dd) =>
+            (limit == Limit.Left ? cal.FinishAtCount(cal.WorkingCount(dd)) : cal.StartAtCount(cal.WorkingCount(dd))) == dd;
+
         static RelationshipType relType(int word) => (RelationshipType)((word >> 25) & 3);
 
         static int relId(int word) => word & ScheduleInputs.RelationshipIdMask;
@@ -365,9 +372,8 @@ namespace Primavera.Scheduling
                     var bySt = start == a;
                     var byFin = b != NegInf && start == b - dur;
                     var seed = impulseData.actIsShifting.rawArrayUnsafe[s].payload;
-                    // The data date moves the start only from inside working time: the minute
-                    // after it (the minute before it for the instant before).
-                    var ddWorking = (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) == dd;
+                    // The data date moves the start only from inside working time.
+                    var ddWorking = isWorkingAt(cal, limit, dd);
                     if (status == ActivityStatus.NotStarted)
                     {
                         var shifts = (bySt && ((a == ddCount && ddWorking) || startRelShifts)) || (byFin && finishRelShifts);
@@ -678,9 +684,8 @@ namespace Primavera.Scheduling
                 data.actWasEligibleForFinishImpulse.rawArrayUnsafe[s] = atDataDate && !pushed;
                 // A started activity with no work left keeps the simulation's flags over
                 // non-working time, where they do not move it.
-                var ddCount = cal.WorkingCount(dd);
-                var kept = status == ActivityStatus.InProgress && durationOf(act) == 0
-                    && (limit == Limit.Left ? cal.FinishAtCount(ddCount) : cal.StartAtCount(ddCount)) != dd ? data.actIsShifting.rawArrayUnsafe[s].payload : 0;
+                var kept = status == ActivityStatus.InProgress && durationOf(act) == 0 && !isWorkingAt(cal, limit, dd)
+                    ? data.actIsShifting.rawArrayUnsafe[s].payload : 0;
                 data.actIsShifting.rawArrayUnsafe[s] = new ActShiftingStatus(buf.startShifting[s] || (kept & 2) != 0, buf.finishShifting[s] || (kept & 4) != 0, pushed);
                 if (atDataDate && !pushed && status == ActivityStatus.NotStarted && buf.startShifting[s])
                 {
