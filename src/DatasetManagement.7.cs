@@ -466,10 +466,10 @@ public static partial class DatasetManagement
             return true;
           }
 
-          // Each root file needs a path and a snapshot array.
+          // Each root file needs a path and a snapshot array without null entries.
           if (this._rootXerFiles is null
             || Array.Exists(this._rootXerFiles,
-                 file => file.Item1 is null || file.Item2 is null || Array.Exists(file.Item2, snapshot => snapshot.IsMissingData)))
+                 file => file.Item1 is null || file.Item2 is null || Array.Exists(file.Item2, snapshot => snapshot is null || snapshot.IsMissingData)))
           {
             return true;
           }
@@ -478,7 +478,7 @@ public static partial class DatasetManagement
           // even when the path and snapshots are present.
           if (this._nestedXerFiles is null
             || Array.Exists(this._nestedXerFiles,
-                 file => file.Item1 is null || !file.Item2.HasValue || file.Item3 is null || Array.Exists(file.Item3, snapshot => snapshot.IsMissingData)))
+                 file => file.Item1 is null || !file.Item2.HasValue || file.Item3 is null || Array.Exists(file.Item3, snapshot => snapshot is null || snapshot.IsMissingData)))
           {
             return true;
           }

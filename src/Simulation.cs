@@ -477,8 +477,8 @@ public static partial class Simulation
         PostprocessedDrivingPathsInterval objTemp,
         int n,
         Unit unitVar) {
-        // A positive result carried in from an earlier comparison is returned unchanged.
-        if (n > 0) return n;
+        // A result carried in from an earlier comparison that is not equal is returned unchanged.
+        if (n != 0) return n;
         var result1 = @this.drivingPathId.CompareTo(objTemp.drivingPathId);
         if (result1 != 0) return result1;
         var result2 = (@this.startMinute > objTemp.startMinute ? 1 : 0) - (@this.startMinute < objTemp.startMinute ? 1 : 0);

@@ -294,6 +294,26 @@ namespace Da.Tests
         }
 
         [Fact]
+        public void AStoredIndexWithANullSnapshotIsReportedIncomplete()
+        {
+            using var files = new XerTestFiles();
+            var appCtx = new Types.ApplicationContext(files.Folder);
+            Directory.CreateDirectory(Path.Combine(files.Folder, "sched"));
+            Xer(files, Path.Combine("sched", "a.xer"), 1, 1);
+            var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Path.Combine(files.Folder, "sched"), Xer(files, "b.xer", 2, 1) }));
+            var index = Path.Combine(Save(appCtx.db, model, "set", DateTime.Now).cpf, "files");
+            var saved = File.ReadAllText(index);
+
+            foreach (var project in new[] { "P1", "P2" })
+            {
+                var start = saved.LastIndexOf('{', saved.IndexOf($"\"projectName\":\"{project}\""));
+                File.WriteAllText(index, saved.Substring(0, start) + "null" + saved.Substring(saved.IndexOf('}', start) + 1));
+                var (_, last) = Drive(appCtx, Listed(appCtx), Msg.NewOpenStoredDataset(1));
+                Assert.Contains("is incomplete", ((ExternalMsg.ErrorOccurred)((Msg.External)last).Item).Item.Message);
+            }
+        }
+
+        [Fact]
         public void AFileThatCannotBeLoadedIsReportedAndTheDialogStaysOpen()
         {
             using var files = new XerTestFiles();
