@@ -143,7 +143,7 @@ namespace Da
                 versions.Select(v => unified.calendars.processedCalendars.rawArrayUnsafe[v.processedCalendarId]).ToArray(), versions,
                 copy(snapshot.activityWbsNode), copy(snapshot.activityName), copy(snapshot.wbsNodeName), copy(snapshot.wbsNodeExists));
             var order = analyzed.structures.rawArrayUnsafe[diff.structure.structureId];
-            inputs.structure = diff.structure.structureId;
+            inputs.structureId = diff.structure.structureId;
             inputs.topoSortedActivityIds = order.topoSortedActivityIds;
             ResizeArray.sortBy(new AlapSortKey(order), inputs.topoSortedAlapActivityIds);
             inputs.ignoreRetainedLogicForStartToStart = snapshot.startToStartLagMode == StartToStartLagMode.IgnoreStartToStartRelationshipRetainedLogicDuringAutomaticRescheduling;

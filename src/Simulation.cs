@@ -132,7 +132,7 @@ public static partial class Simulation
       {
         // Entering as-late-as-possible inserts the id before the first listed activity positioned
         // after it in the current structure, which keeps the list sorted by topological position.
-        TypedIndexArray<int> topoPositions = structures.rawArrayUnsafe[schedule.structure].topoPositions;
+        TypedIndexArray<int> topoPositions = structures.rawArrayUnsafe[schedule.structureId].topoPositions;
         int position = topoPositions.rawArrayUnsafe[constraintChange.activityId];
         int index = schedule.topoSortedAlapActivityIds.FindIndex(new Predicate<int>(new Simulation.IsPositionedAfter(topoPositions, position).Invoke));
         // When no listed activity comes later, the id belongs at the end.
@@ -250,7 +250,7 @@ public static partial class Simulation
             applyStructureChangeBatch(unifiedSchedule, schedule, invertedSnapshot, batches[batchIndex]);
           }
           ScheduleStructure.TopologicalOrder topologicalOrder = structures.rawArrayUnsafe[inversion.structureId];
-          schedule.structure = inversion.structureId;
+          schedule.structureId = inversion.structureId;
           schedule.topoSortedActivityIds = topologicalOrder.topoSortedActivityIds;
           // After the structure changes, the ALAP list is re-sorted by the new topological order
           // so the insertion logic in applyConstraintChanged stays valid.

@@ -127,7 +127,7 @@ namespace Primavera.Scheduling
         public List<int> topoSortedAlapActivityIds;
         /// <summary>Every activity id, predecessors before successors over the existing relationships.</summary>
         public int[] topoSortedActivityIds;
-        public int structure;
+        public int structureId;
         /// <summary>(suspend, resume); int.MinValue for a missing side.</summary>
         public Dictionary<int, (int, int)> activitySuspendResumeDates;
         /// <summary>Grouped by successor activity; index = relationship id; relatedId = predecessor.</summary>
@@ -415,7 +415,7 @@ namespace Primavera.Scheduling
                 activityConstraints = new TypedIndexArray<ActivityConstraint>(constraints),
                 topoSortedAlapActivityIds = alap,
                 topoSortedActivityIds = topo,
-                structure = 0,
+                structureId = 0,
                 activitySuspendResumeDates = suspendResumeDates,
                 predecessorRelationships = new TypedIndexArray<RelationshipInputs>(preds),
                 successorRelationships = succs,
