@@ -138,7 +138,7 @@ namespace Primavera.Scheduling
 
         enum Limit { None, Right, Left }
 
-        static bool exists(ActivityInputs a) => (a.exists_activityConstraint & int.MinValue) != 0;
+        static bool exists(ActivityInputs a) => (a.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
 
         static int typeOf(ActivityInputs a) => a.predsOffset_activityType & 7;
 
