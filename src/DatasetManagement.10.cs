@@ -106,9 +106,9 @@ namespace Da
             public static Task<Unit> saveStoredDataset(StoredDataset storedDataset) =>
                 Task.Run(() =>
                 {
-                    Directory.CreateDirectory(storedDataset.cpf);
-                    var info = new SerializedDatasetInfo(storedDataset.cpd, storedDataset.cpg, storedDataset.cph, storedDataset.cpi, storedDataset.cpj);
-                    File.WriteAllText(Path.Combine(storedDataset.cpf, "info"), JsonConvert.SerializeObject(info));
+                    Directory.CreateDirectory(storedDataset.folder);
+                    var info = new SerializedDatasetInfo(storedDataset.id, storedDataset.name, storedDataset.encodingIdx, storedDataset.created, storedDataset.modified);
+                    File.WriteAllText(Path.Combine(storedDataset.folder, "info"), JsonConvert.SerializeObject(info));
                     return (Unit)null;
                 });
 
@@ -165,7 +165,7 @@ namespace Da
             public static async Task<OpenProjectModel> loadStoredDataset(int idx, CancellationToken ct, OpenProjectModel model)
             {
                 var storedDataset = model.storedDatasets[idx];
-                var path = Path.Combine(storedDataset.cpf, "files");
+                var path = Path.Combine(storedDataset.folder, "files");
                 var index = JsonConvert.DeserializeObject<SerializedDataset>(await File.ReadAllTextAsync(path, ct));
                 if (index == null || index.IsMissingData)
                     throw new InvalidDataException($"The analysis set index \"{path}\" is incomplete.");
@@ -179,11 +179,11 @@ namespace Da
 
                 return model with
                 {
-                    filePath = storedDataset.cpg,
+                    filePath = storedDataset.name,
                     nodes = nodes,
                     alignActivities = index.alignActivities,
                     openedDatasetIdx = FSharpOption<int>.Some(idx),
-                    encodingIdx = storedDataset.cph,
+                    encodingIdx = storedDataset.encodingIdx,
                     condUpdatedSnapshots = false,
                     updatedSnapshots = new HashSet<int>(),
                 };

@@ -54,7 +54,7 @@ namespace Da
                     return saveFiles(model with { nodes = withSnapshotsActive(model.nodes, _ => true, setAll.Item) });
                 case Msg.OpenStoredDataset open:
                 {
-                    int idx = Array.FindIndex(model.storedDatasets, s => s.cpe == open._id);
+                    int idx = Array.FindIndex(model.storedDatasets, s => s.key == open._id);
                     if (idx < 0)
                         return result(model);
                     // Debounced in message order: a later open supersedes this one.
@@ -63,15 +63,15 @@ namespace Da
                 }
                 case Msg.RemoveStoredDataset remove:
                 {
-                    int idx = Array.FindIndex(model.storedDatasets, s => s.cpe == remove.item);
+                    int idx = Array.FindIndex(model.storedDatasets, s => s.key == remove.item);
                     return idx < 0 ? result(model) : work(model, "Removing analysis set...", () => archive(appCtx.db, idx, model), Msg.NewRemoveStoredDatasetCompleted);
                 }
                 case Msg.RemoveStoredDatasetCompleted removed:
                     return result(idle(withoutStoredDataset(model, removed.item)));
                 case Msg.UpdateAnalysisSetName name:
-                    return saveNameAndEncoding(model with { filePath = name.item }, s => s with { cpg = name.item });
+                    return saveNameAndEncoding(model with { filePath = name.item }, s => s with { name = name.item });
                 case Msg.UpdateAnalysisSetEncodingIdx encoding:
-                    return saveNameAndEncoding(model with { encodingIdx = encoding.item }, s => s with { cph = encoding.item });
+                    return saveNameAndEncoding(model with { encodingIdx = encoding.item }, s => s with { encodingIdx = encoding.item });
                 case Msg.LoadDatasetSucceeded succeeded:
                     return work(model, "Saving analysis set...", () => _saveAndGetCreatedStoredDataset(appCtx, model, succeeded.item),
                         saved => Msg.NewShowUnalignedActivitiesDialog(saved.Item1, saved.Item2, saved.Item3, saved.Item4));
@@ -82,7 +82,7 @@ namespace Da
                     // The promoted set is now first in the stored list.
                     var promoted = model with
                     {
-                        storedDatasets = insertAt(0, show._storedDataset, model.storedDatasets.Where(s => s.cpd != show._storedDataset.cpd).ToArray()),
+                        storedDatasets = insertAt(0, show._storedDataset, model.storedDatasets.Where(s => s.id != show._storedDataset.id).ToArray()),
                         openedDatasetIdx = FSharpOption<int>.Some(0),
                     };
                     var shown = handleShowUnalignedActivitiesDialog(msg, promoted);
@@ -206,7 +206,7 @@ namespace Da
         }
 
         static Controls.SuperListBoxItem storedDatasetRow(StoredDataset storedDataset) =>
-            new Controls.SuperListBoxItem(storedDataset.cpe, storedDataset, -1, 0, true, false, false, false, false);
+            new Controls.SuperListBoxItem(storedDataset.key, storedDataset, -1, 0, true, false, false, false, false);
 
         static Tuple<OpenProjectModel, MsgCmd> showStoredDatasets(OpenProjectModel model)
         {
@@ -229,7 +229,7 @@ namespace Da
         {
             var removed = model.storedDatasets[idx];
             var storedDatasets = removeAt(idx, model.storedDatasets);
-            model.datasetsList.Remove(removed.cpe);
+            model.datasetsList.Remove(removed.key);
             model.datasetsSource.UpdateStoredDatasets(storedDatasets);
             // The removed set stays open as a new, unsaved set.
             var opened = model.openedDatasetIdx;
@@ -247,7 +247,7 @@ namespace Da
             if (model.openedDatasetIdx == null)
                 return result(model);
             var storedDataset = model.storedDatasets[model.openedDatasetIdx.Value];
-            return result(model, awaitSave(saveDatasetDebouncer.Debounce(storedDataset.cpd, ct => Persistence.saveDataset(storedDataset, model))));
+            return result(model, awaitSave(saveDatasetDebouncer.Debounce(storedDataset.id, ct => Persistence.saveDataset(storedDataset, model))));
         }
 
         /// <summary>
@@ -270,11 +270,11 @@ namespace Da
             var storedDataset = change(model.storedDatasets[idx]);
             var storedDatasets = (StoredDataset[])model.storedDatasets.Clone();
             storedDatasets[idx] = storedDataset;
-            model.datasetsList.Remove(storedDataset.cpe);
+            model.datasetsList.Remove(storedDataset.key);
             model.datasetsList.InsertAtOrdered(storedDatasetRow(storedDataset), idx);
             model.datasetsSource.UpdateStoredDatasets(storedDatasets);
             return result(model with { storedDatasets = storedDatasets },
-                awaitSave(saveStoredDatasetDebouncer.Debounce(storedDataset.cpd, ct => Persistence.saveStoredDataset(storedDataset))));
+                awaitSave(saveStoredDatasetDebouncer.Debounce(storedDataset.id, ct => Persistence.saveStoredDataset(storedDataset))));
         }
 
         /// <summary>Reads the folders and .xer files (not yet in the set) in the background and adds them.</summary>

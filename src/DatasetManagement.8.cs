@@ -31,19 +31,19 @@ namespace Da
                 {
                     // Creating the folder first lets a brand-new dataset be saved without a
                     // separate setup step; CreateDirectory also makes any missing parent folders.
-                    if (System.IO.Directory.Exists(this.storedDataset.cpf))
+                    if (System.IO.Directory.Exists(this.storedDataset.folder))
                     {
                     }
                     else
                     {
-                        System.IO.Directory.CreateDirectory(this.storedDataset.cpf);
+                        System.IO.Directory.CreateDirectory(this.storedDataset.folder);
                     }
 
                     // The index is always written to a file named "files" inside the dataset
                     // folder and replaces any earlier content entirely. This runs on a thread-pool
                     // thread through Task.Run, so an IO or serialization failure surfaces when the
                     // awaiter's GetResult is called.
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.cpf, "files"), Newtonsoft.Json.JsonConvert.SerializeObject((object)this.serializedDataset));
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.folder, "files"), Newtonsoft.Json.JsonConvert.SerializeObject((object)this.serializedDataset));
                 }
             }
 
@@ -107,10 +107,10 @@ namespace Da
                 {
                     // The lists are read only here, after the loop over the opened nodes has
                     // finished, so the snapshot taken by ToArray holds every entry the loop added.
-                    // The dataset id from cpd is wrapped as a non-null Guid?.
+                    // The dataset id is wrapped as a non-null Guid?.
                     var serializedDataset = new Persistence.SerializedDataset
                                 (
-                                    new Guid?(this.storedDataset.cpd),
+                                    new Guid?(this.storedDataset.id),
                                     this.rootFolders.ToArray(),
                                     this.rootXerFiles.ToArray(),
                                     this.nestedXerFiles.ToArray(),
@@ -192,7 +192,7 @@ namespace Da
             }
 
             /// <summary>
-            /// Maps a position in the stored dataset list (storedDatasets) to that entry's cpe value, for use
+            /// Maps a position in the stored dataset list (storedDatasets) to that entry's key value, for use
             /// as the order keys passed to ReorderChildren.
             /// </summary>
             [Serializable]
@@ -208,7 +208,7 @@ namespace Da
 
                 public override int Invoke(int orderIdx)
                 {
-                    return this.openProjectModel.storedDatasets[orderIdx].cpe;
+                    return this.openProjectModel.storedDatasets[orderIdx].key;
                 }
             }
 
@@ -298,8 +298,8 @@ namespace Da
                     else
                     {
                         // A new dataset gets a new top-level list item at position 0 that matches
-                        // its place in storedDatasets, keyed by its cpe.
-                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.cpe, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
+                        // its place in storedDatasets, keyed by its key.
+                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.key, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
                         reorderStep = FSharp.Control.Tasks.V2.ContextSensitive.task.Zero();
                     }
 
@@ -361,15 +361,15 @@ namespace Da
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
                         Da.DatasetManagement.StoredDataset oldd = this.openProjectModel.storedDatasets[projectDatasetIdx];
-                        // An existing dataset keeps its id, cpe, folder and other fields; only the
+                        // An existing dataset keeps its id, key, folder and other fields; only the
                         // last field is replaced with the current time.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(oldd.cpd, oldd.cpe, oldd.cpf, oldd.cpg, oldd.cph, oldd.cpi, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(oldd.id, oldd.key, oldd.folder, oldd.name, oldd.encodingIdx, oldd.created, now);
                     }
                     else
                     {
                         System.Guid newGuid = System.Guid.NewGuid();
                         // A new dataset gets a fresh Guid, a folder named "dataset_" plus that
-                        // Guid under the persistence root, and a cpe taken from a counter that is
+                        // Guid under the persistence root, and a key taken from a counter that is
                         // raised atomically, so concurrent saves never share a value.
                         storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.filePath, this.openProjectModel.encodingIdx, now, now);
                     }
@@ -410,7 +410,7 @@ namespace Da
 
                 internal void Invoke()
                 {
-                    System.IO.Directory.Move(this.storedDataset.cpf, this.archivedPath);
+                    System.IO.Directory.Move(this.storedDataset.folder, this.archivedPath);
                 }
             }
 
@@ -465,7 +465,7 @@ namespace Da
                 public override FSharp.Control.Tasks.TaskBuilder.Step<int> Invoke(Microsoft.FSharp.Core.Unit unitVar)
                 {
                     Da.DatasetManagement.StoredDataset storedDataset = this.openProjectModel.storedDatasets[this.idx];
-                    string archivedPath = System.IO.Path.Combine(this.persistenceRoot, "archive_" + storedDataset.cpd.ToString());
+                    string archivedPath = System.IO.Path.Combine(this.persistenceRoot, "archive_" + storedDataset.id.ToString());
                     System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run((System.Action)new Persistence.ArchiveDatasetAction(storedDataset, archivedPath).Invoke);
                     System.Runtime.CompilerServices.TaskAwaiter awaiter = task.GetAwaiter();
 

@@ -48,7 +48,7 @@ namespace Da
             FSharpValueOption<SuperListBoxItem[]> condItemsSource,
             FSharpValueOption<SuperListBoxItem[]> condRdaItemsSource,
             FSharpValueOption<IModalDialog> condModal,
-            // The rows of the stored-set list, keyed by StoredDataset.cpe.
+            // The rows of the stored-set list, keyed by StoredDataset.key.
             SuperListBox datasetsList,
             StoredDatasetsSource datasetsSource,
             bool showXerCatalogDialog) : IStructuralEquatable
@@ -65,10 +65,10 @@ namespace Da
         }
 
         /// <summary>
-        /// A stored analysis set: cpd its id, cpe its key in the stored-set list, cpf its folder,
-        /// cpg its name, cph its encoding index, cpi when it was created, cpj when it was last saved.
+        /// A stored analysis set: its id, its key in the stored-set list, its folder, its name, its
+        /// encoding index, when it was created and when it was last saved.
         /// </summary>
-        public sealed record StoredDataset(Guid cpd, int cpe, string cpf, string cpg, int cph, DateTime cpi, DateTime cpj) : IStructuralEquatable
+        public sealed record StoredDataset(Guid id, int key, string folder, string name, int encodingIdx, DateTime created, DateTime modified) : IStructuralEquatable
         {
             public bool Equals(object other, IEqualityComparer comp) => Equals(other as StoredDataset);
 

@@ -176,7 +176,7 @@ namespace Da
                     title = name,
                     status = "Analysing " + name + "...",
                 },
-                ofTask(() => initialized(analyse(stored.cpd, name,
+                ofTask(() => initialized(analyse(stored.id, name,
                     DelayCalculation.partition(DelayCalculation.analyzeStructure(loaded)), parameters, cts.Token))));
         }
 
@@ -369,8 +369,8 @@ namespace Da
         /// <summary>The .xer files of the stored set with the snapshots (project id, data date) the set read from each.</summary>
         static (string path, string projectId, DateTime? dataDate)[] sourceFiles(string db, Guid datasetId)
         {
-            var stored = DatasetManagement.Persistence.listStoredDatasets(db).FirstOrDefault(set => set.cpd == datasetId);
-            var path = stored == null ? "" : Path.Combine(stored.cpf, "files");
+            var stored = DatasetManagement.Persistence.listStoredDatasets(db).FirstOrDefault(set => set.id == datasetId);
+            var path = stored == null ? "" : Path.Combine(stored.folder, "files");
             var index = File.Exists(path) ? Newtonsoft.Json.JsonConvert.DeserializeObject<DatasetManagement.Persistence.SerializedDataset>(File.ReadAllText(path)) : null;
             return index == null || index.IsMissingData ? new (string, string, DateTime?)[0]
                 : index.rootXerFiles.Concat(index.nestedXerFiles.Select(file => (file.Item1, file.Item3)))

@@ -98,9 +98,9 @@ namespace Da.Tests
             var older = Save(appCtx.db, model, "older", new DateTime(2026, 1, 1));
             var newer = Save(appCtx.db, init(appCtx).Item1, "newer", new DateTime(2026, 2, 1));
             var listed = Listed(appCtx);
-            Assert.Equal(new[] { newer.cpd, older.cpd }, listed.storedDatasets.Select(s => s.cpd));
+            Assert.Equal(new[] { newer.id, older.id }, listed.storedDatasets.Select(s => s.id));
 
-            var (opened, _) = Drive(appCtx, listed, Msg.NewOpenStoredDataset(listed.storedDatasets[1].cpe));
+            var (opened, _) = Drive(appCtx, listed, Msg.NewOpenStoredDataset(listed.storedDatasets[1].key));
             Assert.Equal(Describe(model.nodes), Describe(opened.nodes));
             Assert.Equal(("older", 1, 1), (opened.filePath, opened.encodingIdx, opened.openedDatasetIdx.Value));
 
@@ -108,9 +108,9 @@ namespace Da.Tests
             var datasetLoaded = (ExternalMsg.DatasetLoaded)((Msg.External)last).Item;
             Assert.Equal("older", datasetLoaded.Item2);
             Assert.Equal(new[] { "ALPHA", "P1" }, datasetLoaded.Item3.projectInfos.rawArrayUnsafe.Select(p => p.SortedProjectCode).OrderBy(c => c));
-            Assert.Equal(new[] { older.cpd, newer.cpd }, loaded.storedDatasets.Select(s => s.cpd));
-            Assert.Equal(listed.storedDatasets.Reverse().Select(s => (object)s.cpe), loaded.datasetsList.Items.Select(r => r.Id));
-            Assert.Equal(new[] { older.cpd, newer.cpd }, Persistence.listStoredDatasets(appCtx.db).Select(s => s.cpd));
+            Assert.Equal(new[] { older.id, newer.id }, loaded.storedDatasets.Select(s => s.id));
+            Assert.Equal(listed.storedDatasets.Reverse().Select(s => (object)s.key), loaded.datasetsList.Items.Select(r => r.Id));
+            Assert.Equal(new[] { older.id, newer.id }, Persistence.listStoredDatasets(appCtx.db).Select(s => s.id));
         }
 
         [Fact]
@@ -213,10 +213,10 @@ namespace Da.Tests
             var stored = Save(appCtx.db, init(appCtx).Item1, "set", DateTime.Now);
             var model = Listed(appCtx);
 
-            var (removed, _) = Drive(appCtx, model, Msg.NewRemoveStoredDataset(model.storedDatasets[0].cpe));
+            var (removed, _) = Drive(appCtx, model, Msg.NewRemoveStoredDataset(model.storedDatasets[0].key));
 
-            Assert.False(Directory.Exists(stored.cpf));
-            Assert.True(File.Exists(Path.Combine(files.Folder, "archive_" + stored.cpd, "files")));
+            Assert.False(Directory.Exists(stored.folder));
+            Assert.True(File.Exists(Path.Combine(files.Folder, "archive_" + stored.id, "files")));
             Assert.Empty(removed.storedDatasets);
             Assert.Empty(removed.datasetsList.Items);
         }
@@ -229,7 +229,7 @@ namespace Da.Tests
             var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Xer(files, "a.xer", 1, 1) }));
             var stored = Save(appCtx.db, model, "set", DateTime.Now);
             (model, _) = Drive(appCtx, Listed(appCtx), Msg.NewOpenStoredDataset(1));
-            var index = Path.Combine(stored.cpf, "files");
+            var index = Path.Combine(stored.folder, "files");
             File.Delete(index);
 
             model = update(appCtx, Msg.NewSetAllSnapshotsAreActive(false), model).Item1;
@@ -301,7 +301,7 @@ namespace Da.Tests
             Directory.CreateDirectory(Path.Combine(files.Folder, "sched"));
             Xer(files, Path.Combine("sched", "a.xer"), 1, 1);
             var (model, _) = Drive(appCtx, init(appCtx).Item1, Msg.NewDropFiles(new[] { Path.Combine(files.Folder, "sched"), Xer(files, "b.xer", 2, 1) }));
-            var index = Path.Combine(Save(appCtx.db, model, "set", DateTime.Now).cpf, "files");
+            var index = Path.Combine(Save(appCtx.db, model, "set", DateTime.Now).folder, "files");
             var saved = File.ReadAllText(index);
 
             foreach (var project in new[] { "P1", "P2" })

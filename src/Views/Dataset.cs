@@ -76,8 +76,8 @@ namespace Da.Views
             {
                 var stored = dialog.storedDatasets[i];
                 var isOpen = dialog.openedDatasetIdx != null && dialog.openedDatasetIdx.Value == i;
-                content.Children.Add(row(button(stored.cpg, Msg.NewOpenStoredDataset(stored.cpe), dispatch, isOpen),
-                    button("Remove", Msg.NewRemoveStoredDataset(stored.cpe), dispatch)));
+                content.Children.Add(row(button(stored.name, Msg.NewOpenStoredDataset(stored.key), dispatch, isOpen),
+                    button("Remove", Msg.NewRemoveStoredDataset(stored.key), dispatch)));
             }
             panel.Content = content;
             return panel;
