@@ -17,28 +17,28 @@ namespace Da
         public static partial class Persistence
         {
             /// <summary>
-            /// The `info` file of a stored set: cwj its id, cwk its name, cwl its encoding index
-            /// (optional), cwm when it was created, cwn when it was last saved.
+            /// The `info` file of a stored set: its id, its name, its encoding index (optional), when
+            /// it was created and when it was last saved.
             /// </summary>
             public sealed partial class SerializedDatasetInfo
             {
-                [JsonProperty("id")] public Guid? cwj { get; }
-                [JsonProperty("name")] public string cwk { get; }
-                [JsonProperty("encodingIdx")] public int? cwl { get; }
-                [JsonProperty("created")] public DateTime? cwm { get; }
-                [JsonProperty("modified")] public DateTime? cwn { get; }
+                [JsonProperty("id")] public Guid? id { get; }
+                [JsonProperty("name")] public string name { get; }
+                [JsonProperty("encodingIdx")] public int? encodingIdx { get; }
+                [JsonProperty("created")] public DateTime? created { get; }
+                [JsonProperty("modified")] public DateTime? modified { get; }
 
                 public SerializedDatasetInfo(Guid? id, string name, int? encodingIdx, DateTime? created, DateTime? modified)
                 {
-                    cwj = id;
-                    cwk = name;
-                    cwl = encodingIdx;
-                    cwm = created;
-                    cwn = modified;
+                    this.id = id;
+                    this.name = name;
+                    this.encodingIdx = encodingIdx;
+                    this.created = created;
+                    this.modified = modified;
                 }
 
                 public int GetHashCode(IEqualityComparer comp) =>
-                    ((IStructuralEquatable)new object[] { cwj, cwk, cwl, cwm, cwn }).GetHashCode(comp);
+                    ((IStructuralEquatable)new object[] { id, name, encodingIdx, created, modified }).GetHashCode(comp);
 
                 public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
             }
@@ -142,9 +142,9 @@ namespace Da
                 return Directory.GetDirectories(persistenceRoot, "dataset_*")
                     .Select(folder => (folder, info: readInfo(folder)))
                     .Where(set => set.info != null && !set.info.IsMissingRequiredData)
-                    .OrderByDescending(set => set.info.cwn.Value)
-                    .Select((set, i) => new StoredDataset(set.info.cwj.Value, i + 1, set.folder, set.info.cwk,
-                        set.info.cwl ?? defaultEncodingIdx, set.info.cwm.Value, set.info.cwn.Value))
+                    .OrderByDescending(set => set.info.modified.Value)
+                    .Select((set, i) => new StoredDataset(set.info.id.Value, i + 1, set.folder, set.info.name,
+                        set.info.encodingIdx ?? defaultEncodingIdx, set.info.created.Value, set.info.modified.Value))
                     .ToArray();
             }
 

@@ -31,11 +31,11 @@ public static partial class DatasetManagement
 
         // Nullable fields compare equal when both lack a value, so two records missing the same
         // values still match.
-        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Guid?>(comp, cwj, a.cwj)
-          && string.Equals(cwk, a.cwk)
-          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comp, cwl, a.cwl)
-          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<DateTime?>(comp, cwm, a.cwm)
-          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<DateTime?>(comp, cwn, a.cwn);
+        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Guid?>(comp, id, a.id)
+          && string.Equals(name, a.name)
+          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comp, encodingIdx, a.encodingIdx)
+          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<DateTime?>(comp, created, a.created)
+          && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<DateTime?>(comp, modified, a.modified);
       }
 
       [JsonIgnore]
@@ -43,7 +43,7 @@ public static partial class DatasetManagement
       {
         // The int? field is not required here; every other field must be present for the record to
         // be usable.
-        get => !cwj.HasValue || cwk is null || !cwm.HasValue || !cwn.HasValue;
+        get => !id.HasValue || name is null || !created.HasValue || !modified.HasValue;
       }
 
       public bool Equals(SerializedDatasetInfo obj)
@@ -55,11 +55,11 @@ public static partial class DatasetManagement
 
         // Same field order as the comparer overload, using F# equivalence-relation semantics for
         // the nullable values.
-        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid?>(cwj, obj.cwj)
-          && string.Equals(cwk, obj.cwk)
-          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int?>(cwl, obj.cwl)
-          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<DateTime?>(cwm, obj.cwm)
-          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<DateTime?>(cwn, obj.cwn);
+        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid?>(id, obj.id)
+          && string.Equals(name, obj.name)
+          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int?>(encodingIdx, obj.encodingIdx)
+          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<DateTime?>(created, obj.created)
+          && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<DateTime?>(modified, obj.modified);
       }
 
       public override bool Equals(object obj)
