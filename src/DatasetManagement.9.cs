@@ -188,7 +188,7 @@ namespace Da
         internal static readonly StoredDatasetsSource storedDatasetsSource = new StoredDatasetsSource();
 
         /// <summary>The encoding index a new set starts with; MakeCurrentEncodingDefault changes it.</summary>
-        internal static int defaultEncodingIdx = Array.FindIndex(Types.encodings, abt.coj.Invoke);
+        internal static int defaultEncodingIdx = Array.FindIndex(Types.encodings, IsWindows1252.Instance.Invoke);
 
         /// <summary>Keys of the nodes and snapshots of opened sets.</summary>
         static int nodeCounter = 0;
@@ -218,9 +218,9 @@ namespace Da
         internal const char eyt = '/';
 
         /// <summary>Picks the default encoding: Windows-1252, the code page P6 writes .xer files in.</summary>
-        internal sealed class abt : FSharpFunc<Types.FileEncoding, bool>
+        internal sealed class IsWindows1252 : FSharpFunc<Types.FileEncoding, bool>
         {
-            internal static readonly abt coj = new abt();
+            internal static readonly IsWindows1252 Instance = new IsWindows1252();
 
             public override bool Invoke(Types.FileEncoding encoding) => encoding.encoding.CodePage == 1252;
         }

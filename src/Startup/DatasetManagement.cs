@@ -46,7 +46,7 @@ namespace Da.Startup
             ((System.Collections.ObjectModel.Collection<System.ComponentModel.GroupDescription>)((System.Windows.Data.CollectionView)Da.DatasetManagement.eys).GroupDescriptions).Add((System.ComponentModel.GroupDescription)new System.Windows.Data.PropertyGroupDescription("region"));
             // The FindIndex call throws if no encoding matches, which would make this static
             // constructor fail on first use.
-            defaultEncodingIndex = Microsoft.FSharp.Collections.ArrayModule.FindIndex<Da.Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Da.Types.FileEncoding, bool>)Da.DatasetManagement.abt.coj, Da.Types.encodings);
+            defaultEncodingIndex = Microsoft.FSharp.Collections.ArrayModule.FindIndex<Da.Types.FileEncoding>(Da.DatasetManagement.IsWindows1252.Instance, Da.Types.encodings);
             snapshotNotFound = new System.Tuple<string, string>("Snapshot not found", "This snapshot has been removed since the file was first imported. If this is acceptable, remove it by clicking the [remove snapshot] link.");
             fileNotFound = new System.Tuple<string, string>("File not found (or inaccessible)", "This file has been removed since it was first imported. If this is acceptable, remove it by clicking the [remove] link.");
             folderNotFound = new System.Tuple<string, string>("Folder not found (or inaccessible)", "This folder has been removed since it was first imported. If this is acceptable, remove it by clicking the [remove] link.");
