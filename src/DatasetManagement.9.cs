@@ -78,7 +78,7 @@ namespace Da
         /// <summary>What a node of the set holds, as the dialog summarises it.</summary>
         public sealed record NodeStats(int fileCount, int snapshotCount, int activeSnapshotCount, FSharpSet<int> missingNodes, FSharpSet<int> missingSnapshots, string title);
 
-        /// <summary>The stored sets that the dialog's list view (eys) shows.</summary>
+        /// <summary>The stored sets that the dialog's list view (storedDatasetsView) shows.</summary>
         public sealed class StoredDatasetsSource
         {
             public ObservableCollection<StoredDataset> Items { get; } = new ObservableCollection<StoredDataset>();
@@ -196,11 +196,11 @@ namespace Da
         internal static int nextNodeId() => Interlocked.Increment(ref nodeCounter);
 
         /// <summary>The view of the stored sets, grouped in Startup; made on the window's thread by startOnWindowThread (WPF).</summary>
-        internal static System.Windows.Data.ListCollectionView eys => DatasetsView.view;
+        internal static System.Windows.Data.ListCollectionView storedDatasetsView => DatasetsView.view;
 
         /// <summary>
         /// Called once at start on the window's thread: makes the stored-set view there (reading
-        /// Startup's datasetsView runs its static constructor, which makes eys and groups it) and
+        /// Startup's datasetsView runs its static constructor, which makes storedDatasetsView and groups it) and
         /// hands every later change of the view's source to that thread through context.
         /// </summary>
         public static void startOnWindowThread(SynchronizationContext context)
@@ -215,7 +215,7 @@ namespace Da
         }
 
         /// <summary>The separator between the parts of a node's display path.</summary>
-        internal const char eyt = '/';
+        internal const char displayPathSeparator = '/';
 
         /// <summary>Picks the default encoding: Windows-1252, the code page P6 writes .xer files in.</summary>
         internal sealed class IsWindows1252 : FSharpFunc<Types.FileEncoding, bool>

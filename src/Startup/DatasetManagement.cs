@@ -7,10 +7,10 @@ namespace Da.Startup
     internal static class DatasetManagement
     {
         /// <summary>
-        /// Shares the same view instance as Da.DatasetManagement.eys, so the grouping added in the
+        /// Shares the same view instance as Da.DatasetManagement.storedDatasetsView, so the grouping added in the
         /// static constructor also applies to datasetsView.
         /// </summary>
-        internal static readonly System.Windows.Data.ListCollectionView datasetsView = Da.DatasetManagement.eys;
+        internal static readonly System.Windows.Data.ListCollectionView datasetsView = Da.DatasetManagement.storedDatasetsView;
         internal static readonly System.Windows.Data.ListCollectionView encodingsView = new System.Windows.Data.ListCollectionView((System.Collections.IList)Da.Types.encodings);
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static readonly int defaultEncodingIndex;
@@ -25,7 +25,7 @@ namespace Da.Startup
         internal static readonly Tuple<string, string> folderNotFound;
         internal static readonly string separatorText;
         internal static readonly char directorySeparatorChar = Path.DirectorySeparatorChar;
-        internal static char separatorChar = Da.DatasetManagement.eyt;
+        internal static char separatorChar = Da.DatasetManagement.displayPathSeparator;
         internal static readonly char[] directorySeparatorChars;
         /// <summary>
         /// The two model debouncers are kept separate so that loading and opening a stored set
@@ -43,7 +43,7 @@ namespace Da.Startup
 
         static DatasetManagement()
         {
-            ((System.Collections.ObjectModel.Collection<System.ComponentModel.GroupDescription>)((System.Windows.Data.CollectionView)Da.DatasetManagement.eys).GroupDescriptions).Add((System.ComponentModel.GroupDescription)new System.Windows.Data.PropertyGroupDescription("region"));
+            Da.DatasetManagement.storedDatasetsView.GroupDescriptions.Add(new System.Windows.Data.PropertyGroupDescription("region"));
             // The FindIndex call throws if no encoding matches, which would make this static
             // constructor fail on first use.
             defaultEncodingIndex = Microsoft.FSharp.Collections.ArrayModule.FindIndex<Da.Types.FileEncoding>(Da.DatasetManagement.IsWindows1252.Instance, Da.Types.encodings);
