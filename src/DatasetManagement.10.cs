@@ -47,14 +47,14 @@ namespace Da
             /// Adds one top-level node of the set to the index lists: a folder with the files and
             /// inactive folders below it, or a .xer file.
             /// </summary>
-            internal sealed class amt : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
+            internal sealed class SaveDatasetNodeStep : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
             {
                 readonly List<string> rootFolders;
                 readonly List<(string, SerializedSnapshot[])> rootXerFiles;
                 readonly List<(string, bool?, SerializedSnapshot[])> nestedXerFiles;
                 readonly List<string> inactiveNestedFolders;
 
-                internal amt(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
+                internal SaveDatasetNodeStep(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
                     List<(string, bool?, SerializedSnapshot[])> nestedXerFiles, List<string> inactiveNestedFolders)
                 {
                     this.rootFolders = rootFolders;
@@ -127,7 +127,7 @@ namespace Da
             /// The old index of the set at position in the list after set movedIdx moved to the top:
             /// movedIdx first, then the others in their old order.
             /// </summary>
-            public static int cwi(int movedIdx, int position) =>
+            public static int indexBeforeMoveToTop(int movedIdx, int position) =>
                 position == 0 ? movedIdx : position <= movedIdx ? position - 1 : position;
 
             /// <summary>

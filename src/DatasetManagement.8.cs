@@ -134,7 +134,7 @@ namespace Da
             }
 
             /// <summary>
-            /// Entry point of the save for one dataset. It builds empty collectors, lets amt visit
+            /// Entry point of the save for one dataset. It builds empty collectors, lets SaveDatasetNodeStep visit
             /// every node in nodes to fill them, and then hands the same list instances to
             /// SaveDatasetWriteStep.
             /// </summary>
@@ -164,7 +164,7 @@ namespace Da
                     return FSharp.Control.Tasks.TaskBuilder.combine<Microsoft.FSharp.Core.Unit>(
                         FSharp.Control.Tasks.TaskBuilder.forLoop<Da.Shared.IOpenedDatasetNode>(
                             (System.Collections.Generic.IEnumerable<Da.Shared.IOpenedDatasetNode>)this.openProjectModel.nodes,
-                            (FSharpFunc<Da.Shared.IOpenedDatasetNode, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.amt(this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
+                            new Persistence.SaveDatasetNodeStep(this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
                         ),
                         (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.SaveDatasetWriteStep(this.storedDataset, this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
                     );
@@ -283,11 +283,11 @@ namespace Da
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
                         // The permutation is sized from the old storedDatasets and is built before the model
                         // is replaced, so it describes the old positions. Each slot is computed by
-                        // cwi from the moved index and the position.
+                        // indexBeforeMoveToTop from the moved index and the position.
                         int[] idxPermutation = new int[this.openProjectModel.storedDatasets.Length];
                         for (int i = 0; i < idxPermutation.Length; i++)
                         {
-                            idxPermutation[i] = Persistence.cwi(projectDatasetIdx, i);
+                            idxPermutation[i] = Persistence.indexBeforeMoveToTop(projectDatasetIdx, i);
                         }
 
                         // A null parent means the children being reordered are the top-level
