@@ -56,19 +56,19 @@ namespace Da
             internal sealed class SaveDatasetAwaitStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-                public System.Runtime.CompilerServices.TaskAwaiter awt;
+                public System.Runtime.CompilerServices.TaskAwaiter awaiter;
 
                 [DebuggerNonUserCode]
-                internal SaveDatasetAwaitStep(System.Runtime.CompilerServices.TaskAwaiter awt)
+                internal SaveDatasetAwaitStep(System.Runtime.CompilerServices.TaskAwaiter awaiter)
                 {
-                    this.awt = awt;
+                    this.awaiter = awaiter;
                 }
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar0)
                 {
                     // GetResult is called even though there is no value to read, so that a failed
                     // write still propagates as an exception instead of being silently dropped.
-                    this.awt.GetResult();
+                    this.awaiter.GetResult();
                     return FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>.NewReturn((Microsoft.FSharp.Core.Unit)null);
                 }
             }
@@ -424,18 +424,18 @@ namespace Da
                 public int idx;
 
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-                public System.Runtime.CompilerServices.TaskAwaiter awt;
+                public System.Runtime.CompilerServices.TaskAwaiter awaiter;
 
                 [DebuggerNonUserCode]
-                internal ArchiveDatasetAwaitStep(int idx, System.Runtime.CompilerServices.TaskAwaiter awt)
+                internal ArchiveDatasetAwaitStep(int idx, System.Runtime.CompilerServices.TaskAwaiter awaiter)
                 {
                     this.idx = idx;
-                    this.awt = awt;
+                    this.awaiter = awaiter;
                 }
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<int> Invoke(Microsoft.FSharp.Core.Unit unitVar0)
                 {
-                    this.awt.GetResult();
+                    this.awaiter.GetResult();
                     return FSharp.Control.Tasks.TaskBuilder.Step<int>.NewReturn(this.idx);
                 }
             }
