@@ -179,7 +179,7 @@ namespace Da
 
                 return model with
                 {
-                    filePath = storedDataset.name,
+                    name = storedDataset.name,
                     nodes = nodes,
                     alignActivities = index.alignActivities,
                     openedDatasetIdx = FSharpOption<int>.Some(idx),

@@ -69,7 +69,7 @@ namespace Da
                 case Msg.RemoveStoredDatasetCompleted removed:
                     return result(idle(withoutStoredDataset(model, removed.item)));
                 case Msg.UpdateAnalysisSetName name:
-                    return saveNameAndEncoding(model with { filePath = name.item }, s => s with { name = name.item });
+                    return saveNameAndEncoding(model with { name = name.item }, s => s with { name = name.item });
                 case Msg.UpdateAnalysisSetEncodingIdx encoding:
                     return saveNameAndEncoding(model with { encodingIdx = encoding.item }, s => s with { encodingIdx = encoding.item });
                 case Msg.LoadDatasetSucceeded succeeded:
@@ -117,7 +117,7 @@ namespace Da
                     loadDatasetsDebouncer.Cancel();
                     return result(idle(model with
                     {
-                        filePath = "", nodes = new IOpenedDatasetNode[0], alignActivities = false, openedDatasetIdx = FSharpOption<int>.None,
+                        name = "", nodes = new IOpenedDatasetNode[0], alignActivities = false, openedDatasetIdx = FSharpOption<int>.None,
                         encodingIdx = defaultEncodingIdx, condUpdatedSnapshots = false, updatedSnapshots = new HashSet<int>(),
                     }));
                 case 14: // RequestQuickLoad: opens the most recent stored set and loads it
@@ -185,12 +185,12 @@ namespace Da
                 return null;
             }), MsgCmd.Empty);
 
-        static OpenProjectModel idle(OpenProjectModel model) => model with { condWorking = false, filePathProcessing = FSharpOption<string>.None };
+        static OpenProjectModel idle(OpenProjectModel model) => model with { condWorking = false, statusText = FSharpOption<string>.None };
 
         /// <summary>Runs work in the background with a status text; its result or failure comes back as a message.</summary>
         static Tuple<OpenProjectModel, MsgCmd> work<T>(OpenProjectModel model, string status, Func<Task<T>> task, Func<T, Msg> ofResult) =>
             result(
-                model with { condWorking = true, filePathProcessing = FSharpOption<string>.Some(status) },
+                model with { condWorking = true, statusText = FSharpOption<string>.Some(status) },
                 Elmish.Cmd.OfAsync.either<Unit, T, Msg>(
                     FSharpFunc<Unit, FSharpAsync<T>>.FromConverter(_ => FSharpAsync.AwaitTask(task())),
                     null,
@@ -294,7 +294,7 @@ namespace Da
             return model with
             {
                 nodes = model.nodes.Concat(added).ToArray(),
-                filePath = model.filePath == "" && added.Length > 0 ? added[0].path : model.filePath,
+                name = model.name == "" && added.Length > 0 ? added[0].path : model.name,
                 updatedSnapshots = updatedSnapshots,
                 condUpdatedSnapshots = updatedSnapshots.Count > 0,
             };

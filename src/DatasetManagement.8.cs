@@ -371,7 +371,7 @@ namespace Da
                         // A new dataset gets a fresh Guid, a folder named "dataset_" plus that
                         // Guid under the persistence root, and a key taken from a counter that is
                         // raised atomically, so concurrent saves never share a value.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.filePath, this.openProjectModel.encodingIdx, now, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.name, this.openProjectModel.encodingIdx, now, now);
                     }
 
                     FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> newProjectDatasetSaveTask;

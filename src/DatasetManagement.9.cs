@@ -22,7 +22,7 @@ namespace Da
             bool condShowClipboardButton,
             bool condShowObfuscateButton,
             // The set's name; a new set is named after the first file or folder added.
-            string filePath,
+            string name,
             // The folders and .xer files of the set, in the order they were added.
             IOpenedDatasetNode[] nodes,
             bool alignActivities,
@@ -36,7 +36,7 @@ namespace Da
             // Ids of the snapshots added since the set was opened.
             HashSet<int> updatedSnapshots,
             // The status text shown while work runs.
-            FSharpOption<string> filePathProcessing,
+            FSharpOption<string> statusText,
             string clipboardText,
             CancellationTokenSource fileDialogCts,
             // The stored sets, most recently saved first.

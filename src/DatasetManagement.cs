@@ -61,7 +61,7 @@ namespace Da
             // The working flag is set and the status text shows saving until CloseDialog arrives.
             return Tuple.Create(
                 new OpenProjectModel(
-                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                     model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, true, model.updatedSnapshots,
                     FSharpOption<string>.Some("Saving analysis sets..."), model.clipboardText,
@@ -93,12 +93,12 @@ namespace Da
             LoadedDataset loadedDataset,
             HashSet<int> newSnapshots)
         {
-            // The returned file path is taken from the promoted model, not from the model passed
+            // The returned set name is taken from the promoted model, not from the model passed
             // in.
             var (storedDataset, promotedModel) = await Persistence.createOrPromoteCurrentDataset(appCtx.db, model);
 
             // The activities of the new snapshots that the unaligned-activities list shows.
-            return Tuple.Create(storedDataset, promotedModel.filePath, loadedDataset, unalignedActivities(model.nodes, loadedDataset, newSnapshots));
+            return Tuple.Create(storedDataset, promotedModel.name, loadedDataset, unalignedActivities(model.nodes, loadedDataset, newSnapshots));
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace Da
             // working state and status text.
             return Tuple.Create(
                 new OpenProjectModel(
-                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                     model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,
@@ -279,10 +279,10 @@ namespace Da
             // The unaligned-activities list is cleared so that its dialog closes.
             return Tuple.Create(
                 new OpenProjectModel(
-                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                     model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, model.condWorking, model.updatedSnapshots,
-                    model.filePathProcessing, model.clipboardText,
+                    model.statusText, model.clipboardText,
                     model.fileDialogCts, model.storedDatasets, model.editing,
                     model.showManualRemTaskDialog, model.condNavigationModel,
                     FSharpValueOption<SuperListBoxItem[]>.ValueNone,
@@ -350,7 +350,7 @@ namespace Da
 
             return Tuple.Create(
                 new OpenProjectModel(
-                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                     model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,
@@ -396,14 +396,14 @@ namespace Da
                             completed => Msg.NewObfuscateDatasetCompleted(completed.Item1, completed.Item2)),
                         FSharpFunc<Exception, Msg>.FromConverter(ex => Msg.NewWorkFailure(ex)));
 
-                string filePathProcessing = $"Obfuscating {files.Length} file(s) to folder \"{outputDir}\"...";
+                string statusText = $"Obfuscating {files.Length} file(s) to folder \"{outputDir}\"...";
 
                 result = Tuple.Create(
                     new OpenProjectModel(
-                        model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                        model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                         model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                         model.condUpdatedSnapshots, model.condWorking, model.updatedSnapshots,
-                        FSharpOption<string>.Some(filePathProcessing), model.clipboardText,
+                        FSharpOption<string>.Some(statusText), model.clipboardText,
                         model.fileDialogCts, model.storedDatasets, model.editing,
                         model.showManualRemTaskDialog, model.condNavigationModel, model.condItemsSource,
                         model.condRdaItemsSource, model.condModal, model.datasetsList, model.datasetsSource,
@@ -455,7 +455,7 @@ namespace Da
             // cleared.
             return Tuple.Create(
                 new OpenProjectModel(
-                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.filePath,
+                    model.condShowDebugButton, model.condShowClipboardButton, model.condShowObfuscateButton, model.name,
                     model.nodes, model.alignActivities, model.openedDatasetIdx, model.encodingIdx,
                     model.condUpdatedSnapshots, false, model.updatedSnapshots,
                     FSharpOption<string>.None, model.clipboardText,

@@ -93,7 +93,7 @@ namespace Da.Tests
             Assert.Equal(4, model.updatedSnapshots.Count);
             model = update(appCtx, Msg.NewSetNodeIsActive(all.Single(x => x.path == b).id, false), model).Item1;
             model = update(appCtx, Msg.NewSetSnapshotIsActive(all.Single(x => x.path == two).snapshots[1].id, false), model).Item1;
-            Assert.Equal(Path.Combine(files.Folder, "sched"), model.filePath);
+            Assert.Equal(Path.Combine(files.Folder, "sched"), model.name);
 
             var older = Save(appCtx.db, model, "older", new DateTime(2026, 1, 1));
             var newer = Save(appCtx.db, init(appCtx).Item1, "newer", new DateTime(2026, 2, 1));
@@ -102,7 +102,7 @@ namespace Da.Tests
 
             var (opened, _) = Drive(appCtx, listed, Msg.NewOpenStoredDataset(listed.storedDatasets[1].key));
             Assert.Equal(Describe(model.nodes), Describe(opened.nodes));
-            Assert.Equal(("older", 1, 1), (opened.filePath, opened.encodingIdx, opened.openedDatasetIdx.Value));
+            Assert.Equal(("older", 1, 1), (opened.name, opened.encodingIdx, opened.openedDatasetIdx.Value));
 
             var (loaded, last) = Drive(appCtx, opened, Msg.LoadDataset);
             var datasetLoaded = (ExternalMsg.DatasetLoaded)((Msg.External)last).Item;
@@ -235,7 +235,7 @@ namespace Da.Tests
             model = update(appCtx, Msg.NewSetAllSnapshotsAreActive(false), model).Item1;
             var (closing, cmd) = update(appCtx, Msg.CancelDialog, model);
 
-            Assert.Equal("Saving analysis sets...", closing.filePathProcessing.Value);
+            Assert.Equal("Saving analysis sets...", closing.statusText.Value);
             Assert.True(((Msg.External)Run(cmd)).Item.IsCloseDialog);
             Assert.Contains("\"isActive\":false", File.ReadAllText(index));
         }
@@ -290,7 +290,7 @@ namespace Da.Tests
             var latest = Start(update(appCtx, Msg.NewOpenStoredDataset(1), model).Item2);
 
             Assert.Null(((Msg.OperationCompletedOrCanceled)Take(superseded)).Item);
-            Assert.Equal("second", ((Msg.OperationCompletedOrCanceled)Take(latest)).Item.Value.filePath);
+            Assert.Equal("second", ((Msg.OperationCompletedOrCanceled)Take(latest)).Item.Value.name);
         }
 
         [Fact]

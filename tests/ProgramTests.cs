@@ -78,7 +78,7 @@ namespace Da.Tests
             var stored = new DatasetManagement.StoredDataset(id, 0, Path.Combine(model.appCtx.db, "dataset_" + id), "weeks", 1, DateTime.Now, DateTime.Now);
             DatasetManagement.Persistence.saveDataset(stored, model.datasetDialog.Value).Wait();
             DatasetManagement.Persistence.saveStoredDataset(stored).Wait();
-            var opened = model.datasetDialog.Value with { storedDatasets = new[] { stored }, openedDatasetIdx = FSharpOption<int>.Some(0), filePath = "weeks" };
+            var opened = model.datasetDialog.Value with { storedDatasets = new[] { stored }, openedDatasetIdx = FSharpOption<int>.Some(0), name = "weeks" };
             model = Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.NewLoadDialogCompletedOrCanceled(FSharpOption<DatasetManagement.OpenProjectModel>.Some(opened))));
             return Send(model, Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDataset), m => m.IsDatasetInitialized);
         }

@@ -18,11 +18,11 @@ namespace Da.Views
     {
         public static UIElement dialog(DatasetManagement.OpenProjectModel dialog, Action<Msg> dispatch)
         {
-            var panel = new GroupBox { Header = "Analysis set: " + dialog.filePath, Margin = new Thickness(0, 8, 0, 8) };
+            var panel = new GroupBox { Header = "Analysis set: " + dialog.name, Margin = new Thickness(0, 8, 0, 8) };
             var content = new StackPanel();
 
             // The window is rebuilt after each message, so the name is sent with Rename, not per keystroke.
-            var name = new TextBox { Width = 300, Text = dialog.filePath };
+            var name = new TextBox { Width = 300, Text = dialog.name };
             var rename = new Button { Content = "Rename", Margin = new Thickness(2) };
             rename.Click += (_, __) => dispatch(Msg.NewUpdateAnalysisSetName(name.Text));
             var encoding = new ComboBox { ItemsSource = Types.encodings.Select(e => e.name).ToArray(), SelectedIndex = dialog.encodingIdx };
@@ -66,9 +66,9 @@ namespace Da.Views
                     project => $"{project.ProjectCode} {project.ProjectName}: {project.HiddenRdaCount} hidden RDA activities",
                     activity => $"{activity.Code} {activity.Name}"));
             }
-            if (dialog.filePathProcessing != null)
+            if (dialog.statusText != null)
             {
-                content.Children.Add(new TextBlock { Text = dialog.filePathProcessing.Value });
+                content.Children.Add(new TextBlock { Text = dialog.statusText.Value });
             }
             content.Children.Add(row(new TextBlock { Text = "Stored analysis sets:", Margin = new Thickness(0, 8, 0, 0) },
                 button("Quick load latest", Msg.RequestQuickLoad, dispatch)));
