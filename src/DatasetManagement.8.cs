@@ -360,10 +360,10 @@ namespace Da
                     if (projectDatasetIdxOpt != null)
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
-                        Da.DatasetManagement.StoredDataset oldd = this.openProjectModel.storedDatasets[projectDatasetIdx];
+                        Da.DatasetManagement.StoredDataset previous = this.openProjectModel.storedDatasets[projectDatasetIdx];
                         // An existing dataset keeps its id, key, folder and other fields; only the
                         // last field is replaced with the current time.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(oldd.id, oldd.key, oldd.folder, oldd.name, oldd.encodingIdx, oldd.created, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(previous.id, previous.key, previous.folder, previous.name, previous.encodingIdx, previous.created, now);
                     }
                     else
                     {
