@@ -43,7 +43,7 @@ namespace Da
                     // folder and replaces any earlier content entirely. This runs on a thread-pool
                     // thread through Task.Run, so an IO or serialization failure surfaces when the
                     // awaiter's GetResult is called.
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.folder, "files"), Newtonsoft.Json.JsonConvert.SerializeObject((object)this.serializedDataset));
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.folder, "files"), Newtonsoft.Json.JsonConvert.SerializeObject(this.serializedDataset));
                 }
             }
 
@@ -299,7 +299,7 @@ namespace Da
                     {
                         // A new dataset gets a new top-level list item at position 0 that matches
                         // its place in storedDatasets, keyed by its key.
-                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.key, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
+                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem(this.storedDataset.key, this.storedDataset, -1, 0, true, false, false, false, false), 0);
                         reorderStep = FSharp.Control.Tasks.V2.ContextSensitive.task.Zero();
                     }
 
