@@ -31,19 +31,19 @@ namespace Da
                 {
                     // Creating the folder first lets a brand-new dataset be saved without a
                     // separate setup step; CreateDirectory also makes any missing parent folders.
-                    if (System.IO.Directory.Exists(this.storedDataset.cpf))
+                    if (System.IO.Directory.Exists(this.storedDataset.folder))
                     {
                     }
                     else
                     {
-                        System.IO.Directory.CreateDirectory(this.storedDataset.cpf);
+                        System.IO.Directory.CreateDirectory(this.storedDataset.folder);
                     }
 
                     // The index is always written to a file named "files" inside the dataset
                     // folder and replaces any earlier content entirely. This runs on a thread-pool
                     // thread through Task.Run, so an IO or serialization failure surfaces when the
                     // awaiter's GetResult is called.
-                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.cpf, "files"), Newtonsoft.Json.JsonConvert.SerializeObject((object)this.serializedDataset));
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(this.storedDataset.folder, "files"), Newtonsoft.Json.JsonConvert.SerializeObject(this.serializedDataset));
                 }
             }
 
@@ -56,19 +56,19 @@ namespace Da
             internal sealed class SaveDatasetAwaitStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-                public System.Runtime.CompilerServices.TaskAwaiter awt;
+                public System.Runtime.CompilerServices.TaskAwaiter awaiter;
 
                 [DebuggerNonUserCode]
-                internal SaveDatasetAwaitStep(System.Runtime.CompilerServices.TaskAwaiter awt)
+                internal SaveDatasetAwaitStep(System.Runtime.CompilerServices.TaskAwaiter awaiter)
                 {
-                    this.awt = awt;
+                    this.awaiter = awaiter;
                 }
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar0)
                 {
                     // GetResult is called even though there is no value to read, so that a failed
                     // write still propagates as an exception instead of being silently dropped.
-                    this.awt.GetResult();
+                    this.awaiter.GetResult();
                     return FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>.NewReturn((Microsoft.FSharp.Core.Unit)null);
                 }
             }
@@ -107,10 +107,10 @@ namespace Da
                 {
                     // The lists are read only here, after the loop over the opened nodes has
                     // finished, so the snapshot taken by ToArray holds every entry the loop added.
-                    // The dataset id from cpd is wrapped as a non-null Guid?.
+                    // The dataset id is wrapped as a non-null Guid?.
                     var serializedDataset = new Persistence.SerializedDataset
                                 (
-                                    new Guid?(this.storedDataset.cpd),
+                                    new Guid?(this.storedDataset.id),
                                     this.rootFolders.ToArray(),
                                     this.rootXerFiles.ToArray(),
                                     this.nestedXerFiles.ToArray(),
@@ -134,7 +134,7 @@ namespace Da
             }
 
             /// <summary>
-            /// Entry point of the save for one dataset. It builds empty collectors, lets amt visit
+            /// Entry point of the save for one dataset. It builds empty collectors, lets SaveDatasetNodeStep visit
             /// every node in nodes to fill them, and then hands the same list instances to
             /// SaveDatasetWriteStep.
             /// </summary>
@@ -164,7 +164,7 @@ namespace Da
                     return FSharp.Control.Tasks.TaskBuilder.combine<Microsoft.FSharp.Core.Unit>(
                         FSharp.Control.Tasks.TaskBuilder.forLoop<Da.Shared.IOpenedDatasetNode>(
                             (System.Collections.Generic.IEnumerable<Da.Shared.IOpenedDatasetNode>)this.openProjectModel.nodes,
-                            (FSharpFunc<Da.Shared.IOpenedDatasetNode, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.amt(this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
+                            new Persistence.SaveDatasetNodeStep(this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
                         ),
                         (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit>>)new Persistence.SaveDatasetWriteStep(this.storedDataset, this.openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders)
                     );
@@ -192,7 +192,7 @@ namespace Da
             }
 
             /// <summary>
-            /// Maps a position in the stored dataset list (storedDatasets) to that entry's cpe value, for use
+            /// Maps a position in the stored dataset list (storedDatasets) to that entry's key value, for use
             /// as the order keys passed to ReorderChildren.
             /// </summary>
             [Serializable]
@@ -208,7 +208,7 @@ namespace Da
 
                 public override int Invoke(int orderIdx)
                 {
-                    return this.openProjectModel.storedDatasets[orderIdx].cpe;
+                    return this.openProjectModel.storedDatasets[orderIdx].key;
                 }
             }
 
@@ -283,11 +283,11 @@ namespace Da
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
                         // The permutation is sized from the old storedDatasets and is built before the model
                         // is replaced, so it describes the old positions. Each slot is computed by
-                        // cwi from the moved index and the position.
+                        // indexBeforeMoveToTop from the moved index and the position.
                         int[] idxPermutation = new int[this.openProjectModel.storedDatasets.Length];
                         for (int i = 0; i < idxPermutation.Length; i++)
                         {
-                            idxPermutation[i] = Persistence.cwi(projectDatasetIdx, i);
+                            idxPermutation[i] = Persistence.indexBeforeMoveToTop(projectDatasetIdx, i);
                         }
 
                         // A null parent means the children being reordered are the top-level
@@ -298,8 +298,8 @@ namespace Da
                     else
                     {
                         // A new dataset gets a new top-level list item at position 0 that matches
-                        // its place in storedDatasets, keyed by its cpe.
-                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem((object)this.storedDataset.cpe, (object)this.storedDataset, -1, 0, true, false, false, false, false), 0);
+                        // its place in storedDatasets, keyed by its key.
+                        this.openProjectModel.datasetsList.InsertAtOrdered(new Controls.SuperListBoxItem(this.storedDataset.key, this.storedDataset, -1, 0, true, false, false, false, false), 0);
                         reorderStep = FSharp.Control.Tasks.V2.ContextSensitive.task.Zero();
                     }
 
@@ -360,18 +360,18 @@ namespace Da
                     if (projectDatasetIdxOpt != null)
                     {
                         int projectDatasetIdx = projectDatasetIdxOpt.Value;
-                        Da.DatasetManagement.StoredDataset oldd = this.openProjectModel.storedDatasets[projectDatasetIdx];
-                        // An existing dataset keeps its id, cpe, folder and other fields; only the
+                        Da.DatasetManagement.StoredDataset previous = this.openProjectModel.storedDatasets[projectDatasetIdx];
+                        // An existing dataset keeps its id, key, folder and other fields; only the
                         // last field is replaced with the current time.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(oldd.cpd, oldd.cpe, oldd.cpf, oldd.cpg, oldd.cph, oldd.cpi, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(previous.id, previous.key, previous.folder, previous.name, previous.encodingIdx, previous.created, now);
                     }
                     else
                     {
                         System.Guid newGuid = System.Guid.NewGuid();
                         // A new dataset gets a fresh Guid, a folder named "dataset_" plus that
-                        // Guid under the persistence root, and a cpe taken from a counter that is
+                        // Guid under the persistence root, and a key taken from a counter that is
                         // raised atomically, so concurrent saves never share a value.
-                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.filePath, this.openProjectModel.encodingIdx, now, now);
+                        storedDataset = new Da.DatasetManagement.StoredDataset(newGuid, System.Threading.Interlocked.Increment(ref Da.Startup.DatasetManagement.datasetCounter), System.IO.Path.Combine(this.persistenceRoot, "dataset_" + newGuid.ToString()), this.openProjectModel.name, this.openProjectModel.encodingIdx, now, now);
                     }
 
                     FSharp.Control.Tasks.TaskBuilder.Step<Microsoft.FSharp.Core.Unit> newProjectDatasetSaveTask;
@@ -410,7 +410,7 @@ namespace Da
 
                 internal void Invoke()
                 {
-                    System.IO.Directory.Move(this.storedDataset.cpf, this.archivedPath);
+                    System.IO.Directory.Move(this.storedDataset.folder, this.archivedPath);
                 }
             }
 
@@ -424,18 +424,18 @@ namespace Da
                 public int idx;
 
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-                public System.Runtime.CompilerServices.TaskAwaiter awt;
+                public System.Runtime.CompilerServices.TaskAwaiter awaiter;
 
                 [DebuggerNonUserCode]
-                internal ArchiveDatasetAwaitStep(int idx, System.Runtime.CompilerServices.TaskAwaiter awt)
+                internal ArchiveDatasetAwaitStep(int idx, System.Runtime.CompilerServices.TaskAwaiter awaiter)
                 {
                     this.idx = idx;
-                    this.awt = awt;
+                    this.awaiter = awaiter;
                 }
 
                 public override FSharp.Control.Tasks.TaskBuilder.Step<int> Invoke(Microsoft.FSharp.Core.Unit unitVar0)
                 {
-                    this.awt.GetResult();
+                    this.awaiter.GetResult();
                     return FSharp.Control.Tasks.TaskBuilder.Step<int>.NewReturn(this.idx);
                 }
             }
@@ -465,7 +465,7 @@ namespace Da
                 public override FSharp.Control.Tasks.TaskBuilder.Step<int> Invoke(Microsoft.FSharp.Core.Unit unitVar)
                 {
                     Da.DatasetManagement.StoredDataset storedDataset = this.openProjectModel.storedDatasets[this.idx];
-                    string archivedPath = System.IO.Path.Combine(this.persistenceRoot, "archive_" + storedDataset.cpd.ToString());
+                    string archivedPath = System.IO.Path.Combine(this.persistenceRoot, "archive_" + storedDataset.id.ToString());
                     System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run((System.Action)new Persistence.ArchiveDatasetAction(storedDataset, archivedPath).Invoke);
                     System.Runtime.CompilerServices.TaskAwaiter awaiter = task.GetAwaiter();
 

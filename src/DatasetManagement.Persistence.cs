@@ -17,28 +17,28 @@ namespace Da
         public static partial class Persistence
         {
             /// <summary>
-            /// The `info` file of a stored set: cwj its id, cwk its name, cwl its encoding index
-            /// (optional), cwm when it was created, cwn when it was last saved.
+            /// The `info` file of a stored set: its id, its name, its encoding index (optional), when
+            /// it was created and when it was last saved.
             /// </summary>
             public sealed partial class SerializedDatasetInfo
             {
-                [JsonProperty("id")] public Guid? cwj { get; }
-                [JsonProperty("name")] public string cwk { get; }
-                [JsonProperty("encodingIdx")] public int? cwl { get; }
-                [JsonProperty("created")] public DateTime? cwm { get; }
-                [JsonProperty("modified")] public DateTime? cwn { get; }
+                [JsonProperty("id")] public Guid? id { get; }
+                [JsonProperty("name")] public string name { get; }
+                [JsonProperty("encodingIdx")] public int? encodingIdx { get; }
+                [JsonProperty("created")] public DateTime? created { get; }
+                [JsonProperty("modified")] public DateTime? modified { get; }
 
                 public SerializedDatasetInfo(Guid? id, string name, int? encodingIdx, DateTime? created, DateTime? modified)
                 {
-                    cwj = id;
-                    cwk = name;
-                    cwl = encodingIdx;
-                    cwm = created;
-                    cwn = modified;
+                    this.id = id;
+                    this.name = name;
+                    this.encodingIdx = encodingIdx;
+                    this.created = created;
+                    this.modified = modified;
                 }
 
                 public int GetHashCode(IEqualityComparer comp) =>
-                    ((IStructuralEquatable)new object[] { cwj, cwk, cwl, cwm, cwn }).GetHashCode(comp);
+                    ((IStructuralEquatable)new object[] { id, name, encodingIdx, created, modified }).GetHashCode(comp);
 
                 public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
             }
@@ -47,14 +47,14 @@ namespace Da
             /// Adds one top-level node of the set to the index lists: a folder with the files and
             /// inactive folders below it, or a .xer file.
             /// </summary>
-            internal sealed class amt : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
+            internal sealed class SaveDatasetNodeStep : FSharpFunc<IOpenedDatasetNode, TaskBuilder.Step<Unit>>
             {
                 readonly List<string> rootFolders;
                 readonly List<(string, SerializedSnapshot[])> rootXerFiles;
                 readonly List<(string, bool?, SerializedSnapshot[])> nestedXerFiles;
                 readonly List<string> inactiveNestedFolders;
 
-                internal amt(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
+                internal SaveDatasetNodeStep(OpenProjectModel model, List<string> rootFolders, List<(string, SerializedSnapshot[])> rootXerFiles,
                     List<(string, bool?, SerializedSnapshot[])> nestedXerFiles, List<string> inactiveNestedFolders)
                 {
                     this.rootFolders = rootFolders;
@@ -106,9 +106,9 @@ namespace Da
             public static Task<Unit> saveStoredDataset(StoredDataset storedDataset) =>
                 Task.Run(() =>
                 {
-                    Directory.CreateDirectory(storedDataset.cpf);
-                    var info = new SerializedDatasetInfo(storedDataset.cpd, storedDataset.cpg, storedDataset.cph, storedDataset.cpi, storedDataset.cpj);
-                    File.WriteAllText(Path.Combine(storedDataset.cpf, "info"), JsonConvert.SerializeObject(info));
+                    Directory.CreateDirectory(storedDataset.folder);
+                    var info = new SerializedDatasetInfo(storedDataset.id, storedDataset.name, storedDataset.encodingIdx, storedDataset.created, storedDataset.modified);
+                    File.WriteAllText(Path.Combine(storedDataset.folder, "info"), JsonConvert.SerializeObject(info));
                     return (Unit)null;
                 });
 
@@ -127,7 +127,7 @@ namespace Da
             /// The old index of the set at position in the list after set movedIdx moved to the top:
             /// movedIdx first, then the others in their old order.
             /// </summary>
-            public static int cwi(int movedIdx, int position) =>
+            public static int indexBeforeMoveToTop(int movedIdx, int position) =>
                 position == 0 ? movedIdx : position <= movedIdx ? position - 1 : position;
 
             /// <summary>
@@ -142,9 +142,9 @@ namespace Da
                 return Directory.GetDirectories(persistenceRoot, "dataset_*")
                     .Select(folder => (folder, info: readInfo(folder)))
                     .Where(set => set.info != null && !set.info.IsMissingRequiredData)
-                    .OrderByDescending(set => set.info.cwn.Value)
-                    .Select((set, i) => new StoredDataset(set.info.cwj.Value, i + 1, set.folder, set.info.cwk,
-                        set.info.cwl ?? defaultEncodingIdx, set.info.cwm.Value, set.info.cwn.Value))
+                    .OrderByDescending(set => set.info.modified.Value)
+                    .Select((set, i) => new StoredDataset(set.info.id.Value, i + 1, set.folder, set.info.name,
+                        set.info.encodingIdx ?? defaultEncodingIdx, set.info.created.Value, set.info.modified.Value))
                     .ToArray();
             }
 
@@ -165,7 +165,7 @@ namespace Da
             public static async Task<OpenProjectModel> loadStoredDataset(int idx, CancellationToken ct, OpenProjectModel model)
             {
                 var storedDataset = model.storedDatasets[idx];
-                var path = Path.Combine(storedDataset.cpf, "files");
+                var path = Path.Combine(storedDataset.folder, "files");
                 var index = JsonConvert.DeserializeObject<SerializedDataset>(await File.ReadAllTextAsync(path, ct));
                 if (index == null || index.IsMissingData)
                     throw new InvalidDataException($"The analysis set index \"{path}\" is incomplete.");
@@ -179,11 +179,11 @@ namespace Da
 
                 return model with
                 {
-                    filePath = storedDataset.cpg,
+                    name = storedDataset.name,
                     nodes = nodes,
                     alignActivities = index.alignActivities,
                     openedDatasetIdx = FSharpOption<int>.Some(idx),
-                    encodingIdx = storedDataset.cph,
+                    encodingIdx = storedDataset.encodingIdx,
                     condUpdatedSnapshots = false,
                     updatedSnapshots = new HashSet<int>(),
                 };

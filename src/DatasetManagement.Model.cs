@@ -22,7 +22,7 @@ namespace Da
             bool condShowClipboardButton,
             bool condShowObfuscateButton,
             // The set's name; a new set is named after the first file or folder added.
-            string filePath,
+            string name,
             // The folders and .xer files of the set, in the order they were added.
             IOpenedDatasetNode[] nodes,
             bool alignActivities,
@@ -36,7 +36,7 @@ namespace Da
             // Ids of the snapshots added since the set was opened.
             HashSet<int> updatedSnapshots,
             // The status text shown while work runs.
-            FSharpOption<string> filePathProcessing,
+            FSharpOption<string> statusText,
             string clipboardText,
             CancellationTokenSource fileDialogCts,
             // The stored sets, most recently saved first.
@@ -48,7 +48,7 @@ namespace Da
             FSharpValueOption<SuperListBoxItem[]> condItemsSource,
             FSharpValueOption<SuperListBoxItem[]> condRdaItemsSource,
             FSharpValueOption<IModalDialog> condModal,
-            // The rows of the stored-set list, keyed by StoredDataset.cpe.
+            // The rows of the stored-set list, keyed by StoredDataset.key.
             SuperListBox datasetsList,
             StoredDatasetsSource datasetsSource,
             bool showXerCatalogDialog) : IStructuralEquatable
@@ -65,10 +65,10 @@ namespace Da
         }
 
         /// <summary>
-        /// A stored analysis set: cpd its id, cpe its key in the stored-set list, cpf its folder,
-        /// cpg its name, cph its encoding index, cpi when it was created, cpj when it was last saved.
+        /// A stored analysis set: its id, its key in the stored-set list, its folder, its name, its
+        /// encoding index, when it was created and when it was last saved.
         /// </summary>
-        public sealed record StoredDataset(Guid cpd, int cpe, string cpf, string cpg, int cph, DateTime cpi, DateTime cpj) : IStructuralEquatable
+        public sealed record StoredDataset(Guid id, int key, string folder, string name, int encodingIdx, DateTime created, DateTime modified) : IStructuralEquatable
         {
             public bool Equals(object other, IEqualityComparer comp) => Equals(other as StoredDataset);
 
@@ -78,7 +78,7 @@ namespace Da
         /// <summary>What a node of the set holds, as the dialog summarises it.</summary>
         public sealed record NodeStats(int fileCount, int snapshotCount, int activeSnapshotCount, FSharpSet<int> missingNodes, FSharpSet<int> missingSnapshots, string title);
 
-        /// <summary>The stored sets that the dialog's list view (eys) shows.</summary>
+        /// <summary>The stored sets that the dialog's list view (storedDatasetsView) shows.</summary>
         public sealed class StoredDatasetsSource
         {
             public ObservableCollection<StoredDataset> Items { get; } = new ObservableCollection<StoredDataset>();
@@ -188,7 +188,7 @@ namespace Da
         internal static readonly StoredDatasetsSource storedDatasetsSource = new StoredDatasetsSource();
 
         /// <summary>The encoding index a new set starts with; MakeCurrentEncodingDefault changes it.</summary>
-        internal static int defaultEncodingIdx = Array.FindIndex(Types.encodings, abt.coj.Invoke);
+        internal static int defaultEncodingIdx = Array.FindIndex(Types.encodings, IsWindows1252.Instance.Invoke);
 
         /// <summary>Keys of the nodes and snapshots of opened sets.</summary>
         static int nodeCounter = 0;
@@ -196,11 +196,11 @@ namespace Da
         internal static int nextNodeId() => Interlocked.Increment(ref nodeCounter);
 
         /// <summary>The view of the stored sets, grouped in Startup; made on the window's thread by startOnWindowThread (WPF).</summary>
-        internal static System.Windows.Data.ListCollectionView eys => DatasetsView.view;
+        internal static System.Windows.Data.ListCollectionView storedDatasetsView => DatasetsView.view;
 
         /// <summary>
         /// Called once at start on the window's thread: makes the stored-set view there (reading
-        /// Startup's datasetsView runs its static constructor, which makes eys and groups it) and
+        /// Startup's datasetsView runs its static constructor, which makes storedDatasetsView and groups it) and
         /// hands every later change of the view's source to that thread through context.
         /// </summary>
         public static void startOnWindowThread(SynchronizationContext context)
@@ -215,12 +215,12 @@ namespace Da
         }
 
         /// <summary>The separator between the parts of a node's display path.</summary>
-        internal const char eyt = '/';
+        internal const char displayPathSeparator = '/';
 
         /// <summary>Picks the default encoding: Windows-1252, the code page P6 writes .xer files in.</summary>
-        internal sealed class abt : FSharpFunc<Types.FileEncoding, bool>
+        internal sealed class IsWindows1252 : FSharpFunc<Types.FileEncoding, bool>
         {
-            internal static readonly abt coj = new abt();
+            internal static readonly IsWindows1252 Instance = new IsWindows1252();
 
             public override bool Invoke(Types.FileEncoding encoding) => encoding.encoding.CodePage == 1252;
         }
