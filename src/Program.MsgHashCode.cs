@@ -71,8 +71,7 @@ public static partial class Program {
                     a = 7;
                     // The optional value is hashed through its structural GetHashCode(comp), so
                     // the comparer reaches the wrapped value as well.
-                    var optionalValue = selectTimelineNode.item;
-                    a = (((-1640531527 + optionalValue.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + selectTimelineNode.item.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 8:
@@ -132,8 +131,7 @@ public static partial class Program {
                 {
                     var ganttSelectRow = (Msg.GanttSelectRow)this;
                     a = 19;
-                    var optionalValue2 = ganttSelectRow.item;
-                    a = (((-1640531527 + optionalValue2.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + ganttSelectRow.item.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 22:
@@ -270,16 +268,14 @@ public static partial class Program {
                     var activityToFind = (Msg.SetActivityToFind)this;
                     a = 46;
                     a = (((-1640531527 + (activityToFind._focusOnActivity ? 1 : 0)) + (a << 6)) + (a >> 2));
-                    var optionalValue3 = activityToFind.item1;
-                    a = (((-1640531527 + optionalValue3.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + activityToFind.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 47:
                 {
                     var targetActivityView = (Msg.SetTargetActivityView)this;
                     a = 47;
-                    var handle = targetActivityView.item;
-                    a = (((-1640531527 + handle.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + targetActivityView.item.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 49:
@@ -296,14 +292,12 @@ public static partial class Program {
                     // Three fields are mixed in the order _state, _setting, item1. Only _setting
                     // gets the null check, so it is the one field here that may be null without
                     // throwing.
-                    var paneState = updatePanes._state;
-                    a = (((-1640531527 + paneState.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + updatePanes._state.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     var setting = updatePanes._setting;
                     // _setting uses its plain GetHashCode rather than comp, so a custom comparer
                     // passed in does not reach this field.
                     a = (((-1640531527 + (setting == null ? 0 : setting.GetHashCode())) + (a << 6)) + (a >> 2));
-                    var item = updatePanes.item1;
-                    a = (((-1640531527 + item.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + updatePanes.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 54:
@@ -347,8 +341,7 @@ public static partial class Program {
                 {
                     var networkActivity = (Msg.GoToNetworkActivity)this;
                     a = 61;
-                    var optionalValue4 = networkActivity.item;
-                    a = (((-1640531527 + optionalValue4.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + networkActivity.item.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 62:
@@ -356,8 +349,7 @@ public static partial class Program {
                     var ganttActivity = (Msg.GoToGanttActivity)this;
                     a = 62;
                     a = (((-1640531527 + ganttActivity._focusBehvaior.GetHashCode(comp)) + (a << 6)) + (a >> 2));
-                    var optionalValue5 = ganttActivity.item1;
-                    a = (((-1640531527 + optionalValue5.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + ganttActivity.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 63:
@@ -371,8 +363,7 @@ public static partial class Program {
                     // _keyNumber is an int and is added raw, between the two structurally hashed
                     // fields.
                     a = (((-1640531527 + sortKey._keyNumber) + (a << 6)) + (a >> 2));
-                    var item2 = sortKey.item1;
-                    a = (((-1640531527 + item2.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + sortKey.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 64:
@@ -381,8 +372,7 @@ public static partial class Program {
                     a = 64;
                     a = (((-1640531527 + sortKeyDirection.item3.Tag) + (a << 6)) + (a >> 2));
                     a = (((-1640531527 + sortKeyDirection._keyNumber) + (a << 6)) + (a >> 2));
-                    var item3 = sortKeyDirection.item1;
-                    a = (((-1640531527 + item3.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + sortKeyDirection.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
                 case 69:
