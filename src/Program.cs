@@ -25,9 +25,7 @@ namespace Da
                     {
                         // Cases are compared by tag first. A RestorePrevTitle never equals a
                         // RestoreBackwardPassTarget, even when their fields look alike.
-                        int tag = this._tag;
-                        int tag2 = restorationStep._tag;
-                        if (tag != tag2)
+                        if (this._tag != restorationStep._tag)
                         {
                             result = false;
                         }
@@ -50,15 +48,11 @@ namespace Da
                                 {
                                     Program.RestorationStep.RestoreBackwardPassTarget restoreBackwardPassTarget = (Program.RestorationStep.RestoreBackwardPassTarget)this;
                                     Program.RestorationStep.RestoreBackwardPassTarget restoreBackwardPassTarget2 = (Program.RestorationStep.RestoreBackwardPassTarget)restorationStep;
-                                    Primavera.Scheduling.Engine.BackwardPassTarget item = restoreBackwardPassTarget.item1;
-                                    Primavera.Scheduling.Engine.BackwardPassTarget obj2 = restoreBackwardPassTarget2.item1;
                                     // Item2 is compared only when Item1 matches. Both fields must
                                     // match for the steps to be equal.
-                                    if (item.Equals(obj2, comp))
+                                    if (restoreBackwardPassTarget.item1.Equals(restoreBackwardPassTarget2.item1, comp))
                                     {
-                                        Da.Shared.ElementHandle item2 = restoreBackwardPassTarget.item2;
-                                        Da.Shared.ElementHandle obj3 = restoreBackwardPassTarget2.item2;
-                                        result = item2.Equals(obj3, comp);
+                                        result = restoreBackwardPassTarget.item2.Equals(restoreBackwardPassTarget2.item2, comp);
                                     }
                                     else
                                     {
@@ -99,9 +93,7 @@ namespace Da
                 {
                     if (obj != null)
                     {
-                        int tag = this._tag;
-                        int tag2 = obj._tag;
-                        if (tag != tag2)
+                        if (this._tag != obj._tag)
                         {
                             result = false;
                         }
@@ -125,8 +117,7 @@ namespace Da
                                     // custom comparer is ever supplied there.
                                     if (restoreBackwardPassTarget.item1.Equals(restoreBackwardPassTarget2.item1))
                                     {
-                                        Da.Shared.ElementHandle item = restoreBackwardPassTarget.item2;
-                                        result = item.Equals(restoreBackwardPassTarget2.item2);
+                                        result = restoreBackwardPassTarget.item2.Equals(restoreBackwardPassTarget2.item2);
                                     }
                                     else
                                     {
