@@ -603,7 +603,7 @@ namespace Da
                 {
                     // The selection stays within the rows shown.
                     var last = Gantt.shownLines(model).Length - 1;
-                    var row = model.ganttSelectedRow.IsSome ? model.ganttSelectedRow.Value + (msg.Tag == 20 ? 1 : -1) : 0;
+                    var row = model.ganttSelectedRow.IsSome ? model.ganttSelectedRow.Value + (msg.IsGanttMoveSelectionDown ? 1 : -1) : 0;
                     return last < 0 ? result(model) : result(model with { ganttSelectedRow = some(Math.Clamp(row, 0, last)) });
                 }
                 case 32: // GanttCollapseAll

@@ -109,10 +109,10 @@ namespace Da.Views
             {
                 Children =
                 {
-                    row(check("By event kind", model.partitionScheme.Tag == 1,
+                    row(check("By event kind", model.partitionScheme.Tag == TimelinePartitionScheme.ByEventKind.Tag,
                             on => Msg.NewSetPartitionScheme(on ? TimelinePartitionScheme.ByEventKind : TimelinePartitionScheme.ByPeriod), dispatch),
-                        check("Names as labels", model.labelsMode.Tag == 1, on => Msg.NewSetLabelsMode(on ? LabelsMode.ActivityNames : LabelsMode.ActivityIds), dispatch),
-                        check("Colour by event kind", model.colorsMode.Tag == 1, on => Msg.NewSetColorsMode(on ? ColorsMode.EventKind : ColorsMode.Criticality), dispatch),
+                        check("Names as labels", model.labelsMode.Tag == LabelsMode.ActivityNames.Tag, on => Msg.NewSetLabelsMode(on ? LabelsMode.ActivityNames : LabelsMode.ActivityIds), dispatch),
+                        check("Colour by event kind", model.colorsMode.Tag == ColorsMode.EventKind.Tag, on => Msg.NewSetColorsMode(on ? ColorsMode.EventKind : ColorsMode.Criticality), dispatch),
                         check("Legend", model.isLegendPaneExpanded, Msg.NewSetIsLegendPaneExpanded, dispatch),
                         check("Delay annotations", model.showDelayAnnotations, Msg.NewSetShowDelayAnnotations, dispatch)),
                 },
@@ -192,7 +192,7 @@ namespace Da.Views
                     var keyBox = new ComboBox { ItemsSource = keys.Select(k => k.Item1).ToArray(), SelectedIndex = keys.FindIndex(k => k.Item2.Tag == key.Tag) };
                     keyBox.SelectionChanged += (_, __) => dispatch(Msg.NewChangeRevisionSortKey(kind, keyNumber, keys[keyBox.SelectedIndex].Item2));
                     sorted.Children.Add(keyBox);
-                    sorted.Children.Add(check("descending", direction.Tag == 1,
+                    sorted.Children.Add(check("descending", direction.Tag == RevisionKeyDirection.Descending.Tag,
                         on => Msg.NewChangeRevisionSortKeyDirection(kind, keyNumber, on ? RevisionKeyDirection.Descending : RevisionKeyDirection.Ascending), dispatch));
                 }
                 return sorted;
