@@ -640,7 +640,7 @@ namespace Da
         {
             get
             {
-                return TimelineModule.activityFloatBeforeAndAfterHeadersInterns;
+                return TimelineModule._activityFloatBeforeAndAfterHeaders;
             }
         }
         /// <summary>

@@ -134,7 +134,7 @@ namespace Da
 {
     public static partial class TimelineModule
     {
-        internal static readonly RevisionGroup2ColumnHeaders activityFloatBeforeAndAfterHeadersInterns =
+        internal static readonly RevisionGroup2ColumnHeaders _activityFloatBeforeAndAfterHeaders =
             new RevisionGroup2ColumnHeaders("Activity float", "Before", "After");
 
         /// <summary>
