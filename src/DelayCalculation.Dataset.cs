@@ -90,7 +90,7 @@ namespace Da
             public int GetHashCode(IEqualityComparer comp) => GetHashCode();
         }
 
-        static TypedIndexArray<T> tia<T>(T[] items) => new TypedIndexArray<T>(items);
+        static TypedIndexArray<T> typedIndexArray<T>(T[] items) => new TypedIndexArray<T>(items);
 
         /// <summary>Gives each distinct key the next id, in the order keys are first seen.</summary>
         sealed class Ids<TKey>
@@ -271,24 +271,24 @@ namespace Da
 
                 snapshots[p] = new Types.ScheduleSnapshot(
                     p, projectInfos[p], Guid.NewGuid(), minutes(xer.Project.DataDate), FSharpValueOption<int>.ValueNone,
-                    tia(wbsExists), tia(wbsName), tia(calendarVersion), tia(exists), tia(calendarId), tia(type), tia(constraint),
-                    tia(packedConstraint), tia(originalDuration), tia(remainingDuration), tia(actualStart), tia(actualFinish),
-                    tia(wbsNode), tia(name), suspendResume, externalEarlyStarts, explicitExternalEarlyStarts, alap.ToArray(),
-                    tia(relExists), tia(lag), new List<(int, int)>(),
+                    typedIndexArray(wbsExists), typedIndexArray(wbsName), typedIndexArray(calendarVersion), typedIndexArray(exists), typedIndexArray(calendarId), typedIndexArray(type), typedIndexArray(constraint),
+                    typedIndexArray(packedConstraint), typedIndexArray(originalDuration), typedIndexArray(remainingDuration), typedIndexArray(actualStart), typedIndexArray(actualFinish),
+                    typedIndexArray(wbsNode), typedIndexArray(name), suspendResume, externalEarlyStarts, explicitExternalEarlyStarts, alap.ToArray(),
+                    typedIndexArray(relExists), typedIndexArray(lag), new List<(int, int)>(),
                     new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(), new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(),
                     System.Array.Empty<int>(), xer.Project.IgnoreExternalRelationships, false, xer.Project.StartToStartLagMode,
                     xer.Project.ProgressedSchedulingMode, System.Array.Empty<int>(),
                     System.Array.Empty<Types.AlignedActivity<int, FSharpValueOption<int>, FSharpValueOption<int>, FSharpValueOption<int>>>(),
-                    tia(xerIds), tia(Enumerable.Repeat(int.MaxValue, nAct).ToArray()));
+                    typedIndexArray(xerIds), typedIndexArray(Enumerable.Repeat(int.MaxValue, nAct).ToArray()));
             }
 
             var unified = new Types.UnifiedSchedule<ProcessedCalendar>(
-                new Types.UnifiedActivities(nAct, tia(actIds.keys.ToArray())),
-                new Types.UnifiedRelationships(tia(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), tia(successorIndexByPredecessor)),
-                new Types.UnifiedWbsNodes(0, tia(wbsIds.keys.ToArray())),
-                new Types.UnifiedCalendars<ProcessedCalendar>(tia(calendarVersions.Select(v => new ProcessedCalendar(v.calendar, baseDate)).ToArray()), tia(calendarVersions)),
-                tia(names.keys.ToArray()));
-            return new LoadedDataset(unified, tia(snapshots), tia(projectInfos), tia(xers), hiddenRda.ToArray(), baseDate);
+                new Types.UnifiedActivities(nAct, typedIndexArray(actIds.keys.ToArray())),
+                new Types.UnifiedRelationships(typedIndexArray(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), typedIndexArray(successorIndexByPredecessor)),
+                new Types.UnifiedWbsNodes(0, typedIndexArray(wbsIds.keys.ToArray())),
+                new Types.UnifiedCalendars<ProcessedCalendar>(typedIndexArray(calendarVersions.Select(v => new ProcessedCalendar(v.calendar, baseDate)).ToArray()), typedIndexArray(calendarVersions)),
+                typedIndexArray(names.keys.ToArray()));
+            return new LoadedDataset(unified, typedIndexArray(snapshots), typedIndexArray(projectInfos), typedIndexArray(xers), hiddenRda.ToArray(), baseDate);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace Da
                 events.AddRange(revisionEvents(unified, before, after));
                 periodRevisions.Add(events.ToArray());
             }
-            return new StructureAnalyzedDataset(loaded, tia(structures.ToArray()), tia(periodStructures.ToArray()), tia(periodRevisions.ToArray()));
+            return new StructureAnalyzedDataset(loaded, typedIndexArray(structures.ToArray()), typedIndexArray(periodStructures.ToArray()), typedIndexArray(periodRevisions.ToArray()));
         }
 
         /// <summary>
@@ -489,8 +489,8 @@ namespace Da
         {
             var snapshots = analyzed.loaded.snapshots.rawArrayUnsafe;
             var activityCount = analyzed.loaded.unifiedSchedule.activities.count;
-            var stallSettings = new Customization.StallSettings(tia(new int[activityCount]));
-            var activities = new Customization.ActivityCustomizations(tia(new int[activityCount]));
+            var stallSettings = new Customization.StallSettings(typedIndexArray(new int[activityCount]));
+            var activities = new Customization.ActivityCustomizations(typedIndexArray(new int[activityCount]));
             var updateStallExempt = new StartedUnfinishedActivitiesUpdater(analyzed);
             var diffs = new Customization.CustomizedDiff[Math.Max(0, snapshots.Length - 1)];
             for (var p = 0; p < diffs.Length; p++)
@@ -510,7 +510,7 @@ namespace Da
                 diffs[p] = updateStallExempt.Invoke(new Customization.CustomizedDiff(
                     p, before, after, structure, starts, finishes, System.Array.Empty<int>(), stallSettings, activities));
             }
-            return new PartitionedDataset(tia(diffs), analyzed);
+            return new PartitionedDataset(typedIndexArray(diffs), analyzed);
         }
     }
 }
