@@ -351,28 +351,28 @@ namespace Da
         {
             var events = new List<SyntheticEvent>();
             var snapshotId = after.projectId;
-            var actExists = BoolColumn2Selector.Instance;
+            var actExists = ActivityExistsSelector.Instance;
 
             var versionsBefore = CalendarVersionsSelector.Instance.Invoke(before).rawArrayUnsafe;
             var versionsAfter = CalendarVersionsSelector.Instance.Invoke(after).rawArrayUnsafe;
             for (var cal = 0; cal < versionsAfter.Length; cal++)
                 if (versionsAfter[cal] != null && versionsAfter[cal] != versionsBefore[cal])
                     events.Add(SyntheticEvent.NewCalendarEdited(new CalendarEditedEvent(cal, versionsAfter[cal].processedCalendarId, versionsAfter[cal].processedCalendarId)));
-            foreach (var id in changed(actExists, IntColumn2Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityCalendarIdsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewCalendarReassigned(new ActivityCalendarReassignedEvent(id, after.activityCalendarId.rawArrayUnsafe[id])));
             foreach (var id in changed(actExists, ActivityTypesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityTypeChanged(new ActivityTypeChangedEvent(id, after.activityType.rawArrayUnsafe[id], snapshotId)));
-            foreach (var id in changed(actExists, IntColumn3Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityCalculationConstraintsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewConstraintChanged(new ConstraintChangedEvent(
                     id, ActivityConstraintsSelector.Instance.Invoke(after).rawArrayUnsafe[id], after.activityCalculationConstraint.rawArrayUnsafe[id])));
 
-            var improperStarts = changed(actExists, IntColumn4Selector.Instance, before, after)
+            var improperStarts = changed(actExists, ActivityActualStartsSelector.Instance, before, after)
                 .Where(id => !isProgress(before.activityActualStart.rawArrayUnsafe[id], after.activityActualStart.rawArrayUnsafe[id], before.dataDate))
                 .Select(id => new ActualStartImproperlyChangedEvent(id, dateOption(after.activityActualStart.rawArrayUnsafe[id], int.MaxValue), snapshotId))
                 .ToArray();
             foreach (var evt in ArrayModule.SortBy(ImproperStartKeySelector.Instance, improperStarts))
                 events.Add(SyntheticEvent.NewActualStartImproperlyChanged(evt));
-            foreach (var id in changed(actExists, IntColumn5Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityActualFinishesSelector.Instance, before, after))
                 if (!isProgress(before.activityActualFinish.rawArrayUnsafe[id], after.activityActualFinish.rawArrayUnsafe[id], before.dataDate))
                     events.Add(SyntheticEvent.NewActualFinishImproperlyChanged(new ActualFinishImproperlyChangedEvent(
                         id, dateOption(after.activityActualFinish.rawArrayUnsafe[id], int.MaxValue), snapshotId)));
@@ -394,9 +394,9 @@ namespace Da
                     events.Add(SyntheticEvent.NewSuspendResumeChanged(new SuspendResumeChangedEvent(
                         id, hasDates ? dateOption(datesAfter.Item1, int.MinValue) : default, hasDates ? dateOption(datesAfter.Item2, int.MinValue) : default)));
             }
-            foreach (var id in changed(actExists, IntColumn6Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityWbsNodesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityWbsNodeChanged(new ActivityWbsNodeChangedEvent(id, after.activityWbsNode.rawArrayUnsafe[id])));
-            foreach (var id in changed(actExists, IntColumn7Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityNamesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityNameChanged(new ActivityNameChangedEvent(id, after.activityName.rawArrayUnsafe[id])));
             foreach (var id in before.activityExternalEarlyStarts.Keys.Union(after.activityExternalEarlyStarts.Keys).OrderBy(id => id))
             {
@@ -406,17 +406,17 @@ namespace Da
                     events.Add(SyntheticEvent.NewActivityExternalEarlyStartChanged(new ActivityExternalEarlyStartChangedEvent(
                         id, hasDate ? FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(dateAfter) : default, !after.ignoreExternalRelationships)));
             }
-            foreach (var id in changed(BoolColumn3Selector.Instance, IntColumn8Selector.Instance, before, after))
+            foreach (var id in changed(RelationshipExistsSelector.Instance, RelationshipLagsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.rels.rawArrayUnsafe[id].successor)));
 
-            var wbsBefore = BoolColumn1Selector.Instance.Invoke(before).rawArrayUnsafe;
-            var wbsAfter = BoolColumn1Selector.Instance.Invoke(after).rawArrayUnsafe;
+            var wbsBefore = WbsNodeExistsSelector.Instance.Invoke(before).rawArrayUnsafe;
+            var wbsAfter = WbsNodeExistsSelector.Instance.Invoke(after).rawArrayUnsafe;
             for (var id = 0; id < wbsAfter.Length; id++)
                 if (wbsBefore[id] != wbsAfter[id])
                     events.Add(SyntheticEvent.NewWbsNodeAddedOrRemoved(new WbsNodeAddedOrRemovedEvent(id, wbsAfter[id], snapshotId)));
             var keepName = new WbsNodeNameChangedFilter(unified);
             var collectName = new WbsNodeNameChangedCollector(events);
-            foreach (var id in changed(BoolColumn1Selector.Instance, IntColumn1Selector.Instance, before, after))
+            foreach (var id in changed(WbsNodeExistsSelector.Instance, WbsNodeNamesSelector.Instance, before, after))
             {
                 var evt = new WbsNodeNameChangedEvent(id, after.wbsNodeName.rawArrayUnsafe[id]);
                 if (keepName.Invoke(evt))
@@ -453,8 +453,8 @@ namespace Da
                 var after = snapshots[p + 1];
                 var actExistenceChanges = new List<(int, bool)>();
                 var relExistenceChanges = new List<(int, bool)>();
-                recordExistenceChanges(BoolColumn2Selector.Instance, before, after, new AddedActivityRecorder(actExistenceChanges), new RemovedActivityRecorder(actExistenceChanges));
-                recordExistenceChanges(BoolColumn3Selector.Instance, before, after, new AddedRelationshipRecorder(relExistenceChanges), new RemovedRelationshipRecorder(relExistenceChanges));
+                recordExistenceChanges(ActivityExistsSelector.Instance, before, after, new AddedActivityRecorder(actExistenceChanges), new RemovedActivityRecorder(actExistenceChanges));
+                recordExistenceChanges(RelationshipExistsSelector.Instance, before, after, new AddedRelationshipRecorder(relExistenceChanges), new RemovedRelationshipRecorder(relExistenceChanges));
                 var batch = new ScheduleStructure.StructureChangeBatch(actExistenceChanges.ToArray(), relExistenceChanges.ToArray());
 
                 var events = new List<SyntheticEvent>();

@@ -407,16 +407,16 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn1Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class WbsNodeExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
 			/// <summary>
 			/// A stateless single instance is reused for every call, because the selector only
 			/// reads a field of the snapshot it is given.
 			/// </summary>
-			internal static readonly BoolColumn1Selector Instance = new BoolColumn1Selector();
+			internal static readonly WbsNodeExistsSelector Instance = new WbsNodeExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn1Selector()
+			internal WbsNodeExistsSelector()
 			{
 			}
 
@@ -430,12 +430,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn1Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class WbsNodeNamesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn1Selector Instance = new IntColumn1Selector();
+			internal static readonly WbsNodeNamesSelector Instance = new WbsNodeNamesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn1Selector()
+			internal WbsNodeNamesSelector()
 			{
 			}
 
@@ -462,12 +462,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn2Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class ActivityExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
-			internal static readonly BoolColumn2Selector Instance = new BoolColumn2Selector();
+			internal static readonly ActivityExistsSelector Instance = new ActivityExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn2Selector()
+			internal ActivityExistsSelector()
 			{
 			}
 
@@ -478,12 +478,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn2Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityCalendarIdsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn2Selector Instance = new IntColumn2Selector();
+			internal static readonly ActivityCalendarIdsSelector Instance = new ActivityCalendarIdsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn2Selector()
+			internal ActivityCalendarIdsSelector()
 			{
 			}
 
@@ -526,12 +526,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn3Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityCalculationConstraintsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn3Selector Instance = new IntColumn3Selector();
+			internal static readonly ActivityCalculationConstraintsSelector Instance = new ActivityCalculationConstraintsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn3Selector()
+			internal ActivityCalculationConstraintsSelector()
 			{
 			}
 
@@ -542,12 +542,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn4Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityActualStartsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn4Selector Instance = new IntColumn4Selector();
+			internal static readonly ActivityActualStartsSelector Instance = new ActivityActualStartsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn4Selector()
+			internal ActivityActualStartsSelector()
 			{
 			}
 
@@ -558,12 +558,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn5Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityActualFinishesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn5Selector Instance = new IntColumn5Selector();
+			internal static readonly ActivityActualFinishesSelector Instance = new ActivityActualFinishesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn5Selector()
+			internal ActivityActualFinishesSelector()
 			{
 			}
 
@@ -574,12 +574,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn6Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityWbsNodesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn6Selector Instance = new IntColumn6Selector();
+			internal static readonly ActivityWbsNodesSelector Instance = new ActivityWbsNodesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn6Selector()
+			internal ActivityWbsNodesSelector()
 			{
 			}
 
@@ -590,12 +590,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn7Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityNamesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn7Selector Instance = new IntColumn7Selector();
+			internal static readonly ActivityNamesSelector Instance = new ActivityNamesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn7Selector()
+			internal ActivityNamesSelector()
 			{
 			}
 
@@ -606,12 +606,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn3Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class RelationshipExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
-			internal static readonly BoolColumn3Selector Instance = new BoolColumn3Selector();
+			internal static readonly RelationshipExistsSelector Instance = new RelationshipExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn3Selector()
+			internal RelationshipExistsSelector()
 			{
 			}
 
@@ -622,12 +622,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn8Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class RelationshipLagsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn8Selector Instance = new IntColumn8Selector();
+			internal static readonly RelationshipLagsSelector Instance = new RelationshipLagsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn8Selector()
+			internal RelationshipLagsSelector()
 			{
 			}
 
