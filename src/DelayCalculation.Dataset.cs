@@ -502,10 +502,10 @@ namespace Da
                     Enumerable.Range(0, activityCount).Where(id => before.activityExists.rawArrayUnsafe[id] && after.activityExists.rawArrayUnsafe[id]
                         && isProgress(datesBefore.rawArrayUnsafe[id], datesAfter.rawArrayUnsafe[id], before.dataDate));
                 var starts = progressed(before.activityActualStart, after.activityActualStart)
-                    .OrderBy(id => after.activityActualStart.rawArrayUnsafe[id]).ThenBy(new StructureLookupA(structure).Invoke)
+                    .OrderBy(id => after.activityActualStart.rawArrayUnsafe[id]).ThenBy(new StartTopoPositionLookup(structure).Invoke)
                     .Select(id => new ActivityStartedEvent(id, after.activityActualStart.rawArrayUnsafe[id])).ToArray();
                 var finishes = progressed(before.activityActualFinish, after.activityActualFinish)
-                    .OrderBy(id => after.activityActualFinish.rawArrayUnsafe[id]).ThenBy(new StructureLookupB(structure).Invoke)
+                    .OrderBy(id => after.activityActualFinish.rawArrayUnsafe[id]).ThenBy(new FinishTopoPositionLookup(structure).Invoke)
                     .Select(id => new ActivityFinishedEvent(id, after.activityActualFinish.rawArrayUnsafe[id])).ToArray();
                 diffs[p] = updateStallExempt.Invoke(new Customization.CustomizedDiff(
                     p, before, after, structure, starts, finishes, System.Array.Empty<int>(), stallSettings, activities));

@@ -711,12 +711,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class StructureLookupA : FSharpFunc<int, int>
+		internal sealed class StartTopoPositionLookup : FSharpFunc<int, int>
 		{
 			public ScheduleStructure.StructuredProject structure;
 
 			[DebuggerNonUserCode]
-			internal StructureLookupA(ScheduleStructure.StructuredProject structure)
+			internal StartTopoPositionLookup(ScheduleStructure.StructuredProject structure)
 			{
 				this.structure = structure;
 			}
@@ -732,12 +732,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class StructureLookupB : FSharpFunc<int, int>
+		internal sealed class FinishTopoPositionLookup : FSharpFunc<int, int>
 		{
 			public ScheduleStructure.StructuredProject structure;
 
 			[DebuggerNonUserCode]
-			internal StructureLookupB(ScheduleStructure.StructuredProject structure)
+			internal FinishTopoPositionLookup(ScheduleStructure.StructuredProject structure)
 			{
 				this.structure = structure;
 			}
