@@ -673,23 +673,11 @@ namespace Da
 			/// </summary>
 			public override Customization.CustomizedDiff Invoke(Customization.CustomizedDiff diff)
 			{
-				int eml = diff.periodIdx;
-				Types.ScheduleSnapshot emm = diff.snapshotBefore;
-				Types.ScheduleSnapshot emn = diff.snapshotAfter;
-				ScheduleStructure.StructuredProject emo = diff.structure;
-				ActivityStartedEvent[] emp = diff.actualStarts;
-				ActivityFinishedEvent[] emq = diff.actualFinishes;
 				List<int> list = new List<int>();
 				// The snapshot scanned here comes from the dataset, indexed by the old snapshot's
 				// projectId, not from diff.snapshotBefore or diff.snapshotAfter. Changing which source is read changes which
 				// activities are reported.
 				Types.ScheduleSnapshot projectData = this.dataset.loaded.snapshots.rawArrayUnsafe[diff.snapshotBefore.projectId];
-				ActivityFinishedEvent[] allFinsCS = emq;
-				ActivityStartedEvent[] allStartsCS = emp;
-				ScheduleStructure.StructuredProject project = emo;
-				Types.ScheduleSnapshot projectDataNew = emn;
-				Types.ScheduleSnapshot projectDataOld2 = emm;
-				int projId = eml;
 				// Scans every index of the actual start column and reads actual finish at the same index, so actual finish must
 				// be at least as long as actual start.
 				for (int i = 0; i <= projectData.activityActualStart.rawArrayUnsafe.Length - 1; i++)
@@ -706,7 +694,7 @@ namespace Da
 				// Builds a new diff with the same fields in the same order and replaces only the
 				// collected index array. The indices are in ascending order, and the array is
 				// empty when nothing qualifies.
-				return new Customization.CustomizedDiff(projId, projectDataOld2, projectDataNew, project, allStartsCS, allFinsCS, list.ToArray(), diff.stallSettings, diff.activities);
+				return new Customization.CustomizedDiff(diff.periodIdx, diff.snapshotBefore, diff.snapshotAfter, diff.structure, diff.actualStarts, diff.actualFinishes, list.ToArray(), diff.stallSettings, diff.activities);
 			}
 		}
 
