@@ -686,7 +686,7 @@ namespace Da
 					// entry equals int.MaxValue, so int.MaxValue acts as the "no value" marker in
 					// both columns. For example, actual start = 120 with actual finish = int.MaxValue is kept, but
 					// actual start = 120 with actual finish = 140 is not, and neither is actual start = int.MaxValue.
-					if (projectData.activityActualStart.rawArrayUnsafe[i] < 2147483647 && projectData.activityActualFinish.rawArrayUnsafe[i] == int.MaxValue)
+					if (projectData.activityActualStart.rawArrayUnsafe[i] < int.MaxValue && projectData.activityActualFinish.rawArrayUnsafe[i] == int.MaxValue)
 					{
 						list.Add(i);
 					}
