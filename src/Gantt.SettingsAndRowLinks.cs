@@ -240,12 +240,12 @@ namespace Da
       var effectiveRelType = relType;
       // For type 1, a relationship that leaves the predecessor's finish is treated as leaving its
       // start. FS becomes SS and FF becomes SF. SS and SF pass through unchanged.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         // For type 2, the mapping runs the other way. A start-based link is read from the finish,
         // so SS becomes FS and SF becomes FF.
         if (relType == Primavera.RelationshipType.StartToStart)
@@ -307,12 +307,12 @@ namespace Da
       var effectiveRelType = relType;
       // This is the same type 1 rewrite as on the predecessor side: finish-based becomes
       // start-based.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         // This is the same type 2 rewrite: start-based becomes finish-based.
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
@@ -371,12 +371,12 @@ namespace Da
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
       // Type 1 maps finish-based links to start-based. Type 2 below does the reverse.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -431,12 +431,12 @@ namespace Da
       var activityType = activities.rawArrayUnsafe[actId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
       // Type 1 rewrites FS to SS and FF to SF.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -609,12 +609,12 @@ namespace Da
       // The type comes from the predecessor's low three bits.
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -668,12 +668,12 @@ namespace Da
       // The type is read from the origin activity.
       var activityType = activities.rawArrayUnsafe[actId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -727,12 +727,12 @@ namespace Da
       // The type comes from the predecessor.
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
