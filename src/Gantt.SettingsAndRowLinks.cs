@@ -512,7 +512,7 @@ namespace Da
         int otherId = relationShip.relatedId;
         // The mask is 2^25 - 1, so it keeps bits 0 to 24 as the relationship id. For example, bits
         // 0x82000007 gives relId 7, and relId is always below 33554432.
-        var relId = bits & 33554431;
+        var relId = bits & Primavera.Scheduling.ScheduleInputs.RelationshipIdMask;
         // Shift down by 25 and keep two bits, which gives a type ordinal from 0 to 3. For example,
         // 0x82000007 >> 25 is 0x41, and 0x41 & 3 is 1.
         var rel = (Primavera.RelationshipType)(bits >> 25 & 3);
@@ -536,9 +536,9 @@ namespace Da
         else
           drivingDate = relDrivingDates.rawArrayUnsafe[relId];
 
-        // int.MinValue has only bit 31 set, so this tests the top (exists) flag. The packed word
+        // ExistsBit (int.MinValue) has only bit 31 set, so this tests the top (exists) flag. The packed word
         // is negative exactly when that flag is on.
-        var relExists = (bits & int.MinValue) != 0;
+        var relExists = (bits & Primavera.Scheduling.ScheduleInputs.ExistsBit) != 0;
         geom.incomingLinks.Add(new LinkData(otherId, rel, drivingDate,
           relDrivingDates.rawArrayUnsafe[relId], relExists, linkStyle));
       }
@@ -557,7 +557,7 @@ namespace Da
         int otherId = relationShip.relatedId;
         // The mask keeps the low 25 bits as the relationship id, which indexes remLags,
         // relDrivingDates, relDrivingDateIsActive and relIsDriving.
-        var relId = bits & 33554431;
+        var relId = bits & Primavera.Scheduling.ScheduleInputs.RelationshipIdMask;
         var rel = (Primavera.RelationshipType)(bits >> 25 & 3);
         LinkStyle linkStyle;
         if (!relDrivingDateIsActive.rawArrayUnsafe[relId])
@@ -576,7 +576,7 @@ namespace Da
           drivingDate = relDrivingDates.rawArrayUnsafe[relId];
 
         // Bit 31 set means the relationship exists, in the same way as for incoming links.
-        var relExists = (bits & int.MinValue) != 0;
+        var relExists = (bits & Primavera.Scheduling.ScheduleInputs.ExistsBit) != 0;
         geom.outgoingLinks.Add(new LinkData(otherId, rel, drivingDate,
           relDrivingDates.rawArrayUnsafe[relId], relExists, linkStyle));
       }
