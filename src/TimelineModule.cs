@@ -654,33 +654,27 @@ namespace Da
             num = string.CompareOrdinal(@this.row1Col1, obj.row1Col1);
             if (num != 0)
             {
-                int result = num;
-                return result;
+                return num;
             }
             int num2;
             num2 = string.CompareOrdinal(@this.row1Col2, obj.row1Col2);
             if (num2 != 0)
             {
-                int result = num2;
-                return result;
+                return num2;
             }
             int num4;
             num4 = string.CompareOrdinal(@this.row2Col1, obj.row2Col1);
             if (num4 != 0)
             {
-                int result = num4;
-                return result;
+                return num4;
             }
             int num5;
             num5 = string.CompareOrdinal(@this.row2Col2, obj.row2Col2);
             if (num5 != 0)
             {
-                int result = num5;
-                return result;
+                return num5;
             }
-            int result2;
-            result2 = string.CompareOrdinal(@this.row2Col3, obj.row2Col3);
-            return result2;
+            return string.CompareOrdinal(@this.row2Col3, obj.row2Col3);
         }
     }
 }
