@@ -407,16 +407,16 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn1Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class WbsNodeExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
 			/// <summary>
 			/// A stateless single instance is reused for every call, because the selector only
 			/// reads a field of the snapshot it is given.
 			/// </summary>
-			internal static readonly BoolColumn1Selector Instance = new BoolColumn1Selector();
+			internal static readonly WbsNodeExistsSelector Instance = new WbsNodeExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn1Selector()
+			internal WbsNodeExistsSelector()
 			{
 			}
 
@@ -430,12 +430,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn1Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class WbsNodeNamesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn1Selector Instance = new IntColumn1Selector();
+			internal static readonly WbsNodeNamesSelector Instance = new WbsNodeNamesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn1Selector()
+			internal WbsNodeNamesSelector()
 			{
 			}
 
@@ -462,12 +462,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn2Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class ActivityExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
-			internal static readonly BoolColumn2Selector Instance = new BoolColumn2Selector();
+			internal static readonly ActivityExistsSelector Instance = new ActivityExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn2Selector()
+			internal ActivityExistsSelector()
 			{
 			}
 
@@ -478,12 +478,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn2Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityCalendarIdsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn2Selector Instance = new IntColumn2Selector();
+			internal static readonly ActivityCalendarIdsSelector Instance = new ActivityCalendarIdsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn2Selector()
+			internal ActivityCalendarIdsSelector()
 			{
 			}
 
@@ -526,12 +526,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn3Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityCalculationConstraintsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn3Selector Instance = new IntColumn3Selector();
+			internal static readonly ActivityCalculationConstraintsSelector Instance = new ActivityCalculationConstraintsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn3Selector()
+			internal ActivityCalculationConstraintsSelector()
 			{
 			}
 
@@ -542,12 +542,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn4Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityActualStartsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn4Selector Instance = new IntColumn4Selector();
+			internal static readonly ActivityActualStartsSelector Instance = new ActivityActualStartsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn4Selector()
+			internal ActivityActualStartsSelector()
 			{
 			}
 
@@ -558,12 +558,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn5Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityActualFinishesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn5Selector Instance = new IntColumn5Selector();
+			internal static readonly ActivityActualFinishesSelector Instance = new ActivityActualFinishesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn5Selector()
+			internal ActivityActualFinishesSelector()
 			{
 			}
 
@@ -574,12 +574,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn6Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityWbsNodesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn6Selector Instance = new IntColumn6Selector();
+			internal static readonly ActivityWbsNodesSelector Instance = new ActivityWbsNodesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn6Selector()
+			internal ActivityWbsNodesSelector()
 			{
 			}
 
@@ -590,12 +590,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn7Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class ActivityNamesSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn7Selector Instance = new IntColumn7Selector();
+			internal static readonly ActivityNamesSelector Instance = new ActivityNamesSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn7Selector()
+			internal ActivityNamesSelector()
 			{
 			}
 
@@ -606,12 +606,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class BoolColumn3Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
+		internal sealed class RelationshipExistsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<bool>>
 		{
-			internal static readonly BoolColumn3Selector Instance = new BoolColumn3Selector();
+			internal static readonly RelationshipExistsSelector Instance = new RelationshipExistsSelector();
 
 			[DebuggerNonUserCode]
-			internal BoolColumn3Selector()
+			internal RelationshipExistsSelector()
 			{
 			}
 
@@ -622,12 +622,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class IntColumn8Selector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
+		internal sealed class RelationshipLagsSelector : FSharpFunc<Types.ScheduleSnapshot, TypedIndexArray<int>>
 		{
-			internal static readonly IntColumn8Selector Instance = new IntColumn8Selector();
+			internal static readonly RelationshipLagsSelector Instance = new RelationshipLagsSelector();
 
 			[DebuggerNonUserCode]
-			internal IntColumn8Selector()
+			internal RelationshipLagsSelector()
 			{
 			}
 
@@ -673,23 +673,11 @@ namespace Da
 			/// </summary>
 			public override Customization.CustomizedDiff Invoke(Customization.CustomizedDiff diff)
 			{
-				int eml = diff.periodIdx;
-				Types.ScheduleSnapshot emm = diff.snapshotBefore;
-				Types.ScheduleSnapshot emn = diff.snapshotAfter;
-				ScheduleStructure.StructuredProject emo = diff.structure;
-				ActivityStartedEvent[] emp = diff.actualStarts;
-				ActivityFinishedEvent[] emq = diff.actualFinishes;
 				List<int> list = new List<int>();
 				// The snapshot scanned here comes from the dataset, indexed by the old snapshot's
 				// projectId, not from diff.snapshotBefore or diff.snapshotAfter. Changing which source is read changes which
 				// activities are reported.
 				Types.ScheduleSnapshot projectData = this.dataset.loaded.snapshots.rawArrayUnsafe[diff.snapshotBefore.projectId];
-				ActivityFinishedEvent[] allFinsCS = emq;
-				ActivityStartedEvent[] allStartsCS = emp;
-				ScheduleStructure.StructuredProject project = emo;
-				Types.ScheduleSnapshot projectDataNew = emn;
-				Types.ScheduleSnapshot projectDataOld2 = emm;
-				int projId = eml;
 				// Scans every index of the actual start column and reads actual finish at the same index, so actual finish must
 				// be at least as long as actual start.
 				for (int i = 0; i <= projectData.activityActualStart.rawArrayUnsafe.Length - 1; i++)
@@ -698,7 +686,7 @@ namespace Da
 					// entry equals int.MaxValue, so int.MaxValue acts as the "no value" marker in
 					// both columns. For example, actual start = 120 with actual finish = int.MaxValue is kept, but
 					// actual start = 120 with actual finish = 140 is not, and neither is actual start = int.MaxValue.
-					if (projectData.activityActualStart.rawArrayUnsafe[i] < 2147483647 && projectData.activityActualFinish.rawArrayUnsafe[i] == int.MaxValue)
+					if (projectData.activityActualStart.rawArrayUnsafe[i] < int.MaxValue && projectData.activityActualFinish.rawArrayUnsafe[i] == int.MaxValue)
 					{
 						list.Add(i);
 					}
@@ -706,17 +694,17 @@ namespace Da
 				// Builds a new diff with the same fields in the same order and replaces only the
 				// collected index array. The indices are in ascending order, and the array is
 				// empty when nothing qualifies.
-				return new Customization.CustomizedDiff(projId, projectDataOld2, projectDataNew, project, allStartsCS, allFinsCS, list.ToArray(), diff.stallSettings, diff.activities);
+				return new Customization.CustomizedDiff(diff.periodIdx, diff.snapshotBefore, diff.snapshotAfter, diff.structure, diff.actualStarts, diff.actualFinishes, list.ToArray(), diff.stallSettings, diff.activities);
 			}
 		}
 
 		[Serializable]
-		internal sealed class StructureLookupA : FSharpFunc<int, int>
+		internal sealed class StartTopoPositionLookup : FSharpFunc<int, int>
 		{
 			public ScheduleStructure.StructuredProject structure;
 
 			[DebuggerNonUserCode]
-			internal StructureLookupA(ScheduleStructure.StructuredProject structure)
+			internal StartTopoPositionLookup(ScheduleStructure.StructuredProject structure)
 			{
 				this.structure = structure;
 			}
@@ -732,12 +720,12 @@ namespace Da
 		}
 
 		[Serializable]
-		internal sealed class StructureLookupB : FSharpFunc<int, int>
+		internal sealed class FinishTopoPositionLookup : FSharpFunc<int, int>
 		{
 			public ScheduleStructure.StructuredProject structure;
 
 			[DebuggerNonUserCode]
-			internal StructureLookupB(ScheduleStructure.StructuredProject structure)
+			internal FinishTopoPositionLookup(ScheduleStructure.StructuredProject structure)
 			{
 				this.structure = structure;
 			}

@@ -240,12 +240,12 @@ namespace Da
       var effectiveRelType = relType;
       // For type 1, a relationship that leaves the predecessor's finish is treated as leaving its
       // start. FS becomes SS and FF becomes SF. SS and SF pass through unchanged.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         // For type 2, the mapping runs the other way. A start-based link is read from the finish,
         // so SS becomes FS and SF becomes FF.
         if (relType == Primavera.RelationshipType.StartToStart)
@@ -307,12 +307,12 @@ namespace Da
       var effectiveRelType = relType;
       // This is the same type 1 rewrite as on the predecessor side: finish-based becomes
       // start-based.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         // This is the same type 2 rewrite: start-based becomes finish-based.
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
@@ -371,12 +371,12 @@ namespace Da
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
       // Type 1 maps finish-based links to start-based. Type 2 below does the reverse.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -431,12 +431,12 @@ namespace Da
       var activityType = activities.rawArrayUnsafe[actId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
       // Type 1 rewrites FS to SS and FF to SF.
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -512,7 +512,7 @@ namespace Da
         int otherId = relationShip.relatedId;
         // The mask is 2^25 - 1, so it keeps bits 0 to 24 as the relationship id. For example, bits
         // 0x82000007 gives relId 7, and relId is always below 33554432.
-        var relId = bits & 33554431;
+        var relId = bits & Primavera.Scheduling.ScheduleInputs.RelationshipIdMask;
         // Shift down by 25 and keep two bits, which gives a type ordinal from 0 to 3. For example,
         // 0x82000007 >> 25 is 0x41, and 0x41 & 3 is 1.
         var rel = (Primavera.RelationshipType)(bits >> 25 & 3);
@@ -536,9 +536,9 @@ namespace Da
         else
           drivingDate = relDrivingDates.rawArrayUnsafe[relId];
 
-        // int.MinValue has only bit 31 set, so this tests the top (exists) flag. The packed word
+        // ExistsBit (int.MinValue) has only bit 31 set, so this tests the top (exists) flag. The packed word
         // is negative exactly when that flag is on.
-        var relExists = (bits & int.MinValue) != 0;
+        var relExists = (bits & Primavera.Scheduling.ScheduleInputs.ExistsBit) != 0;
         geom.incomingLinks.Add(new LinkData(otherId, rel, drivingDate,
           relDrivingDates.rawArrayUnsafe[relId], relExists, linkStyle));
       }
@@ -557,7 +557,7 @@ namespace Da
         int otherId = relationShip.relatedId;
         // The mask keeps the low 25 bits as the relationship id, which indexes remLags,
         // relDrivingDates, relDrivingDateIsActive and relIsDriving.
-        var relId = bits & 33554431;
+        var relId = bits & Primavera.Scheduling.ScheduleInputs.RelationshipIdMask;
         var rel = (Primavera.RelationshipType)(bits >> 25 & 3);
         LinkStyle linkStyle;
         if (!relDrivingDateIsActive.rawArrayUnsafe[relId])
@@ -576,7 +576,7 @@ namespace Da
           drivingDate = relDrivingDates.rawArrayUnsafe[relId];
 
         // Bit 31 set means the relationship exists, in the same way as for incoming links.
-        var relExists = (bits & int.MinValue) != 0;
+        var relExists = (bits & Primavera.Scheduling.ScheduleInputs.ExistsBit) != 0;
         geom.outgoingLinks.Add(new LinkData(otherId, rel, drivingDate,
           relDrivingDates.rawArrayUnsafe[relId], relExists, linkStyle));
       }
@@ -609,12 +609,12 @@ namespace Da
       // The type comes from the predecessor's low three bits.
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -668,12 +668,12 @@ namespace Da
       // The type is read from the origin activity.
       var activityType = activities.rawArrayUnsafe[actId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)
@@ -727,12 +727,12 @@ namespace Da
       // The type comes from the predecessor.
       var activityType = activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7;
       var effectiveRelType = relType;
-      if (activityType == 1) {
+      if (activityType == (int)Primavera.ActivityType.StartMilestone) {
         if (relType == Primavera.RelationshipType.FinishToStart)
           effectiveRelType = Primavera.RelationshipType.StartToStart;
         else if (relType == Primavera.RelationshipType.FinishToFinish)
           effectiveRelType = Primavera.RelationshipType.StartToFinish;
-      } else if (activityType == 2) {
+      } else if (activityType == (int)Primavera.ActivityType.FinishMilestone) {
         if (relType == Primavera.RelationshipType.StartToStart)
           effectiveRelType = Primavera.RelationshipType.FinishToStart;
         else if (relType == Primavera.RelationshipType.StartToFinish)

@@ -90,7 +90,7 @@ namespace Da
             public int GetHashCode(IEqualityComparer comp) => GetHashCode();
         }
 
-        static TypedIndexArray<T> tia<T>(T[] items) => new TypedIndexArray<T>(items);
+        static TypedIndexArray<T> typedIndexArray<T>(T[] items) => new TypedIndexArray<T>(items);
 
         /// <summary>Gives each distinct key the next id, in the order keys are first seen.</summary>
         sealed class Ids<TKey>
@@ -271,24 +271,24 @@ namespace Da
 
                 snapshots[p] = new Types.ScheduleSnapshot(
                     p, projectInfos[p], Guid.NewGuid(), minutes(xer.Project.DataDate), FSharpValueOption<int>.ValueNone,
-                    tia(wbsExists), tia(wbsName), tia(calendarVersion), tia(exists), tia(calendarId), tia(type), tia(constraint),
-                    tia(packedConstraint), tia(originalDuration), tia(remainingDuration), tia(actualStart), tia(actualFinish),
-                    tia(wbsNode), tia(name), suspendResume, externalEarlyStarts, explicitExternalEarlyStarts, alap.ToArray(),
-                    tia(relExists), tia(lag), new List<(int, int)>(),
+                    typedIndexArray(wbsExists), typedIndexArray(wbsName), typedIndexArray(calendarVersion), typedIndexArray(exists), typedIndexArray(calendarId), typedIndexArray(type), typedIndexArray(constraint),
+                    typedIndexArray(packedConstraint), typedIndexArray(originalDuration), typedIndexArray(remainingDuration), typedIndexArray(actualStart), typedIndexArray(actualFinish),
+                    typedIndexArray(wbsNode), typedIndexArray(name), suspendResume, externalEarlyStarts, explicitExternalEarlyStarts, alap.ToArray(),
+                    typedIndexArray(relExists), typedIndexArray(lag), new List<(int, int)>(),
                     new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(), new Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]>(),
                     System.Array.Empty<int>(), xer.Project.IgnoreExternalRelationships, false, xer.Project.StartToStartLagMode,
                     xer.Project.ProgressedSchedulingMode, System.Array.Empty<int>(),
                     System.Array.Empty<Types.AlignedActivity<int, FSharpValueOption<int>, FSharpValueOption<int>, FSharpValueOption<int>>>(),
-                    tia(xerIds), tia(Enumerable.Repeat(int.MaxValue, nAct).ToArray()));
+                    typedIndexArray(xerIds), typedIndexArray(Enumerable.Repeat(int.MaxValue, nAct).ToArray()));
             }
 
             var unified = new Types.UnifiedSchedule<ProcessedCalendar>(
-                new Types.UnifiedActivities(nAct, tia(actIds.keys.ToArray())),
-                new Types.UnifiedRelationships(tia(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), tia(successorIndexByPredecessor)),
-                new Types.UnifiedWbsNodes(0, tia(wbsIds.keys.ToArray())),
-                new Types.UnifiedCalendars<ProcessedCalendar>(tia(calendarVersions.Select(v => new ProcessedCalendar(v.calendar, baseDate)).ToArray()), tia(calendarVersions)),
-                tia(names.keys.ToArray()));
-            return new LoadedDataset(unified, tia(snapshots), tia(projectInfos), tia(xers), hiddenRda.ToArray(), baseDate);
+                new Types.UnifiedActivities(nAct, typedIndexArray(actIds.keys.ToArray())),
+                new Types.UnifiedRelationships(typedIndexArray(relKeys.Select(r => new Types.UnifiedRel(r.pred, r.succ, r.type)).ToArray()), typedIndexArray(successorIndexByPredecessor)),
+                new Types.UnifiedWbsNodes(0, typedIndexArray(wbsIds.keys.ToArray())),
+                new Types.UnifiedCalendars<ProcessedCalendar>(typedIndexArray(calendarVersions.Select(v => new ProcessedCalendar(v.calendar, baseDate)).ToArray()), typedIndexArray(calendarVersions)),
+                typedIndexArray(names.keys.ToArray()));
+            return new LoadedDataset(unified, typedIndexArray(snapshots), typedIndexArray(projectInfos), typedIndexArray(xers), hiddenRda.ToArray(), baseDate);
         }
 
         /// <summary>
@@ -351,28 +351,28 @@ namespace Da
         {
             var events = new List<SyntheticEvent>();
             var snapshotId = after.projectId;
-            var actExists = BoolColumn2Selector.Instance;
+            var actExists = ActivityExistsSelector.Instance;
 
             var versionsBefore = CalendarVersionsSelector.Instance.Invoke(before).rawArrayUnsafe;
             var versionsAfter = CalendarVersionsSelector.Instance.Invoke(after).rawArrayUnsafe;
             for (var cal = 0; cal < versionsAfter.Length; cal++)
                 if (versionsAfter[cal] != null && versionsAfter[cal] != versionsBefore[cal])
                     events.Add(SyntheticEvent.NewCalendarEdited(new CalendarEditedEvent(cal, versionsAfter[cal].processedCalendarId, versionsAfter[cal].processedCalendarId)));
-            foreach (var id in changed(actExists, IntColumn2Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityCalendarIdsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewCalendarReassigned(new ActivityCalendarReassignedEvent(id, after.activityCalendarId.rawArrayUnsafe[id])));
             foreach (var id in changed(actExists, ActivityTypesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityTypeChanged(new ActivityTypeChangedEvent(id, after.activityType.rawArrayUnsafe[id], snapshotId)));
-            foreach (var id in changed(actExists, IntColumn3Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityCalculationConstraintsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewConstraintChanged(new ConstraintChangedEvent(
                     id, ActivityConstraintsSelector.Instance.Invoke(after).rawArrayUnsafe[id], after.activityCalculationConstraint.rawArrayUnsafe[id])));
 
-            var improperStarts = changed(actExists, IntColumn4Selector.Instance, before, after)
+            var improperStarts = changed(actExists, ActivityActualStartsSelector.Instance, before, after)
                 .Where(id => !isProgress(before.activityActualStart.rawArrayUnsafe[id], after.activityActualStart.rawArrayUnsafe[id], before.dataDate))
                 .Select(id => new ActualStartImproperlyChangedEvent(id, dateOption(after.activityActualStart.rawArrayUnsafe[id], int.MaxValue), snapshotId))
                 .ToArray();
             foreach (var evt in ArrayModule.SortBy(ImproperStartKeySelector.Instance, improperStarts))
                 events.Add(SyntheticEvent.NewActualStartImproperlyChanged(evt));
-            foreach (var id in changed(actExists, IntColumn5Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityActualFinishesSelector.Instance, before, after))
                 if (!isProgress(before.activityActualFinish.rawArrayUnsafe[id], after.activityActualFinish.rawArrayUnsafe[id], before.dataDate))
                     events.Add(SyntheticEvent.NewActualFinishImproperlyChanged(new ActualFinishImproperlyChangedEvent(
                         id, dateOption(after.activityActualFinish.rawArrayUnsafe[id], int.MaxValue), snapshotId)));
@@ -394,9 +394,9 @@ namespace Da
                     events.Add(SyntheticEvent.NewSuspendResumeChanged(new SuspendResumeChangedEvent(
                         id, hasDates ? dateOption(datesAfter.Item1, int.MinValue) : default, hasDates ? dateOption(datesAfter.Item2, int.MinValue) : default)));
             }
-            foreach (var id in changed(actExists, IntColumn6Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityWbsNodesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityWbsNodeChanged(new ActivityWbsNodeChangedEvent(id, after.activityWbsNode.rawArrayUnsafe[id])));
-            foreach (var id in changed(actExists, IntColumn7Selector.Instance, before, after))
+            foreach (var id in changed(actExists, ActivityNamesSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewActivityNameChanged(new ActivityNameChangedEvent(id, after.activityName.rawArrayUnsafe[id])));
             foreach (var id in before.activityExternalEarlyStarts.Keys.Union(after.activityExternalEarlyStarts.Keys).OrderBy(id => id))
             {
@@ -406,17 +406,17 @@ namespace Da
                     events.Add(SyntheticEvent.NewActivityExternalEarlyStartChanged(new ActivityExternalEarlyStartChangedEvent(
                         id, hasDate ? FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(dateAfter) : default, !after.ignoreExternalRelationships)));
             }
-            foreach (var id in changed(BoolColumn3Selector.Instance, IntColumn8Selector.Instance, before, after))
+            foreach (var id in changed(RelationshipExistsSelector.Instance, RelationshipLagsSelector.Instance, before, after))
                 events.Add(SyntheticEvent.NewLagChanged(new LagChangedEvent(after.relationshipLag.rawArrayUnsafe[id], id, unified.relationships.rels.rawArrayUnsafe[id].successor)));
 
-            var wbsBefore = BoolColumn1Selector.Instance.Invoke(before).rawArrayUnsafe;
-            var wbsAfter = BoolColumn1Selector.Instance.Invoke(after).rawArrayUnsafe;
+            var wbsBefore = WbsNodeExistsSelector.Instance.Invoke(before).rawArrayUnsafe;
+            var wbsAfter = WbsNodeExistsSelector.Instance.Invoke(after).rawArrayUnsafe;
             for (var id = 0; id < wbsAfter.Length; id++)
                 if (wbsBefore[id] != wbsAfter[id])
                     events.Add(SyntheticEvent.NewWbsNodeAddedOrRemoved(new WbsNodeAddedOrRemovedEvent(id, wbsAfter[id], snapshotId)));
             var keepName = new WbsNodeNameChangedFilter(unified);
             var collectName = new WbsNodeNameChangedCollector(events);
-            foreach (var id in changed(BoolColumn1Selector.Instance, IntColumn1Selector.Instance, before, after))
+            foreach (var id in changed(WbsNodeExistsSelector.Instance, WbsNodeNamesSelector.Instance, before, after))
             {
                 var evt = new WbsNodeNameChangedEvent(id, after.wbsNodeName.rawArrayUnsafe[id]);
                 if (keepName.Invoke(evt))
@@ -453,8 +453,8 @@ namespace Da
                 var after = snapshots[p + 1];
                 var actExistenceChanges = new List<(int, bool)>();
                 var relExistenceChanges = new List<(int, bool)>();
-                recordExistenceChanges(BoolColumn2Selector.Instance, before, after, new AddedActivityRecorder(actExistenceChanges), new RemovedActivityRecorder(actExistenceChanges));
-                recordExistenceChanges(BoolColumn3Selector.Instance, before, after, new AddedRelationshipRecorder(relExistenceChanges), new RemovedRelationshipRecorder(relExistenceChanges));
+                recordExistenceChanges(ActivityExistsSelector.Instance, before, after, new AddedActivityRecorder(actExistenceChanges), new RemovedActivityRecorder(actExistenceChanges));
+                recordExistenceChanges(RelationshipExistsSelector.Instance, before, after, new AddedRelationshipRecorder(relExistenceChanges), new RemovedRelationshipRecorder(relExistenceChanges));
                 var batch = new ScheduleStructure.StructureChangeBatch(actExistenceChanges.ToArray(), relExistenceChanges.ToArray());
 
                 var events = new List<SyntheticEvent>();
@@ -477,7 +477,7 @@ namespace Da
                 events.AddRange(revisionEvents(unified, before, after));
                 periodRevisions.Add(events.ToArray());
             }
-            return new StructureAnalyzedDataset(loaded, tia(structures.ToArray()), tia(periodStructures.ToArray()), tia(periodRevisions.ToArray()));
+            return new StructureAnalyzedDataset(loaded, typedIndexArray(structures.ToArray()), typedIndexArray(periodStructures.ToArray()), typedIndexArray(periodRevisions.ToArray()));
         }
 
         /// <summary>
@@ -489,8 +489,8 @@ namespace Da
         {
             var snapshots = analyzed.loaded.snapshots.rawArrayUnsafe;
             var activityCount = analyzed.loaded.unifiedSchedule.activities.count;
-            var stallSettings = new Customization.StallSettings(tia(new int[activityCount]));
-            var activities = new Customization.ActivityCustomizations(tia(new int[activityCount]));
+            var stallSettings = new Customization.StallSettings(typedIndexArray(new int[activityCount]));
+            var activities = new Customization.ActivityCustomizations(typedIndexArray(new int[activityCount]));
             var updateStallExempt = new StartedUnfinishedActivitiesUpdater(analyzed);
             var diffs = new Customization.CustomizedDiff[Math.Max(0, snapshots.Length - 1)];
             for (var p = 0; p < diffs.Length; p++)
@@ -502,15 +502,15 @@ namespace Da
                     Enumerable.Range(0, activityCount).Where(id => before.activityExists.rawArrayUnsafe[id] && after.activityExists.rawArrayUnsafe[id]
                         && isProgress(datesBefore.rawArrayUnsafe[id], datesAfter.rawArrayUnsafe[id], before.dataDate));
                 var starts = progressed(before.activityActualStart, after.activityActualStart)
-                    .OrderBy(id => after.activityActualStart.rawArrayUnsafe[id]).ThenBy(new StructureLookupA(structure).Invoke)
+                    .OrderBy(id => after.activityActualStart.rawArrayUnsafe[id]).ThenBy(new StartTopoPositionLookup(structure).Invoke)
                     .Select(id => new ActivityStartedEvent(id, after.activityActualStart.rawArrayUnsafe[id])).ToArray();
                 var finishes = progressed(before.activityActualFinish, after.activityActualFinish)
-                    .OrderBy(id => after.activityActualFinish.rawArrayUnsafe[id]).ThenBy(new StructureLookupB(structure).Invoke)
+                    .OrderBy(id => after.activityActualFinish.rawArrayUnsafe[id]).ThenBy(new FinishTopoPositionLookup(structure).Invoke)
                     .Select(id => new ActivityFinishedEvent(id, after.activityActualFinish.rawArrayUnsafe[id])).ToArray();
                 diffs[p] = updateStallExempt.Invoke(new Customization.CustomizedDiff(
                     p, before, after, structure, starts, finishes, System.Array.Empty<int>(), stallSettings, activities));
             }
-            return new PartitionedDataset(tia(diffs), analyzed);
+            return new PartitionedDataset(typedIndexArray(diffs), analyzed);
         }
     }
 }
