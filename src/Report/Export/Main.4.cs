@@ -154,7 +154,7 @@ namespace Da.Report.Export
                 // A calendar new in the period (CalendarEdited sets its version for the simulation) has no earlier version to compare.
                 foreach (var edit in revisions.OfType<SyntheticEvent.CalendarEdited>().Select(e => e.Item).Where(e => before.calendarVersion.rawArrayUnsafe[e.calendarId] != null))
                 {
-                    var props = new bep<CalendarEditedEvent, int>(edit, after.activityCalendarId.rawArrayUnsafe.Count(c => c == edit.calendarId));
+                    var props = new ListedEvent<CalendarEditedEvent, int>(edit, after.activityCalendarId.rawArrayUnsafe.Count(c => c == edit.calendarId));
                     var calBefore = before.calendarVersion.rawArrayUnsafe[edit.calendarId].calendar;
                     var calAfter = after.calendarVersion.rawArrayUnsafe[edit.calendarId].calendar;
                     for (var day = 0; day < 7; day++)

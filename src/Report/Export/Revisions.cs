@@ -814,7 +814,7 @@ public static partial class Revisions {
     /// Writes a row starting at column 3: calendar name, "Workweek Hours Changed", weekday, then
     /// hours and shift list before, and hours and shift list after.
     /// </summary>
-    internal static void writeWorkweekRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DayOfWeek dayOfWeek, WorkShift[] beforeShifts, WorkShift[] afterShifts) {
+    internal static void writeWorkweekRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DayOfWeek dayOfWeek, WorkShift[] beforeShifts, WorkShift[] afterShifts) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
@@ -879,7 +879,7 @@ public static partial class Revisions {
     /// Same layout as the workweek row, with the exception date in the third column. revType must
     /// be -1, 0 or 1; any other value throws.
     /// </summary>
-    internal static void writeExceptionRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DateTime date, WorkShift[] beforeShifts, WorkShift[] afterShifts, int revType) {
+    internal static void writeExceptionRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DateTime date, WorkShift[] beforeShifts, WorkShift[] afterShifts, int revType) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
@@ -952,7 +952,7 @@ public static partial class Revisions {
     /// convFactorIdx must be 0 to 3; any other value throws. The blank column after each factor
     /// lines up with the shift-list columns of the other calendar rows.
     /// </summary>
-    internal static void writeTimePeriodRevisionRow<TBeforeFactor, TAfterFactor>(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, int convFactorIdx, TBeforeFactor beforeFactor, TAfterFactor afterFactor) {
+    internal static void writeTimePeriodRevisionRow<TBeforeFactor, TAfterFactor>(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, int convFactorIdx, TBeforeFactor beforeFactor, TAfterFactor afterFactor) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
