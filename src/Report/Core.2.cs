@@ -10,7 +10,7 @@ namespace Da.Report
 {
     public static partial class Core
     {
-        internal sealed partial class avt : FSharpFunc<(int, TimelineAggregation.ActivityProgressStats), ProgressTableEntry>
+        internal sealed partial class ProgressTableRowBuilder : FSharpFunc<(int, TimelineAggregation.ActivityProgressStats), ProgressTableEntry>
         {
             /// <summary>
             /// Builds one progress-table row from an activity index and its aggregated progress
@@ -60,7 +60,7 @@ namespace Da.Report
                 var instantsStart = fullPeriodPartition.start;
 
                 // The first and last periods get distinct instant windowing, keyed on the diff
-                // index against the last slot of drb.
+                // index against the last slot of partitioned.diffs.
                 var isFirst_ = diff.periodIdx == 0;
 
                 var instantsFinish = fullPeriodPartition.finish;

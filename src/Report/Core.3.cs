@@ -130,7 +130,7 @@ namespace Da.Report
             return label;
         }
 
-        internal sealed partial class avt
+        internal sealed partial class ProgressTableRowBuilder
         {
             internal HashSet<int> actsWithImproperStarts;
             internal HashSet<int> actsWithImproperFinishes;
@@ -178,7 +178,7 @@ namespace Da.Report
                 var netImpact = progressImpact + revisionImpact;
 
                 var revisions = Simulation.replayedRevisions(simulation);
-                var rowBuilder = new avt
+                var rowBuilder = new ProgressTableRowBuilder
                 {
                     actsWithImproperStarts = revisions.OfType<SyntheticEvent.ActualStartImproperlyChanged>().Select(e => e.Item.activityId).ToHashSet(),
                     actsWithImproperFinishes = revisions.OfType<SyntheticEvent.ActualFinishImproperlyChanged>().Select(e => e.Item.activityId).ToHashSet(),
