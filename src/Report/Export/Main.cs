@@ -29,35 +29,34 @@ namespace Da.Report.Export;
 
 public static partial class Main
 {
-    internal sealed partial class att : FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>
+    internal sealed partial class TitledMemoryStreamAdapter : FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>
     {
         /// <summary>
         /// The wrapped function takes Stream parameters. This type presents it as a function over
         /// MemoryStream, which callers can pass because every MemoryStream is a Stream.
         /// </summary>
-        internal att(FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> clo2)
+        internal TitledMemoryStreamAdapter(FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> writeTable)
         {
-            this.clo2 = clo2;
+            this.writeTable = writeTable;
         }
 
-        public override FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> Invoke(FSharpValueOption<string> arg20)
+        public override FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> Invoke(FSharpValueOption<string> title)
         {
-            // Only the file-name argument is applied here; the rest of the curried arguments are
-            // handed on to ats.
-            var withFileName = clo2.Invoke(arg20);
-            return new ats(withFileName);
+            // Only the title argument is applied here; the rest of the curried arguments are
+            // handed on to MemoryStreamAdapter.
+            return new MemoryStreamAdapter(writeTable.Invoke(title));
         }
     }
 
     /// <summary>
     /// Narrows the stream parameters from Stream to MemoryStream for each WorkbookPaths value. The
-    /// paths argument is applied first, then the result is wrapped in att.
+    /// paths argument is applied first, then the result is wrapped in TitledMemoryStreamAdapter.
     /// </summary>
     static FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> adaptWorkbookPaths(
         FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> buildForPaths)
     {
         return FuncConvert.FromFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>(paths =>
-            new att(buildForPaths.Invoke(paths)));
+            new TitledMemoryStreamAdapter(buildForPaths.Invoke(paths)));
     }
 
     static FSharpFunc<CancellationToken, FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>> periodWorksheetBuilder(
