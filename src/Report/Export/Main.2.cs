@@ -55,7 +55,7 @@ namespace Da.Report.Export
             }
         }
 
-        static FSharpFunc<int, Unit> dga(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index) =>
+        static FSharpFunc<int, Unit> stepProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index) =>
             new PercentProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, index);
 
         static string workbookExtension(bool enableMacros) => enableMacros ? ".xlsm" : ".xlsx";

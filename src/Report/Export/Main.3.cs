@@ -25,8 +25,9 @@ namespace Da.Report
 namespace Da.Report.Export
 {
     /// <summary>
-    /// The workbook writers: the project overview (dfy), one workbook per period (dfz) and the
-    /// progress-table sheets in it (dfn), and the export that runs them.
+    /// The workbook writers: the project overview (writeOverviewWorkbook), one workbook per
+    /// period (writePeriodWorkbook) and the progress-table sheets in it (progressTableWriter), and
+    /// the export that runs them.
     /// </summary>
     public static partial class Main
     {
@@ -122,7 +123,7 @@ namespace Da.Report.Export
 
         static string workDays(double days) => days.ToString("#,##0.0");
 
-        // ---- dfn: a progress table ----
+        // ---- progressTableWriter: a progress table ----
 
         static readonly (string, string, string)[] progressLegend =
         {
@@ -140,7 +141,7 @@ namespace Da.Report.Export
         /// links use the macro (no link here needs it), the geometry arguments to reuse, the plus and minus icons (not
         /// drawn), the period and the sheet.
         /// </summary>
-        static FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> dfn(
+        static FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> progressTableWriter(
             Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, DpiScale dpiScale, Core.ReportData reportData, CancellationToken ct) =>
             Fn((Core.WorkbookPaths paths) => Fn((FSharpValueOption<string> title) => Fn((int table) => Fn((bool isUsingMacros) =>
             Fn((Stack<GanttControlGeometry.ComputeTileGeometryArgs> geometryArgs) => Fn((Stream plusIcon) => Fn((Stream minusIcon) =>
@@ -238,18 +239,18 @@ namespace Da.Report.Export
                     bar("actual", date, date, System.Drawing.Color.Black, 3, 18);
         }
 
-        // ---- dfy: the project overview ----
+        // ---- writeOverviewWorkbook: the project overview ----
 
         /// <summary>
         /// Writes the overview workbook: one sheet listing every period with its dates, revision
         /// count, impacts, target finishes and the activities on the driving paths at its finish
         /// (at most maxLongestPathFragments of them), each period linked to its workbook.
         /// </summary>
-        static FSharpValueOption<Core.ExportError> dfy(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
+        static FSharpValueOption<Core.ExportError> writeOverviewWorkbook(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
             bool enableMacros, ExportMode mode, CancellationToken ct, FSharpFunc<int, Unit> reportProgress, Core.WorkbookPaths paths) =>
             writeOverview(partitioned, reportData, maxLongestPathFragments, enableMacros, mode, ct, reportProgress, paths);
 
-        /// <summary>dfy's work, which needs no dispatcher: nothing in the overview is rendered.</summary>
+        /// <summary>writeOverviewWorkbook's work, which needs no dispatcher: nothing in the overview is rendered.</summary>
         static FSharpValueOption<Core.ExportError> writeOverview(DelayCalculation.PartitionedDataset partitioned, Core.ReportData reportData, int maxLongestPathFragments,
             bool enableMacros, ExportMode mode, CancellationToken ct, FSharpFunc<int, Unit> reportProgress, Core.WorkbookPaths paths) =>
             runWorkbook(paths.OverviewPath, enableMacros, mode, ct, package =>
@@ -310,18 +311,19 @@ namespace Da.Report.Export
                 }
             });
 
-        // ---- dfz: a period's workbook ----
+        // ---- writePeriodWorkbook: a period's workbook ----
 
         /// <summary>One revision sheet: its table key, the label its sheet and sidebar link carry, and its writer.</summary>
         sealed record RevisionSheet(Revisions.RevisionTable table, string label, Func<ExcelWorksheet, int> write);
 
         /// <summary>
         /// Writes a period's workbook: the summary sheet (impacts with the gauge, target finishes,
-        /// the revision text and the table legend picture), the two progress tables (dfn), and a
-        /// sheet for each kind of revision the period has; then the sidebar on every sheet: the
-        /// table of contents (buildPeriodTableOfContents) and a link to each revision sheet.
+        /// the revision text and the table legend picture), the two progress tables
+        /// (progressTableWriter), and a sheet for each kind of revision the period has; then the
+        /// sidebar on every sheet: the table of contents (buildPeriodTableOfContents) and a link to
+        /// each revision sheet.
         /// </summary>
-        static FSharpValueOption<Core.ExportError> dfz(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, DpiScale dpiScale,
+        static FSharpValueOption<Core.ExportError> writePeriodWorkbook(Dispatcher dispatcher, DelayCalculation.PartitionedDataset partitioned, DelayCalculation.ScheduleInputsOutputsCache cache, DpiScale dpiScale,
             Core.ReportData reportData, bool enableMacros, ExportMode mode,
             FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<Core.PeriodData, FSharpFunc<int, FSharpFunc<int, FSharpFunc<List<ValueTuple<bool, ExcelShape>>, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> buildPeriodTableOfContents,
             Revisions.PrecomputedMetadata metadata, byte[] plusIcon, byte[] minusIcon, byte[] periodSummaryTableLegend, CancellationToken ct, FSharpFunc<int, Unit> reportProgress,

@@ -67,9 +67,9 @@ public static partial class Main
         Core.ReportData reportData)
     {
         // The cancellation token is taken before the workbook paths, so the token that is passed
-        // in reaches dfn together with the fixed report inputs.
+        // in reaches progressTableWriter together with the fixed report inputs.
         return FuncConvert.FromFunc<CancellationToken, FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>>(ct =>
-            adaptWorkbookPaths(dfn(dispatcher, partitioned, inputsOutputsCache, dpiScale, reportData, ct)));
+            adaptWorkbookPaths(progressTableWriter(dispatcher, partitioned, inputsOutputsCache, dpiScale, reportData, ct)));
     }
 
     /// <summary>
@@ -142,22 +142,22 @@ public static partial class Main
         return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
           {
               // The result is ValueSome only when the export failed, and ValueNone means success.
-              var __tmp = dfy(dispatcher,
+              var result = writeOverviewWorkbook(dispatcher,
                                  partitioned,
                                  reportData,
                                  maxLongestPathFragments,
                                  enableMacros,
                                  mode,
                                  linkedCts.Token,
-                                 dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, 0),
+                                 stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, 0),
                                  workbookPaths);
-              if (!__tmp.IsSome)
+              if (!result.IsSome)
               {
 
               }
               else
               {
-                  var err = __tmp.Value;
+                  var err = result.Value;
                   // Cancelling the shared linked source stops every sibling export that reads this
                   // token, so one failed workbook halts the other steps. The error is still
                   // returned so the caller can see which step failed.
@@ -192,7 +192,7 @@ public static partial class Main
     {
         return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
         {
-            var __tmp = dfz(dispatcher,
+            var result = writePeriodWorkbook(dispatcher,
                                    partitioned,
                                    inputsOutputsCache,
                                    dpiScale,
@@ -205,16 +205,16 @@ public static partial class Main
                                    minusIcon,
                                    periodSummaryTableLegend,
                                    linkedCts.Token,
-                                   dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.periodNumber),
+                                   stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.periodNumber),
                                    workbookPaths,
                                    period);
-            if (!__tmp.IsSome)
+            if (!result.IsSome)
             {
 
             }
             else
             {
-                var err = __tmp.Value;
+                var err = result.Value;
                 // Same rule as the overview step: a failed period cancels the shared token so
                 // sibling period exports stop early instead of writing their workbooks.
                 linkedCts.Cancel();
