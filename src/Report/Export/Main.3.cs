@@ -31,7 +31,7 @@ namespace Da.Report.Export
     /// </summary>
     public static partial class Main
     {
-        static TypedIndexArray<T> tia<T>(T[] items) => new TypedIndexArray<T>(items);
+        static TypedIndexArray<T> typedIndexArray<T>(T[] items) => new TypedIndexArray<T>(items);
 
         static FSharpValueOption<Core.ExportError> some(Core.ExportError err) => FSharpValueOption<Core.ExportError>.NewValueSome(err);
 

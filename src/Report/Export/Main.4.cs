@@ -343,9 +343,9 @@ namespace Da.Report.Export
                 new TextFragment(" to ", false),
                 new TextFragment(Da.Shared.Helpers.getP6DateOrDateTimeString(loaded.baseDate.AddMinutes(d.snapshotAfter.dataDate)), true),
             }).ToArray();
-            var builder = new Core.PeriodDataBuilder(cache, partitioned, loaded.baseDate, targetActivityId, nearCriticalThreshold, tia(fragments),
-                unified.activities.codes, unified.names, unified.calendars.processedCalendars, vm, tia(offsets), samples.ToArray());
-            return new Core.ReportData(tia(diffs.Select((d, i) => builder.Invoke(i, d)).ToArray()));
+            var builder = new Core.PeriodDataBuilder(cache, partitioned, loaded.baseDate, targetActivityId, nearCriticalThreshold, typedIndexArray(fragments),
+                unified.activities.codes, unified.names, unified.calendars.processedCalendars, vm, typedIndexArray(offsets), samples.ToArray());
+            return new Core.ReportData(typedIndexArray(diffs.Select((d, i) => builder.Invoke(i, d)).ToArray()));
         }
 
         /// <summary>
