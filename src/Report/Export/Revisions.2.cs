@@ -20,10 +20,10 @@ namespace Da.Report.Export
 
         static XmlElement shapeElement(ExcelWorksheet ws, ExcelShape shape, string childPath)
         {
-            var nsm = new XmlNamespaceManager(ws.Drawings.DrawingXml.NameTable);
-            nsm.AddNamespace("xdr", "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing");
-            nsm.AddNamespace("a", drawingNs);
-            return (XmlElement)ws.Drawings.DrawingXml.SelectSingleNode($"//xdr:sp[xdr:nvSpPr/xdr:cNvPr/@name='{shape.Name}']/{childPath}", nsm);
+            var namespaceManager = new XmlNamespaceManager(ws.Drawings.DrawingXml.NameTable);
+            namespaceManager.AddNamespace("xdr", "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing");
+            namespaceManager.AddNamespace("a", drawingNs);
+            return (XmlElement)ws.Drawings.DrawingXml.SelectSingleNode($"//xdr:sp[xdr:nvSpPr/xdr:cNvPr/@name='{shape.Name}']/{childPath}", namespaceManager);
         }
 
         /// <summary>
