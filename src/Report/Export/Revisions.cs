@@ -187,7 +187,7 @@ public static partial class Revisions {
         var result = new TypedIndexArray<PeriodAtCompleteDurationEvents[]>(
             ArrayModule.ZeroCreate<PeriodAtCompleteDurationEvents[]>(dataset.analyzed.loaded.unifiedSchedule.activities.count)
         );
-        // The merge spans every activity id, from 0 to evg - 1.
+        // The merge spans every activity id, from 0 to the activity count - 1.
         var sequencesByActivityRange = new[] {
             computePeriodAtCompleteDurationEventsForActivityRange(
                 activityEventsByPeriod, 0, dataset.analyzed.loaded.unifiedSchedule.activities.count - 1
@@ -309,8 +309,8 @@ public static partial class Revisions {
     }
 
     /// <summary>
-    /// Adds a transparent box that links to cell A1 of sheet "P{dmp} - {text}". Shape names come
-    /// from the list count, so each box must be added to the list before the next one is created.
+    /// Adds a transparent box that links to cell A1 of sheet "P{period number} - {text}". Shape
+    /// names come from the list count, so each box must be added to the list before the next one is created.
     /// The link for the current sheet is not underlined.
     /// </summary>
     internal static void addSidebarLink<TFirstCol, TLastCol>(Core.PeriodData period, Core.TextMeasurer textMeasurer, ExcelWorksheet ws, string text, int numRevs, TFirstCol firstCol, TLastCol lastCol, bool isCurrentSheet, List<(bool, ExcelShape)> sidebarTextBoxes) {
@@ -1087,8 +1087,8 @@ public static partial class Revisions {
             return $"In period {period.periodNumber}, there {wasOrWere} {numRevisions.ToString("#,##0")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
         }
         else if (numRevisions == 1)  {
-            // The text says "advanced" only when dnd is strictly earlier than dne; equal or later
-            // reads "retreated".
+            // The text says "advanced" only when targetFinishAtHalfStep is strictly earlier than
+            // targetFinishAtFinish; equal or later reads "retreated".
             return $"In period {period.periodNumber}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}."
             + "\n\n"
             + $"As a result, the {targetString} {(DateTime.Compare(period.targetFinishAtHalfStep, period.targetFinishAtFinish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtHalfStep)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtFinish)} at the end of the period.";
