@@ -302,10 +302,10 @@ public static partial class Revisions {
     /// gives an empty string.
     /// </summary>
     public static object getTotalFloatWorkDays(TimeConversionFactors conv, TypedIndexArray<int> startFloats, TypedIndexArray<int> finishFloats, int actId) {
-        var act = startFloats.rawArrayUnsafe[actId];
-        var act1 = finishFloats.rawArrayUnsafe[actId];
-        var act2 = Math.Min(act, act1);
-        return act2 == int.MaxValue ? (object)"" : Helpers.minutesToWorkDays(conv, act2);
+        var startFloat = startFloats.rawArrayUnsafe[actId];
+        var finishFloat = finishFloats.rawArrayUnsafe[actId];
+        var totalFloat = Math.Min(startFloat, finishFloat);
+        return totalFloat == int.MaxValue ? (object)"" : Helpers.minutesToWorkDays(conv, totalFloat);
     }
 
     /// <summary>
