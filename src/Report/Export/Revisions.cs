@@ -206,12 +206,12 @@ public static partial class Revisions {
     /// Writes group labels on row 3 and header names on row 4, starting at col, and leaves col just
     /// past the last header. Number formats apply from row 5, the first data row, down to lastRow.
     /// </summary>
-    public static void createTableHeaders(ExcelWorksheet ws, ref int col, int lastRow, Tuple<FSharpValueOption<string>, TableHeader[]>[] arr) {
+    public static void createTableHeaders(ExcelWorksheet ws, ref int col, int lastRow, Tuple<FSharpValueOption<string>, TableHeader[]>[] headerGroups) {
         var counts = new Dictionary<string, int>();
         var headerColor = System.Drawing.Color.FromArgb(224, 224, 224);
         var modColor = System.Drawing.Color.FromArgb(238, 238, 238);
         var originalCol = col;
-        foreach (var tuple in arr) {
+        foreach (var tuple in headerGroups) {
             var headers = tuple.Item2;
             var labelOption = tuple.Item1;
             // A group without a label leaves row 3 empty over its columns.
