@@ -187,7 +187,7 @@ namespace Da
         + ((num << 6) + (num >> 2)));
       // The comparer is passed through so that structural members such as arrays hash by their
       // contents.
-      num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<WbsNodeStructureInfo[]>(comp, @this.cjk) + ((num << 6) + (num >> 2)));
+      num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<WbsNodeStructureInfo[]>(comp, @this.wbsNodeStructures) + ((num << 6) + (num >> 2)));
       num = -1640531527 + (LanguagePrimitives.HashCompare
           .GenericHashWithComparerIntrinsic<int[]>
           (comp, @this.cjj)
@@ -203,7 +203,7 @@ namespace Da
       num = -1640531527
         + (LanguagePrimitives.HashCompare
           .GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<ActivityOrWbsNode>>
-          (comp, @this.cjg)
+          (comp, @this.nodes)
         + ((num << 6)
         + (num >> 2)));
       // The hash can be any int, including negative values.

@@ -55,22 +55,22 @@ namespace Da.Shared
     /// </summary>
     public sealed class GanttWbsActivityUnificationTree
     {
-        public TypedIndexArray<ActivityOrWbsNode> cjg { get; }
+        public TypedIndexArray<ActivityOrWbsNode> nodes { get; }
         public TypedIndexArray<int> cjh { get; }
         public TypedIndexArray<bool> cji { get; }
         public int[] cjj { get; }
-        public WbsNodeStructureInfo[] cjk { get; }
+        public WbsNodeStructureInfo[] wbsNodeStructures { get; }
         public int[] cjl { get; }
         public TypedIndexArray<(int, int)> cjm { get; }
 
-        public GanttWbsActivityUnificationTree(TypedIndexArray<ActivityOrWbsNode> cjg, TypedIndexArray<int> cjh, TypedIndexArray<bool> cji,
-            int[] cjj, WbsNodeStructureInfo[] cjk, int[] cjl, TypedIndexArray<(int, int)> cjm)
+        public GanttWbsActivityUnificationTree(TypedIndexArray<ActivityOrWbsNode> nodes, TypedIndexArray<int> cjh, TypedIndexArray<bool> cji,
+            int[] cjj, WbsNodeStructureInfo[] wbsNodeStructures, int[] cjl, TypedIndexArray<(int, int)> cjm)
         {
-            this.cjg = cjg;
+            this.nodes = nodes;
             this.cjh = cjh;
             this.cji = cji;
             this.cjj = cjj;
-            this.cjk = cjk;
+            this.wbsNodeStructures = wbsNodeStructures;
             this.cjl = cjl;
             this.cjm = cjm;
         }
