@@ -1,6 +1,6 @@
 using System;
 
-namespace e.l.Report
+namespace Da.Startup.Report
 {
     internal static class Core
     {

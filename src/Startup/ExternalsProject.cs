@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace e.l {
+namespace Da.Startup {
     internal static class ExternalsProject {
         /// <summary>
         /// Parallel work is sized at ten times the processor count, so eight cores allow eighty
