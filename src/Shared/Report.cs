@@ -88,15 +88,3 @@ namespace Da.Shared
         }
     }
 }
-
-namespace Da.Shared.IO
-{
-}
-
-namespace Da.Shared.Analytics
-{
-}
-
-namespace Framework.Domain
-{
-}
