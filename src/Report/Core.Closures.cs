@@ -18,61 +18,41 @@ namespace Da.Report
             /// </summary>
             public override ProgressTableEntry Invoke((int, TimelineAggregation.ActivityProgressStats) _arg1)
             {
-                var g = _arg1.Item2;
+                var stats = _arg1.Item2;
 
                 var i = _arg1.Item1;
 
                 // Activities flagged with improper starts use the start recorded before the period
                 // instead of the one after it.
-                var clfi = actsWithImproperStarts.Contains(i) ?
+                var actualStart = actsWithImproperStarts.Contains(i) ?
                     beforeActualStarts.rawArrayUnsafe[i] : afterActualStarts.rawArrayUnsafe[i];
 
                 // Same rule for finishes: flagged activities use the finish recorded before the
                 // period.
-                var clff = actsWithImproperFinishes.Contains(i) ?
+                var actualFinish = actsWithImproperFinishes.Contains(i) ?
                     beforeActualFinishes.rawArrayUnsafe[i] : afterActualFinishes.rawArrayUnsafe[i];
-
-                var actId = i;
-
-                var bd_ = baseDate;
-
-                var chartStart = fullPeriodPartition.start;
-
-                var chartFinish = fullPeriodPartition.finish;
-
-                var earlyCalStart = fullPeriodPartition.start;
-
-                var earlyCalFinish_ = fullPeriodPartition.finish;
 
                 // The working intervals, timeline intervals and instants are all clipped to the
                 // same full-period window, so the chart shares one time axis.
-                var workingIntervals_ = TimelineAggregation.windowCalendarWorkingIntervals(
-                    earlyCalStart, earlyCalFinish_,
+                var workingIntervals = TimelineAggregation.windowCalendarWorkingIntervals(
+                    fullPeriodPartition.start, fullPeriodPartition.finish,
                     processedCalendars.rawArrayUnsafe[calVersions.rawArrayUnsafe[actCalendars.rawArrayUnsafe[i]].processedCalendarId]);
 
-                var earlyActTimeStart = fullPeriodPartition.start;
-
-                var earlyActTimeFinish = fullPeriodPartition.finish;
-
-                var timelineIntervals = TimelineAggregation.windowActivityTimelineIntervals(earlyActTimeStart, earlyActTimeFinish,
+                var timelineIntervals = TimelineAggregation.windowActivityTimelineIntervals(fullPeriodPartition.start, fullPeriodPartition.finish,
                     timelines.intervals.rawArrayUnsafe[i]);
-
-                var instantsStart = fullPeriodPartition.start;
 
                 // The first and last periods get distinct instant windowing, keyed on the diff
                 // index against the last slot of partitioned.diffs.
-                var isFirst_ = diff.periodIdx == 0;
+                var isFirst = diff.periodIdx == 0;
 
-                var instantsFinish = fullPeriodPartition.finish;
+                var isLast = diff.periodIdx == partitioned.diffs.rawArrayUnsafe.Length - 1;
 
-                var isLast = diff.periodIdx == (partitioned.diffs.rawArrayUnsafe.Length - 1) * 1;
-
-                var timelineInstants = TimelineAggregation.windowActivityTimelineInstants(instantsStart, isFirst_, instantsFinish, isLast,
+                var timelineInstants = TimelineAggregation.windowActivityTimelineInstants(fullPeriodPartition.start, isFirst, fullPeriodPartition.finish, isLast,
                     timelines.instants.rawArrayUnsafe[i]);
 
                 var timelineData = new Da.Shared.ActivityTimelineData(
-                    actId, bd_, chartStart, chartFinish, workingIntervals_, timelineIntervals,
-                    timelineInstants, clfi, clff);
+                    i, baseDate, fullPeriodPartition.start, fullPeriodPartition.finish, workingIntervals, timelineIntervals,
+                    timelineInstants, actualStart, actualFinish);
 
                 // The calendar is looked up twice: the version record picks the oldest project
                 // calendar version to compute with and supplies the hour-per-day factors.
@@ -88,30 +68,24 @@ namespace Da.Report
 
                 // An activity that starts at or after the period finish, or finishes at or before
                 // the period start, does not overlap the period and contributes zero minutes.
-                if (clfi >= periodFinish
-                    || clff <= periodStart)
+                if (actualStart >= periodFinish
+                    || actualFinish <= periodStart)
                 {
                     finalDelayMin = 0;
                 }
                 else
                 {
-                    var clc = cal;
-
                     // Clamp the period to the activity's own start and finish so only overlapping
                     // working minutes count; e.g. a period of day 1–10 and an activity of day 4–20
                     // gives day 4–10.
-                    var periodStart_ = periodStart < clfi ? clfi : periodStart;
+                    var periodStart_ = periodStart < actualStart ? actualStart : periodStart;
 
-                    var periodFinish_ = periodFinish < clff ? periodFinish : clff;
+                    var periodFinish_ = periodFinish < actualFinish ? periodFinish : actualFinish;
 
-                    finalDelayMin = clc.GetWorkingMinutesBetween(periodStart_, periodFinish_);
+                    finalDelayMin = cal.GetWorkingMinutesBetween(periodStart_, periodFinish_);
                 }
 
-                var cls = finalDelayMin;
-
                 var isTel = false;
-
-                var actId_1 = i;
 
                 var actCode = codes.rawArrayUnsafe[i];
 
@@ -122,13 +96,13 @@ namespace Da.Report
                 // Working minutes left after removing recorded delay and gap minutes, converted to
                 // work days; e.g. 960 − 300 − 180 = 480 minutes at 8 hours per day gives 1.0 day.
                 // The result can be negative.
-                var finalDelayWorkDays = (cls
-                    - g.TotalDelayMinutes
-                    - g.TotalGapSizeInMinutes)
+                var finalDelayWorkDays = (finalDelayMin
+                    - stats.TotalDelayMinutes
+                    - stats.TotalGapSizeInMinutes)
                 / (convFactors.HoursPerDay * 60.0);
 
-                return new ProgressTableEntry(isTel, actId_1,
-                    actCode, actName, finalDelayWorkDays, g, timelineData, nearCriticalThreshold, vm);
+                return new ProgressTableEntry(isTel, i,
+                    actCode, actName, finalDelayWorkDays, stats, timelineData, nearCriticalThreshold, vm);
             }
         }
 
