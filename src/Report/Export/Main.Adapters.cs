@@ -37,8 +37,8 @@ namespace Da.Report.Export
         internal sealed partial class PercentProgressReporter
         {
             /// <summary>
-            /// Records this step's percent and reports a + b times the mean percent of all the
-            /// steps (a and b place the export inside the caller's progress range).
+            /// Records this step's percent and reports progressStart + progressSpan times the mean
+            /// percent of all the steps (the two place the export inside the caller's progress range).
             /// </summary>
             public override Unit Invoke(int percent)
             {
@@ -51,12 +51,12 @@ namespace Da.Report.Export
                         total += value;
                     total /= percentCompleteByFuncIndex.Count;
                 }
-                return reportProgressPercent.Invoke((int)Math.Round(a + b * total / 100.0));
+                return reportProgressPercent.Invoke((int)Math.Round(progressStart + progressSpan * total / 100.0));
             }
         }
 
-        static FSharpFunc<int, Unit> stepProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index) =>
-            new PercentProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, index);
+        static FSharpFunc<int, Unit> stepProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double progressStart, double progressSpan, int index) =>
+            new PercentProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, index);
 
         static string workbookExtension(bool enableMacros) => enableMacros ? ".xlsm" : ".xlsx";
 

@@ -89,16 +89,16 @@ public static partial class Main
     {
         public FSharpFunc<int, Unit> reportProgressPercent;
         public Dictionary<int, double> percentCompleteByFuncIndex;
-        public double a;
-        public double b;
+        public double progressStart;
+        public double progressSpan;
         public int index;
 
-        internal PercentProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index)
+        internal PercentProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double progressStart, double progressSpan, int index)
         {
             this.reportProgressPercent = reportProgressPercent;
             this.percentCompleteByFuncIndex = percentCompleteByFuncIndex;
-            this.a = a;
-            this.b = b;
+            this.progressStart = progressStart;
+            this.progressSpan = progressSpan;
             this.index = index;
         }
     }
@@ -131,8 +131,8 @@ public static partial class Main
         bool enableMacros,
         ExportMode mode,
         Dictionary<int, double> percentCompleteByFuncIndex,
-        double a,
-        double b,
+        double progressStart,
+        double progressSpan,
         CancellationTokenSource linkedCts,
         Core.WorkbookPaths workbookPaths)
     {
@@ -146,7 +146,7 @@ public static partial class Main
                                  enableMacros,
                                  mode,
                                  linkedCts.Token,
-                                 stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, 0),
+                                 stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, 0),
                                  workbookPaths);
               if (!result.IsSome)
               {
@@ -181,8 +181,8 @@ public static partial class Main
         byte[] minusIcon,
         byte[] periodSummaryTableLegend,
         Dictionary<int, double> percentCompleteByFuncIndex,
-        double a,
-        double b,
+        double progressStart,
+        double progressSpan,
         CancellationTokenSource linkedCts,
         Core.WorkbookPaths workbookPaths,
         Core.PeriodData period)
@@ -202,7 +202,7 @@ public static partial class Main
                                    minusIcon,
                                    periodSummaryTableLegend,
                                    linkedCts.Token,
-                                   stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.periodNumber),
+                                   stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, period.periodNumber),
                                    workbookPaths,
                                    period);
             if (!result.IsSome)
