@@ -58,7 +58,7 @@ namespace Da.Tests
 
             // A works Monday 8-16 and Tuesday 8-12 (720 minutes) and consumes its 480: 0.5 days of
             // delay. C works and consumes 480: no delay. B has not started.
-            Assert.Equal(new[] { ("A", 0.5), ("C", 0.0) }, period.progressTableEntries.Select(e => (e.code, e.Delay_)));
+            Assert.Equal(new[] { ("A", 0.5), ("C", 0.0) }, period.progressTableEntries.Select(e => (e.code, e.delay)));
             Assert.Equal(new[] { 0, 2 }, period.progressTableActivities);
             Assert.Equal(new TimelineAggregation.ActivityProgressStats(480, 0), period.progressTableEntries[0].stats);
             Assert.Equal(new[] { (H(8), H(16)), (H(32), H(40)) }, period.progressTableEntries[0].timeline.workingIntervals.Select(w => (w.start, w.finish)));

@@ -133,7 +133,7 @@ namespace Da.Report
         {
             public override bool Invoke(ProgressTableEntry entry)
             {
-                return entry.Delay_ >= 0;
+                return entry.delay >= 0;
             }
 
             internal static readonly NonNegativeDelayFilter Instance = new NonNegativeDelayFilter();

@@ -24,7 +24,7 @@ namespace Da.Shared
     /// period, the aggregated timeline stats and the timeline drawn beside it.
     /// </summary>
     public sealed record ProgressTableEntry(
-        bool isTel, int actId, string code, string name, double Delay_,
+        bool isTel, int actId, string code, string name, double delay,
         TimelineAggregation.ActivityProgressStats stats, ActivityTimelineData timeline,
         FSharpValueOption<string> nearCriticalThreshold, ReportDataVM vm);
 

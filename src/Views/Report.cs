@@ -138,7 +138,7 @@ namespace Da.Views
             text.AppendLine($"Schedule revisions: {chosen.numScheduleRevisions}");
             text.AppendLine("Progress impacts (delay in work days):");
             foreach (var row in chosen.progressTableEntries)
-                text.AppendLine($"  {row.code}  {row.name}  {row.Delay_:0.0}");
+                text.AppendLine($"  {row.code}  {row.name}  {row.delay:0.0}");
             text.AppendLine($"Driving paths: at the start {path(paths.atStart)}; at the half-step {path(paths.atHalfStep)}; at the finish {path(paths.atFinish)}");
             return text.ToString();
         }

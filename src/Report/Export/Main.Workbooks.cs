@@ -189,7 +189,7 @@ namespace Da.Report.Export
                 double days(int minutes) => Helpers.minutesToWorkDays(conv, minutes);
                 ws.SetValue(row, 3, entry.code);
                 ws.SetValue(row, 4, entry.name);
-                ws.SetValue(row, 5, entry.Delay_);
+                ws.SetValue(row, 5, entry.delay);
                 ws.SetValue(row, 6, days(entry.stats.TotalDelayMinutes));
                 ws.SetValue(row, 7, days(entry.stats.TotalGapSizeInMinutes));
                 var timeline = entry.timeline;
