@@ -136,7 +136,7 @@ public static partial class Main
         CancellationTokenSource linkedCts,
         Core.WorkbookPaths workbookPaths)
     {
-        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
+        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(_ =>
           {
               // The result is ValueSome only when the export failed, and ValueNone means success.
               var result = writeOverviewWorkbook(dispatcher,
@@ -187,7 +187,7 @@ public static partial class Main
         Core.WorkbookPaths workbookPaths,
         Core.PeriodData period)
     {
-        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
+        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(_ =>
         {
             var result = writePeriodWorkbook(dispatcher,
                                    partitioned,
@@ -252,5 +252,5 @@ public static partial class Main
     /// <summary>
     /// Converts the struct value option into a reference option. ValueNone becomes None.
     /// </summary>
-    static FSharpOption<Core.ExportError> mapExportErrorOption(FSharpValueOption<Core.ExportError> _arg1) => UtilFs.ValueOption.toOption(_arg1);
+    static FSharpOption<Core.ExportError> mapExportErrorOption(FSharpValueOption<Core.ExportError> error) => UtilFs.ValueOption.toOption(error);
 }
