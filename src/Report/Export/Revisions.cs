@@ -575,14 +575,14 @@ public static partial class Revisions {
         RelationshipType typeAdjustedRelType;
         // The low three bits of predsOffset_activityType hold the predecessor's type. For type 1,
         // links that leave the finish are treated as leaving the start; for type 2, the reverse.
-        switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -716,14 +716,14 @@ public static partial class Revisions {
     internal static LinkStyle getRelLinkStyleBefore(TypedIndexArray<ActivityInputs> activities, TypedIndexArray<bool> startIsWeaklyCritical, TypedIndexArray<bool> finishIsWeaklyCritical, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCritical.rawArrayUnsafe[succActId] || finishIsWeaklyCritical.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -997,14 +997,14 @@ public static partial class Revisions {
     internal static LinkStyle getLinkStyleBefore(TypedIndexArray<ActivityInputs> activitiesBefore, TypedIndexArray<bool> startIsWeaklyCriticalBefore, TypedIndexArray<bool> finishIsWeaklyCriticalBefore, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCriticalBefore.rawArrayUnsafe[succActId] || finishIsWeaklyCriticalBefore.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activitiesBefore.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activitiesBefore.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -1039,14 +1039,14 @@ public static partial class Revisions {
     internal static LinkStyle getLinkStyleAfter(TypedIndexArray<ActivityInputs> activitiesAfter, TypedIndexArray<bool> startIsWeaklyCriticalAfter, TypedIndexArray<bool> finishIsWeaklyCriticalAfter, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCriticalAfter.rawArrayUnsafe[succActId] || finishIsWeaklyCriticalAfter.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activitiesAfter.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activitiesAfter.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
