@@ -488,14 +488,14 @@ public static partial class Revisions {
             var nextCol = col1++;
             var cell = ws.Cells[row, nextCol];
             var impact = (next._atCompleteDuration - currAtCompleteDuration) / (afterConv.HoursPerDay * 60d);
-            var curEventLinkSheet = getAtCompleteDurationLinkSheet(next);
+            var nextEventLinkSheet = getAtCompleteDurationLinkSheet(next);
             if (isUsingMacros) {
                 cell.Hyperlink = new ExcelHyperLink($"{Core.colNumberToLabel(nextCol)}{row}", "");
                 cell.Value = impact;
-                ws.SetValue(row, col1++, curEventLinkSheet);
+                ws.SetValue(row, col1++, nextEventLinkSheet);
             } else {
                 var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[next._period]);
-                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{curEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
+                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{nextEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                 col1++;
             }
             cell.Style.Font.UnderLine = true;
