@@ -8,11 +8,8 @@ using System.Windows.Interop;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Da.Shared.IO;
-using Da.Shared.Analytics;
 using Dapper;
 using Da.Views;
-using Framework.Domain;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -29,35 +26,34 @@ namespace Da.Report.Export;
 
 public static partial class Main
 {
-    internal sealed partial class att : FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>
+    internal sealed partial class TitledMemoryStreamAdapter : FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>
     {
         /// <summary>
         /// The wrapped function takes Stream parameters. This type presents it as a function over
         /// MemoryStream, which callers can pass because every MemoryStream is a Stream.
         /// </summary>
-        internal att(FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> clo2)
+        internal TitledMemoryStreamAdapter(FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> writeTable)
         {
-            this.clo2 = clo2;
+            this.writeTable = writeTable;
         }
 
-        public override FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> Invoke(FSharpValueOption<string> arg20)
+        public override FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> Invoke(FSharpValueOption<string> title)
         {
-            // Only the file-name argument is applied here; the rest of the curried arguments are
-            // handed on to ats.
-            var withFileName = clo2.Invoke(arg20);
-            return new ats(withFileName);
+            // Only the title argument is applied here; the rest of the curried arguments are
+            // handed on to MemoryStreamAdapter.
+            return new MemoryStreamAdapter(writeTable.Invoke(title));
         }
     }
 
     /// <summary>
     /// Narrows the stream parameters from Stream to MemoryStream for each WorkbookPaths value. The
-    /// paths argument is applied first, then the result is wrapped in att.
+    /// paths argument is applied first, then the result is wrapped in TitledMemoryStreamAdapter.
     /// </summary>
     static FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> adaptWorkbookPaths(
         FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>> buildForPaths)
     {
         return FuncConvert.FromFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>(paths =>
-            new att(buildForPaths.Invoke(paths)));
+            new TitledMemoryStreamAdapter(buildForPaths.Invoke(paths)));
     }
 
     static FSharpFunc<CancellationToken, FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>> periodWorksheetBuilder(
@@ -68,9 +64,9 @@ public static partial class Main
         Core.ReportData reportData)
     {
         // The cancellation token is taken before the workbook paths, so the token that is passed
-        // in reaches dfn together with the fixed report inputs.
+        // in reaches progressTableWriter together with the fixed report inputs.
         return FuncConvert.FromFunc<CancellationToken, FSharpFunc<Core.WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>>>>(ct =>
-            adaptWorkbookPaths(dfn(dispatcher, partitioned, inputsOutputsCache, dpiScale, reportData, ct)));
+            adaptWorkbookPaths(progressTableWriter(dispatcher, partitioned, inputsOutputsCache, dpiScale, reportData, ct)));
     }
 
     /// <summary>
@@ -93,16 +89,16 @@ public static partial class Main
     {
         public FSharpFunc<int, Unit> reportProgressPercent;
         public Dictionary<int, double> percentCompleteByFuncIndex;
-        public double a;
-        public double b;
+        public double progressStart;
+        public double progressSpan;
         public int index;
 
-        internal PercentProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index)
+        internal PercentProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double progressStart, double progressSpan, int index)
         {
             this.reportProgressPercent = reportProgressPercent;
             this.percentCompleteByFuncIndex = percentCompleteByFuncIndex;
-            this.a = a;
-            this.b = b;
+            this.progressStart = progressStart;
+            this.progressSpan = progressSpan;
             this.index = index;
         }
     }
@@ -135,30 +131,30 @@ public static partial class Main
         bool enableMacros,
         ExportMode mode,
         Dictionary<int, double> percentCompleteByFuncIndex,
-        double a,
-        double b,
+        double progressStart,
+        double progressSpan,
         CancellationTokenSource linkedCts,
         Core.WorkbookPaths workbookPaths)
     {
-        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
+        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(_ =>
           {
               // The result is ValueSome only when the export failed, and ValueNone means success.
-              var __tmp = dfy(dispatcher,
+              var result = writeOverviewWorkbook(dispatcher,
                                  partitioned,
                                  reportData,
                                  maxLongestPathFragments,
                                  enableMacros,
                                  mode,
                                  linkedCts.Token,
-                                 dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, 0),
+                                 stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, 0),
                                  workbookPaths);
-              if (!__tmp.IsSome)
+              if (!result.IsSome)
               {
 
               }
               else
               {
-                  var err = __tmp.Value;
+                  var err = result.Value;
                   // Cancelling the shared linked source stops every sibling export that reads this
                   // token, so one failed workbook halts the other steps. The error is still
                   // returned so the caller can see which step failed.
@@ -185,15 +181,15 @@ public static partial class Main
         byte[] minusIcon,
         byte[] periodSummaryTableLegend,
         Dictionary<int, double> percentCompleteByFuncIndex,
-        double a,
-        double b,
+        double progressStart,
+        double progressSpan,
         CancellationTokenSource linkedCts,
         Core.WorkbookPaths workbookPaths,
         Core.PeriodData period)
     {
-        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(unitVar0 =>
+        return FuncConvert.FromFunc<Unit, FSharpValueOption<Core.ExportError>>(_ =>
         {
-            var __tmp = dfz(dispatcher,
+            var result = writePeriodWorkbook(dispatcher,
                                    partitioned,
                                    inputsOutputsCache,
                                    dpiScale,
@@ -206,16 +202,16 @@ public static partial class Main
                                    minusIcon,
                                    periodSummaryTableLegend,
                                    linkedCts.Token,
-                                   dga(reportProgressPercent, percentCompleteByFuncIndex, a, b, period.periodNumber),
+                                   stepProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, period.periodNumber),
                                    workbookPaths,
                                    period);
-            if (!__tmp.IsSome)
+            if (!result.IsSome)
             {
 
             }
             else
             {
-                var err = __tmp.Value;
+                var err = result.Value;
                 // Same rule as the overview step: a failed period cancels the shared token so
                 // sibling period exports stop early instead of writing their workbooks.
                 linkedCts.Cancel();
@@ -256,5 +252,5 @@ public static partial class Main
     /// <summary>
     /// Converts the struct value option into a reference option. ValueNone becomes None.
     /// </summary>
-    static FSharpOption<Core.ExportError> mapExportErrorOption(FSharpValueOption<Core.ExportError> _arg1) => UtilFs.ValueOption.toOption(_arg1);
+    static FSharpOption<Core.ExportError> mapExportErrorOption(FSharpValueOption<Core.ExportError> error) => UtilFs.ValueOption.toOption(error);
 }

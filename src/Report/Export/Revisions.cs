@@ -187,7 +187,7 @@ public static partial class Revisions {
         var result = new TypedIndexArray<PeriodAtCompleteDurationEvents[]>(
             ArrayModule.ZeroCreate<PeriodAtCompleteDurationEvents[]>(dataset.analyzed.loaded.unifiedSchedule.activities.count)
         );
-        // The merge spans every activity id, from 0 to evg - 1.
+        // The merge spans every activity id, from 0 to the activity count - 1.
         var sequencesByActivityRange = new[] {
             computePeriodAtCompleteDurationEventsForActivityRange(
                 activityEventsByPeriod, 0, dataset.analyzed.loaded.unifiedSchedule.activities.count - 1
@@ -206,12 +206,12 @@ public static partial class Revisions {
     /// Writes group labels on row 3 and header names on row 4, starting at col, and leaves col just
     /// past the last header. Number formats apply from row 5, the first data row, down to lastRow.
     /// </summary>
-    public static void createTableHeaders(ExcelWorksheet ws, ref int col, int lastRow, Tuple<FSharpValueOption<string>, TableHeader[]>[] arr) {
+    public static void createTableHeaders(ExcelWorksheet ws, ref int col, int lastRow, Tuple<FSharpValueOption<string>, TableHeader[]>[] headerGroups) {
         var counts = new Dictionary<string, int>();
         var headerColor = System.Drawing.Color.FromArgb(224, 224, 224);
         var modColor = System.Drawing.Color.FromArgb(238, 238, 238);
         var originalCol = col;
-        foreach (var tuple in arr) {
+        foreach (var tuple in headerGroups) {
             var headers = tuple.Item2;
             var labelOption = tuple.Item1;
             // A group without a label leaves row 3 empty over its columns.
@@ -302,15 +302,15 @@ public static partial class Revisions {
     /// gives an empty string.
     /// </summary>
     public static object getTotalFloatWorkDays(TimeConversionFactors conv, TypedIndexArray<int> startFloats, TypedIndexArray<int> finishFloats, int actId) {
-        var act = startFloats.rawArrayUnsafe[actId];
-        var act1 = finishFloats.rawArrayUnsafe[actId];
-        var act2 = Math.Min(act, act1);
-        return act2 == int.MaxValue ? (object)"" : Helpers.minutesToWorkDays(conv, act2);
+        var startFloat = startFloats.rawArrayUnsafe[actId];
+        var finishFloat = finishFloats.rawArrayUnsafe[actId];
+        var totalFloat = Math.Min(startFloat, finishFloat);
+        return totalFloat == int.MaxValue ? (object)"" : Helpers.minutesToWorkDays(conv, totalFloat);
     }
 
     /// <summary>
-    /// Adds a transparent box that links to cell A1 of sheet "P{dmp} - {text}". Shape names come
-    /// from the list count, so each box must be added to the list before the next one is created.
+    /// Adds a transparent box that links to cell A1 of sheet "P{period number} - {text}". Shape
+    /// names come from the list count, so each box must be added to the list before the next one is created.
     /// The link for the current sheet is not underlined.
     /// </summary>
     internal static void addSidebarLink<TFirstCol, TLastCol>(Core.PeriodData period, Core.TextMeasurer textMeasurer, ExcelWorksheet ws, string text, int numRevs, TFirstCol firstCol, TLastCol lastCol, bool isCurrentSheet, List<(bool, ExcelShape)> sidebarTextBoxes) {
@@ -488,14 +488,14 @@ public static partial class Revisions {
             var nextCol = col1++;
             var cell = ws.Cells[row, nextCol];
             var impact = (next._atCompleteDuration - currAtCompleteDuration) / (afterConv.HoursPerDay * 60d);
-            var curEventLinkSheet = getAtCompleteDurationLinkSheet(next);
+            var nextEventLinkSheet = getAtCompleteDurationLinkSheet(next);
             if (isUsingMacros) {
                 cell.Hyperlink = new ExcelHyperLink($"{Core.colNumberToLabel(nextCol)}{row}", "");
                 cell.Value = impact;
-                ws.SetValue(row, col1++, curEventLinkSheet);
+                ws.SetValue(row, col1++, nextEventLinkSheet);
             } else {
                 var periodPath = workbookPaths.GetPeriodPath(reportData.periods.rawArrayUnsafe[next._period]);
-                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{curEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
+                cell.Formula = $"HYPERLINK(\"[{periodPath}]'{nextEventLinkSheet}'!A1\",{impact.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                 col1++;
             }
             cell.Style.Font.UnderLine = true;
@@ -575,14 +575,14 @@ public static partial class Revisions {
         RelationshipType typeAdjustedRelType;
         // The low three bits of predsOffset_activityType hold the predecessor's type. For type 1,
         // links that leave the finish are treated as leaving the start; for type 2, the reverse.
-        switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -716,14 +716,14 @@ public static partial class Revisions {
     internal static LinkStyle getRelLinkStyleBefore(TypedIndexArray<ActivityInputs> activities, TypedIndexArray<bool> startIsWeaklyCritical, TypedIndexArray<bool> finishIsWeaklyCritical, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCritical.rawArrayUnsafe[succActId] || finishIsWeaklyCritical.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activities.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -814,7 +814,7 @@ public static partial class Revisions {
     /// Writes a row starting at column 3: calendar name, "Workweek Hours Changed", weekday, then
     /// hours and shift list before, and hours and shift list after.
     /// </summary>
-    internal static void writeWorkweekRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DayOfWeek dayOfWeek, WorkShift[] beforeShifts, WorkShift[] afterShifts) {
+    internal static void writeWorkweekRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DayOfWeek dayOfWeek, WorkShift[] beforeShifts, WorkShift[] afterShifts) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
@@ -879,7 +879,7 @@ public static partial class Revisions {
     /// Same layout as the workweek row, with the exception date in the third column. revType must
     /// be -1, 0 or 1; any other value throws.
     /// </summary>
-    internal static void writeExceptionRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DateTime date, WorkShift[] beforeShifts, WorkShift[] afterShifts, int revType) {
+    internal static void writeExceptionRevisionRow(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, System.Text.StringBuilder shiftsBuf, TimeOnly zeroTime, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, FSharpRef<int> maxShiftsBeforeLength, FSharpRef<int> maxShiftsAfterLength, DateTime date, WorkShift[] beforeShifts, WorkShift[] afterShifts, int revType) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
@@ -952,7 +952,7 @@ public static partial class Revisions {
     /// convFactorIdx must be 0 to 3; any other value throws. The blank column after each factor
     /// lines up with the shift-list columns of the other calendar rows.
     /// </summary>
-    internal static void writeTimePeriodRevisionRow<TBeforeFactor, TAfterFactor>(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, bep<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, int convFactorIdx, TBeforeFactor beforeFactor, TAfterFactor afterFactor) {
+    internal static void writeTimePeriodRevisionRow<TBeforeFactor, TAfterFactor>(Core.TextMeasurer textMeasurer, ExcelWorksheet ws, TypedIndexArray<Types.UnifiedCalendarVersion> calendarVersionsAfter, ListedEvent<CalendarEditedEvent, int> props, FSharpRef<int> row, FSharpRef<int> col, FSharpRef<int> maxNameLength, int convFactorIdx, TBeforeFactor beforeFactor, TAfterFactor afterFactor) {
         col.contents = 3;
         var calendarName = calendarVersionsAfter.rawArrayUnsafe[props.@event.calendarId].name;
         maxNameLength.contents = Math.Max(maxNameLength.contents, System.Windows.Forms.TextRenderer.MeasureText(calendarName, textMeasurer.font).Width);
@@ -997,14 +997,14 @@ public static partial class Revisions {
     internal static LinkStyle getLinkStyleBefore(TypedIndexArray<ActivityInputs> activitiesBefore, TypedIndexArray<bool> startIsWeaklyCriticalBefore, TypedIndexArray<bool> finishIsWeaklyCriticalBefore, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCriticalBefore.rawArrayUnsafe[succActId] || finishIsWeaklyCriticalBefore.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activitiesBefore.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activitiesBefore.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -1039,14 +1039,14 @@ public static partial class Revisions {
     internal static LinkStyle getLinkStyleAfter(TypedIndexArray<ActivityInputs> activitiesAfter, TypedIndexArray<bool> startIsWeaklyCriticalAfter, TypedIndexArray<bool> finishIsWeaklyCriticalAfter, RelationshipType relType, int predActId, int succActId) {
         var succIsWeaklyCritical = startIsWeaklyCriticalAfter.rawArrayUnsafe[succActId] || finishIsWeaklyCriticalAfter.rawArrayUnsafe[succActId];
         RelationshipType typeAdjustedRelType;
-        switch (activitiesAfter.rawArrayUnsafe[predActId].predsOffset_activityType & 7) {
-            case 1:
+        switch ((ActivityType)(activitiesAfter.rawArrayUnsafe[predActId].predsOffset_activityType & 7)) {
+            case ActivityType.StartMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.FinishToStart ? RelationshipType.StartToStart :
                     relType == RelationshipType.FinishToFinish ? RelationshipType.StartToFinish :
                     relType;
                 break;
-            case 2:
+            case ActivityType.FinishMilestone:
                 typeAdjustedRelType =
                     relType == RelationshipType.StartToStart ? RelationshipType.FinishToStart :
                     relType == RelationshipType.StartToFinish ? RelationshipType.FinishToFinish :
@@ -1087,8 +1087,8 @@ public static partial class Revisions {
             return $"In period {period.periodNumber}, there {wasOrWere} {numRevisions.ToString("#,##0")} schedule {revisionOrRevisions}{disclaimer}, but {itOrThey} had no net impact on the {targetString}.";
         }
         else if (numRevisions == 1)  {
-            // The text says "advanced" only when dnd is strictly earlier than dne; equal or later
-            // reads "retreated".
+            // The text says "advanced" only when targetFinishAtHalfStep is strictly earlier than
+            // targetFinishAtFinish; equal or later reads "retreated".
             return $"In period {period.periodNumber}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}."
             + "\n\n"
             + $"As a result, the {targetString} {(DateTime.Compare(period.targetFinishAtHalfStep, period.targetFinishAtFinish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtHalfStep)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtFinish)} at the end of the period.";

@@ -12,17 +12,17 @@ namespace Da.Report.Export
 {
     public static partial class Main
     {
-        internal sealed partial class att
+        internal sealed partial class TitledMemoryStreamAdapter
         {
-            internal FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> clo2;
+            internal FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> writeTable;
         }
 
         /// <summary>Presents a function over Stream arguments as one over MemoryStream arguments.</summary>
-        internal sealed class ats : FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>
+        internal sealed class MemoryStreamAdapter : FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<MemoryStream, FSharpFunc<MemoryStream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>>
         {
             readonly FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> f;
 
-            internal ats(FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> f)
+            internal MemoryStreamAdapter(FSharpFunc<int, FSharpFunc<bool, FSharpFunc<Stack<GanttControlGeometry.ComputeTileGeometryArgs>, FSharpFunc<Stream, FSharpFunc<Stream, FSharpFunc<Core.PeriodData, FSharpFunc<ExcelWorksheet, Unit>>>>>>> f)
             {
                 this.f = f;
             }
@@ -37,8 +37,8 @@ namespace Da.Report.Export
         internal sealed partial class PercentProgressReporter
         {
             /// <summary>
-            /// Records this step's percent and reports a + b times the mean percent of all the
-            /// steps (a and b place the export inside the caller's progress range).
+            /// Records this step's percent and reports progressStart + progressSpan times the mean
+            /// percent of all the steps (the two place the export inside the caller's progress range).
             /// </summary>
             public override Unit Invoke(int percent)
             {
@@ -51,12 +51,12 @@ namespace Da.Report.Export
                         total += value;
                     total /= percentCompleteByFuncIndex.Count;
                 }
-                return reportProgressPercent.Invoke((int)Math.Round(a + b * total / 100.0));
+                return reportProgressPercent.Invoke((int)Math.Round(progressStart + progressSpan * total / 100.0));
             }
         }
 
-        static FSharpFunc<int, Unit> dga(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double a, double b, int index) =>
-            new PercentProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, a, b, index);
+        static FSharpFunc<int, Unit> stepProgressReporter(FSharpFunc<int, Unit> reportProgressPercent, Dictionary<int, double> percentCompleteByFuncIndex, double progressStart, double progressSpan, int index) =>
+            new PercentProgressReporter(reportProgressPercent, percentCompleteByFuncIndex, progressStart, progressSpan, index);
 
         static string workbookExtension(bool enableMacros) => enableMacros ? ".xlsm" : ".xlsx";
 
