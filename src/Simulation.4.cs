@@ -15,7 +15,7 @@ namespace Da
         /// caller-owned scratch or output state that is cleared or appended here, so their contents
         /// carry across passes and calls.
         /// </summary>
-        internal static void ejh(CancellationToken token, FSharpFunc<double, Unit> reportFraction, Simulation.SimulationParameters parameters, Customization.CustomizedDiff diff, List<Simulation.SimulationEvent> events, int periodStart, int periodFinish, double periodInvLength, int baseDateDayOffset, int periodReportingUnit, 
+        internal static void simulateIntervals(CancellationToken token, FSharpFunc<double, Unit> reportFraction, Simulation.SimulationParameters parameters, Customization.CustomizedDiff diff, List<Simulation.SimulationEvent> events, int periodStart, int periodFinish, double periodInvLength, int baseDateDayOffset, int periodReportingUnit, 
             Primavera.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs, Primavera.Scheduling.ScheduleCalculationBuffers engineBuffers, Primavera.Scheduling.ForwardPassOutput forwardPassOutput, int[] activitiesToRemove, List<ActivityStartedEvent> syntheticActualStarts, 
             List<ActivityFinishedEvent> syntheticActualFinishes, Queue<ActivityStartedEvent> upcomingActualStarts, Queue<ActivityFinishedEvent> upcomingActualFinishes, Dictionary<int, int> actMinRemainingBeforeStall, TypedIndexArray<int> workingMinInIntervalByCalId, Dictionary<int, int> actDailyOutOfSequenceProgress, 
             TypedIndexArray<bool> actWasEligibleForFinishImpulse, TypedIndexArray<bool> actIsBeingPushed, TypedIndexArray<Primavera.Scheduling.Engine.ActShiftingStatus> actIsShifting, HashSet<int> pseudoShiftingALAPActs, Primavera.Scheduling.Engine.ImpulseData impulseData, 

@@ -154,7 +154,7 @@ namespace Da
         /// <summary>
         /// Simulates one period: from the first snapshot's schedule it switches to retained logic
         /// (SDA mode) if the snapshot uses progress override, runs the progress of the period up to
-        /// the second snapshot's data date (ejh), switches back (P6 mode), then replays the
+        /// the second snapshot's data date (simulateIntervals), switches back (P6 mode), then replays the
         /// period's revisions in batches of one kind. Each step after the first records an event
         /// with its change of the target finish. The rows of the revisions the list annotates go
         /// to revisionRows when given.
@@ -208,7 +208,7 @@ namespace Da
             var drivingPathsSequence = new List<DrivingPathsInterval>();
             var (currDrivingPaths, currDrivingPathsFirstEvtIdx) = (new FSharpRef<int>(0), new FSharpRef<int>(-1));
             var firstGoEventIdx = events.Count;
-            ejh(token, reportFraction, parameters, diff, events, periodStart, periodFinish, 1.0 / Math.Max(1, periodFinish - periodStart),
+            simulateIntervals(token, reportFraction, parameters, diff, events, periodStart, periodFinish, 1.0 / Math.Max(1, periodFinish - periodStart),
                 (int)analyzed.loaded.baseDate.TimeOfDay.TotalMinutes, 1440, inputs, buffers, forwardPass, activitiesToRemove, syntheticStarts, syntheticFinishes,
                 new Queue<ActivityStartedEvent>(diff.actualStarts), new Queue<ActivityFinishedEvent>(diff.actualFinishes), actMinRemainingBeforeStall,
                 new TypedIndexArray<int>(new int[inputs.calendars.rawArrayUnsafe.Length]), new Dictionary<int, int>(),
