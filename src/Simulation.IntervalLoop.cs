@@ -60,36 +60,36 @@ namespace Da
                 var targetFinish = getTargetFinish.Invoke(forwardPassOutput);
 
                 // 3. Check whether the driving paths have changed.
-                var drivingPathsChanged_1 = !areDrivingPathsEquivalent(
+                var drivingPathsChangedByFinishImpulse = !areDrivingPathsEquivalent(
                     backwardPassOutputA.contents,
                     backwardPassOutputB.contents,
                     scheduleInputs);
                 // A changed set of driving paths closes the current driving-paths interval at the
                 // last recorded event and opens a new one at the next event index.
-                if (drivingPathsChanged_1)
+                if (drivingPathsChangedByFinishImpulse)
                 {
-                    var drivingPaths_4 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                    var _requiredMatch = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_4, scheduleInputs);
-                    int drivingPathsId_;
+                    var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                    var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                    int pathsId;
                     // An equivalent set seen earlier reuses its id, so each distinct set of
                     // driving paths is stored only once in drivingPaths.
-                    if (_requiredMatch.IsSome)
+                    if (cachedPathsId.IsSome)
                     {
-                        drivingPathsId_ = _requiredMatch.Value;
+                        pathsId = cachedPathsId.Value;
                     }
                     else
                     {
                         // New ids are list positions: with three stored sets the new one gets id 3
                         // and is appended at index 3.
-                        drivingPathsId_ = drivingPaths.Count * 1;
-                        drivingPaths.Add(drivingPaths_4);
+                        pathsId = drivingPaths.Count;
+                        drivingPaths.Add(newDrivingPaths);
                     }
 
                     // The closing interval ends at events.Count - 1, the last event already
                     // recorded, and the new one begins at events.Count, the index of the next
                     // event to be added.
                     drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
-                    currDrivingPaths.contents = drivingPathsId_;
+                    currDrivingPaths.contents = pathsId;
                     currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
                 }
 
@@ -185,7 +185,7 @@ namespace Da
                         events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, targetFinish - currTargetFinish.contents, Simulation.SimulationEventDetail.NewFinishJumps(finishJumps.ToArray())));
                     }
                 }
-                else if (drivingPathsChanged_1) // no finish change but the driving paths did change - record that
+                else if (drivingPathsChangedByFinishImpulse) // no finish change but the driving paths did change - record that
                 {
                     // A zero-delta event with no jumps still marks the place where the driving
                     // paths changed.
@@ -535,26 +535,26 @@ namespace Da
 
                 events.Add(event_5);
 
-                var drivingPathsChanged_1_1 = !areDrivingPathsEquivalent(
+                var drivingPathsChangedOverInterval = !areDrivingPathsEquivalent(
                     backwardPassOutputA.contents,
                     backwardPassOutputB.contents,
                     scheduleInputs);
-                if (drivingPathsChanged_1_1)
+                if (drivingPathsChangedOverInterval)
                 {
-                    var drivingPaths_5 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                    var _requiredMatch_1 = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_5, scheduleInputs);
-                    int drivingPathsId_2_1;
-                    if (_requiredMatch_1.IsSome) { drivingPathsId_2_1 = _requiredMatch_1.Value; }
+                    var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                    var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                    int pathsId;
+                    if (cachedPathsId.IsSome) { pathsId = cachedPathsId.Value; }
                     else
                     {
-                        drivingPathsId_2_1 = drivingPaths.Count * 1;
-                        drivingPaths.Add(drivingPaths_5);
+                        pathsId = drivingPaths.Count;
+                        drivingPaths.Add(newDrivingPaths);
                     }
 
                     // The driving paths end at the event just before this interval event, and the
                     // new set starts with it; idx is read as the event's index.
                     drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, event_5.idx - 1));
-                    currDrivingPaths.contents = drivingPathsId_2_1;
+                    currDrivingPaths.contents = pathsId;
                     currDrivingPathsFirstEvtIdx.contents = event_5.idx;
                 }
 
@@ -673,21 +673,21 @@ namespace Da
 
                     if (drivingPathsChanged)
                     {
-                        var drivingPaths_6 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                        var _requiredMatch_2 = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_6, scheduleInputs);
-                        int drivingPathsId_3_1;
-                        if (_requiredMatch_2.IsSome)
+                        var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                        var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                        int pathsId;
+                        if (cachedPathsId.IsSome)
                         {
-                            drivingPathsId_3_1 = _requiredMatch_2.Value;
+                            pathsId = cachedPathsId.Value;
                         }
                         else
                         {
-                            drivingPathsId_3_1 = drivingPaths.Count * 1;
-                            drivingPaths.Add(drivingPaths_6);
+                            pathsId = drivingPaths.Count;
+                            drivingPaths.Add(newDrivingPaths);
                         }
 
                         drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
-                        currDrivingPaths.contents = drivingPathsId_3_1;
+                        currDrivingPaths.contents = pathsId;
                         currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
                     }
 
