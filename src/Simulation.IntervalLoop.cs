@@ -217,14 +217,13 @@ namespace Da
                 // boundary".
                 nextFutureRemStart.contents = Int32.MaxValue;
 
-                var activities_1 = scheduleInputs.activities;
                 var lastActIdx = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe.Length - 1;
                 for (int idx = 0; idx <= lastActIdx; idx += 1)
                 {
                     var actIdx = idx * 1;
-                    var activity_2 = activities_1.rawArrayUnsafe[actIdx];
+                    var activity = scheduleInputs.activities.rawArrayUnsafe[actIdx];
 
-                    if ((activity_2.exists_activityConstraint & Int32.MinValue) != 0)
+                    if ((activity.exists_activityConstraint & Int32.MinValue) != 0)
                     {
                         var remStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actIdx];
 
@@ -237,19 +236,19 @@ namespace Da
                             // before a stall.
                             if (actIsBeingPushed.rawArrayUnsafe[actIdx])
                             {
-                                if (((activity_2.actualStart < Int32.MaxValue) && (activity_2.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
+                                if (((activity.actualStart < Int32.MaxValue) && (activity.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
                                 {
                                     outOfSequenceExecutingActivities.Add(actIdx);
                                 }
                             }
-                            else if (activity_2.actualStart >= Int32.MaxValue)
+                            else if (activity.actualStart >= Int32.MaxValue)
                             {
                                 // Not started yet, although its early start is now, so its start
                                 // is being held back.
                                 postponingActivities.Add(actIdx);
                                 activeActivities.Add(actIdx);
                             }
-                            else if (activity_2.actualFinish >= Int32.MaxValue)
+                            else if (activity.actualFinish >= Int32.MaxValue)
                             {
                                 // Started but not finished: a stalled activity has no minutes left
                                 // before the stall, otherwise it keeps consuming duration.
@@ -269,7 +268,7 @@ namespace Da
                         {
                             // An activity that started but whose remaining start is later than now
                             // can still progress out of sequence while it has minutes left.
-                            if (((activity_2.actualStart < Int32.MaxValue) && (activity_2.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
+                            if (((activity.actualStart < Int32.MaxValue) && (activity.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
                             {
                                 outOfSequenceExecutingActivities.Add(actIdx); 
                             }
@@ -417,20 +416,20 @@ namespace Da
 
                     foreach (int idx in normallyExecutingActivities)
                     {
-                        var activity_9 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
-                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity_9.calendarId];
+                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity.calendarId];
                         var minRemaining = actMinRemainingBeforeStall[idx];
                         // Consumption is capped by the minutes left before a stall, so
                         // actMinRemainingBeforeStall never goes below zero.
                         var consumedTime = (workingMin < minRemaining ? workingMin : minRemaining);
 
                         actMinRemainingBeforeStall[idx] = minRemaining - consumedTime;
-                        var newRemainingDuration = activity_9.remainingDuration - consumedTime;
-                        activity_9.remainingDuration = newRemainingDuration;
+                        var newRemainingDuration = activity.remainingDuration - consumedTime;
+                        activity.remainingDuration = newRemainingDuration;
                         if (newRemainingDuration == 0)
                         {
-                            var calendar = scheduleInputs.calendars.rawArrayUnsafe[activity_9.calendarId];
+                            var calendar = scheduleInputs.calendars.rawArrayUnsafe[activity.calendarId];
 
                             // When the activity runs out right at a boundary with no nonworking
                             // time ahead, it triggers a start impulse at nextBoundary.
@@ -444,9 +443,9 @@ namespace Da
 
                     foreach (int idx in outOfSequenceExecutingActivities)
                     {
-                        var activity_9 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
-                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity_9.calendarId];
+                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity.calendarId];
                         var minRemaining = actMinRemainingBeforeStall[idx];
                         var consumedTime = (workingMin < minRemaining ? workingMin : minRemaining);
 
@@ -508,27 +507,27 @@ namespace Da
 
                 // Criticality uses the smaller of the start and finish floats. Float at or below zero is
                 // critical, float up to nearCriticalThreshold is near-critical, and anything more is non-critical.
-                foreach (int idx_11 in postponingActivities)
+                foreach (int idx in postponingActivities)
                 {
-                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_11], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_11]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx]);
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Postponing, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
-                foreach (int idx_13 in stallingActivities)
+                foreach (int idx in stallingActivities)
                 {
-                    var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_13];
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Stalling, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
-                foreach (int idx_15 in normallyExecutingActivities)
+                foreach (int idx in normallyExecutingActivities)
                 {
-                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_15], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_15]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx]);
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Normal, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
-                foreach (int idx_17 in outOfSequenceExecutingActivities)
+                foreach (int idx in outOfSequenceExecutingActivities)
                 {
                     // Out-of-sequence activities are always reported as non-critical.
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_17, Simulation.IntervalStatus.ExecutingOutOfSequence, Simulation.Criticality.NonCritical));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.ExecutingOutOfSequence, Simulation.Criticality.NonCritical));
                 }
 
                 var event_5 = new SimulationEvent(events.Count * 1, intervalStart, nextBoundary, delta, Simulation.SimulationEventDetail.NewInterval(activityIntervals.ToArray()));
@@ -607,18 +606,18 @@ namespace Da
                     while (enumerator.MoveNext())
                     {
                         var idx = enumerator.Current;
-                        var activity_17 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
                         // Activities in activitiesToRemove get a synthetic actual start or finish
                         // when their early date falls on this boundary and no actual date exists
                         // yet.
-                        if (activity_17.actualStart >= Int32.MaxValue && (forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[idx] == nextBoundary))
+                        if (activity.actualStart >= Int32.MaxValue && (forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[idx] == nextBoundary))
                         {
                             startingActivities.Add(idx);
                             syntheticActualStarts.Add(new ActivityStartedEvent(idx, nextBoundary));
                         }
 
-                        if (activity_17.actualFinish >= Int32.MaxValue && (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[idx] == nextBoundary))
+                        if (activity.actualFinish >= Int32.MaxValue && (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[idx] == nextBoundary))
                         {
                             finishingActivities.Add(idx);
                             syntheticActualFinishes.Add(new ActivityFinishedEvent(idx, nextBoundary));
@@ -644,15 +643,15 @@ namespace Da
                             if (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[i] == nextBoundary)
                             {
                                 activitiesIgnoringStartJump.Add(i);
-                                var activity_25 = scheduleInputs.activities.rawArrayUnsafe[i];
+                                var activity = scheduleInputs.activities.rawArrayUnsafe[i];
                                 // Keeps an existing actual start and only fills it in when none is
                                 // set.
-                                if (activity_25.actualStart >= Int32.MaxValue) {activity_25.actualStart = nextBoundary;}
-                                activity_25.actualFinish = nextBoundary;
-                                activity_25.remainingDuration = 0;
+                                if (activity.actualStart >= Int32.MaxValue) {activity.actualStart = nextBoundary;}
+                                activity.actualFinish = nextBoundary;
+                                activity.remainingDuration = 0;
                                 // Mask 223 clears bit 32 of the flag byte and keeps the other
                                 // bits.
-                                activity_25.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)(activity_25.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 223);
+                                activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)(activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 223);
                             }
                         }
                     }
@@ -731,11 +730,11 @@ namespace Da
 
                         foreach (int activityPathIndex in executingActivitiesWithFinishJump)
                         {
-                            var activity_44 = scheduleInputs.activities.rawArrayUnsafe[activityPathIndex];
+                            var activity = scheduleInputs.activities.rawArrayUnsafe[activityPathIndex];
 
                             // Only activities that really reached zero remaining duration are
                             // reported.
-                            if (activity_44.remainingDuration == 0)
+                            if (activity.remainingDuration == 0)
                             {
                                 var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[activityPathIndex];
 
