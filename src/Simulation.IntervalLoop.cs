@@ -197,9 +197,9 @@ namespace Da
                 {
                     // Swapping the references makes the newest backward pass the "A" result, so
                     // the next recalculation writes into the older buffer.
-                    var swap_1 = topBuffer.contents;
+                    var previousTop = topBuffer.contents;
                     topBuffer.contents = bottBuffer.contents;
-                    bottBuffer.contents = swap_1;
+                    bottBuffer.contents = previousTop;
                     return true;
                 }
                 // The return value is ignored; the call only swaps the buffers.
@@ -287,20 +287,20 @@ namespace Da
                 }
 
                 // 6.1. Find the candidate dates for the end of the current interval.
-                var minUntilNextPotentialIsShiftingChange_1 = impulseData.minUntilNextPotentialIsShiftingChange;
+                var minUntilNextPotentialIsShiftingChange = impulseData.minUntilNextPotentialIsShiftingChange;
                 // Each "minutes until" value from the impulse is turned into an absolute date;
                 // Int32.MaxValue stays as "none" so the addition cannot overflow.
                 int nextPotentialIsShiftingChange;
-                if (minUntilNextPotentialIsShiftingChange_1 == Int32.MaxValue) { nextPotentialIsShiftingChange=Int32.MaxValue; }
-                else { nextPotentialIsShiftingChange=intervalStart + minUntilNextPotentialIsShiftingChange_1; }
-                var minUntilNextStartJump_1 = impulseData.minUntilNextStartJump;
+                if (minUntilNextPotentialIsShiftingChange == Int32.MaxValue) { nextPotentialIsShiftingChange=Int32.MaxValue; }
+                else { nextPotentialIsShiftingChange=intervalStart + minUntilNextPotentialIsShiftingChange; }
+                var minUntilNextStartJump = impulseData.minUntilNextStartJump;
                 int nextStartJumpDate;
-                if (minUntilNextStartJump_1 == Int32.MaxValue) { nextStartJumpDate=Int32.MaxValue; }
-                else { nextStartJumpDate=intervalStart + minUntilNextStartJump_1; }
-                var minUntilNextFinishJump_1 = impulseData.minUntilNextFinishJump;
+                if (minUntilNextStartJump == Int32.MaxValue) { nextStartJumpDate=Int32.MaxValue; }
+                else { nextStartJumpDate=intervalStart + minUntilNextStartJump; }
+                var minUntilNextFinishJump = impulseData.minUntilNextFinishJump;
                 int nextFinishJumpDate;
-                if (minUntilNextFinishJump_1 == Int32.MaxValue) { nextFinishJumpDate=Int32.MaxValue; }
-                else { nextFinishJumpDate=intervalStart + minUntilNextFinishJump_1; }
+                if (minUntilNextFinishJump == Int32.MaxValue) { nextFinishJumpDate=Int32.MaxValue; }
+                else { nextFinishJumpDate=intervalStart + minUntilNextFinishJump; }
                 int nextActualStartDate;
                 // The queues are read as if sorted by EstimatedDate, so the front entry gives the
                 // earliest date.
@@ -360,18 +360,18 @@ namespace Da
                 // While a critical activity is shifting, this boundary is not used.
                 if (isCriticalShiftingActivity.contents) { nextCriticalPathShiftDate=Int32.MaxValue; }
                 else {
-                    var pt_minUntilMoment_2 = Int32.MaxValue;
+                    var minUntilThresholdCrossing = Int32.MaxValue;
                     foreach (int idx in postponingActivities)
                     {
-                        var w1 = backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx];
-                        var w2 = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
-                        var minimumTotalFloat_1 = (w1 < w2 ? w1 : w2);
+                        var startTotalFloat = backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx];
+                        var finishTotalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
+                        var minimumTotalFloat = (startTotalFloat < finishTotalFloat ? startTotalFloat : finishTotalFloat);
                         int totalFloatMinusThreshold;
                         // Minutes until the float falls to the near-critical threshold nearCriticalThreshold. For
                         // example, float 600 with nearCriticalThreshold 480 gives 120. Float at or below nearCriticalThreshold is used
                         // as it is.
-                        if (minimumTotalFloat_1 > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = minimumTotalFloat_1 - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = minimumTotalFloat_1;}
-                        pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
+                        if (minimumTotalFloat > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = minimumTotalFloat - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = minimumTotalFloat;}
+                        minUntilThresholdCrossing = (minUntilThresholdCrossing < totalFloatMinusThreshold ? minUntilThresholdCrossing : totalFloatMinusThreshold);
                     }
 
                     foreach (int idx in stallingActivities)
@@ -379,14 +379,14 @@ namespace Da
                         var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
                         int totalFloatMinusThreshold;
                         if (totalFloat > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = totalFloat - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = totalFloat;}
-                        pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
+                        minUntilThresholdCrossing = (minUntilThresholdCrossing < totalFloatMinusThreshold ? minUntilThresholdCrossing : totalFloatMinusThreshold);
                     }
 
-                    var t = intervalStart + pt_minUntilMoment_2;
+                    var thresholdDate = intervalStart + minUntilThresholdCrossing;
                     // A sum at or before the interval start (float 0 or less, or a negative sum
                     // read as overflow, for example float near Int32.MaxValue) could never be
                     // left and means no boundary.
-                    if (t <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
+                    if (thresholdDate <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = thresholdDate;}
                 }
                 int nextDayBoundaryDate;
                 // Next midnight in minutes from the base date, shifted by baseDateDayOffset. For
@@ -530,9 +530,9 @@ namespace Da
                     activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.ExecutingOutOfSequence, Simulation.Criticality.NonCritical));
                 }
 
-                var event_5 = new SimulationEvent(events.Count * 1, intervalStart, nextBoundary, delta, Simulation.SimulationEventDetail.NewInterval(activityIntervals.ToArray()));
+                var intervalEvent = new SimulationEvent(events.Count, intervalStart, nextBoundary, delta, Simulation.SimulationEventDetail.NewInterval(activityIntervals.ToArray()));
 
-                events.Add(event_5);
+                events.Add(intervalEvent);
 
                 var drivingPathsChangedOverInterval = !areDrivingPathsEquivalent(
                     backwardPassOutputA.contents,
@@ -552,9 +552,9 @@ namespace Da
 
                     // The driving paths end at the event just before this interval event, and the
                     // new set starts with it; idx is read as the event's index.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, event_5.idx - 1));
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, intervalEvent.idx - 1));
                     currDrivingPaths.contents = pathsId;
-                    currDrivingPathsFirstEvtIdx.contents = event_5.idx;
+                    currDrivingPathsFirstEvtIdx.contents = intervalEvent.idx;
                 }
 
                 // 10. Swap the backward pass buffers.
@@ -568,9 +568,9 @@ namespace Da
                 {
                     // Takes every queued actual start dated exactly at this boundary; entries
                     // further ahead stay for later intervals.
-                    var while_20 = true;
+                    var moreStartsDue = true;
 
-                    while (while_20)
+                    while (moreStartsDue)
                     {
                         if (upcomingActualStarts.Count > 0 && upcomingActualStarts.Peek().EstimatedDate == nextBoundary)
                         {
@@ -578,14 +578,14 @@ namespace Da
                         }
                         else
                         {
-                            while_20 = false;
+                            moreStartsDue = false;
                         }
                     }
                 }
                 {
-                    var while_21 = true;
+                    var moreFinishesDue = true;
 
-                    while (while_21)
+                    while (moreFinishesDue)
                     {
                         if (upcomingActualFinishes.Count > 0 && upcomingActualFinishes.Peek().EstimatedDate == nextBoundary)
                         {
@@ -593,7 +593,7 @@ namespace Da
                         }
                         else
                         {
-                            while_21 = false;
+                            moreFinishesDue = false;
                         }
                     }
                 }
@@ -664,7 +664,7 @@ namespace Da
                         backwardPassOutputB.contents);
 
                     updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
-                    var targetFinish_1 = getTargetFinish.Invoke(forwardPassOutput);
+                    var targetFinishAfterStartImpulse = getTargetFinish.Invoke(forwardPassOutput);
                     var drivingPathsChanged = !areDrivingPathsEquivalent(
                         backwardPassOutputA.contents,
                         backwardPassOutputB.contents,
@@ -690,7 +690,7 @@ namespace Da
                         currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
                     }
 
-                    if (targetFinish_1 > currTargetFinish.contents)
+                    if (targetFinishAfterStartImpulse > currTargetFinish.contents)
                     {
                         startJumps.Clear();
                         foreach (int idx in postponingActivities)
@@ -753,7 +753,7 @@ namespace Da
                         // create a start jump simulation event if it resulted in any jumps
                         if (startJumps.Count > 0)
                         {
-                            events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, targetFinish_1 - currTargetFinish.contents, Simulation.SimulationEventDetail.NewStartJumps(startJumps.ToArray())));
+                            events.Add(new SimulationEvent(events.Count, nextBoundary, nextBoundary, targetFinishAfterStartImpulse - currTargetFinish.contents, Simulation.SimulationEventDetail.NewStartJumps(startJumps.ToArray())));
                         }
                     }
                     else if (drivingPathsChanged) // no start change but the driving paths did change - record that
@@ -764,7 +764,7 @@ namespace Da
                     // Swap the backward pass buffers.
                     swap(backwardPassOutputA, backwardPassOutputB);
 
-                    currTargetFinish.contents = targetFinish_1;
+                    currTargetFinish.contents = targetFinishAfterStartImpulse;
                 }
 
                 // processIntervalFinish is told whether this boundary closes a day or the period, which matters for
