@@ -20,9 +20,8 @@ public static int[] getDrivingPaths<a>(
   const int ActivityConstraintBitmask = int.MinValue;
   var list = new List<int>();
   // The result is in ascending index order, which the cache comparisons rely on.
-  for (int i = 0; i < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; i++)
+  for (int j = 0; j < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; j++)
   {
-    int j = i * 1;
     bool weaklyCritical;
     if (actStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || actFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) {
       var actInput = actInputs.rawArrayUnsafe[j];
@@ -125,10 +124,9 @@ public static bool areDrivingPathsEquivalent<a>(
   var actInputs = currInputs.activities;
   const int ActivityConstraintBitmask = int.MinValue;
   bool equiv = true;
-  int i = 0;
-  while (i < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
+  int j = 0;
+  while (j < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
   {
-    int j = i * 1;
     bool prevCritical = prevActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || prevActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j];
     bool currCritical = currActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || currActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j];
     if (prevCritical != currCritical)
@@ -150,7 +148,7 @@ public static bool areDrivingPathsEquivalent<a>(
         equiv = !constrained;
       }
     }
-    i++;
+    j++;
   }
   return equiv;
 }
@@ -166,10 +164,9 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
   var currActFinishIsWeaklyCriticalArr = currBackwardPass.actFinishIsWeaklyCritical;
   var actInputs = currInputs.activities;
   bool equiv = true;
-  int i = 0;
-  while (i < currActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
+  int j = 0;
+  while (j < currActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
   {
-    int j = i * 1;
     var actInput = actInputs.rawArrayUnsafe[j];
     bool prevCritical = prevDrivingPaths.Contains(j);
     const int ActivityConstraintBitmask = int.MinValue;
@@ -188,7 +185,7 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
       }
       else equiv = false;
     }
-    i++;
+    j++;
   }
   return equiv;
 }
@@ -363,8 +360,8 @@ public static PostprocessedDrivingPathsInterval[] postprocessPathsSequence(
     // Only reached with a non-empty `sequence`; an empty one has no last element. The final
     // interval runs from the previous high to the finish of the last event, so it always closes at
     // the end of the simulation.
-    var item = sequence[sequence.Length-0-1];
-    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-0-1].finish, prevSpan));
+    var item = sequence[sequence.Length-1];
+    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-1].finish, prevSpan));
   }
   return seq.ToArray();
 }

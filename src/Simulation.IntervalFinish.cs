@@ -122,7 +122,7 @@ public static partial class Simulation
             {
                 // The event's delay is newTargetFinish minus the previous target; a negative value
                 // means the finish was pulled in, e.g. 480 to 420 gives -60.
-                var newSimEv = new SimulationEvent(events.Count * 1, intervalFinish, intervalFinish, newTargetFinish - currTargetFinish.contents,
+                var newSimEv = new SimulationEvent(events.Count, intervalFinish, intervalFinish, newTargetFinish - currTargetFinish.contents,
                     SimulationEventDetail.NewRecovery(new RecoveryDetails(oosProgresses.Count == 0 ? Array.Empty<OutOfSequenceActivityProgress>() : oosProgresses.ToArray(), earlyActuals.Count == 0 ? Array.Empty<EarlyActual>() : earlyActuals.ToArray())));
                 events.Add(newSimEv);
 
@@ -144,7 +144,7 @@ public static partial class Simulation
                         idx = cachedIdx2.Value;
                     else
                     {
-                        idx = drivingPaths.Count * 1;
+                        idx = drivingPaths.Count;
                         drivingPaths.Add(paths);
                     }
 

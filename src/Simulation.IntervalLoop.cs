@@ -88,9 +88,9 @@ namespace Da
                     // The closing interval ends at events.Count - 1, the last event already
                     // recorded, and the new one begins at events.Count, the index of the next
                     // event to be added.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
                     currDrivingPaths.contents = pathsId;
-                    currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
+                    currDrivingPathsFirstEvtIdx.contents = events.Count;
                 }
 
                 // 4. Check for, and generate, a finish jump event.
@@ -105,13 +105,11 @@ namespace Da
 
                     // Uses the early starts copied before the impulse, because scheduleWithImpulse
                     // overwrites the ones in forwardPassOutput.
-                    for (int idx = 0; idx < actRemStartsCopy.Length; idx += 1)
+                    for (int actIdx = 0; actIdx < actRemStartsCopy.Length; actIdx += 1)
                     {
-                        var actIdx = idx * 1;
-
                         // Only activities whose early start equals the start of this interval and
                         // that were marked eligible for the finish impulse are examined.
-                        if ((actRemStartsCopy[idx] == intervalStart) && actWasEligibleForFinishImpulse.rawArrayUnsafe[actIdx])
+                        if ((actRemStartsCopy[actIdx] == intervalStart) && actWasEligibleForFinishImpulse.rawArrayUnsafe[actIdx])
                         {
                             var activity = activities.rawArrayUnsafe[actIdx];
 
@@ -182,14 +180,14 @@ namespace Da
                     {
                         // The event is instantaneous (start equals finish) and carries the growth
                         // of the target finish as its delta.
-                        events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, targetFinish - currTargetFinish.contents, Simulation.SimulationEventDetail.NewFinishJumps(finishJumps.ToArray())));
+                        events.Add(new SimulationEvent(events.Count, intervalStart, intervalStart, targetFinish - currTargetFinish.contents, Simulation.SimulationEventDetail.NewFinishJumps(finishJumps.ToArray())));
                     }
                 }
                 else if (drivingPathsChangedByFinishImpulse) // no finish change but the driving paths did change - record that
                 {
                     // A zero-delta event with no jumps still marks the place where the driving
                     // paths changed.
-                    events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(System.Array.Empty<Simulation.FinishJump>())));
+                    events.Add(new SimulationEvent(events.Count, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(System.Array.Empty<Simulation.FinishJump>())));
                 }
 
                 // 5. Swap the backward pass buffers.
@@ -218,9 +216,8 @@ namespace Da
                 nextFutureRemStart.contents = Int32.MaxValue;
 
                 var lastActIdx = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe.Length - 1;
-                for (int idx = 0; idx <= lastActIdx; idx += 1)
+                for (int actIdx = 0; actIdx <= lastActIdx; actIdx += 1)
                 {
-                    var actIdx = idx * 1;
                     var activity = scheduleInputs.activities.rawArrayUnsafe[actIdx];
 
                     if ((activity.exists_activityConstraint & Int32.MinValue) != 0)
@@ -332,12 +329,11 @@ namespace Da
                 isCriticalShiftingActivity.contents = false;
                 var startTotalFloats = backwardPassOutputA.contents.actStartTotalFloats;
                 var finishTotalFloats = backwardPassOutputA.contents.actFinishTotalFloats;
-                var scanIdx = 0;
+                var scannedIdx = 0;
                 var keepScanning = true;
                 // Stops at the first critical shifting activity; only the flag is needed.
-                while (scanIdx < actIsShifting.rawArrayUnsafe.Length && keepScanning)
+                while (scannedIdx < actIsShifting.rawArrayUnsafe.Length && keepScanning)
                 {
-                    var scannedIdx = scanIdx * 1;
                     var scannedActivity = scheduleInputs.activities.rawArrayUnsafe[scannedIdx];
                     bool isCritical;
                     // A finish with no float is critical while the activity is unfinished;
@@ -352,7 +348,7 @@ namespace Da
                         keepScanning = false;
                     }
 
-                    scanIdx = scanIdx + 1;
+                    scannedIdx = scannedIdx + 1;
                 }
 
                 // 6.3. Find the moment when a postponing or stalling activity crosses the near-critical threshold.
@@ -411,7 +407,7 @@ namespace Da
                     var lastCalIdx = scheduleInputs.calendars.rawArrayUnsafe.Length - 1;
                     for (int calIdx = 0; calIdx <= lastCalIdx; calIdx += 1)
                     {
-                        workingMinInIntervalByCalId.rawArrayUnsafe[calIdx * 1] = scheduleInputs.calendars.rawArrayUnsafe[calIdx * 1].GetWorkingMinutesBetween(intervalStart, nextBoundary);
+                        workingMinInIntervalByCalId.rawArrayUnsafe[calIdx] = scheduleInputs.calendars.rawArrayUnsafe[calIdx].GetWorkingMinutesBetween(intervalStart, nextBoundary);
                     }
 
                     foreach (int idx in normallyExecutingActivities)
@@ -685,9 +681,9 @@ namespace Da
                             drivingPaths.Add(newDrivingPaths);
                         }
 
-                        drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
+                        drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
                         currDrivingPaths.contents = pathsId;
-                        currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
+                        currDrivingPathsFirstEvtIdx.contents = events.Count;
                     }
 
                     if (targetFinishAfterStartImpulse > currTargetFinish.contents)
@@ -758,7 +754,7 @@ namespace Da
                     }
                     else if (drivingPathsChanged) // no start change but the driving paths did change - record that
                     {
-                        events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(System.Array.Empty<Simulation.StartJump>())));
+                        events.Add(new SimulationEvent(events.Count, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(System.Array.Empty<Simulation.StartJump>())));
                     }
 
                     // Swap the backward pass buffers.
