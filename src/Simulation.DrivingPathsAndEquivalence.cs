@@ -429,22 +429,15 @@ internal static void assignIntervalActuals(
 {
   foreach (int actId in startingActivities)
   {
-    int placeholder;
-    var old = forwardPassOutput.actRemEarlyStarts;
-    placeholder = old.rawArrayUnsafe[actId];
-    {
-      var remEarlyStart = placeholder;
-      if (remEarlyStart > intervalFinish) startingEarlyActivities.Add((actId, remEarlyStart));
-    }
+    var remEarlyStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actId];
+    if (remEarlyStart > intervalFinish) startingEarlyActivities.Add((actId, remEarlyStart));
   }
   foreach (var actId in finishingActivities)
   {
     // A finishing activity's pending out-of-sequence progress is dropped so that it will not be
     // consumed later.
-    var placeholder2 = actDailyOutOfSequenceProgress.Remove(actId);
-    int remEarlyFinish;
-    var old = forwardPassOutput.actRemEarlyFinishes;
-    remEarlyFinish = old.rawArrayUnsafe[actId];
+    actDailyOutOfSequenceProgress.Remove(actId);
+    var remEarlyFinish = forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[actId];
     if (remEarlyFinish > intervalFinish) finishingEarlyActivities.Add((actId, remEarlyFinish));
   }
 
