@@ -10,14 +10,14 @@ namespace Da {
 public static partial class Simulation {
 
 /// Indices of the activities whose start or finish is weakly critical and
-/// whose activity constraint flag is set.
+/// whose exists flag is set.
 public static int[] getDrivingPaths<a>(
   ScheduleInputs<a> schedule, BackwardPassOutput backwardPass)
 {
   var actStartIsWeaklyCriticalArr = backwardPass.actStartIsWeaklyCritical;
   var actFinishIsWeaklyCriticalArr = backwardPass.actFinishIsWeaklyCritical;
   var actInputs = schedule.activities;
-  const int ActivityConstraintBitmask = int.MinValue;
+  const int ExistsBit = int.MinValue;
   var list = new List<int>();
   // The result is in ascending index order, which the cache comparisons rely on.
   for (int j = 0; j < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; j++)
@@ -26,7 +26,7 @@ public static int[] getDrivingPaths<a>(
     if (actStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || actFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) {
       var actInput = actInputs.rawArrayUnsafe[j];
       // int.MinValue is the sign bit alone, so this tests only the top bit of the flag field.
-      weaklyCritical = (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
+      weaklyCritical = (actInput.exists_activityConstraint & ExistsBit) != 0;
     } else weaklyCritical = false;
     if (weaklyCritical) list.Add(j);
   }
@@ -111,7 +111,7 @@ public static FSharpValueOption<int> tryGetCachedDrivingPathsId<a>(
 
 /// `true` if both backward passes mark the same activities as weakly critical,
 /// except for activities that were weakly critical before and are now
-/// completed, or whose activity constraint flag is not set.
+/// completed, or whose exists flag is not set.
 public static bool areDrivingPathsEquivalent<a>(
   BackwardPassOutput prevBackwardPass,
   BackwardPassOutput currBackwardPass,
@@ -122,7 +122,7 @@ public static bool areDrivingPathsEquivalent<a>(
   var currActStartIsWeaklyCriticalArr = currBackwardPass.actStartIsWeaklyCritical;
   var currActFinishIsWeaklyCriticalArr = currBackwardPass.actFinishIsWeaklyCritical;
   var actInputs = currInputs.activities;
-  const int ActivityConstraintBitmask = int.MinValue;
+  const int ExistsBit = int.MinValue;
   bool equiv = true;
   int j = 0;
   while (j < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
@@ -141,11 +141,11 @@ public static bool areDrivingPathsEquivalent<a>(
       }
       else
       {
-        // A change is ignored when the activity's constraint flag is not set, matching the filter
+        // A change is ignored when the activity's exists flag is not set, matching the filter
         // in `getDrivingPaths`.
-        bool constrained = (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
-        // Return false if TF (including FF) flags are different and activity is constrained.
-        equiv = !constrained;
+        bool exists = (actInput.exists_activityConstraint & ExistsBit) != 0;
+        // Return false if TF (including FF) flags are different and the activity exists.
+        equiv = !exists;
       }
     }
     j++;
@@ -169,13 +169,13 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
   {
     var actInput = actInputs.rawArrayUnsafe[j];
     bool prevCritical = prevDrivingPaths.Contains(j);
-    const int ActivityConstraintBitmask = int.MinValue;
+    const int ExistsBit = int.MinValue;
     // The same filter as `getDrivingPaths` is applied, so the result compares against the index
     // set that `getDrivingPaths` produces.
     bool currCritical =
       (currActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] ||
       currActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) &&
-      (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
+      (actInput.exists_activityConstraint & ExistsBit) != 0;
     if (prevCritical != currCritical)
     {
       if (prevCritical && actInput.actualFinish < int.MaxValue)
