@@ -102,7 +102,7 @@ public static partial class Simulation
       ActivityInputs activityInput = schedule.activities.rawArrayUnsafe[constraintChange.activityId];
       // The low three bits hold the constraint kind, and the value 5 is treated here as the prior
       // as-late-as-possible state.
-      bool wasAsLateAsPossible = (activityInput.exists_activityConstraint & 7) == 5;
+      bool wasAsLateAsPossible = (activityInput.exists_activityConstraint & 7) == (int) ActivityConstraintType.AsLateAsPossible;
       bool isAsLateAsPossible = constraintChange.constraint.Equals((object) ActivityConstraint.AsLateAsPossible, LanguagePrimitives.GenericEqualityComparer);
       // The sign bit of exists_activityConstraint is the exists flag. It is carried over while the
       // constraint bits are replaced.
@@ -202,12 +202,12 @@ public static partial class Simulation
       ref RelationshipInputs predecessor = ref schedule.predecessorRelationships.rawArrayUnsafe[lagChange.relationshipId];
       if (!hasLag)
       {
-        // -536870913 is every bit except bit 29, the hasLag bit set by 536870912 below.
-        predecessor.exists_ignored_hasLag_unused_isFinal_relType_id = predecessor.exists_ignored_hasLag_unused_isFinal_relType_id & -536870913;
+        // ~HasLagBit is every bit except bit 29, the hasLag bit set by HasLagBit below.
+        predecessor.exists_ignored_hasLag_unused_isFinal_relType_id = predecessor.exists_ignored_hasLag_unused_isFinal_relType_id & ~ScheduleInputs.HasLagBit;
       }
       else
       {
-        predecessor.exists_ignored_hasLag_unused_isFinal_relType_id = predecessor.exists_ignored_hasLag_unused_isFinal_relType_id | 536870912;
+        predecessor.exists_ignored_hasLag_unused_isFinal_relType_id = predecessor.exists_ignored_hasLag_unused_isFinal_relType_id | ScheduleInputs.HasLagBit;
       }
       RelationshipInputs[] successorRelationships = schedule.successorRelationships;
       // The successor array uses its own ordering, so the predecessor relationship id is mapped to
@@ -216,11 +216,11 @@ public static partial class Simulation
       ref RelationshipInputs successor = ref successorRelationships[successorIndex];
       if (!hasLag)
       {
-        successor.exists_ignored_hasLag_unused_isFinal_relType_id = successor.exists_ignored_hasLag_unused_isFinal_relType_id & -536870913;
+        successor.exists_ignored_hasLag_unused_isFinal_relType_id = successor.exists_ignored_hasLag_unused_isFinal_relType_id & ~ScheduleInputs.HasLagBit;
       }
       else
       {
-        successor.exists_ignored_hasLag_unused_isFinal_relType_id = successor.exists_ignored_hasLag_unused_isFinal_relType_id | 536870912;
+        successor.exists_ignored_hasLag_unused_isFinal_relType_id = successor.exists_ignored_hasLag_unused_isFinal_relType_id | ScheduleInputs.HasLagBit;
       }
       schedule.lags.rawArrayUnsafe[lagChange.relationshipId] = lagChange.lag;
       // Remaining lag is recomputed only after the lag and flags are written, because the
