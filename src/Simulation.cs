@@ -254,7 +254,7 @@ public static partial class Simulation
           schedule.topoSortedActivityIds = topologicalOrder.topoSortedActivityIds;
           // After the structure changes, the ALAP list is re-sorted by the new topological order
           // so the insertion logic in applyConstraintChanged stays valid.
-          ResizeArray.sortBy<int, int>((FSharpFunc<int, int>) new Simulation.AlapSortKey(topologicalOrder), schedule.topoSortedAlapActivityIds);
+          ResizeArray.sortBy<int, int>(new Simulation.AlapSortKey(topologicalOrder), schedule.topoSortedAlapActivityIds);
           break;
         case SyntheticEvent.CalendarEdited calendarEdited:
           CalendarEditedEvent calendarEdit = calendarEdited.item;
