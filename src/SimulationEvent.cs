@@ -256,7 +256,6 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
     /// </summary>
     public int CompareTo(Simulation.DurationConsumptionInterval obj) {
         int num1;
-        System.Collections.IComparer comp = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
         int num2 = this._start;
         int num3 = obj._start;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
@@ -266,7 +265,6 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
         if (num1 > 0) {
           return num1;
         }
-        comp = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
         num3 = this._finish;
         int num4 = obj._finish;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
@@ -447,7 +445,6 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
     }
     public int CompareTo(Simulation.OutOfSequenceDurationConsumptionInstant obj) {
         int num1;
-        System.Collections.IComparer comp = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
         int num2 = this._instant;
         int num3 = obj._instant;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
@@ -457,7 +454,6 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
         if (num1 > 0) {
           return num1;
         }
-        comp = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
         num3 = this._activity;
         int num4 = obj._activity;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
@@ -467,7 +463,6 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
         if (num2 > 0) {
           return num2;
         }
-        comp = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
         short num5 = this._progressAmount;
         short num6 = obj._progressAmount;
         // The shorts are compared directly and mapped to -1, 0 or 1, so no subtraction can
