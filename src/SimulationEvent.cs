@@ -722,33 +722,13 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
 
     /// <summary>
     /// Folds lastEventIdx, firstEventIdx and paths in that order, the same mixing as the other
-    /// types written out step by step. Equal values always hash alike.
+    /// types. Equal values always hash alike.
     /// </summary>
     public int GetHashCode(System.Collections.IEqualityComparer comp) {
         int num = 0;
-        int x1 = -1640531527;
-        Microsoft.FSharp.Core.FSharpValueOption<int> fsharpValueOption1 = this._lastEventIdx;
-        int y1 = fsharpValueOption1.GetHashCode(comp);
-        int num1 = x1 + y1;
-        int y2 = num << 6;
-        int num2 = num >> 2;
-        int x2 = y2 + num2;
-        num = num1 + x2;
-        int x3 = -1640531527;
-        fsharpValueOption1 = this._firstEventIdx;
-        int y3 = fsharpValueOption1.GetHashCode(comp);
-        int num3 = x3 + y3;
-        int y4 = num << 6;
-        int num4 = num >> 2;
-        int x4 = y4 + num4;
-        num = num3 + x4;
-        int num5 = -1640531527;
-        int y5 = this._paths;
-        int num6 = num << 6;
-        int num7 = num >> 2;
-        int num8 = num6 + num7;
-        int x5 = y5 + num8;
-        num = num5 + x5;
+        num = -1640531527 + (this._lastEventIdx.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (this._firstEventIdx.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (this._paths + ((num << 6) + (num >> 2)));
         return num;
     }
 
