@@ -166,13 +166,12 @@ public static partial class Simulation
         }
         // Case where an activity stalls
         // An activity stall has no impact on the forward and backward scheduling passes, so no consequent scheduling action is required here.
-        foreach (var t in startingActivities)
+        foreach (var idx in startingActivities)
         {
-            var idx = t;
             var actDaysBeforeStall = diff.stallSettings.actDaysBeforeStall.rawArrayUnsafe[idx];
             // Clamped at zero, so an activity with fewer remaining days than its stall allowance
             // is at the stall point straight away.
-            actMinRemainingBeforeStall.Add(idx, Math.Max(0, scheduleInputs.activities.rawArrayUnsafe[t].remainingDuration - actDaysBeforeStall));
+            actMinRemainingBeforeStall.Add(idx, Math.Max(0, scheduleInputs.activities.rawArrayUnsafe[idx].remainingDuration - actDaysBeforeStall));
         }
         foreach (var t in finishingActivities)
         {
