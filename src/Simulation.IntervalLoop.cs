@@ -15,7 +15,7 @@ namespace Da
         /// caller-owned scratch or output state that is cleared or appended here, so their contents
         /// carry across passes and calls.
         /// </summary>
-        internal static void ejh(CancellationToken token, FSharpFunc<double, Unit> reportFraction, Simulation.SimulationParameters parameters, Customization.CustomizedDiff diff, List<Simulation.SimulationEvent> events, int periodStart, int periodFinish, double periodInvLength, int baseDateDayOffset, int periodReportingUnit, 
+        internal static void simulateIntervals(CancellationToken token, FSharpFunc<double, Unit> reportFraction, Simulation.SimulationParameters parameters, Customization.CustomizedDiff diff, List<Simulation.SimulationEvent> events, int periodStart, int periodFinish, double periodInvLength, int baseDateDayOffset, int periodReportingUnit, 
             Primavera.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs, Primavera.Scheduling.ScheduleCalculationBuffers engineBuffers, Primavera.Scheduling.ForwardPassOutput forwardPassOutput, int[] activitiesToRemove, List<ActivityStartedEvent> syntheticActualStarts, 
             List<ActivityFinishedEvent> syntheticActualFinishes, Queue<ActivityStartedEvent> upcomingActualStarts, Queue<ActivityFinishedEvent> upcomingActualFinishes, Dictionary<int, int> actMinRemainingBeforeStall, TypedIndexArray<int> workingMinInIntervalByCalId, Dictionary<int, int> actDailyOutOfSequenceProgress, 
             TypedIndexArray<bool> actWasEligibleForFinishImpulse, TypedIndexArray<bool> actIsBeingPushed, TypedIndexArray<Primavera.Scheduling.Engine.ActShiftingStatus> actIsShifting, HashSet<int> pseudoShiftingALAPActs, Primavera.Scheduling.Engine.ImpulseData impulseData, 
@@ -60,37 +60,37 @@ namespace Da
                 var targetFinish = getTargetFinish.Invoke(forwardPassOutput);
 
                 // 3. Check whether the driving paths have changed.
-                var drivingPathsChanged_1 = !areDrivingPathsEquivalent(
+                var drivingPathsChangedByFinishImpulse = !areDrivingPathsEquivalent(
                     backwardPassOutputA.contents,
                     backwardPassOutputB.contents,
                     scheduleInputs);
                 // A changed set of driving paths closes the current driving-paths interval at the
                 // last recorded event and opens a new one at the next event index.
-                if (drivingPathsChanged_1)
+                if (drivingPathsChangedByFinishImpulse)
                 {
-                    var drivingPaths_4 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                    var _requiredMatch = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_4, scheduleInputs);
-                    int drivingPathsId_;
+                    var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                    var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                    int pathsId;
                     // An equivalent set seen earlier reuses its id, so each distinct set of
                     // driving paths is stored only once in drivingPaths.
-                    if (_requiredMatch.IsSome)
+                    if (cachedPathsId.IsSome)
                     {
-                        drivingPathsId_ = _requiredMatch.Value;
+                        pathsId = cachedPathsId.Value;
                     }
                     else
                     {
                         // New ids are list positions: with three stored sets the new one gets id 3
                         // and is appended at index 3.
-                        drivingPathsId_ = drivingPaths.Count * 1;
-                        drivingPaths.Add(drivingPaths_4);
+                        pathsId = drivingPaths.Count;
+                        drivingPaths.Add(newDrivingPaths);
                     }
 
                     // The closing interval ends at events.Count - 1, the last event already
                     // recorded, and the new one begins at events.Count, the index of the next
                     // event to be added.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
-                    currDrivingPaths.contents = drivingPathsId_;
-                    currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
+                    currDrivingPaths.contents = pathsId;
+                    currDrivingPathsFirstEvtIdx.contents = events.Count;
                 }
 
                 // 4. Check for, and generate, a finish jump event.
@@ -105,13 +105,11 @@ namespace Da
 
                     // Uses the early starts copied before the impulse, because scheduleWithImpulse
                     // overwrites the ones in forwardPassOutput.
-                    for (int idx = 0; idx < actRemStartsCopy.Length; idx += 1)
+                    for (int actIdx = 0; actIdx < actRemStartsCopy.Length; actIdx += 1)
                     {
-                        var actIdx = idx * 1;
-
                         // Only activities whose early start equals the start of this interval and
                         // that were marked eligible for the finish impulse are examined.
-                        if ((actRemStartsCopy[idx] == intervalStart) && actWasEligibleForFinishImpulse.rawArrayUnsafe[actIdx])
+                        if ((actRemStartsCopy[actIdx] == intervalStart) && actWasEligibleForFinishImpulse.rawArrayUnsafe[actIdx])
                         {
                             var activity = activities.rawArrayUnsafe[actIdx];
 
@@ -182,14 +180,14 @@ namespace Da
                     {
                         // The event is instantaneous (start equals finish) and carries the growth
                         // of the target finish as its delta.
-                        events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, targetFinish - currTargetFinish.contents, Simulation.SimulationEventDetail.NewFinishJumps(finishJumps.ToArray())));
+                        events.Add(new SimulationEvent(events.Count, intervalStart, intervalStart, targetFinish - currTargetFinish.contents, Simulation.SimulationEventDetail.NewFinishJumps(finishJumps.ToArray())));
                     }
                 }
-                else if (drivingPathsChanged_1) // no finish change but the driving paths did change - record that
+                else if (drivingPathsChangedByFinishImpulse) // no finish change but the driving paths did change - record that
                 {
                     // A zero-delta event with no jumps still marks the place where the driving
                     // paths changed.
-                    events.Add(new SimulationEvent(events.Count * 1, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(System.Array.Empty<Simulation.FinishJump>())));
+                    events.Add(new SimulationEvent(events.Count, intervalStart, intervalStart, 0, Simulation.SimulationEventDetail.NewFinishJumps(System.Array.Empty<Simulation.FinishJump>())));
                 }
 
                 // 5. Swap the backward pass buffers.
@@ -197,9 +195,9 @@ namespace Da
                 {
                     // Swapping the references makes the newest backward pass the "A" result, so
                     // the next recalculation writes into the older buffer.
-                    var swap_1 = topBuffer.contents;
+                    var previousTop = topBuffer.contents;
                     topBuffer.contents = bottBuffer.contents;
-                    bottBuffer.contents = swap_1;
+                    bottBuffer.contents = previousTop;
                     return true;
                 }
                 // The return value is ignored; the call only swaps the buffers.
@@ -217,14 +215,12 @@ namespace Da
                 // boundary".
                 nextFutureRemStart.contents = Int32.MaxValue;
 
-                var activities_1 = scheduleInputs.activities;
                 var lastActIdx = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe.Length - 1;
-                for (int idx = 0; idx <= lastActIdx; idx += 1)
+                for (int actIdx = 0; actIdx <= lastActIdx; actIdx += 1)
                 {
-                    var actIdx = idx * 1;
-                    var activity_2 = activities_1.rawArrayUnsafe[actIdx];
+                    var activity = scheduleInputs.activities.rawArrayUnsafe[actIdx];
 
-                    if ((activity_2.exists_activityConstraint & Int32.MinValue) != 0)
+                    if ((activity.exists_activityConstraint & Int32.MinValue) != 0)
                     {
                         var remStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actIdx];
 
@@ -237,19 +233,19 @@ namespace Da
                             // before a stall.
                             if (actIsBeingPushed.rawArrayUnsafe[actIdx])
                             {
-                                if (((activity_2.actualStart < Int32.MaxValue) && (activity_2.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
+                                if (((activity.actualStart < Int32.MaxValue) && (activity.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
                                 {
                                     outOfSequenceExecutingActivities.Add(actIdx);
                                 }
                             }
-                            else if (activity_2.actualStart >= Int32.MaxValue)
+                            else if (activity.actualStart >= Int32.MaxValue)
                             {
                                 // Not started yet, although its early start is now, so its start
                                 // is being held back.
                                 postponingActivities.Add(actIdx);
                                 activeActivities.Add(actIdx);
                             }
-                            else if (activity_2.actualFinish >= Int32.MaxValue)
+                            else if (activity.actualFinish >= Int32.MaxValue)
                             {
                                 // Started but not finished: a stalled activity has no minutes left
                                 // before the stall, otherwise it keeps consuming duration.
@@ -269,7 +265,7 @@ namespace Da
                         {
                             // An activity that started but whose remaining start is later than now
                             // can still progress out of sequence while it has minutes left.
-                            if (((activity_2.actualStart < Int32.MaxValue) && (activity_2.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
+                            if (((activity.actualStart < Int32.MaxValue) && (activity.actualFinish >= Int32.MaxValue)) && (actMinRemainingBeforeStall[actIdx] > 0))
                             {
                                 outOfSequenceExecutingActivities.Add(actIdx); 
                             }
@@ -288,20 +284,20 @@ namespace Da
                 }
 
                 // 6.1. Find the candidate dates for the end of the current interval.
-                var minUntilNextPotentialIsShiftingChange_1 = impulseData.minUntilNextPotentialIsShiftingChange;
+                var minUntilNextPotentialIsShiftingChange = impulseData.minUntilNextPotentialIsShiftingChange;
                 // Each "minutes until" value from the impulse is turned into an absolute date;
                 // Int32.MaxValue stays as "none" so the addition cannot overflow.
                 int nextPotentialIsShiftingChange;
-                if (minUntilNextPotentialIsShiftingChange_1 == Int32.MaxValue) { nextPotentialIsShiftingChange=Int32.MaxValue; }
-                else { nextPotentialIsShiftingChange=intervalStart + minUntilNextPotentialIsShiftingChange_1; }
-                var minUntilNextStartJump_1 = impulseData.minUntilNextStartJump;
+                if (minUntilNextPotentialIsShiftingChange == Int32.MaxValue) { nextPotentialIsShiftingChange=Int32.MaxValue; }
+                else { nextPotentialIsShiftingChange=intervalStart + minUntilNextPotentialIsShiftingChange; }
+                var minUntilNextStartJump = impulseData.minUntilNextStartJump;
                 int nextStartJumpDate;
-                if (minUntilNextStartJump_1 == Int32.MaxValue) { nextStartJumpDate=Int32.MaxValue; }
-                else { nextStartJumpDate=intervalStart + minUntilNextStartJump_1; }
-                var minUntilNextFinishJump_1 = impulseData.minUntilNextFinishJump;
+                if (minUntilNextStartJump == Int32.MaxValue) { nextStartJumpDate=Int32.MaxValue; }
+                else { nextStartJumpDate=intervalStart + minUntilNextStartJump; }
+                var minUntilNextFinishJump = impulseData.minUntilNextFinishJump;
                 int nextFinishJumpDate;
-                if (minUntilNextFinishJump_1 == Int32.MaxValue) { nextFinishJumpDate=Int32.MaxValue; }
-                else { nextFinishJumpDate=intervalStart + minUntilNextFinishJump_1; }
+                if (minUntilNextFinishJump == Int32.MaxValue) { nextFinishJumpDate=Int32.MaxValue; }
+                else { nextFinishJumpDate=intervalStart + minUntilNextFinishJump; }
                 int nextActualStartDate;
                 // The queues are read as if sorted by EstimatedDate, so the front entry gives the
                 // earliest date.
@@ -333,12 +329,11 @@ namespace Da
                 isCriticalShiftingActivity.contents = false;
                 var startTotalFloats = backwardPassOutputA.contents.actStartTotalFloats;
                 var finishTotalFloats = backwardPassOutputA.contents.actFinishTotalFloats;
-                var scanIdx = 0;
+                var scannedIdx = 0;
                 var keepScanning = true;
                 // Stops at the first critical shifting activity; only the flag is needed.
-                while (scanIdx < actIsShifting.rawArrayUnsafe.Length && keepScanning)
+                while (scannedIdx < actIsShifting.rawArrayUnsafe.Length && keepScanning)
                 {
-                    var scannedIdx = scanIdx * 1;
                     var scannedActivity = scheduleInputs.activities.rawArrayUnsafe[scannedIdx];
                     bool isCritical;
                     // A finish with no float is critical while the activity is unfinished;
@@ -353,7 +348,7 @@ namespace Da
                         keepScanning = false;
                     }
 
-                    scanIdx = scanIdx + 1;
+                    scannedIdx = scannedIdx + 1;
                 }
 
                 // 6.3. Find the moment when a postponing or stalling activity crosses the near-critical threshold.
@@ -361,18 +356,18 @@ namespace Da
                 // While a critical activity is shifting, this boundary is not used.
                 if (isCriticalShiftingActivity.contents) { nextCriticalPathShiftDate=Int32.MaxValue; }
                 else {
-                    var pt_minUntilMoment_2 = Int32.MaxValue;
+                    var minUntilThresholdCrossing = Int32.MaxValue;
                     foreach (int idx in postponingActivities)
                     {
-                        var w1 = backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx];
-                        var w2 = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
-                        var minimumTotalFloat_1 = (w1 < w2 ? w1 : w2);
+                        var startTotalFloat = backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx];
+                        var finishTotalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
+                        var minimumTotalFloat = (startTotalFloat < finishTotalFloat ? startTotalFloat : finishTotalFloat);
                         int totalFloatMinusThreshold;
                         // Minutes until the float falls to the near-critical threshold nearCriticalThreshold. For
                         // example, float 600 with nearCriticalThreshold 480 gives 120. Float at or below nearCriticalThreshold is used
                         // as it is.
-                        if (minimumTotalFloat_1 > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = minimumTotalFloat_1 - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = minimumTotalFloat_1;}
-                        pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
+                        if (minimumTotalFloat > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = minimumTotalFloat - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = minimumTotalFloat;}
+                        minUntilThresholdCrossing = (minUntilThresholdCrossing < totalFloatMinusThreshold ? minUntilThresholdCrossing : totalFloatMinusThreshold);
                     }
 
                     foreach (int idx in stallingActivities)
@@ -380,14 +375,14 @@ namespace Da
                         var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
                         int totalFloatMinusThreshold;
                         if (totalFloat > parameters.nearCriticalThreshold) {totalFloatMinusThreshold = totalFloat - parameters.nearCriticalThreshold;} else {totalFloatMinusThreshold = totalFloat;}
-                        pt_minUntilMoment_2 = (pt_minUntilMoment_2 < totalFloatMinusThreshold ? pt_minUntilMoment_2 : totalFloatMinusThreshold);
+                        minUntilThresholdCrossing = (minUntilThresholdCrossing < totalFloatMinusThreshold ? minUntilThresholdCrossing : totalFloatMinusThreshold);
                     }
 
-                    var t = intervalStart + pt_minUntilMoment_2;
+                    var thresholdDate = intervalStart + minUntilThresholdCrossing;
                     // A sum at or before the interval start (float 0 or less, or a negative sum
                     // read as overflow, for example float near Int32.MaxValue) could never be
                     // left and means no boundary.
-                    if (t <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = t;}
+                    if (thresholdDate <= intervalStart) {nextCriticalPathShiftDate = Int32.MaxValue;} else {nextCriticalPathShiftDate = thresholdDate;}
                 }
                 int nextDayBoundaryDate;
                 // Next midnight in minutes from the base date, shifted by baseDateDayOffset. For
@@ -412,25 +407,25 @@ namespace Da
                     var lastCalIdx = scheduleInputs.calendars.rawArrayUnsafe.Length - 1;
                     for (int calIdx = 0; calIdx <= lastCalIdx; calIdx += 1)
                     {
-                        workingMinInIntervalByCalId.rawArrayUnsafe[calIdx * 1] = scheduleInputs.calendars.rawArrayUnsafe[calIdx * 1].GetWorkingMinutesBetween(intervalStart, nextBoundary);
+                        workingMinInIntervalByCalId.rawArrayUnsafe[calIdx] = scheduleInputs.calendars.rawArrayUnsafe[calIdx].GetWorkingMinutesBetween(intervalStart, nextBoundary);
                     }
 
                     foreach (int idx in normallyExecutingActivities)
                     {
-                        var activity_9 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
-                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity_9.calendarId];
+                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity.calendarId];
                         var minRemaining = actMinRemainingBeforeStall[idx];
                         // Consumption is capped by the minutes left before a stall, so
                         // actMinRemainingBeforeStall never goes below zero.
                         var consumedTime = (workingMin < minRemaining ? workingMin : minRemaining);
 
                         actMinRemainingBeforeStall[idx] = minRemaining - consumedTime;
-                        var newRemainingDuration = activity_9.remainingDuration - consumedTime;
-                        activity_9.remainingDuration = newRemainingDuration;
+                        var newRemainingDuration = activity.remainingDuration - consumedTime;
+                        activity.remainingDuration = newRemainingDuration;
                         if (newRemainingDuration == 0)
                         {
-                            var calendar = scheduleInputs.calendars.rawArrayUnsafe[activity_9.calendarId];
+                            var calendar = scheduleInputs.calendars.rawArrayUnsafe[activity.calendarId];
 
                             // When the activity runs out right at a boundary with no nonworking
                             // time ahead, it triggers a start impulse at nextBoundary.
@@ -444,9 +439,9 @@ namespace Da
 
                     foreach (int idx in outOfSequenceExecutingActivities)
                     {
-                        var activity_9 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
-                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity_9.calendarId];
+                        var workingMin = workingMinInIntervalByCalId.rawArrayUnsafe[activity.calendarId];
                         var minRemaining = actMinRemainingBeforeStall[idx];
                         var consumedTime = (workingMin < minRemaining ? workingMin : minRemaining);
 
@@ -508,54 +503,54 @@ namespace Da
 
                 // Criticality uses the smaller of the start and finish floats. Float at or below zero is
                 // critical, float up to nearCriticalThreshold is near-critical, and anything more is non-critical.
-                foreach (int idx_11 in postponingActivities)
+                foreach (int idx in postponingActivities)
                 {
-                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_11], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_11]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_11, Simulation.IntervalStatus.Postponing, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx]);
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Postponing, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
-                foreach (int idx_13 in stallingActivities)
+                foreach (int idx in stallingActivities)
                 {
-                    var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_13];
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_13, Simulation.IntervalStatus.Stalling, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx];
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Stalling, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
 
-                foreach (int idx_15 in normallyExecutingActivities)
+                foreach (int idx in normallyExecutingActivities)
                 {
-                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx_15], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx_15]);
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_15, Simulation.IntervalStatus.Normal, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
+                    var totalFloat = Math.Min(backwardPassOutputA.contents.actStartTotalFloats.rawArrayUnsafe[idx], backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[idx]);
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.Normal, totalFloat <= 0 ? Simulation.Criticality.Critical : (totalFloat <= parameters.nearCriticalThreshold ? Simulation.Criticality.NearCritical : Simulation.Criticality.NonCritical)));
                 }
-                foreach (int idx_17 in outOfSequenceExecutingActivities)
+                foreach (int idx in outOfSequenceExecutingActivities)
                 {
                     // Out-of-sequence activities are always reported as non-critical.
-                    activityIntervals.Add(new Simulation.ActivityInterval(idx_17, Simulation.IntervalStatus.ExecutingOutOfSequence, Simulation.Criticality.NonCritical));
+                    activityIntervals.Add(new Simulation.ActivityInterval(idx, Simulation.IntervalStatus.ExecutingOutOfSequence, Simulation.Criticality.NonCritical));
                 }
 
-                var event_5 = new SimulationEvent(events.Count * 1, intervalStart, nextBoundary, delta, Simulation.SimulationEventDetail.NewInterval(activityIntervals.ToArray()));
+                var intervalEvent = new SimulationEvent(events.Count, intervalStart, nextBoundary, delta, Simulation.SimulationEventDetail.NewInterval(activityIntervals.ToArray()));
 
-                events.Add(event_5);
+                events.Add(intervalEvent);
 
-                var drivingPathsChanged_1_1 = !areDrivingPathsEquivalent(
+                var drivingPathsChangedOverInterval = !areDrivingPathsEquivalent(
                     backwardPassOutputA.contents,
                     backwardPassOutputB.contents,
                     scheduleInputs);
-                if (drivingPathsChanged_1_1)
+                if (drivingPathsChangedOverInterval)
                 {
-                    var drivingPaths_5 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                    var _requiredMatch_1 = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_5, scheduleInputs);
-                    int drivingPathsId_2_1;
-                    if (_requiredMatch_1.IsSome) { drivingPathsId_2_1 = _requiredMatch_1.Value; }
+                    var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                    var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                    int pathsId;
+                    if (cachedPathsId.IsSome) { pathsId = cachedPathsId.Value; }
                     else
                     {
-                        drivingPathsId_2_1 = drivingPaths.Count * 1;
-                        drivingPaths.Add(drivingPaths_5);
+                        pathsId = drivingPaths.Count;
+                        drivingPaths.Add(newDrivingPaths);
                     }
 
                     // The driving paths end at the event just before this interval event, and the
                     // new set starts with it; idx is read as the event's index.
-                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, event_5.idx - 1));
-                    currDrivingPaths.contents = drivingPathsId_2_1;
-                    currDrivingPathsFirstEvtIdx.contents = event_5.idx;
+                    drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, intervalEvent.idx - 1));
+                    currDrivingPaths.contents = pathsId;
+                    currDrivingPathsFirstEvtIdx.contents = intervalEvent.idx;
                 }
 
                 // 10. Swap the backward pass buffers.
@@ -569,9 +564,9 @@ namespace Da
                 {
                     // Takes every queued actual start dated exactly at this boundary; entries
                     // further ahead stay for later intervals.
-                    var while_20 = true;
+                    var moreStartsDue = true;
 
-                    while (while_20)
+                    while (moreStartsDue)
                     {
                         if (upcomingActualStarts.Count > 0 && upcomingActualStarts.Peek().EstimatedDate == nextBoundary)
                         {
@@ -579,14 +574,14 @@ namespace Da
                         }
                         else
                         {
-                            while_20 = false;
+                            moreStartsDue = false;
                         }
                     }
                 }
                 {
-                    var while_21 = true;
+                    var moreFinishesDue = true;
 
-                    while (while_21)
+                    while (moreFinishesDue)
                     {
                         if (upcomingActualFinishes.Count > 0 && upcomingActualFinishes.Peek().EstimatedDate == nextBoundary)
                         {
@@ -594,7 +589,7 @@ namespace Da
                         }
                         else
                         {
-                            while_21 = false;
+                            moreFinishesDue = false;
                         }
                     }
                 }
@@ -607,18 +602,18 @@ namespace Da
                     while (enumerator.MoveNext())
                     {
                         var idx = enumerator.Current;
-                        var activity_17 = scheduleInputs.activities.rawArrayUnsafe[idx];
+                        var activity = scheduleInputs.activities.rawArrayUnsafe[idx];
 
                         // Activities in activitiesToRemove get a synthetic actual start or finish
                         // when their early date falls on this boundary and no actual date exists
                         // yet.
-                        if (activity_17.actualStart >= Int32.MaxValue && (forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[idx] == nextBoundary))
+                        if (activity.actualStart >= Int32.MaxValue && (forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[idx] == nextBoundary))
                         {
                             startingActivities.Add(idx);
                             syntheticActualStarts.Add(new ActivityStartedEvent(idx, nextBoundary));
                         }
 
-                        if (activity_17.actualFinish >= Int32.MaxValue && (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[idx] == nextBoundary))
+                        if (activity.actualFinish >= Int32.MaxValue && (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[idx] == nextBoundary))
                         {
                             finishingActivities.Add(idx);
                             syntheticActualFinishes.Add(new ActivityFinishedEvent(idx, nextBoundary));
@@ -644,15 +639,15 @@ namespace Da
                             if (forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[i] == nextBoundary)
                             {
                                 activitiesIgnoringStartJump.Add(i);
-                                var activity_25 = scheduleInputs.activities.rawArrayUnsafe[i];
+                                var activity = scheduleInputs.activities.rawArrayUnsafe[i];
                                 // Keeps an existing actual start and only fills it in when none is
                                 // set.
-                                if (activity_25.actualStart >= Int32.MaxValue) {activity_25.actualStart = nextBoundary;}
-                                activity_25.actualFinish = nextBoundary;
-                                activity_25.remainingDuration = 0;
+                                if (activity.actualStart >= Int32.MaxValue) {activity.actualStart = nextBoundary;}
+                                activity.actualFinish = nextBoundary;
+                                activity.remainingDuration = 0;
                                 // Mask 223 clears bit 32 of the flag byte and keeps the other
                                 // bits.
-                                activity_25.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)(activity_25.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 223);
+                                activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes = (byte)(activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 223);
                             }
                         }
                     }
@@ -665,7 +660,7 @@ namespace Da
                         backwardPassOutputB.contents);
 
                     updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
-                    var targetFinish_1 = getTargetFinish.Invoke(forwardPassOutput);
+                    var targetFinishAfterStartImpulse = getTargetFinish.Invoke(forwardPassOutput);
                     var drivingPathsChanged = !areDrivingPathsEquivalent(
                         backwardPassOutputA.contents,
                         backwardPassOutputB.contents,
@@ -673,25 +668,25 @@ namespace Da
 
                     if (drivingPathsChanged)
                     {
-                        var drivingPaths_6 = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
-                        var _requiredMatch_2 = tryGetCachedDrivingPathsId(drivingPaths, drivingPaths_6, scheduleInputs);
-                        int drivingPathsId_3_1;
-                        if (_requiredMatch_2.IsSome)
+                        var newDrivingPaths = getDrivingPaths(scheduleInputs, backwardPassOutputB.contents);
+                        var cachedPathsId = tryGetCachedDrivingPathsId(drivingPaths, newDrivingPaths, scheduleInputs);
+                        int pathsId;
+                        if (cachedPathsId.IsSome)
                         {
-                            drivingPathsId_3_1 = _requiredMatch_2.Value;
+                            pathsId = cachedPathsId.Value;
                         }
                         else
                         {
-                            drivingPathsId_3_1 = drivingPaths.Count * 1;
-                            drivingPaths.Add(drivingPaths_6);
+                            pathsId = drivingPaths.Count;
+                            drivingPaths.Add(newDrivingPaths);
                         }
 
-                        drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, (events.Count - 1) * 1));
-                        currDrivingPaths.contents = drivingPathsId_3_1;
-                        currDrivingPathsFirstEvtIdx.contents = events.Count * 1;
+                        drivingPathsSequence.Add(createDrivingPathsInterval(currDrivingPaths.contents, currDrivingPathsFirstEvtIdx.contents, events.Count - 1));
+                        currDrivingPaths.contents = pathsId;
+                        currDrivingPathsFirstEvtIdx.contents = events.Count;
                     }
 
-                    if (targetFinish_1 > currTargetFinish.contents)
+                    if (targetFinishAfterStartImpulse > currTargetFinish.contents)
                     {
                         startJumps.Clear();
                         foreach (int idx in postponingActivities)
@@ -731,11 +726,11 @@ namespace Da
 
                         foreach (int activityPathIndex in executingActivitiesWithFinishJump)
                         {
-                            var activity_44 = scheduleInputs.activities.rawArrayUnsafe[activityPathIndex];
+                            var activity = scheduleInputs.activities.rawArrayUnsafe[activityPathIndex];
 
                             // Only activities that really reached zero remaining duration are
                             // reported.
-                            if (activity_44.remainingDuration == 0)
+                            if (activity.remainingDuration == 0)
                             {
                                 var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[activityPathIndex];
 
@@ -754,18 +749,18 @@ namespace Da
                         // create a start jump simulation event if it resulted in any jumps
                         if (startJumps.Count > 0)
                         {
-                            events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, targetFinish_1 - currTargetFinish.contents, Simulation.SimulationEventDetail.NewStartJumps(startJumps.ToArray())));
+                            events.Add(new SimulationEvent(events.Count, nextBoundary, nextBoundary, targetFinishAfterStartImpulse - currTargetFinish.contents, Simulation.SimulationEventDetail.NewStartJumps(startJumps.ToArray())));
                         }
                     }
                     else if (drivingPathsChanged) // no start change but the driving paths did change - record that
                     {
-                        events.Add(new SimulationEvent(events.Count * 1, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(System.Array.Empty<Simulation.StartJump>())));
+                        events.Add(new SimulationEvent(events.Count, nextBoundary, nextBoundary, 0, Simulation.SimulationEventDetail.NewStartJumps(System.Array.Empty<Simulation.StartJump>())));
                     }
 
                     // Swap the backward pass buffers.
                     swap(backwardPassOutputA, backwardPassOutputB);
 
-                    currTargetFinish.contents = targetFinish_1;
+                    currTargetFinish.contents = targetFinishAfterStartImpulse;
                 }
 
                 // processIntervalFinish is told whether this boundary closes a day or the period, which matters for

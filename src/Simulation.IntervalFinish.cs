@@ -122,7 +122,7 @@ public static partial class Simulation
             {
                 // The event's delay is newTargetFinish minus the previous target; a negative value
                 // means the finish was pulled in, e.g. 480 to 420 gives -60.
-                var newSimEv = new SimulationEvent(events.Count * 1, intervalFinish, intervalFinish, newTargetFinish - currTargetFinish.contents,
+                var newSimEv = new SimulationEvent(events.Count, intervalFinish, intervalFinish, newTargetFinish - currTargetFinish.contents,
                     SimulationEventDetail.NewRecovery(new RecoveryDetails(oosProgresses.Count == 0 ? Array.Empty<OutOfSequenceActivityProgress>() : oosProgresses.ToArray(), earlyActuals.Count == 0 ? Array.Empty<EarlyActual>() : earlyActuals.ToArray())));
                 events.Add(newSimEv);
 
@@ -144,7 +144,7 @@ public static partial class Simulation
                         idx = cachedIdx2.Value;
                     else
                     {
-                        idx = drivingPaths.Count * 1;
+                        idx = drivingPaths.Count;
                         drivingPaths.Add(paths);
                     }
 
@@ -166,13 +166,12 @@ public static partial class Simulation
         }
         // Case where an activity stalls
         // An activity stall has no impact on the forward and backward scheduling passes, so no consequent scheduling action is required here.
-        foreach (var t in startingActivities)
+        foreach (var idx in startingActivities)
         {
-            var idx = t;
             var actDaysBeforeStall = diff.stallSettings.actDaysBeforeStall.rawArrayUnsafe[idx];
             // Clamped at zero, so an activity with fewer remaining days than its stall allowance
             // is at the stall point straight away.
-            actMinRemainingBeforeStall.Add(idx, Math.Max(0, scheduleInputs.activities.rawArrayUnsafe[t].remainingDuration - actDaysBeforeStall));
+            actMinRemainingBeforeStall.Add(idx, Math.Max(0, scheduleInputs.activities.rawArrayUnsafe[idx].remainingDuration - actDaysBeforeStall));
         }
         foreach (var t in finishingActivities)
         {

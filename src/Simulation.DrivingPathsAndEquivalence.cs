@@ -10,24 +10,23 @@ namespace Da {
 public static partial class Simulation {
 
 /// Indices of the activities whose start or finish is weakly critical and
-/// whose activity constraint flag is set.
+/// whose exists flag is set.
 public static int[] getDrivingPaths<a>(
   ScheduleInputs<a> schedule, BackwardPassOutput backwardPass)
 {
   var actStartIsWeaklyCriticalArr = backwardPass.actStartIsWeaklyCritical;
   var actFinishIsWeaklyCriticalArr = backwardPass.actFinishIsWeaklyCritical;
   var actInputs = schedule.activities;
-  const int ActivityConstraintBitmask = int.MinValue;
+  const int ExistsBit = int.MinValue;
   var list = new List<int>();
   // The result is in ascending index order, which the cache comparisons rely on.
-  for (int i = 0; i < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; i++)
+  for (int j = 0; j < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; j++)
   {
-    int j = i * 1;
     bool weaklyCritical;
     if (actStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || actFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) {
       var actInput = actInputs.rawArrayUnsafe[j];
       // int.MinValue is the sign bit alone, so this tests only the top bit of the flag field.
-      weaklyCritical = (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
+      weaklyCritical = (actInput.exists_activityConstraint & ExistsBit) != 0;
     } else weaklyCritical = false;
     if (weaklyCritical) list.Add(j);
   }
@@ -112,7 +111,7 @@ public static FSharpValueOption<int> tryGetCachedDrivingPathsId<a>(
 
 /// `true` if both backward passes mark the same activities as weakly critical,
 /// except for activities that were weakly critical before and are now
-/// completed, or whose activity constraint flag is not set.
+/// completed, or whose exists flag is not set.
 public static bool areDrivingPathsEquivalent<a>(
   BackwardPassOutput prevBackwardPass,
   BackwardPassOutput currBackwardPass,
@@ -123,12 +122,11 @@ public static bool areDrivingPathsEquivalent<a>(
   var currActStartIsWeaklyCriticalArr = currBackwardPass.actStartIsWeaklyCritical;
   var currActFinishIsWeaklyCriticalArr = currBackwardPass.actFinishIsWeaklyCritical;
   var actInputs = currInputs.activities;
-  const int ActivityConstraintBitmask = int.MinValue;
+  const int ExistsBit = int.MinValue;
   bool equiv = true;
-  int i = 0;
-  while (i < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
+  int j = 0;
+  while (j < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
   {
-    int j = i * 1;
     bool prevCritical = prevActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || prevActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j];
     bool currCritical = currActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || currActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j];
     if (prevCritical != currCritical)
@@ -143,14 +141,14 @@ public static bool areDrivingPathsEquivalent<a>(
       }
       else
       {
-        // A change is ignored when the activity's constraint flag is not set, matching the filter
+        // A change is ignored when the activity's exists flag is not set, matching the filter
         // in `getDrivingPaths`.
-        bool constrained = (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
-        // Return false if TF (including FF) flags are different and activity is constrained.
-        equiv = !constrained;
+        bool exists = (actInput.exists_activityConstraint & ExistsBit) != 0;
+        // Return false if TF (including FF) flags are different and the activity exists.
+        equiv = !exists;
       }
     }
-    i++;
+    j++;
   }
   return equiv;
 }
@@ -166,19 +164,18 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
   var currActFinishIsWeaklyCriticalArr = currBackwardPass.actFinishIsWeaklyCritical;
   var actInputs = currInputs.activities;
   bool equiv = true;
-  int i = 0;
-  while (i < currActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
+  int j = 0;
+  while (j < currActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
   {
-    int j = i * 1;
     var actInput = actInputs.rawArrayUnsafe[j];
     bool prevCritical = prevDrivingPaths.Contains(j);
-    const int ActivityConstraintBitmask = int.MinValue;
+    const int ExistsBit = int.MinValue;
     // The same filter as `getDrivingPaths` is applied, so the result compares against the index
     // set that `getDrivingPaths` produces.
     bool currCritical =
       (currActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] ||
       currActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) &&
-      (actInput.exists_activityConstraint & ActivityConstraintBitmask) != 0;
+      (actInput.exists_activityConstraint & ExistsBit) != 0;
     if (prevCritical != currCritical)
     {
       if (prevCritical && actInput.actualFinish < int.MaxValue)
@@ -188,7 +185,7 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
       }
       else equiv = false;
     }
-    i++;
+    j++;
   }
   return equiv;
 }
@@ -363,8 +360,8 @@ public static PostprocessedDrivingPathsInterval[] postprocessPathsSequence(
     // Only reached with a non-empty `sequence`; an empty one has no last element. The final
     // interval runs from the previous high to the finish of the last event, so it always closes at
     // the end of the simulation.
-    var item = sequence[sequence.Length-0-1];
-    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-0-1].finish, prevSpan));
+    var item = sequence[sequence.Length-1];
+    seq.Add(new PostprocessedDrivingPathsInterval(item.pathsId, item.lowerBoundEventId_dataDate, item.upperBoundEventId_dataDate, prevHigh, events.rawArrayUnsafe[events.rawArrayUnsafe.Length-1].finish, prevSpan));
   }
   return seq.ToArray();
 }
@@ -432,22 +429,15 @@ internal static void assignIntervalActuals(
 {
   foreach (int actId in startingActivities)
   {
-    int placeholder;
-    var old = forwardPassOutput.actRemEarlyStarts;
-    placeholder = old.rawArrayUnsafe[actId];
-    {
-      var remEarlyStart = placeholder;
-      if (remEarlyStart > intervalFinish) startingEarlyActivities.Add((actId, remEarlyStart));
-    }
+    var remEarlyStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actId];
+    if (remEarlyStart > intervalFinish) startingEarlyActivities.Add((actId, remEarlyStart));
   }
   foreach (var actId in finishingActivities)
   {
     // A finishing activity's pending out-of-sequence progress is dropped so that it will not be
     // consumed later.
-    var placeholder2 = actDailyOutOfSequenceProgress.Remove(actId);
-    int remEarlyFinish;
-    var old = forwardPassOutput.actRemEarlyFinishes;
-    remEarlyFinish = old.rawArrayUnsafe[actId];
+    actDailyOutOfSequenceProgress.Remove(actId);
+    var remEarlyFinish = forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[actId];
     if (remEarlyFinish > intervalFinish) finishingEarlyActivities.Add((actId, remEarlyFinish));
   }
 
