@@ -17,7 +17,6 @@ public static int[] getDrivingPaths<a>(
   var actStartIsWeaklyCriticalArr = backwardPass.actStartIsWeaklyCritical;
   var actFinishIsWeaklyCriticalArr = backwardPass.actFinishIsWeaklyCritical;
   var actInputs = schedule.activities;
-  const int ExistsBit = int.MinValue;
   var list = new List<int>();
   // The result is in ascending index order, which the cache comparisons rely on.
   for (int j = 0; j < actStartIsWeaklyCriticalArr.rawArrayUnsafe.Length; j++)
@@ -25,8 +24,8 @@ public static int[] getDrivingPaths<a>(
     bool weaklyCritical;
     if (actStartIsWeaklyCriticalArr.rawArrayUnsafe[j] || actFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) {
       var actInput = actInputs.rawArrayUnsafe[j];
-      // int.MinValue is the sign bit alone, so this tests only the top bit of the flag field.
-      weaklyCritical = (actInput.exists_activityConstraint & ExistsBit) != 0;
+      // ExistsBit is the sign bit alone, so this tests only the top bit of the flag field.
+      weaklyCritical = (actInput.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
     } else weaklyCritical = false;
     if (weaklyCritical) list.Add(j);
   }
@@ -122,7 +121,6 @@ public static bool areDrivingPathsEquivalent<a>(
   var currActStartIsWeaklyCriticalArr = currBackwardPass.actStartIsWeaklyCritical;
   var currActFinishIsWeaklyCriticalArr = currBackwardPass.actFinishIsWeaklyCritical;
   var actInputs = currInputs.activities;
-  const int ExistsBit = int.MinValue;
   bool equiv = true;
   int j = 0;
   while (j < prevActStartIsWeaklyCriticalArr.rawArrayUnsafe.Length && equiv)
@@ -143,7 +141,7 @@ public static bool areDrivingPathsEquivalent<a>(
       {
         // A change is ignored when the activity's exists flag is not set, matching the filter
         // in `getDrivingPaths`.
-        bool exists = (actInput.exists_activityConstraint & ExistsBit) != 0;
+        bool exists = (actInput.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
         // Return false if TF (including FF) flags are different and the activity exists.
         equiv = !exists;
       }
@@ -169,13 +167,12 @@ public static bool areDrivingPathsEquivalentAfterRevisions<a>(
   {
     var actInput = actInputs.rawArrayUnsafe[j];
     bool prevCritical = prevDrivingPaths.Contains(j);
-    const int ExistsBit = int.MinValue;
     // The same filter as `getDrivingPaths` is applied, so the result compares against the index
     // set that `getDrivingPaths` produces.
     bool currCritical =
       (currActStartIsWeaklyCriticalArr.rawArrayUnsafe[j] ||
       currActFinishIsWeaklyCriticalArr.rawArrayUnsafe[j]) &&
-      (actInput.exists_activityConstraint & ExistsBit) != 0;
+      (actInput.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
     if (prevCritical != currCritical)
     {
       if (prevCritical && actInput.actualFinish < int.MaxValue)
