@@ -67,7 +67,7 @@ namespace Da
                         new ScheduleRevisionProps(new AnnotatedSyntheticEvent.AnnotatedStructureChanged(floats), new RevisionTargetProps.StructureChange(counts), code));
                 case SyntheticEvent.CalendarEdited edited:
                     var calendar = edited.Item.calendarId;
-                    var numActivities = inputs.activities.rawArrayUnsafe.Count(a => a.calendarId == calendar && (a.exists_activityConstraint & int.MinValue) != 0);
+                    var numActivities = inputs.activities.rawArrayUnsafe.Count(a => a.calendarId == calendar && (a.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0);
                     annotated = new AnnotatedSyntheticEvent.AnnotatedCalendarEdited(new CalendarEditAnnotation(numActivities));
                     code = unified.calendars.calendarVersions.rawArrayUnsafe[edited.Item.calendarVersionId].name;
                     break;

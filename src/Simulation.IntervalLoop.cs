@@ -116,7 +116,7 @@ namespace Da
                             // The sign bit of exists_activityConstraint marks the activities this
                             // simulation tracks; all others are skipped here and in the
                             // categorising loop.
-                            if ((activity.exists_activityConstraint & Int32.MinValue) != 0)
+                            if ((activity.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0)
                             {
                                 switch (forwardPassStatuses.rawArrayUnsafe[actIdx])
                                 {
@@ -220,7 +220,7 @@ namespace Da
                 {
                     var activity = scheduleInputs.activities.rawArrayUnsafe[actIdx];
 
-                    if ((activity.exists_activityConstraint & Int32.MinValue) != 0)
+                    if ((activity.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0)
                     {
                         var remStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actIdx];
 

@@ -106,7 +106,7 @@ public static partial class Simulation
       bool isAsLateAsPossible = constraintChange.constraint.Equals((object) ActivityConstraint.AsLateAsPossible, LanguagePrimitives.GenericEqualityComparer);
       // The sign bit of exists_activityConstraint is the exists flag. It is carried over while the
       // constraint bits are replaced.
-      bool exists = (activityInput.exists_activityConstraint & int.MinValue) != 0;
+      bool exists = (activityInput.exists_activityConstraint & ScheduleInputs.ExistsBit) != 0;
       int packedConstraint = constraintChange.packedConstraint;
       byte flags = activityInput.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes;
       bool wasStartedInFuture = (flags & 8) != 0;
@@ -437,7 +437,7 @@ public static partial class Simulation
       {
         int activityId = activityTarget.Item;
         // The sign bit marks an existing activity. A nonexistent target yields 0.
-        if ((scheduleInputs.activities.rawArrayUnsafe[activityId].exists_activityConstraint & int.MinValue) != 0)
+        if ((scheduleInputs.activities.rawArrayUnsafe[activityId].exists_activityConstraint & ScheduleInputs.ExistsBit) != 0)
         {
           if (scheduleInputs.activities.rawArrayUnsafe[activityId].actualFinish >= int.MaxValue)
           {
