@@ -21,7 +21,6 @@ using OfficeOpenXml.Drawing;
 using OfficeOpenXml.Style;
 using OfficeOpenXml.Table.PivotTable;
 using Primavera;
-using Primavera.Extensions;
 namespace Da.Report.Export;
 
 public static partial class Main
