@@ -191,13 +191,13 @@ namespace Da
                 }
 
                 // 5. Swap the backward pass buffers.
-                bool swap(FSharpRef<Primavera.Scheduling.BackwardPassOutput> topBuffer, FSharpRef<Primavera.Scheduling.BackwardPassOutput> bottBuffer)
+                bool swap(FSharpRef<Primavera.Scheduling.BackwardPassOutput> topBuffer, FSharpRef<Primavera.Scheduling.BackwardPassOutput> bottomBuffer)
                 {
                     // Swapping the references makes the newest backward pass the "A" result, so
                     // the next recalculation writes into the older buffer.
                     var previousTop = topBuffer.contents;
-                    topBuffer.contents = bottBuffer.contents;
-                    bottBuffer.contents = previousTop;
+                    topBuffer.contents = bottomBuffer.contents;
+                    bottomBuffer.contents = previousTop;
                     return true;
                 }
                 // The return value is ignored; the call only swaps the buffers.
@@ -205,7 +205,7 @@ namespace Da
 
                 currTargetFinish.contents = targetFinish;
 
-                // 6. Put each constrained activity in a category for the current interval.
+                // 6. Put each existing activity in a category for the current interval.
                 normallyExecutingActivities.Clear();
                 outOfSequenceExecutingActivities.Clear();
                 postponingActivities.Clear();
@@ -724,23 +724,23 @@ namespace Da
                             }
                         }
 
-                        foreach (int activityPathIndex in executingActivitiesWithFinishJump)
+                        foreach (int activityIndex in executingActivitiesWithFinishJump)
                         {
-                            var activity = scheduleInputs.activities.rawArrayUnsafe[activityPathIndex];
+                            var activity = scheduleInputs.activities.rawArrayUnsafe[activityIndex];
 
                             // Only activities that really reached zero remaining duration are
                             // reported.
                             if (activity.remainingDuration == 0)
                             {
-                                var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[activityPathIndex];
+                                var totalFloat = backwardPassOutputA.contents.actFinishTotalFloats.rawArrayUnsafe[activityIndex];
 
-                                if (totalFloat <= 0 && !activitiesIgnoringStartJump.Contains(activityPathIndex))
+                                if (totalFloat <= 0 && !activitiesIgnoringStartJump.Contains(activityIndex))
                                 {
-                                    var isNotWeaklyCritical = !backwardPassOutputB.contents.actFinishIsWeaklyCritical.rawArrayUnsafe[activityPathIndex];
+                                    var isNotWeaklyCritical = !backwardPassOutputB.contents.actFinishIsWeaklyCritical.rawArrayUnsafe[activityIndex];
 
                                     if (!isNotWeaklyCritical)
                                     {
-                                        startJumps.Add(new Simulation.StartJump(activityPathIndex, false, isNotWeaklyCritical));
+                                        startJumps.Add(new Simulation.StartJump(activityIndex, false, isNotWeaklyCritical));
                                     }
                                 }
                             }

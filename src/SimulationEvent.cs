@@ -205,7 +205,7 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
           this._activityIds = activityIds;
     }
     
-    /// <summary>Inicio do intervalo.</summary>
+    /// <summary>Start of the interval.</summary>
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
     public int start{
       [System.Diagnostics.DebuggerNonUserCode]
@@ -215,7 +215,7 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
     }
     
     
-    /// <summary>Fim do intervalo.</summary>
+    /// <summary>End of the interval.</summary>
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
     public int finish{
       [System.Diagnostics.DebuggerNonUserCode]
@@ -416,7 +416,7 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
     }
     
     
-    /// <summary>Id Activité.</summary>
+    /// <summary>Id of the activity.</summary>
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
     public int activity{
       [System.Diagnostics.DebuggerNonUserCode]
