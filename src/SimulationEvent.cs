@@ -282,10 +282,10 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
     /// Unboxing cast: null or a boxed value of another type throws instead of returning a result.
     /// </summary>
     public int CompareTo(object obj) {
-        var tupledArg = (Simulation.DurationConsumptionInterval) obj;
+        var other = (Simulation.DurationConsumptionInterval) obj;
         int num1;
         int num2 = this._start;
-        int num3 = tupledArg._start;
+        int num3 = other._start;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -294,7 +294,7 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
           return num1;
         }
         num3 = this._finish;
-        int num4 = tupledArg._finish;
+        int num4 = other._finish;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
         if (num2 < 0) {
           return num2;
@@ -302,17 +302,17 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
         if (num2 > 0) {
           return num2;
         }
-        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int[]>(Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this._activityIds, tupledArg._activityIds);
+        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int[]>(Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this._activityIds, other._activityIds);
     }
 
     /// <summary>
     /// Same as the other overloads, except that activityIds is compared with comp.
     /// </summary>
     public int CompareTo(object obj, System.Collections.IComparer comp) {
-        var tupledArg = (Simulation.DurationConsumptionInterval) obj;
+        var other = (Simulation.DurationConsumptionInterval) obj;
         int num1;
         int num2 = this._start;
-        int num3 = tupledArg._start;
+        int num3 = other._start;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -321,7 +321,7 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
           return num1;
         }
         num3 = this._finish;
-        int num4 = tupledArg._finish;
+        int num4 = other._finish;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
         if (num2 < 0) {
           return num2;
@@ -329,7 +329,7 @@ public readonly struct DurationConsumptionInterval : System.IEquatable<Simulatio
         if (num2 > 0) {
           return num2;
         }
-        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int[]>(comp, this._activityIds, tupledArg._activityIds);
+        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int[]>(comp, this._activityIds, other._activityIds);
     }
 
 
@@ -475,10 +475,10 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
     /// Unboxing cast: null or a boxed value of another type throws.
     /// </summary>
     public int CompareTo(object obj) {
-        var tupledArg = (Simulation.OutOfSequenceDurationConsumptionInstant) obj;
+        var other = (Simulation.OutOfSequenceDurationConsumptionInstant) obj;
         int num1;
         int num2 = this._instant;
-        int num3 = tupledArg._instant;
+        int num3 = other._instant;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -487,7 +487,7 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
           return num1;
         }
         num3 = this._activity;
-        int num4 = tupledArg._activity;
+        int num4 = other._activity;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
         if (num2 < 0) {
           return num2;
@@ -496,15 +496,15 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
           return num2;
         }
         short num5 = this._progressAmount;
-        short num6 = tupledArg._progressAmount;
+        short num6 = other._progressAmount;
         return (num5 > num6 ? 1 : 0) - (num5 < num6 ? 1 : 0);
     }
 
     public int CompareTo(object obj, System.Collections.IComparer comp) {
-        var tupledArg = (Simulation.OutOfSequenceDurationConsumptionInstant) obj;
+        var other = (Simulation.OutOfSequenceDurationConsumptionInstant) obj;
         int num1;
         int num2 = this._instant;
-        int num3 = tupledArg._instant;
+        int num3 = other._instant;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -513,7 +513,7 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
           return num1;
         }
         num3 = this._activity;
-        int num4 = tupledArg._activity;
+        int num4 = other._activity;
         num2 = (num3 > num4 ? 1 : 0) - (num3 < num4 ? 1 : 0);
         if (num2 < 0) {
           return num2;
@@ -522,7 +522,7 @@ public readonly struct OutOfSequenceDurationConsumptionInstant : System.IEquatab
           return num2;
         }
         short num5 = this._progressAmount;
-        short num6 = tupledArg._progressAmount;
+        short num6 = other._progressAmount;
         return (num5 > num6 ? 1 : 0) - (num5 < num6 ? 1 : 0);
     }
 
@@ -673,10 +673,10 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
     /// default F# comparer.
     /// </summary>
     public int CompareTo(object obj) {
-        var tupledArg = (Simulation.DrivingPathsInterval) obj;
+        var other = (Simulation.DrivingPathsInterval) obj;
         int num1;
         int num2 = this._paths;
-        int num3 = tupledArg._paths;
+        int num3 = other._paths;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -684,24 +684,24 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
         if (num1 > 0) {
           return num1;
         }
-        num1 = this._firstEventIdx.CompareTo((object) tupledArg._firstEventIdx, Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
+        num1 = this._firstEventIdx.CompareTo((object) other._firstEventIdx, Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
         if (num1 < 0) {
           return num1;
         }
         if (num1 > 0) {
           return num1;
         }
-        return this._lastEventIdx.CompareTo((object) tupledArg._lastEventIdx, Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
+        return this._lastEventIdx.CompareTo((object) other._lastEventIdx, Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
     }
 
     /// <summary>
     /// Same order as the typed overload, with both option fields compared through comp.
     /// </summary>
     public int CompareTo(object obj, System.Collections.IComparer comp) {
-        var tupledArg = (Simulation.DrivingPathsInterval) obj;
+        var other = (Simulation.DrivingPathsInterval) obj;
         int num1;
         int num2 = this._paths;
-        int num3 = tupledArg._paths;
+        int num3 = other._paths;
         num1 = (num2 > num3 ? 1 : 0) - (num2 < num3 ? 1 : 0);
         if (num1 < 0) {
           return num1;
@@ -709,14 +709,14 @@ public readonly struct DrivingPathsInterval : System.IEquatable<Simulation.Drivi
         if (num1 > 0) {
           return num1;
         }
-        num1 = this._firstEventIdx.CompareTo((object) tupledArg._firstEventIdx, comp);
+        num1 = this._firstEventIdx.CompareTo((object) other._firstEventIdx, comp);
         if (num1 < 0) {
           return num1;
         }
         if (num1 > 0) {
           return num1;
         }
-        return this._lastEventIdx.CompareTo((object) tupledArg._lastEventIdx, comp);
+        return this._lastEventIdx.CompareTo((object) other._lastEventIdx, comp);
     }
 
 
