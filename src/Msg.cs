@@ -16,17 +16,17 @@ namespace Da
                 /// The number passed to base is this case's tag; each case uses a distinct value
                 /// (62, 63, 64, 69, 70), so reusing one would make two cases indistinguishable.
                 /// </summary>
-                internal GoToGanttActivity(FSharpValueOption<int> item1, ActivityFocusBehavior focusBehvaior) : base(62)
+                internal GoToGanttActivity(FSharpValueOption<int> item1, ActivityFocusBehavior focusBehavior) : base(62)
                 {
                     this.item1 = item1;
-                    this._focusBehvaior = focusBehvaior;
+                    this._focusBehavior = focusBehavior;
                 }
 
                 [CompilationMapping(SourceConstructFlags.Field, 62, 0)]
                 public FSharpValueOption<int> Item1 { get => item1; }
 
                 [CompilationMapping(SourceConstructFlags.Field, 62, 1)]
-                public ActivityFocusBehavior focusBehvaior { get => _focusBehvaior; }
+                public ActivityFocusBehavior focusBehavior { get => _focusBehavior; }
             }
 
             public class ChangeRevisionSortKey : Msg

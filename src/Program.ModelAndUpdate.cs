@@ -562,7 +562,7 @@ namespace Da
                 case Msg.GoToGanttActivity gantt:
                 {
                     // item1 is an activity, not a row: the row selected is the activity's, its group unfolded so that it shows.
-                    var shown = model with { screen = Screen.Gantt, ganttActivity = some((gantt.item1, gantt._focusBehvaior)), ganttCollapsed = model.ganttCollapsed && gantt.item1.IsNone };
+                    var shown = model with { screen = Screen.Gantt, ganttActivity = some((gantt.item1, gantt._focusBehavior)), ganttCollapsed = model.ganttCollapsed && gantt.item1.IsNone };
                     var row = gantt.item1.IsSome ? System.Array.FindIndex(Gantt.shownLines(shown), line => line.activityId == gantt.item1.Value) : -1;
                     return result(shown with { ganttSelectedRow = row >= 0 ? some(row) : default });
                 }

@@ -364,7 +364,7 @@ namespace Da
                 /// another part of this partial class.
                 /// </summary>
                 [ D.DebuggerBrowsable(D.DebuggerBrowsableState.Never) ]
-                internal readonly ActivityFocusBehavior _focusBehvaior;
+                internal readonly ActivityFocusBehavior _focusBehavior;
             }
         }
     }

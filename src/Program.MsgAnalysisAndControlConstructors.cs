@@ -203,8 +203,8 @@ namespace Da {
             /// the activity into view.
             /// </summary>
             [CompilationMapping(SourceConstructFlags.UnionCase, 62)]
-            public static Msg NewGoToGanttActivity(FSharpValueOption<int> item1, Da.Shared.ActivityFocusBehavior _focusBehvaior) {
-                return new Msg.GoToGanttActivity(item1, _focusBehvaior);
+            public static Msg NewGoToGanttActivity(FSharpValueOption<int> item1, Da.Shared.ActivityFocusBehavior _focusBehavior) {
+                return new Msg.GoToGanttActivity(item1, _focusBehavior);
             }
 
             public bool IsGoToGanttActivity {

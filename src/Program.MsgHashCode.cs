@@ -348,7 +348,7 @@ public static partial class Program {
                 {
                     var ganttActivity = (Msg.GoToGanttActivity)this;
                     a = 62;
-                    a = (((-1640531527 + ganttActivity._focusBehvaior.GetHashCode(comp)) + (a << 6)) + (a >> 2));
+                    a = (((-1640531527 + ganttActivity._focusBehavior.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     a = (((-1640531527 + ganttActivity.item1.GetHashCode(comp)) + (a << 6)) + (a >> 2));
                     return a;
                 }
