@@ -349,14 +349,14 @@ namespace Da
                         {
                             var fdcChangedEvent = (AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged)ii;
                             var fdcChangedEvent2 = (AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged)jj;
-                            var strct = fdcChangedEvent2.Item;
-                            var strct2 = fdcChangedEvent.Item;
+                            var fdcEvent2 = fdcChangedEvent2.Item;
+                            var fdcEvent = fdcChangedEvent.Item;
 
                             // The signed change is event1's duration after minus before, because
-                            // strct2 comes from ii. For example, 5→3 gives -2 and 1→4 gives +3, so
+                            // fdcEvent comes from ii. For example, 5→3 gives -2 and 1→4 gives +3, so
                             // the shrinking event sorts first in ascending order.
-                            var fdcEventDiff = strct2.@event.durationAfter - strct2.@event.durationBefore;
-                            var fdcEventDiff2 = strct.@event.durationAfter - strct.@event.durationBefore;
+                            var fdcEventDiff = fdcEvent.@event.durationAfter - fdcEvent.@event.durationBefore;
+                            var fdcEventDiff2 = fdcEvent2.@event.durationAfter - fdcEvent2.@event.durationBefore;
 
                             return fdcEventDiff.CompareTo(fdcEventDiff2);
                         }
@@ -366,14 +366,12 @@ namespace Da
                             var evt2 = (AnnotatedSyntheticEvent.AnnotatedLagChanged)jj;
 
 
-                            var lagEvt = evt2.Item;
-                            var lagEvt2 = evt.Item;
+                            var lagEvt2 = evt2.Item;
+                            var lagEvt = evt.Item;
 
-                            // The names are swapped here: lagEvt2 holds event1's item. The result
-                            // is still ascending by event1's signed lag change compared with
-                            // event2's.
-                            var lagEventdiff = lagEvt2.@event.after - lagEvt2.@event.before;
-                            var lagEventdiff2 = lagEvt.@event.after - lagEvt.@event.before;
+                            // Ascending by event1's signed lag change compared with event2's.
+                            var lagEventdiff = lagEvt.@event.after - lagEvt.@event.before;
+                            var lagEventdiff2 = lagEvt2.@event.after - lagEvt2.@event.before;
 
                             return lagEventdiff.CompareTo(lagEventdiff2);
                         }
@@ -389,13 +387,13 @@ namespace Da
                         {
                             var fdcChangedEvent = (AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged)ii;
                             var fdcChangedEvent2 = (AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged)jj;
-                            var fdcTuple = fdcChangedEvent2.Item;
-                            var fdcTuple2 = fdcChangedEvent.Item;
+                            var fdcEvent2 = fdcChangedEvent2.Item;
+                            var fdcEvent = fdcChangedEvent.Item;
 
                             // Taking the absolute value ranks by size of change regardless of
                             // sign. With the same numbers, |5→3| = 2 sorts before |1→4| = 3.
-                            var fdcEventDiff = Math.Abs(fdcTuple2.@event.durationAfter - fdcTuple2.@event.durationBefore);
-                            var fdcEventDiff2 = Math.Abs(fdcTuple.@event.durationAfter - fdcTuple.@event.durationBefore);
+                            var fdcEventDiff = Math.Abs(fdcEvent.@event.durationAfter - fdcEvent.@event.durationBefore);
+                            var fdcEventDiff2 = Math.Abs(fdcEvent2.@event.durationAfter - fdcEvent2.@event.durationBefore);
 
                             return fdcEventDiff.CompareTo(fdcEventDiff2);
                         }
@@ -405,11 +403,11 @@ namespace Da
                             var evt2 = (AnnotatedSyntheticEvent.AnnotatedLagChanged)jj;
 
 
-                            var lagEvt = evt2.Item;
-                            var lagEvt2 = evt.Item;
+                            var lagEvt2 = evt2.Item;
+                            var lagEvt = evt.Item;
 
-                            var lagEventdiff = Math.Abs(lagEvt2.@event.after - lagEvt2.@event.before);
-                            var lagEventdiff2 = Math.Abs(lagEvt.@event.after - lagEvt.@event.before);
+                            var lagEventdiff = Math.Abs(lagEvt.@event.after - lagEvt.@event.before);
+                            var lagEventdiff2 = Math.Abs(lagEvt2.@event.after - lagEvt2.@event.before);
 
                             return lagEventdiff.CompareTo(lagEventdiff2);
                         }
