@@ -115,11 +115,11 @@ namespace Da.Report
         {
             public override ImpactChartDrivingPathsChange Invoke(Tuple<DrivingPathInfo, DrivingPathInfo> tupledArg)
             {
-                var drop = tupledArg.Item1;
+                var previous = tupledArg.Item1;
 
-                var dnew = tupledArg.Item2;
+                var current = tupledArg.Item2;
 
-                return new ImpactChartDrivingPathsChange(dnew.drivingPathsId, drop.activities, dnew.activities);
+                return new ImpactChartDrivingPathsChange(current.drivingPathsId, previous.activities, current.activities);
             }
 
             internal static readonly DrivingPathsChangeMapping Instance = new DrivingPathsChangeMapping();
